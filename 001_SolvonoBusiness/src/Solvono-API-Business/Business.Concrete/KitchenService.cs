@@ -1,0 +1,8 @@
+using Solvono.Business.Abstract;
+
+namespace Solvono.Business.Concrete
+{
+    public partial class KitchenService : BaseService, IKitchenService
+    {
+    }
+}

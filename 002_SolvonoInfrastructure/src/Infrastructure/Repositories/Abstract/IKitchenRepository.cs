@@ -1,0 +1,176 @@
+using System.Dynamic;
+using System.Linq.Expressions;
+using Solvono.DataObject.DTOs.CronJobs;
+using Solvono.DataObject.DTOs.Customer;
+using Solvono.DataObject.DTOs.Food;
+using Solvono.DataObject.DTOs.Geofence;
+using Solvono.DataObject.DTOs.Kitchen;
+using Solvono.DataObject.DTOs.Order;
+using Solvono.DataObject.DTOs.Review;
+using Solvono.DataObject.DTOs.Rider;
+using Solvono.DataObject.DTOs.SuperAdmin.Dashboard;
+using Solvono.DataObject.DTOs.SuperAdmin.Faq;
+using Solvono.DataObject.DTOs.SuperAdmin.Geofencing;
+using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
+using Solvono.DataObject.DTOs.SuperAdmin.Report;
+using Solvono.DataObject.DTOs.User;
+using Solvono.DataObject.Entities;
+using Solvono.Infrastructure.Repositories.Abstract.Generic;
+using Solvono.Shared.Models.Pagination;
+
+namespace Solvono.Infrastructure.Repositories.Abstract;
+
+public interface IKitchenRepository:IGenericRepository<Kitchen>
+{
+
+    Task<List<OrdersForSearchRidersViewModel>> GeTOrdersNeedRidersAsync(CancellationToken cancellationToken);
+    Task<(List<DashboardNewOrActiveOrdersViewModel>, int)> GetAllNewOrActiveOrdersAsync(Expression<Func<Order, bool>> queryFilter, Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default);
+    Task<(List<KitchenTopPicksViewModel>, int)> GetKitchensPopularFoodsAsync(KitchenDashboardFilterDto kitchenDashboardFilterDto,Expression<Func<FoodItem, bool>> queryFilter, Func<IQueryable<FoodItem>, IOrderedQueryable<FoodItem>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default); 
+    Task<OrderNotificationDetailsViewModel> GetOrderDetails(Guid OrderId,CancellationToken cancellationToken = default);
+    Task<RiderOrderNotificationDetailsViewModel> GetOrderDetailsWithFoodAsync(Guid OrderId,CancellationToken cancellationToken = default);
+    Task<OrderStatusViewModel> GetOrderStatusAsync(Guid OrderId,CancellationToken cancellationToken = default);
+    Task<bool> GetTimeRequestExistsAsync(Guid OrderId,CancellationToken cancellationToken = default);
+    Task<(List<WalletTransactionViewModel> , int )> GetWalletHistoryAsync(Expression<Func<WalletTransaction, bool>> queryFilter, Func<IQueryable<WalletTransaction>, IOrderedQueryable<WalletTransaction>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default);
+    Task<(List<KitchenReviewViewModel>, int)> GetKitchenOrderReviewsAsync(Expression<Func<CustomerOrderReview, bool>> queryFilter, Func<IQueryable<CustomerOrderReview>, IOrderedQueryable<CustomerOrderReview>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default);
+    Task<(IQueryable<CustomerOrderReview>, int)> GetCustomerReviewsListAsync(Expression<Func<CustomerOrderReview, bool>> queryFilter, Func<IQueryable<CustomerOrderReview>, IOrderedQueryable<CustomerOrderReview>>? orderBy = null, bool asNoTracking = true, CancellationToken cancellationToken = default);
+    Task<GetIdWithTimeZoneViewModel> GetUsersKitchenIdWithTimeZoneAsync(Guid userId, CancellationToken cancellationToken = default);
+    Task<Guid> GetUsersKitchenIdAsync(Guid userId, CancellationToken cancellationToken = default);
+    Task<Kitchen> GetKitchenByUerIdAsync(Guid userid, CancellationToken cancellationToken);
+    Task<bool> CustomerExistsAsync(Guid RiderId,CancellationToken cancellationToken = default);
+    Task<bool> CustomerChatExistsAsync(Guid KitchenId,Guid RiderId,CancellationToken cancellationToken = default);
+    Task<bool> CustomerChatForHistoryExistsAsync(Guid ChatId,CancellationToken cancellationToken = default);
+    Task<bool> CustomerChatIdsExistsAsync(Guid[] ChatIds,CancellationToken cancellationToken = default);
+    Task<bool> CustomerMessagesIdsExistsAsync(Guid[] MessagesIds,CancellationToken cancellationToken = default);
+    Task<bool> RiderExistsAsync(Guid RiderId,CancellationToken cancellationToken = default);
+    Task<bool> RiderChatExistsAsync(Guid KitchenId,Guid RiderId,CancellationToken cancellationToken = default);
+    Task<bool> RiderChatForHistoryExistsAsync(Guid ChatId,CancellationToken cancellationToken = default);
+    Task<bool> RiderChatIdsExistsAsync(Guid[] ChatIds,CancellationToken cancellationToken = default);
+    Task<bool> RiderMessagesIdsExistsAsync(Guid[] MessagesIds,CancellationToken cancellationToken = default);
+    Task<KitchenMeViewModel> GetKitchenMeAsync(Guid userId, CancellationToken cancellationToken = default);
+    Task<KitchenZoneDataViewModel> GetZoneDataAsync(Guid UserId, CancellationToken cancellationToken = default);
+    Task<(FoodItem_Image, int)> GetFoodImageAsync(Guid FoodImageId, CancellationToken cancellationToken = default);
+    Task<DashboardActiveNewOrdersViewModel> GetDashboardActiveAndNewOrdersAsync(Guid UserId, CancellationToken cancellationToken = default);
+    Task<KitchenDataViewModel> GetKitchenDataAsync(Guid userId, CancellationToken cancellationToken = default);
+    Task<(List<KitchenNotificationsViewModel>,int)> GetNotificationsAsync(Expression<Func<AppKitchenNotification, bool>> queryFilter,Func<IQueryable<AppKitchenNotification>, IOrderedQueryable<AppKitchenNotification>>? orderBy,PaginationFilter validFilter,bool asNoTracking = true,CancellationToken cancellationToken = default);
+    Task<(List<ChatUsersViewModel>, int)> GetKitchenChatCustomers(Expression<Func<KitchenCustomerChat,bool>> queryFilter, PaginationFilter validFilter,bool asNoTracking = true, CancellationToken cancellationToken = default);
+    Task<(List<ChatUsersViewModel>, int)> GetKitchenChatRiders(Expression<Func<KitchenRiderChat,bool>> queryFilter, PaginationFilter validFilter,bool asNoTracking = true, CancellationToken cancellationToken = default);
+    Task<List<NearRidersViewModel>> GetNearByRiders(KitchenNearRidersDto kitchenNearRidersDto,CancellationToken cancellationToken = default);
+    Task<(List<KitchenDetailDto>,int)> GetAllKitchenWithCountAsync(Expression<Func<Kitchen, bool>> queryFilter,Func<IQueryable<Kitchen>, IOrderedQueryable<Kitchen>> orderBy,
+    PaginationFilter validFilter,bool asNoTracking = true,CancellationToken cancellationToken = default);
+    Task<List<KitchensWithInGeofenceVM>> GetKitchensWithinGeofence(double minLat, double maxLat, double minLng, double maxLng,CancellationToken cancellationToken);
+    Task<List<KitchensWithInGeofenceVM>> GetKitchensWithinGeofenceAsync(Guid geofenceId,CancellationToken cancellationToken);
+    Task<KitchenViewModel> GetKitchenData(Guid kitchenId, CancellationToken cancellationToken= default);
+    Task<ExpandoObject> GetKitchenRevenueByIdAsync(Guid kitchenId, DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken= default);
+    Task<List<KitchenDDLDto>> GetKitchenDDL(CancellationToken cancellationToken = default);
+    Task<decimal> GetKitchenRevenueAsync(Guid kitchenId, DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<decimal> GetTotalEarningByKitchenIdAsync(Guid KitchenId, DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<List<DashboarRevenue>> GetAllKitchensRevenueByDayAsync(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<List<DashboarRevenue>> GetRevenueByDayAsync(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<ExpandoObject> GetKitchenRevenueGraphAsync(DashboardFilterDto dto, CancellationToken cancellationToken= default);
+    Task<KitchenBasicViewModel> GetKitchenByIdAsync(Guid kitchenId,CancellationToken cancellationToken);
+    Task<DealsViewModel> GetDealAsync(Guid DealId,string TimeZone,CancellationToken cancellationToken = default);
+    Task<bool> DealExistsAsync(Guid KitchenId,string DealName,CancellationToken cancellationToken = default);
+    Task<bool> FoodSizeVariantsExistsAsync(List<Guid> FoodSizeVariantIds,CancellationToken cancellationToken = default);
+    Task<(List<AllDealsViewModel>, int)> GetDealsAsync(string TimeZone,Expression<Func<Deal, bool>> queryFilter, Func<IQueryable<Deal>, IOrderedQueryable<Deal>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default);
+    Task<Kitchen> GetKitchenAsync(Guid UserId,bool asNoTracking = true,CancellationToken cancellationToken = default);
+    Task<Kitchen> GetUserWithKitchenAsync(Guid UserId,bool asNoTracking = true,CancellationToken cancellationToken = default);
+    Task<CustomerPushNotificationViewModel?> GetKitchenOrderStatusUpdateNotifyUsersDetailsAsync(Guid OrderId,CancellationToken cancellationToken = default);
+    Task<string?> GetDeviceTokenAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task<Kitchen> GetKitchenWithUserAsync(Guid kitchenId, bool asNoTracking = true, CancellationToken cancellationToken = default);
+    Task<Kitchen> GetKitchenWithImagesAsync(Guid UserId,bool asNoTracking = true,CancellationToken cancellationToken = default);
+    Task<List<string>> GetKitchenImagesPathsAsync(Guid[] ImagesIds,CancellationToken cancellationToken = default);
+    Task<double> GetKitchenRatingAsync(Guid Id,CancellationToken cancellationToken = default);
+    Task<string> GetKitchenTimeZone(Guid UserId,CancellationToken cancellationToken = default);
+    Task<List<KitchenImagesViewModel>> GetKitchenImagesAsync(
+    Expression<Func<KitchenImage, bool>>? filter = null,
+    Func<IQueryable<KitchenImage>, IOrderedQueryable<KitchenImage>>? orderBy = null,
+    bool asNoTracking = true,
+    CancellationToken cancellationToken = default);
+    Task<(List<ChattingViewModel>,int)> GetKitchenChatCustomerHistory(Expression<Func<KitchenCustomerChatHistory,bool>> queryFilter, PaginationFilter validFilter,bool asNoTracking = true, CancellationToken cancellationToken = default);
+    Task<(List<ChattingViewModel>,int)> GetKitchenChatRiderHistory(Expression<Func<KitchenRiderChatHistory,bool>> queryFilter, PaginationFilter validFilter,bool asNoTracking = true, CancellationToken cancellationToken = default);
+    Task<AppKitchenNotification> GetNotificationAsync(Guid NotificationId,CancellationToken cancellationToken = default);
+    Task<FoodItemSection> GetFoodSectionAsync(Guid SectionId,CancellationToken cancellationToken = default);
+    Task<List<FoodItemSectionOption>> GetFoodSectionOptionsAsync(Guid SectionId,CancellationToken cancellationToken = default);
+    Task<FoodItemSectionOption> GetFoodSectionOptionAsync(Guid SectionOptionId,CancellationToken cancellationToken = default);
+    Task<List<string>> GetKitchenDocumentsPathsAsync(Guid[] ImagesIds,CancellationToken cancellationToken = default);
+    Task<SizeVariant> GetSizeVariantAsync(Guid SizeVariantId,CancellationToken cancellationToken = default);
+    Task<bool> HasSizeVariantOrderdAsync(Guid SizeVariantId,CancellationToken cancellationToken = default);
+    Task<(SizeVariant,int)> GetSizeVariantWithCountAsync(Guid SizeVariantId,CancellationToken cancellationToken = default);
+    Task<bool> HasSectionOptionsOrderdAsync(Guid SectionId,CancellationToken cancellationToken = default);
+    Task<bool> HasSectionOptionOrderdAsync(Guid SectionOptionId,CancellationToken cancellationToken = default);
+    Task<List<Top5KitchenCountDto>> GetTopKitchensWithPercentageAsync(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<List<Top5KitchenWithLowestTimeToPrepareMealCountDto>> GetTop5KitchensWithLowestCookingTimeAsync(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<List<DayWiseAverageRatingDto>> GetAverageRatingsByKitchenAndDayAsync(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<List<Top5KitchenWithComplaintPercentageDto>> GetTop5KitchensWithMostComplaintsAsync(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<CustomerDetailsByKitchenId> GetReturningCustomerCountByKitchenIdAsync(Guid kitchenId,DateTime? startdate, DateTime? enddate,CancellationToken cancellationToken = default);
+    Task<CustomerDetailsByKitchenId> GetCustomerCountByKitchenIdAsync(Guid kitchenId,DateTime? startdate, DateTime? enddate,CancellationToken cancellationToken  = default);
+    Task<AverageRatingDto> GetAverageRatingsByKitchenIdAndDayAsync(Guid id,DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<List<NegetiveCommitsByKitchenId>> GetKitchensNegativeCommentByIdAsync(Guid Id,DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<int> GetTotalOrdersByKitchenIdAsync(Guid KitchenId, DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default);
+    Task<ExpandoObject> GetAverageRatingsByKitchenAndDayAsync(DashboardFilterDto dto, CancellationToken cancellationToken = default);
+    Task<List<KitchenBasicViewModel>> GetKitchenByNamesAsync(CancellationToken cancellationToken);
+    Task<KitchenZoneDataViewModel> GetKitchenServiceFeesAsync(Guid KitchenId, CancellationToken cancellationToken = default);
+    Task<Guid[]> GetOrderRiderSearchesAsync(Guid OrderId,CancellationToken cancellationToken = default);
+    Task<OrderNotifyViewModel?> GetOrderNotifyUsersAsync(Guid OrderId,CancellationToken cancellationToken = default);
+    //?Add Methods
+    Task AddKitchenDocuments(List<KitchenDocuments> images,CancellationToken cancellationToken);
+    Task AddKitchenImages(List<KitchenImage> images,CancellationToken cancellationToken = default);
+    Task AddKitchenCustomerChat(KitchenCustomerChat kitchenCustomerChat,CancellationToken cancellationToken = default);
+    Task AddKitchenCustomerChatHistory(List<KitchenCustomerChatHistory> riderChatHistories,CancellationToken cancellationToken = default);
+    Task AddKitchenRiderChat(KitchenRiderChat kitchenRiderChat,CancellationToken cancellationToken = default);
+    Task AddKitchenRiderChatHistory(List<KitchenRiderChatHistory> riderChatHistories,CancellationToken cancellationToken = default);
+    Task AddKitchenNotificationAsync(AppKitchenNotification appKitchenNotification,CancellationToken cancellationToken = default);
+    Task AddCustomerNotificationAsync(AppCustomerNotification appNotification,CancellationToken cancellationToken = default);
+    Task AddRiderNotificationAsync(AppRiderNotification appNotification,CancellationToken cancellationToken = default);
+    Task CreateOrderTimeRequestAsync(OrderTimeRequest orderTimeRequest,CancellationToken cancellationToken = default);
+    Task AddOrderToSearchRiderAsync(OrderRiderSearch orderRiderSearch,CancellationToken cancellationToken = default);
+    Task AddFoodItemSectionsAsync(List<FoodItemSection> foodItemSections,CancellationToken cancellationToken = default);
+    Task AddFoodItemSectionOptionsAsync(List<FoodItemSectionOption> foodItemSectionOptions,CancellationToken cancellationToken = default);
+    Task AddSizeVariantsAsync(List<SizeVariant> sizeVariants,CancellationToken cancellationToken = default);
+    Task AddFoodImagesAsync(List<FoodItem_Image> newFoodItemImages,CancellationToken cancellationToken = default);
+    Task AddFoodKeywordsAsync(List<Keyword> Newkeywords,CancellationToken cancellationToken = default);
+    Task AddDealFoodsAsync(List<DealFood> FoodIds,CancellationToken cancellationToken = default);
+    //? Update Methods
+    Task UpdateKitchenTimings(List<KitchenTiming> timings,CancellationToken cancellationToken = default);
+    Task UpdateReadAllNotificationsAsync(Guid KitchenId, CancellationToken cancellationToken= default);
+    void UpdateNotificationAsync(AppKitchenNotification appNotification);
+    void UpdateFoodItemSectionAsync(FoodItemSection foodItemSection);
+    void UpdateFoodItemSectionOptionAsync(FoodItemSectionOption foodItemSection);
+    void UpdateSizeVariantAsync(SizeVariant sizeVariant);
+    //? Delete Methods
+    Task<string[]> DeleteFoodDeletedDealsAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeleteKitchenTimingsAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeleteKitchenImagesAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeleteKitchenAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeletePromotionsAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeleteDealsAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeleteCategoriesAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeleteBannersAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeleteKitchenNotificationsAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeleteKitchenFavouritesAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeleteKitchenComplaintsAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task<string[]> DeleteKitchen_FoodsDetails(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task<string[]> DeleteOrderDetails_ReviewDetailsAsync(Guid KitchenId,CancellationToken cancellationToken = default);
+    Task DeleteChatCustomersAsync(Guid[] chatIds,CancellationToken cancellationToken = default);
+    Task DeleteChatRidersAsync(Guid[] chatIds,CancellationToken cancellationToken = default);
+    Task DeleteCustomersChatMessagesAsync(Guid[] messagesIds,CancellationToken cancellationToken = default);
+    Task DeleteRidersChatMessagesAsync(Guid[] messagesIds,CancellationToken cancellationToken = default);
+    Task DeleteKitchenImages(Guid[] ids,CancellationToken cancellationToken = default);
+    Task DeleteOrderRiderSearchesAsync(Guid[] searches,CancellationToken cancellationToken = default);
+    void DeleteFoodSectionsAsync(FoodItemSection foodItemSection);
+    void DeleteFoodSectionOptions(IEnumerable<FoodItemSectionOption> options);
+    void DeleteFoodSectionOptionAsync(FoodItemSectionOption foodItemSectionOption);
+    void DeleteSizeVariantAsync(SizeVariant sizeVariant);
+    void DeleteFoodImageAsync(FoodItem_Image foodItem_Image);
+    Task RemoveOrderRiderSearchAsync(Guid OrderId,CancellationToken cancellationToken = default);
+    Task DeleteDealFoodsAsync(Guid DealId,CancellationToken cancellationToken = default);
+    Task DeleteKitchenDocuments(Guid[] ids,CancellationToken cancellationToken);
+    Task<Guid?> GetKitchenByUserIdAsync(Guid userId, CancellationToken cancellationToken = default);
+    Task<Refund> GetRefundByKitchenIdAsync(Guid kitchenid,CancellationToken cancellationToken);
+    Task<GetRefundDto> GetRefundByIdAsync(Guid Id,CancellationToken cancellationToken);
+    Task<List<GetRefundDto>> GetAllRefundByIdAsync(CancellationToken cancellationToken);
+    Task<(List<GetRefundDto>, int)> GetAllRefundsWithCountAsync(Expression<Func<Refund, bool>> queryFilter, Func<IQueryable<Refund>, IOrderedQueryable<Refund>> orderBy, PaginationFilter validFilter, bool asNoTracking, CancellationToken cancellationToken);
+    Task<AllGeofencesViewModel> GetAllGeofences(CancellationToken cancellationToken);
+
+
+}

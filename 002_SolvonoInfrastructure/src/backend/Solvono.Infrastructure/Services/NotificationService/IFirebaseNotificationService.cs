@@ -1,0 +1,10 @@
+namespace Solvono.Infrastructure.Services.NotificationService;
+
+public interface IFirebaseNotificationService
+{
+    Task<string> SendNotificationAsync(
+    string token,
+    string title,
+    string body,
+    Dictionary<string, string> data, CancellationToken cancellationToken);
+}

@@ -1,0 +1,104 @@
+using System.Linq.Expressions;
+using Solvono.Infrastructure.DBContext;
+using Solvono.Infrastructure.Repositories.Abstract;
+using Solvono.Infrastructure.Repositories.Concrete.Generic;
+using Microsoft.EntityFrameworkCore;
+using Solvono.Infrastructure.Services.ObjectStorage;
+using Microsoft.AspNetCore.Http;
+using FirebaseAdmin.Auth;
+using Solvono.DataObject.DTOs.Kitchen;
+using Solvono.DataObject.Entities;
+using Solvono.DataObject.Filters.Kitchen;
+using Solvono.DataObject.Wrappers.Abstract;
+using Solvono.DataObject.Wrappers.Concrete;
+using Solvono.Infrastructure.Extensions;
+
+namespace Solvono.Infrastructure.Repositories.Concrete;
+
+public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
+{
+    public async Task<(List<CustomerSideDealsViewModel> Data, int TotalRecords)> ApplyFiltersAsync(
+     DealGetFilter validFilter,
+     Expression<Func<Deal, bool>>? queryFilter = null,
+     CancellationToken cancellationToken = default!,
+     CustomerSideDealGetFilter? filter = default!,
+     Func<IQueryable<Deal>, IOrderedQueryable<Deal>>? orderBy = null,
+     bool asNoTracking = true)
+    {
+        // 1. Base query with tracking control
+        var dealQuery = _context.Deals.AsQueryable().ApplyTracking(asNoTracking);
+
+        // 2. Apply filters
+        if (queryFilter != null)
+            dealQuery = dealQuery.Where(queryFilter);
+
+        // 3. Get total count
+        int totalRecords = await dealQuery.CountAsync(cancellationToken);
+
+        if (totalRecords == 0)
+            return (new(), totalRecords);
+
+        // 4. Ordering
+        if (orderBy != null)
+            dealQuery = orderBy(dealQuery);
+
+        // 5. Pagination (before joins!)
+        var pagedQuery = dealQuery.ApplyPagination(validFilter);
+
+        // 6. Execute main query
+        var deals = await pagedQuery
+            .Select(d => new
+            {
+                Deal = d,
+                DealFoodIds = d.DealFoods.Select(f => f.FoodSizeVariantId).ToList()
+            })
+            .ToListAsync(cancellationToken);
+
+        // 7. Collect all size variant ids used by the loaded deals
+        var allSizeVariantIds = deals
+            .SelectMany(d => d.DealFoodIds)
+            .Distinct()
+            .ToList();
+
+        // 8. Preload food data
+        var foodLookup = await _context.FoodItems
+            .Where(ff => ff.SizeVariants.Any(sv => allSizeVariantIds.Contains(sv.Id)))
+            .Select(ff => new
+            {
+                ff.Name,
+                ff.GstTaxPercentage,
+                SizeVariants = ff.SizeVariants
+                    .Where(sv => allSizeVariantIds.Contains(sv.Id))
+                    .Select(sv => new
+                    {
+                        sv.Id,
+                        sv.Name,
+                        sv.Amount,
+                        Image = sv.FoodItem.FoodItem_Images
+                            .Where(img => !string.IsNullOrEmpty(img.Path))
+                            .Select(img => _objectStorageService.GetObject(img.Path, 30))
+                            .FirstOrDefault() ?? ""
+                    })
+                    .ToList()
+            })
+            .ToListAsync(cancellationToken);
+
+        var deal_foods = foodLookup.SelectMany(f => f.SizeVariants)
+            .ToDictionary(f => f.Id, f => new CustomerSideDealFoodsViewModel
+            {
+                FooditemSizevariants = new()
+                {
+                    Name = f.Name,
+                    Amount = f.Amount,
+                    Image = f.Image
+                }
+            });
+        // 9. Final projection
+        var result = deals.Select(d => new CustomerSideDealsViewModel
+        {
+            DealFoods = d.Deal.DealFoods.Select(d => deal_foods[d.FoodSizeVariantId]).ToList()
+        }).ToList();
+
+        return (result, totalRecords);
+    }
+}
