@@ -1,6 +1,5 @@
 using System;
 using Solvono.DataObject.Entities;
-using Solvono.Shared.Enum;
 using Microsoft.EntityFrameworkCore;
 
 namespace Solvono.Infrastructure.Data

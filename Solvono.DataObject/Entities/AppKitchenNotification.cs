@@ -1,0 +1,19 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
+namespace Solvono.DataObject.Entities
+{
+    public class AppKitchenNotification
+    {
+        public Guid Id { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public string Details { get; set; }
+        public Kitchen Kitchen { get; set; }
+        public Guid KitchenId { get; set; }
+        public Order Order { get; set; }
+        public Guid? OrderId { get; set; }
+        public NotificationPushStatus Push { get; set; }
+        public string Title { get; set; }
+        public string Type { get; set; }
+        public bool Is_Read { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
+namespace Solvono.DataObject.Entities
+{
+    public class AppRiderNotification
+    {
+        public Guid Id { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public string Details { get; set; }
+        public Order Order { get; set; }
+        public Guid? OrderId { get; set; }
+        public NotificationPushStatus Push { get; set; }
+        public Rider Rider { get; set; }
+        public Guid RiderId { get; set; }
+        public string Title { get; set; }
+        public string Type { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Solvono.DataObject.Entities
+{
+    public class Category
+    {
+        public Guid Id { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public ICollection<FoodItem> FoodItems { get; set; }
+        public string Image { get; set; }
+        public Kitchen Kitchen { get; set; }
+        public Guid KitchenId { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.Entities
+{
+    public class ClaimedPromotions
+    {
+        public Guid Id { get; set; }
+        public Customer Customer { get; set; }
+        public Guid CustomerId { get; set; }
+        public Promotion Promotion { get; set; }
+        public Guid PromotionId { get; set; }
+    }
+}

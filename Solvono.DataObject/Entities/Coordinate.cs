@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.Entities
+{
+    public class Coordinate
+    {
+        public Guid Id { get; set; }
+        public Geofence Geofence { get; set; }
+        public Guid GeofenceId { get; set; }
+        public double Lattitude { get; set; }
+        public double Longitude { get; set; }
+    }
+}

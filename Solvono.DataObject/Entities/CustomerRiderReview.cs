@@ -1,0 +1,15 @@
+namespace Solvono.DataObject.Entities
+{
+    public class CustomerRiderReview
+    {
+        public Guid Id { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public Customer Customer { get; set; }
+        public Guid CustomerId { get; set; }
+        public Order Order { get; set; }
+        public Guid? OrderId { get; set; }
+        public Rider Rider { get; set; }
+        public Guid RiderId { get; set; }
+        public int Rating { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Solvono.DataObject.Entities
+{
+    public class DealFood
+    {
+        public Guid Id { get; set; }
+        public Deal Deal { get; set; }
+        public Guid DealId { get; set; }
+        public Guid FoodSizeVariantId { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Solvono.DataObject.Entities
+{
+    public class DefaultCommissions
+    {
+        public Guid Id { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public decimal KitchenCommission { get; set; }
+        public decimal RiderCommission { get; set; }
+        public decimal ServiceFeeCommission { get; set; }
+        public DateTime UpdatedAt { get; set; }
+    }
+}

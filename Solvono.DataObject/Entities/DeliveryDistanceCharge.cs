@@ -1,0 +1,16 @@
+namespace Solvono.DataObject.Entities
+{
+    public class DeliveryDistanceCharge
+    {
+        public Guid Id { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public Guid CreatedBy { get; set; }
+        public decimal From { get; set; }
+        public Geofence Geofence { get; set; }
+        public Guid GeofenceId { get; set; }
+        public bool IsActive { get; set; }
+        public decimal Price { get; set; }
+        public decimal To { get; set; }
+        public DateTime UpdatedAt { get; set; }
+    }
+}

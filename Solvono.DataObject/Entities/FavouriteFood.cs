@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.Entities
+{
+    public class FavouriteFood
+    {
+        public Guid Id { get; set; }
+        public Customer Customer { get; set; }
+        public Guid CustomerId { get; set; }
+        public FoodItem FoodItem { get; set; }
+        public Guid FoodItemId { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
+namespace Solvono.DataObject.Entities
+{
+    public class FoodItem
+    {
+        public Guid Id { get; set; }
+        public Category Category { get; set; }
+        public Guid CategoryId { get; set; }
+        public string Description { get; set; }
+        public decimal Discount { get; set; }
+        public ICollection<FoodItemSection> FoodItemSections { get; set; }
+        public ICollection<FoodItem_Image> FoodItem_Images { get; set; }
+        public decimal GstTaxPercentage { get; set; }
+        public string Ingredients { get; set; }
+        public bool Is_OutofStock { get; set; }
+        public string Name { get; set; }
+        public ICollection<SizeVariant> SizeVariants { get; set; }
+        public Status Status { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public DateTime UpdatedAt { get; set; }
+        public ICollection<FavouriteFood> FavouriteFoods { get; set; }
+    }
+}

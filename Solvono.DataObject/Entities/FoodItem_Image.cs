@@ -1,0 +1,10 @@
+namespace Solvono.DataObject.Entities
+{
+    public class FoodItem_Image
+    {
+        public Guid Id { get; set; }
+        public FoodItem FoodItem { get; set; }
+        public Guid FoodItemId { get; set; }
+        public string Path { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
+namespace Solvono.DataObject.Entities
+{
+    public class Geofence
+    {
+        public Guid Id { get; set; }
+        public ICollection<Coordinate> Coordinates { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public decimal KitchenCommission { get; set; }
+        public string Name { get; set; }
+        public decimal RiderCommission { get; set; }
+        public decimal ServiceFeeCommission { get; set; }
+        public Status Status { get; set; }
+        public Guid UserId { get; set; }
+        public ICollection<DeliveryDistanceCharge> DeliveryDistanceCharges { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solvono.DataObject.Entities
+{
+    public class Keyword
+    {
+        public Guid Id { get; set; }
+        public Guid KitchenId { get; set; }
+        public string Name { get; set; }
+    }
+}

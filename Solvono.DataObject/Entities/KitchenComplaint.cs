@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.Entities
+{
+    public class KitchenComplaint
+    {
+        public Guid Id { get; set; }
+        public Customer Customer { get; set; }
+        public Guid CustomerId { get; set; }
+        public Kitchen Kitchen { get; set; }
+        public Guid KitchenId { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.Entities
+{
+    public class KitchenImage
+    {
+        public Guid Id { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public Kitchen Kitchen { get; set; }
+        public Guid KitchenId { get; set; }
+        public string Path { get; set; }
+    }
+}

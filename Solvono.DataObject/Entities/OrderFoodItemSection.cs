@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.Entities
+{
+    public class OrderFoodItemSection
+    {
+        public Guid Id { get; set; }
+        public OrderFoodItems OrderFoodItems { get; set; }
+        public Guid OrderFoodItemId { get; set; }
+        public ICollection<OrderFoodItemSectionOption> OrderFoodItemSectionOptions { get; set; }
+        public string Title { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.Entities
+{
+    public class OrderRiderSearch
+    {
+        public Guid Id { get; set; }
+        public string DemandLevel { get; set; }
+        public int MaxRiders { get; set; }
+        public Guid OrderId { get; set; }
+        public double RadiusInKm { get; set; }
+    }
+}

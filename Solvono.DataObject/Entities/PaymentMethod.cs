@@ -1,0 +1,15 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
+namespace Solvono.DataObject.Entities
+{
+    public class PaymentMethod
+    {
+        public Guid Id { get; set; }
+        public string CardNumber { get; set; }
+        public CardType CardType { get; set; }
+        public string ExpiryDate { get; set; }
+        public string PaymentMethodId { get; set; }
+        public User User { get; set; }
+        public Guid UserId { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
+namespace Solvono.DataObject.Entities
+{
+    public class PhoneVerfication
+    {
+        public Guid Id { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public bool IsVerified { get; set; }
+        public string OTP { get; set; }
+        public string PhoneNumber { get; set; }
+        public SignupAs UserSignupAs { get; set; }
+    }
+}

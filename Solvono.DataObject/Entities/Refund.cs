@@ -1,0 +1,12 @@
+namespace Solvono.DataObject.Entities
+{
+    public class Refund
+    {
+        public Guid Id { get; set; }
+        public decimal ActiveOrders { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public Kitchen Kitchen { get; set; }
+        public Guid KitchenId { get; set; }
+        public decimal PendingOrder { get; set; }
+    }
+}

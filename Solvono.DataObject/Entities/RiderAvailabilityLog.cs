@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.Entities
+{
+    public class RiderAvailabilityLog
+    {
+        public Guid Id { get; set; }
+        public bool IsOnline { get; set; }
+        public Rider Rider { get; set; }
+        public Guid RiderId { get; set; }
+        public DateTime StatusChangedAt { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+namespace Solvono.DataObject.Entities
+{
+    public class RiderColumn
+    {
+        public Guid Id { get; set; }
+        public bool Email { get; set; }
+        public bool Name { get; set; }
+        public bool Orders { get; set; }
+        public bool Revenue { get; set; }
+        public Guid UserId { get; set; }
+        public bool formattedCreatedAt { get; set; }
+        public bool solvonoNumber { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.Entities
+{
+    public class RiderComplaint
+    {
+        public Guid Id { get; set; }
+        public Customer Customer { get; set; }
+        public Guid CustomerId { get; set; }
+        public Rider Rider { get; set; }
+        public Guid RiderId { get; set; }
+    }
+}

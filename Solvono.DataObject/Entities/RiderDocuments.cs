@@ -1,0 +1,12 @@
+namespace Solvono.DataObject.Entities
+{
+    public class RiderDocuments
+    {
+        public Guid Id { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public string Image { get; set; }
+        public Rider Rider { get; set; }
+        public Guid RiderId { get; set; }
+        public string Title { get; set; }
+    }
+}

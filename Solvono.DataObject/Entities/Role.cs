@@ -1,0 +1,12 @@
+namespace Solvono.DataObject.Entities
+{
+    public class Role
+    {
+        public Guid Id { get; set; }
+        public Guid? CreatedBy { get; set; }
+        public string Name { get; set; }
+        public ICollection<RoleModulePermission> RoleModulePermissions { get; set; }
+        public ICollection<User> Users { get; set; }
+        public bool IsActive { get; set; }
+    }
+}

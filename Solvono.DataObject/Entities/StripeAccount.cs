@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.Entities
+{
+    public class StripeAccount
+    {
+        public Guid Id { get; set; }
+        public string StripeAccountId { get; set; }
+        public DateTime UpdatedAt { get; set; }
+        public User User { get; set; }
+        public Guid UserId { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solvono.DataObject.Entities
+{
+    public class TopPicksLogs
+    {
+        public Guid Id { get; set; }
+        public int Count { get; set; }
+        public string Term { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Solvono.Shared.Enums
+{
+    public enum PromoForUsers { New, Existing, Both }
+}
