@@ -16,5 +16,7 @@ namespace Solvono.DataObject.Entities
         public User User { get; set; }
         public Guid UserId { get; set; }
         public Kitchen Kitchen { get; set; }
+        public string Description { get; set; }
+        public DateTime EndDate { get; set; }
     }
 }

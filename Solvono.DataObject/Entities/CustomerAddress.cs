@@ -7,5 +7,6 @@ namespace Solvono.DataObject.Entities
         public Guid CustomerId { get; set; }
         public bool IsDefault { get; set; }
         public string LongitudeLatitude { get; set; }
+        public string Address { get; set; }
     }
 }

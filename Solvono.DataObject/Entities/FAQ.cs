@@ -3,6 +3,9 @@ namespace Solvono.DataObject.Entities
     public class FAQ
     {
         public Guid Id { get; set; }
+        public string Question { get; set; }
+        public string Answer { get; set; }
         public DateTime CreatedAt { get; set; }
+        public Guid UserId { get; set; }
     }
 }

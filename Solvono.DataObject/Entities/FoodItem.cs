@@ -20,5 +20,10 @@ namespace Solvono.DataObject.Entities
         public DateTime CreatedAt { get; set; }
         public DateTime UpdatedAt { get; set; }
         public ICollection<FavouriteFood> FavouriteFoods { get; set; }
+        public DiscountType DiscountType { get; set; }
+        public bool Is_FreeDelivery { get; set; }
+        public ItemAvailability ItemAvailability { get; set; }
+        public string Keywords { get; set; }
+        public string MenuType { get; set; }
     }
 }

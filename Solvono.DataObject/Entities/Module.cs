@@ -11,5 +11,6 @@ namespace Solvono.DataObject.Entities
         public bool Can_Verify_UnVerify { get; set; }
         public bool Can_View { get; set; }
         public string Name { get; set; }
+        public bool Permission { get; set; }
     }
 }

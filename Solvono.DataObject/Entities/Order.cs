@@ -38,5 +38,10 @@ namespace Solvono.DataObject.Entities
         public RiderCustomerReview RiderCustomerReview { get; set; }
         public ICollection<WalletTransaction> WalletTransactions { get; set; }
         public Promotion Promotion { get; set; }
+        public string CancelReason { get; set; }
+        public Guid? DealId { get; set; }
+        public OrderDeliverBy DeliverBy { get; set; }
+        public string PaymentOption { get; set; }
+        public string SpecialInstructions { get; set; }
     }
 }

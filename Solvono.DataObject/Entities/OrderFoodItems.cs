@@ -11,5 +11,8 @@ namespace Solvono.DataObject.Entities
         public decimal UnitPrice { get; set; }
         public ICollection<OrderFoodItemSection> OrderFoodItemSections { get; set; }
         public Guid FoodItemId { get; set; }
+        public string FoodItemName { get; set; }
+        public int Quantity { get; set; }
+        public string SizeVariantName { get; set; }
     }
 }

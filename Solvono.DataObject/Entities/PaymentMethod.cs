@@ -7,9 +7,11 @@ namespace Solvono.DataObject.Entities
         public Guid Id { get; set; }
         public string CardNumber { get; set; }
         public CardType CardType { get; set; }
-        public string ExpiryDate { get; set; }
+        public DateTime? ExpiryDate { get; set; }
         public string PaymentMethodId { get; set; }
         public User User { get; set; }
         public Guid UserId { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public string CardHolderName { get; set; }
     }
 }

@@ -23,5 +23,8 @@ namespace Solvono.DataObject.Entities
         public ICollection<ClaimedPromotions> ClaimedPromotions { get; set; }
         public PromoForUsers ForUsers { get; set; }
         public DateTime StartDate { get; set; }
+        public string Description { get; set; }
+        public bool Is_Percentage { get; set; }
+        public int PromoQuantity { get; set; }
     }
 }

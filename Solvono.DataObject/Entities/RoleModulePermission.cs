@@ -14,5 +14,6 @@ namespace Solvono.DataObject.Entities
         public Guid ModuleId { get; set; }
         public Role Role { get; set; }
         public Guid RoleId { get; set; }
+        public DateTime CreatedAt { get; set; }
     }
 }

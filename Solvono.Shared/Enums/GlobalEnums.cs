@@ -4,6 +4,8 @@ namespace Solvono.Shared.Enums
     {
         public enum AdminKpiType { Current, Previous }
 
+        public enum AdminNotificationStatus { Unread, Read }
+
         public enum CardType { Master }
 
         public enum ChatDeleteFor { None = 0, Deleted = 2 }
@@ -28,6 +30,8 @@ namespace Solvono.Shared.Enums
         public enum NotificationType { LogIn }
 
         public enum OfferStatus { Active, Deleted }
+
+        public enum OrderDeliverBy { Kitchen, Solvono, CustomerPickup }
 
         public enum OrderStatus
         {
@@ -63,7 +67,7 @@ namespace Solvono.Shared.Enums
         public enum TransactionType
         {
             Credit, Order, OrderCompleted, OrderServiceFee, OrderKitchenCommission, OrderDeliverySolvonoCommission, PaymentReceived,
-            Payout, REFUND, SolvonoDeliveryFees, SolvonoKitchenFees, TopUp, Withdrawal,
+            Payout, PlatformProfit, REFUND, SolvonoDeliveryFees, SolvonoKitchenFees, TopUp, Withdrawal,
             ORDER = Order, TOPUP = TopUp, Withdraw = Withdrawal
         }
 

@@ -1,4 +1,3 @@
-using Solvono.DataObject.DTOs.Common;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract.Generic;

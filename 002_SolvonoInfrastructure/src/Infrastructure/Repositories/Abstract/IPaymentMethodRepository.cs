@@ -1,4 +1,3 @@
-using Solvono.DataObject.DTOs.Common;
 using Solvono.DataObject.DTOs.PaymentMethod;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract.Generic;

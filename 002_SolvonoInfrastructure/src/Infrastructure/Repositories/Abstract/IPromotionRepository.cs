@@ -3,7 +3,6 @@ using Solvono.DataObject.DTOs.SuperAdmin.Promotion;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract.Generic;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Models.Wrappers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

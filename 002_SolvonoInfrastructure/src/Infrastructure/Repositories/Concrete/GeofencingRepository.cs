@@ -14,8 +14,6 @@ using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Shared.Constants;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Enums.Common;
-using Solvono.Shared.Helpers.ResponseHelper.Abstract;
 using Solvono.Shared.Helpers.TimeZoneHelper;
 using Solvono.Shared.Models.Pagination;
 using Microsoft.EntityFrameworkCore;

@@ -17,7 +17,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         private readonly ApplicationDbContext _context = context;
         private readonly ITimeZoneHelper _timeZoneHelper = timeZoneHelper;
 
-        public async Task<(List<TaxesViewModel> Items, int TotalCount)> GetTaxesAsync(
+        public async Task<(List<TaxesViewModel>, int)> GetTaxesAsync(
          Expression<Func<Tax, bool>>? filter = null,
          Func<IQueryable<Tax>, IOrderedQueryable<Tax>>? orderBy = null,
          int pageNumber = 1,

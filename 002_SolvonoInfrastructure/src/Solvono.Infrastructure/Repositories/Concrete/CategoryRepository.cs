@@ -1,6 +1,5 @@
 using Solvono.DataObject.DTOs.Category;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Enums.CloudFolderName;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
@@ -15,7 +14,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         private readonly ApplicationDbContext _context = context;
         private readonly IObjectStorageService _objectStorageService = objectStorageService;
 
-        public async Task<(List<CategoriesViewModel> Items, int TotalCount)> GetAllCategoriesWithCountAsync(Guid UserId, 
+        public async Task<(List<CategoriesViewModel>, int)> GetAllCategoriesWithCountAsync(Guid UserId, 
        Expression<Func<Category, bool>>? filter = null,
        Func<IQueryable<Category>, IOrderedQueryable<Category>>? orderBy = null,
        int pageNumber = 1,
@@ -44,6 +43,33 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 })
                 .ToListAsync(cancellationToken);
              return (items, totalCount);
+        }
+
+        public async Task<(List<CategoriesViewModel>, int)> GetTopCuisinesWithCountAsync(
+       Expression<Func<Category, bool>>? filter = null,
+       Func<IQueryable<Category>, IOrderedQueryable<Category>>? orderBy = null,
+       int pageNumber = 1,
+       int pageSize = 10,
+       bool asNoTracking = true,
+       CancellationToken cancellationToken = default)
+        {
+            var query = ApplyFilterAndOrder(filter, orderBy ?? (q => q.OrderByDescending(c => c.FoodItems.Count)), asNoTracking);
+
+            int totalCount = await query.CountAsync(cancellationToken);
+
+            if (totalCount == 0) return ([], totalCount);
+
+            var items = await query
+                .Skip((pageNumber - 1) * pageSize)
+                .Take(pageSize)
+                .Select(c => new CategoriesViewModel
+                {
+                    Id = c.Id,
+                    Name = c.Name,
+                    Image = string.IsNullOrEmpty(c.Image) ? "" : _objectStorageService.GetObject(c.Image, 30)
+                })
+                .ToListAsync(cancellationToken);
+            return (items, totalCount);
         }
 
         public async Task<CategoriyFoodsCheckViewModel?> GetCategoryFoodAsync(Guid Id, CancellationToken cancellationToken)

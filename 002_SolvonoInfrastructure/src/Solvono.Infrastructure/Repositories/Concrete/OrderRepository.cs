@@ -26,7 +26,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         {
             return await _context.PaymentTransactions.Where(o => o.OrderId == OrderId).Select(o => o.PaymentIntentId).FirstOrDefaultAsync(cancellationToken);
         }
-        public async Task<(List<AllOrdersViewModel> data, int totalRecords)> GetAllOrdersWithCountAsync(
+        public async Task<(List<AllOrdersViewModel>, int)> GetAllOrdersWithCountAsync(
             Expression<Func<Order, bool>>? queryFilter, Func<IQueryable<Order>, IOrderedQueryable<Order>>? orderBy,
             PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {

@@ -22,7 +22,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             _context = context;
         }
 
-        public async Task<(List<PaymentMethodViewModel> paymentMethodViewModels, int paymentMethodCount)> GetPaymentMethodsAsync(Expression<Func<PaymentMethod, bool>>? queryFilter, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
+        public async Task<(List<PaymentMethodViewModel>, int)> GetPaymentMethodsAsync(Expression<Func<PaymentMethod, bool>>? queryFilter, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             var stripeService = new PaymentMethodService();
 

@@ -40,7 +40,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             return await _context.PaymentTransactions.Where(pt => pt.OrderId == OrderId || pt.PaymentIntentId == PaymentIntentId).FirstOrDefaultAsync(cancellationToken);
         }
 
-        public async Task<(List<PaymentTransaction> Data, int TotalCount)> GetPaymentsTransactions(
+        public async Task<(List<PaymentTransaction>, int)> GetPaymentsTransactions(
         System.Linq.Expressions.Expression<Func<PaymentTransaction, bool>>? filter,
         Func<IQueryable<PaymentTransaction>, IOrderedQueryable<PaymentTransaction>>? orderBy,
         bool asNoTracking = true, CancellationToken cancellationToken = default)

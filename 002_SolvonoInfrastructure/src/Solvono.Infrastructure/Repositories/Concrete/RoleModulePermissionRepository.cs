@@ -105,7 +105,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             _dbContext.RoleModulePermissions.RemoveRange(permissionsToDelete);
         }
 
-        public async Task<(List<RoleModulePermission> Entities, int TotalRecords)> GetAllAsync(
+        public async Task<(List<RoleModulePermission>, int)> GetAllAsync(
     Expression<Func<RoleModulePermission, bool>> filter,
     Func<IQueryable<RoleModulePermission>, IOrderedQueryable<RoleModulePermission>>? orderBy,
     PaginationFilter validFilter, bool asNoTracking = true,
@@ -251,7 +251,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 return Enumerable.Empty<ModuleDDL>();
             }
         }
-        public async Task<(List<RolePermissionViewModel> Roles, int TotalRecords)> GetRolesFromRoleModulePermissionAsync(
+        public async Task<(List<RolePermissionViewModel>, int)> GetRolesFromRoleModulePermissionAsync(
       Expression<Func<Role, bool>>? filter = null,
       Func<IQueryable<Role>, IOrderedQueryable<Role>>? orderBy = null,
       PaginationFilter? validFilter = null,

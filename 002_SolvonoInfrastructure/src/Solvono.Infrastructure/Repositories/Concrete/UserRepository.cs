@@ -1,18 +1,16 @@
 #nullable disable
 
-using Solvono.DataObject.DTOs.Reports;
 using Solvono.DataObject.DTOs.Review;
-using Solvono.DataObject.DTOs.SuperAdmin.Admin;
 using Solvono.DataObject.DTOs.SuperAdmin.SubAdmin;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Extensions;
-using Solvono.Infrastructure.Extensions.Static;
 using Solvono.Infrastructure.Migrations;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Models.Pagination;
+using static Solvono.Shared.Enums.GlobalEnums;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -30,7 +28,7 @@ public class UserRepository(ApplicationDbContext context, IObjectStorageService 
 {
     private readonly ApplicationDbContext _context = context;
     private readonly IObjectStorageService _objectStorageService = objectStorageService;
-    public async Task<(List<ReviewRepliesViewModel> Data, int totalRecord)> GetRepliesAsync(
+    public async Task<(List<ReviewRepliesViewModel>, int)> GetRepliesAsync(
      Guid LoginUserId,
      Expression<Func<ReplyTo_CustomerReviewToOrder, bool>> queryFilter,
      Func<IQueryable<ReplyTo_CustomerReviewToOrder>, IOrderedQueryable<ReplyTo_CustomerReviewToOrder>> orderBy,
@@ -253,7 +251,7 @@ public class UserRepository(ApplicationDbContext context, IObjectStorageService 
             return 0;                       
 
         decimal total = await query
-            .SumAsync(t => t.TransactionType == (int)TransactionsType.PlatformProfit ? t.Amount : 0 - t.Amount, cancellationToken);
+            .SumAsync(t => t.TransactionType == TransactionType.PlatformProfit ? t.Amount : 0 - t.Amount, cancellationToken);
 
         return Math.Truncate(total * 100) / 100;
     }
@@ -448,7 +446,7 @@ public class UserRepository(ApplicationDbContext context, IObjectStorageService 
     public async Task UpdateReadAllNotificationsAsync(Guid SuperAdminId, CancellationToken cancellationToken)
     {
         var records = await _context.AdminNotifications
-       .Where(n => n.AdminId == SuperAdminId)
+       .Where(n => n.UserId == SuperAdminId)
        .ToListAsync(cancellationToken);
 
         records
@@ -532,7 +530,7 @@ public class UserRepository(ApplicationDbContext context, IObjectStorageService 
 
     public async Task DeleteAccount_FAQsAsync(Guid UserId, CancellationToken cancellationToken)
     {
-        var rowCount = await _context.FAQs
+        var rowCount = await _context.Faqs
              .Where(p => p.UserId == UserId)
              .ExecuteDeleteAsync(cancellationToken);
     }
@@ -586,7 +584,7 @@ public class UserRepository(ApplicationDbContext context, IObjectStorageService 
 
     #region Sub Admin
 
-    public async Task<(List<UserWithRoleDto> Data, int totalRecord)> GetAllUsersWithRoleAsync(
+    public async Task<(List<UserWithRoleDto>, int)> GetAllUsersWithRoleAsync(
        Expression<Func<User, bool>> filter,
        Func<IQueryable<User>, IOrderedQueryable<User>> orderBy,
        PaginationFilter validFilter,

@@ -7,8 +7,8 @@ using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Helpers.CoordinatesHelper;
 using Solvono.Shared.Models.Pagination;
+using Solvono.Shared.Helpers.CoordinatesHelper;
 using Microsoft.EntityFrameworkCore;
 using static Solvono.Shared.Enums.GlobalEnums;
 
@@ -19,7 +19,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         private readonly ApplicationDbContext _context = context;
         private readonly IObjectStorageService _objectStorageService = objectStorageService;
 
-        public async Task<(List<PopularFoodsViewModel> resultItems, int totalItem)> GetTopFoodsAsync(
+        public async Task<(List<PopularFoodsViewModel>, int)> GetTopFoodsAsync(
             System.Linq.Expressions.Expression<Func<FoodItem, bool>>? queryFilter,
             Func<IQueryable<FoodItem>, IOrderedQueryable<FoodItem>>? orderBy,
             PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
@@ -63,7 +63,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             return new(data, totalItem);
         }
 
-        public async Task<(List<FoodsForDealViewModel> resultItems, int totalItem)> FoodsForDealAsync(
+        public async Task<(List<FoodsForDealViewModel>, int)> FoodsForDealAsync(
             System.Linq.Expressions.Expression<Func<FoodItem, bool>>? queryFilter,
             Func<IQueryable<FoodItem>, IOrderedQueryable<FoodItem>>? orderBy,
             PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)

@@ -1,7 +1,4 @@
 using Solvono.DataObject.DTOs.SuperAdmin.Billing;
-using Solvono.DataObject.DTOs.SuperAdmin.Customer;
-using Solvono.DataObject.DTOs.SuperAdmin.Invoices;
-using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Repositories.Abstract;

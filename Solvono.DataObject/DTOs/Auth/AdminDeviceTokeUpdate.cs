@@ -1,0 +1,7 @@
+namespace Solvono.DataObject.DTOs.Auth
+{
+    public class AdminDeviceTokeUpdate
+    {
+        public string Token { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Solvono.DataObject.DTOs.Auth
+{
+    public class AlternativeSignUp
+    {
+        public int Type { get; set; }
+    }
+}

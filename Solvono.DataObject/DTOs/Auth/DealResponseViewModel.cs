@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Auth
+{
+    public class DealResponseViewModel
+    {
+    }
+}

@@ -1,0 +1,21 @@
+namespace Solvono.DataObject.DTOs.Auth
+{
+    public class RiderRegistrationDto
+    {
+        public string AlternativeSignUpJson { get; set; }
+        public string Back { get; set; }
+        public string Biography { get; set; }
+        public string ConfirmPassword { get; set; }
+        public string Email { get; set; }
+        public string FirstName { get; set; }
+        public string Front { get; set; }
+        public string Image { get; set; }
+        public string LastName { get; set; }
+        public string MiddleName { get; set; }
+        public string Name { get; set; }
+        public string NewDocuments { get; set; }
+        public string Password { get; set; }
+        public string TimeZone { get; set; }
+        public string VehicalType { get; set; }
+    }
+}

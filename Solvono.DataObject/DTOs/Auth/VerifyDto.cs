@@ -1,0 +1,9 @@
+namespace Solvono.DataObject.DTOs.Auth
+{
+    public class VerifyDto
+    {
+        public string Email { get; set; }
+        public string OTP { get; set; }
+        public string OtpType { get; set; }
+    }
+}

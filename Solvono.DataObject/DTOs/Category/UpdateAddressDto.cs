@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Category
+{
+    public class UpdateAddressDto
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Customer
+{
+    public class UpdateCustomerProfileDto
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Solvono.DataObject.DTOs.Food
+{
+    public class AddFoodItemSectionsDto
+    {
+        public Guid FoodItemId { get; set; }
+        public string foodItemSectionDtos { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Solvono.DataObject.DTOs.Food
+{
+    public class FoodItemSectionDto
+    {
+        public string FoodItemSectionOptionDtos { get; set; }
+    }
+}

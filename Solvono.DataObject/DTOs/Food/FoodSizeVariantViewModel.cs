@@ -1,0 +1,9 @@
+namespace Solvono.DataObject.DTOs.Food
+{
+    public class FoodSizeVariantViewModel
+    {
+        public decimal Amount { get; set; }
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Food
+{
+    public class KitchenImageVM
+    {
+    }
+}

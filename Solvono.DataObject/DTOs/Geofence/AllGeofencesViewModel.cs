@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Geofence
+{
+    public class AllGeofencesViewModel
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Solvono.DataObject.DTOs.Geofence
+{
+    public class GeofenceKitchenViewModel
+    {
+        public string LongitudeLatitude { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Solvono.DataObject.DTOs.Geofence
+{
+    public class GeofenceViewModel
+    {
+        public List<GeofenceCoordinatesViewModel> Coordinates { get; set; }
+        public double Distance { get; set; }
+        public decimal DistanceCharges { get; set; }
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Solvono.DataObject.DTOs.Geofence
+{
+    public class StatusUpdateDeliveryDistanceChargesDto
+    {
+        public Guid Id { get; set; }
+        public string status { get; set; }
+    }
+}

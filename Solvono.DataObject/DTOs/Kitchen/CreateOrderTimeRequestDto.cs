@@ -1,0 +1,9 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class CreateOrderTimeRequestDto
+    {
+        public Guid OrderId { get; set; }
+        public string Reason { get; set; }
+        public DateTime RquestTime { get; set; }
+    }
+}

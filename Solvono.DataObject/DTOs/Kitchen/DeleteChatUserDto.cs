@@ -1,0 +1,8 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class DeleteChatUserDto
+    {
+        public Guid[] ChatIds { get; set; }
+        public string UserType { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class GetIdWithTimeZoneViewModel
+    {
+        public Guid Id { get; set; }
+        public string TimeZone { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class GetKitchenColumnDto
+    {
+        public string SolvonoNum { get; set; }
+    }
+}

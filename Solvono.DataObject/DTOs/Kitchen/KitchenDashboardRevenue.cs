@@ -1,0 +1,8 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class KitchenDashboardRevenue
+    {
+        public List<KitchenDashboardDatesRevenue> DatesRevenue { get; set; }
+        public int Total { get; set; }
+    }
+}

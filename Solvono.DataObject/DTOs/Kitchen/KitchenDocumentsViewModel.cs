@@ -1,0 +1,8 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class KitchenDocumentsViewModel
+    {
+        public Guid Id { get; set; }
+        public string Image { get; set; }
+    }
+}

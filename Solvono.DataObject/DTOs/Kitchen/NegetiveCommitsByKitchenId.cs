@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class NegetiveCommitsByKitchenId
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class OrderNotificationDropToViewModel
+    {
+        public string Address { get; set; }
+        public string Geolocation { get; set; }
+        public Guid Id { get; set; }
+    }
+}

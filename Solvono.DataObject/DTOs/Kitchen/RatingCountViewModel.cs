@@ -1,0 +1,10 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class RatingCountViewModel
+    {
+        public int Count { get; set; }
+        public string Rate { get; set; }
+        public int RateCount { get; set; }
+        public string Rating { get; set; }
+    }
+}

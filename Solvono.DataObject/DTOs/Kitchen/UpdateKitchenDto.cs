@@ -1,0 +1,16 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class UpdateKitchenDto
+    {
+        public string Address { get; set; }
+        public string Biography { get; set; }
+        public string GetType { get; set; }
+        public string Image { get; set; }
+        public string LongitudeLatitude { get; set; }
+        public string Name { get; set; }
+        public string New_Images { get; set; }
+        public string OwnerName { get; set; }
+        public string PhoneNumber { get; set; }
+        public Guid[] PreviousImages { get; set; }
+    }
+}

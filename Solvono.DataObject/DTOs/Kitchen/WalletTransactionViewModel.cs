@@ -1,0 +1,19 @@
+namespace Solvono.DataObject.DTOs.Kitchen
+{
+    public class WalletTransactionViewModel
+    {
+        public decimal Amount { get; set; }
+        public decimal AmountBalance { get; set; }
+        public DateTime Date { get; set; }
+        public string Description { get; set; }
+        public Guid Id { get; set; }
+        public Guid KitchenId { get; set; }
+        public string KitchenName { get; set; }
+        public string KitchenProfileImageUrl { get; set; }
+        public Guid OrderId { get; set; }
+        public string Status { get; set; }
+        public DateTime TransactionDate { get; set; }
+        public string TransactionType { get; set; }
+        public string Type { get; set; }
+    }
+}

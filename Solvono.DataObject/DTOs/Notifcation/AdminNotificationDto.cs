@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Notifcation
+{
+    public class AdminNotificationDto
+    {
+    }
+}

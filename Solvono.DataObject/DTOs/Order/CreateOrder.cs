@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Order
+{
+    public class CreateOrder
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Solvono.DataObject.DTOs.Order
+{
+    public class OrderDetailsKitchenViewModel
+    {
+        public string Name { get; set; }
+    }
+}

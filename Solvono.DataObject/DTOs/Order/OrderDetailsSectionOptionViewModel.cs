@@ -1,0 +1,7 @@
+namespace Solvono.DataObject.DTOs.Order
+{
+    public class OrderDetailsSectionOptionViewModel
+    {
+        public string Title { get; set; }
+    }
+}

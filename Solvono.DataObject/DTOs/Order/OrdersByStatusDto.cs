@@ -1,0 +1,7 @@
+namespace Solvono.DataObject.DTOs.Order
+{
+    public class OrdersByStatusDto
+    {
+        public string status { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solvono.DataObject.DTOs.Order
+{
+    public class RiderOrdersDto
+    {
+        public DateTime EndDate { get; set; }
+        public DateTime StartDate { get; set; }
+        public string Status { get; set; }
+    }
+}

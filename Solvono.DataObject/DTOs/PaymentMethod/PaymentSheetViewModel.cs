@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.PaymentMethod
+{
+    public class PaymentSheetViewModel
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Promotions
+{
+    public class AppPromotion_StatusViewModel
+    {
+    }
+}

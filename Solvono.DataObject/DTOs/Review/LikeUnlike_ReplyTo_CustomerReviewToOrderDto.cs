@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Review
+{
+    public class LikeUnlike_ReplyTo_CustomerReviewToOrderDto
+    {
+    }
+}

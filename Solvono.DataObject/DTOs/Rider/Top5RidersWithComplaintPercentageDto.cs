@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.Rider
+{
+    public class Top5RidersWithComplaintPercentageDto
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Http;
+
+namespace Solvono.DataObject.DTOs.Rider
+{
+    public class UpdateRiderDocumentDto
+    {
+        public IFormFile Back { get; set; }
+        public string FoodHandlersPermit { get; set; }
+        public IFormFile Front { get; set; }
+        public string InsuranceCard { get; set; }
+        public string LicenseNumber { get; set; }
+        public string New_Images { get; set; }
+        public string PreviousImages { get; set; }
+        public string SocialSecurityNumber { get; set; }
+        public string VehicleModel { get; set; }
+        public string VehicleNumber { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.SharedUsers
+{
+    public class SharedUsersLanguageDto
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace Solvono.DataObject.DTOs.SuperAdmin.Billing
+{
+    public class BillingPlansFeatures
+    {
+        public string Features { get; set; }
+        public Guid Id { get; set; }
+    }
+}

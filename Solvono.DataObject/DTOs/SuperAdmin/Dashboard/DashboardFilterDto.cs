@@ -1,0 +1,13 @@
+namespace Solvono.DataObject.DTOs.SuperAdmin.Dashboard
+{
+    public class DashboardFilterDto
+    {
+        public DateTime EndDate { get; set; }
+        public DashboardFilterBy? FilterBy { get; set; }
+        public string GetCurrentDayEndOfDay { get; set; }
+        public string GetEndOfDay { get; set; }
+        public string GetSevenDaysAgoStartOfDay { get; set; }
+        public string GetStartOfDay { get; set; }
+        public DateTime StartDate { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.SuperAdmin.Dashboard
+{
+    public class Top5KitchenCountDto
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Solvono.DataObject.DTOs.SuperAdmin.Promotion
+{
+    public class PromotionDto
+    {
+        public Guid KitchenId { get; set; }
+    }
+}

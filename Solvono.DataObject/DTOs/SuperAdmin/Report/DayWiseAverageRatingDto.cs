@@ -1,0 +1,12 @@
+namespace Solvono.DataObject.DTOs.SuperAdmin.Report
+{
+    public class DayWiseAverageRatingDto
+    {
+        public decimal AverageRating { get; set; }
+        public string Daily { get; set; }
+        public string Day { get; set; }
+        public string DayName { get; set; }
+        public string DayNumber { get; set; }
+        public int TotalReviews { get; set; }
+    }
+}

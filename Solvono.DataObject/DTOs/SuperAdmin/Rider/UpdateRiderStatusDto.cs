@@ -1,0 +1,6 @@
+namespace Solvono.DataObject.DTOs.SuperAdmin.Rider
+{
+    public class UpdateRiderStatusDto
+    {
+    }
+}

@@ -1,0 +1,16 @@
+namespace Solvono.DataObject.DTOs.SuperAdmin.SubAdmin
+{
+    public class ModuleDDL
+    {
+        public bool Can_Accept_Reject { get; set; }
+        public bool Can_Active_InActive { get; set; }
+        public bool Can_Block_UnBlock { get; set; }
+        public bool Can_Create_Update { get; set; }
+        public bool Can_Delete { get; set; }
+        public bool Can_Verify_UnVerify { get; set; }
+        public bool Can_View { get; set; }
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public bool permission { get; set; }
+    }
+}

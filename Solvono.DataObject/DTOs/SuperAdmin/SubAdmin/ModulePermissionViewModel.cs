@@ -1,0 +1,15 @@
+namespace Solvono.DataObject.DTOs.SuperAdmin.SubAdmin
+{
+    public class ModulePermissionViewModel
+    {
+        public bool IsAccept_Reject { get; set; }
+        public bool IsActive_InActive { get; set; }
+        public bool IsBlock_UnBlock { get; set; }
+        public bool IsCreate_Update { get; set; }
+        public bool IsDelete { get; set; }
+        public bool IsVerify_UnVeriy { get; set; }
+        public bool IsView { get; set; }
+        public Guid ModuleId { get; set; }
+        public string ModuleName { get; set; }
+    }
+}

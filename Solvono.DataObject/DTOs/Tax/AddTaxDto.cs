@@ -1,0 +1,7 @@
+namespace Solvono.DataObject.DTOs.Tax
+{
+    public class AddTaxDto
+    {
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,28 @@
+namespace Solvono.Shared.Helpers.TimeZoneHelper
+{
+    // Time zones are the system's ids (IANA names, or Windows names that .NET maps to them)
+    public class TimeZoneHelper : ITimeZoneHelper
+    {
+        public DateTime ConvertUtcToUserLocalTime(string userTimeZone, DateTime utcDateTime)
+        {
+            var timeZone = TimeZoneInfo.FindSystemTimeZoneById(userTimeZone);
+            return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcDateTime, DateTimeKind.Utc), timeZone);
+        }
+
+        public DateTime ConvertUserLocalTimeToUtc(string userTimeZone, DateTime userLocalDateTime)
+        {
+            var timeZone = TimeZoneInfo.FindSystemTimeZoneById(userTimeZone);
+            return TimeZoneInfo.ConvertTimeToUtc(DateTime.SpecifyKind(userLocalDateTime, DateTimeKind.Unspecified), timeZone);
+        }
+
+        public bool CheckAvailability(string userTimeZone)
+        {
+            return !string.IsNullOrWhiteSpace(userTimeZone) && TimeZoneInfo.TryFindSystemTimeZoneById(userTimeZone, out _);
+        }
+
+        public IEnumerable<string> GetSystemTimeZones()
+        {
+            return TimeZoneInfo.GetSystemTimeZones().Select(t => t.Id);
+        }
+    }
+}
