@@ -4,4 +4,4 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 
 bash scripts/start-services.sh
-dotnet run --project 003_Presentation/Solvono.Presentation.csproj --urls "${URLS:-http://127.0.0.1:5000}"
+cd 003_Presentation && dotnet run --urls "${URLS:-http://127.0.0.1:5000}"

@@ -3,9 +3,30 @@ using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using Serilog;
+using Solvono.DataObject.DTOs.GoogleStorage;
+using Solvono.DataObject.DTOs.Twillio;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.DataSeeder;
+using Solvono.Infrastructure.Repositories.Abstract;
+using Solvono.Infrastructure.Repositories.Abstract.Generic;
+using Solvono.Infrastructure.Repositories.Abstract.UnitOfWork;
+using Solvono.Infrastructure.Repositories.Concrete;
+using Solvono.Infrastructure.Repositories.Concrete.Generic;
+using Solvono.Infrastructure.Repositories.Concrete.UnitOfWork;
+using Solvono.Infrastructure.Services.EmailService;
+using Solvono.Infrastructure.Services.NotificationService;
+using Solvono.Infrastructure.Services.ObjectStorage;
+using Solvono.Infrastructure.Services.Redis;
+using Solvono.Infrastructure.Services.Stripe;
+using Solvono.Infrastructure.Services.Twillio;
 using Solvono.Presentation.Middlewares;
+using Solvono.Shared.Helpers.Pagination;
+using Solvono.Shared.Helpers.TimeZoneHelper;
+using Solvono.Shared.Models.Stripe;
+using StackExchange.Redis;
+using Stripe;
+using Twilio;
+using Twilio.Clients;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -20,6 +41,58 @@ builder.Services.AddSingleton(Log.Logger);
 AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
 builder.Services.AddDbContext<ApplicationDbContext>(options =>
     options.UseNpgsql(builder.Configuration.GetConnectionString("DefaultConnection")));
+#endregion
+
+#region Repositories and helpers
+builder.Services.AddScoped<IUnitOfWork, UnitOfWork>();
+builder.Services.AddScoped(typeof(IGenericRepository<>), typeof(GenericRepository<>));
+builder.Services.AddScoped<IUserRepository, UserRepository>();
+builder.Services.AddScoped<ICategoryRepository, CategoryRepository>();
+builder.Services.AddScoped<IFoodRepository, FoodRepository>();
+builder.Services.AddScoped<IBannerRepository, BannerRepository>();
+builder.Services.AddScoped<IBillingRepository, BillingRepository>();
+builder.Services.AddScoped<ITaxRepository, TaxRepository>();
+builder.Services.AddScoped<IPromotionRepository, PromotionRepository>();
+builder.Services.AddScoped<IGeofencingRepository, GeofencingRepository>();
+builder.Services.AddScoped<IAdminNotificationRepository, AdminNotificationRepository>();
+builder.Services.AddScoped<IRoleModulePermissionRepository, RoleModulePermissionRepository>();
+builder.Services.AddScoped<IOrderRepository, OrderRepository>();
+builder.Services.AddScoped<IPaymentMethodRepository, PaymentMethodRepository>();
+builder.Services.AddScoped<IPaymentTransactionRepository, PaymentTransactionRepository>();
+builder.Services.AddScoped<IPublicRepository, PublicRepository>();
+builder.Services.AddSingleton<ITimeZoneHelper, TimeZoneHelper>();
+builder.Services.AddSingleton<IPaginationHelper, PaginationHelper>();
+#endregion
+
+#region Outside services (their hosts are settings: loopback stand-ins in local runs and tests)
+builder.Services.Configure<GoogleCloudStorageConfigOptions>(builder.Configuration.GetSection("GoogleCloudStorage"));
+builder.Services.AddSingleton<IObjectStorageService, GoogleCloudStorageService>();
+var stripeSettings = builder.Configuration.GetSection("StripeSettings").Get<StripeSettings>();
+StripeConfiguration.ApiKey = stripeSettings.SecretKey;
+if (!string.IsNullOrEmpty(builder.Configuration["StripeSettings:ApiBase"]))
+{
+    StripeConfiguration.StripeClient = new StripeClient(stripeSettings.SecretKey, apiBase: builder.Configuration["StripeSettings:ApiBase"]);
+}
+builder.Services.AddSingleton(stripeSettings);
+builder.Services.AddSingleton<IStripeService, StripeService>();
+builder.Services.Configure<TwilioSettings>(builder.Configuration.GetSection("Twilio"));
+TwilioClient.Init(builder.Configuration["Twilio:AccountSid"], builder.Configuration["Twilio:AuthToken"]);
+if (!string.IsNullOrEmpty(builder.Configuration["Twilio:ApiBaseUrl"]))
+{
+    TwilioClient.SetRestClient(new TwilioRestClient(builder.Configuration["Twilio:AccountSid"], builder.Configuration["Twilio:AuthToken"],
+        httpClient: new Twilio.Http.SystemNetHttpClient(new System.Net.Http.HttpClient(new ApiBaseHandler(new Uri(builder.Configuration["Twilio:ApiBaseUrl"]))))));
+}
+builder.Services.AddSingleton<ITwilioService, TwilioService>();
+builder.Services.AddSingleton<ISmsService, SmsService>();
+builder.Services.AddSingleton<IEmailService, EmailService>();
+builder.Services.AddSingleton<IFirebaseNotificationService>(_ => new FirebaseNotificationService(builder.Configuration["Firebase:ServiceAccountPath"]));
+builder.Services.AddSingleton<IConnectionMultiplexer>(_ => ConnectionMultiplexer.Connect(builder.Configuration["Redis:Configuration"]));
+builder.Services.AddStackExchangeRedisCache(options =>
+{
+    options.Configuration = builder.Configuration["Redis:Configuration"];
+    options.InstanceName = builder.Configuration["Redis:InstanceName"];
+});
+builder.Services.AddSingleton<IRedisCacheService, RedisCacheService>();
 #endregion
 
 #region Authentication and policies
@@ -67,3 +140,13 @@ app.UseAuthorization();
 app.MapControllers();
 
 app.Run();
+
+// Sends each request to the configured base URL, keeping its path and query (Twilio's client has no base URL setting)
+public class ApiBaseHandler(Uri baseUri) : DelegatingHandler(new HttpClientHandler())
+{
+    protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+    {
+        request.RequestUri = new Uri(baseUri, request.RequestUri.PathAndQuery);
+        return base.SendAsync(request, cancellationToken);
+    }
+}

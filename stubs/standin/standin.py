@@ -28,6 +28,7 @@ the Luhn check, and 4000000000000002, which is declined.
 
 import base64
 import email.utils
+import gzip
 import hashlib
 import json
 import os
@@ -214,8 +215,8 @@ class Stripe:
     # ---- routing
     def handle(self, method, path, query, params, headers, base):
         account = headers.get("Stripe-Account") or "platform"
-        if headers.get("Stripe-Version"):
-            self.api_version = headers["Stripe-Version"]
+        if headers.get("Stripe-Version") and not path.endswith("/ephemeral_keys"):
+            self.api_version = headers["Stripe-Version"]       # the client's version, for events
         auth = headers.get("Authorization", "")
         if not auth.startswith("Bearer ") or len(auth) <= len("Bearer "):
             raise stripe_error(401, "You did not provide an API key.")
@@ -240,7 +241,6 @@ class Stripe:
             ("POST", ["payment_intents", None], lambda i: self.update_payment_intent(i, params)),
             ("POST", ["payment_intents", None, "cancel"], lambda i: self.cancel_payment_intent(i, params)),
             ("POST", ["refunds"], lambda: self.create_refund(params)),
-            ("GET", ["refunds", None], lambda i: self.get("refund", i)),
             ("POST", ["tokens"], lambda: self.create_token(params)),
             ("GET", ["tokens", None], lambda i: self.token(i, "token")),
             ("POST", ["payment_methods"], lambda: self.create_payment_method(params)),
@@ -250,15 +250,11 @@ class Stripe:
             ("GET", ["accounts", None], lambda i: self.get("account", i, "account")),
             ("POST", ["account_links"], lambda: self.create_account_link(params, base)),
             ("POST", ["payouts"], lambda: self.create_payout(params, account)),
-            ("GET", ["payouts", None], lambda i: self.get("payout", i)),
             ("POST", ["topups"], lambda: self.create_topup(params, account)),
-            ("GET", ["topups", None], lambda i: self.get("topup", i)),
             ("POST", ["charges"], lambda: self.create_charge(params, account)),
-            ("GET", ["charges", None], lambda i: self.get("charge", i, "charge")),
             ("POST", ["transfers"], lambda: self.create_transfer(params)),
             ("GET", ["balance"], lambda: self.balance(account)),
             ("POST", ["checkout", "sessions"], lambda: self.create_checkout_session(params, base)),
-            ("GET", ["checkout", "sessions", None], lambda i: self.get("checkout.session", i, "session")),
         ]
         for route_method, pattern, action in routes:
             if route_method == method and len(pattern) == len(parts) and all(
@@ -777,25 +773,15 @@ class Storage:
 
     def list(self, bucket, query, base):
         prefix = query.get("prefix") or ""
-        delimiter = query.get("delimiter")
         names = sorted(n for (b, n) in self.objects if b == bucket and n.startswith(prefix))
         if query.get("pageToken"):
             names = [n for n in names if n > query["pageToken"]]
-        items, prefixes = [], set()
-        for name in names:
-            rest = name[len(prefix):]
-            if delimiter and delimiter in rest:
-                prefixes.add(prefix + rest.split(delimiter, 1)[0] + delimiter)
-            else:
-                items.append(name)
         limit = int(query.get("maxResults") or 1000)
         page = {"kind": "storage#objects"}
-        if items:
-            page["items"] = [self.resource(bucket, n, base) for n in items[:limit]]
-        if len(items) > limit:
-            page["nextPageToken"] = items[limit - 1]
-        if prefixes:
-            page["prefixes"] = sorted(prefixes)
+        if names:
+            page["items"] = [self.resource(bucket, n, base) for n in names[:limit]]
+        if len(names) > limit:
+            page["nextPageToken"] = names[limit - 1]
         return page
 
     def upload(self, method, bucket, query, body, headers, base):
@@ -888,15 +874,20 @@ class Handler(BaseHTTPRequestHandler):
                     return data
                 data += self.rfile.read(size)
                 self.rfile.readline()
-        return self.rfile.read(int(self.headers.get("Content-Length") or 0))
+            if self.headers.get("Content-Encoding", "").lower() == "gzip":
+                data = gzip.decompress(data)
+            return data
+        data = self.rfile.read(int(self.headers.get("Content-Length") or 0))
+        if self.headers.get("Content-Encoding", "").lower() == "gzip":
+            data = gzip.decompress(data)
+        return data
 
     def dispatch(self):
         url = urlsplit(self.path)
         path = url.path
         query = dict(parse_qsl(url.query, keep_blank_values=True))
         body = self.read_body()
-        headers = {k: v for k, v in self.headers.items()}
-        # keep the header names in the spelling the handlers look up
+        # the header names the handlers look up, in one spelling
         headers = {name: self.headers.get(name) for name in (
             "Authorization", "Stripe-Account", "Stripe-Version", "Idempotency-Key",
             "Content-Range", "X-Upload-Content-Type") if self.headers.get(name) is not None}
@@ -906,6 +897,8 @@ class Handler(BaseHTTPRequestHandler):
                 result = self.route(self.command, path, query, body, headers, base)
         except ApiError as error:
             result = (error.status, error.body)
+        except Exception as error:  # a bug here: say so instead of dropping the connection
+            result = (500, {"error": {"message": f"stand-in failed: {error!r}"}})
         self.answer(*result)
 
     def route(self, method, path, query, body, headers, base):
@@ -922,6 +915,11 @@ class Handler(BaseHTTPRequestHandler):
         if path == "/_standin/twilio/messages" and method == "GET":
             return TWILIO.list_messages(query)
         if path == "/token" and method == "POST":
+            # OAuth token for a service-account key whose token_uri points here (the Storage
+            # client signs its own tokens and does not call it; a plain scoped credential would)
+            form = dict(parse_qsl(body.decode()))
+            if not form.get("assertion"):
+                return 400, {"error": "invalid_request", "error_description": "Missing assertion."}
             return 200, {"access_token": new_id("ya29.standin-", 40), "token_type": "Bearer",
                          "expires_in": 3599}
         if path.startswith(("/storage/v1/", "/upload/storage/v1/", "/download/storage/v1/")):

@@ -52,7 +52,10 @@ namespace Solvono.Infrastructure.Migrations
                 columns: table => new
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
-                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
+                    Question = table.Column<string>(type: "text", nullable: true),
+                    Answer = table.Column<string>(type: "text", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    UserId = table.Column<Guid>(type: "uuid", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -134,7 +137,8 @@ namespace Solvono.Infrastructure.Migrations
                     Can_Delete = table.Column<bool>(type: "boolean", nullable: false),
                     Can_Verify_UnVerify = table.Column<bool>(type: "boolean", nullable: false),
                     Can_View = table.Column<bool>(type: "boolean", nullable: false),
-                    Name = table.Column<string>(type: "text", nullable: true)
+                    Name = table.Column<string>(type: "text", nullable: true),
+                    Permission = table.Column<bool>(type: "boolean", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -371,7 +375,8 @@ namespace Solvono.Infrastructure.Migrations
                     Is_Delete = table.Column<bool>(type: "boolean", nullable: false),
                     Is_View = table.Column<bool>(type: "boolean", nullable: false),
                     ModuleId = table.Column<Guid>(type: "uuid", nullable: false),
-                    RoleId = table.Column<Guid>(type: "uuid", nullable: false)
+                    RoleId = table.Column<Guid>(type: "uuid", nullable: false),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -559,9 +564,11 @@ namespace Solvono.Infrastructure.Migrations
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     CardNumber = table.Column<string>(type: "text", nullable: true),
                     CardType = table.Column<int>(type: "integer", nullable: false),
-                    ExpiryDate = table.Column<string>(type: "text", nullable: true),
+                    ExpiryDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     PaymentMethodId = table.Column<string>(type: "text", nullable: true),
-                    UserId = table.Column<Guid>(type: "uuid", nullable: false)
+                    UserId = table.Column<Guid>(type: "uuid", nullable: false),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    CardHolderName = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -705,7 +712,8 @@ namespace Solvono.Infrastructure.Migrations
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     CustomerId = table.Column<Guid>(type: "uuid", nullable: false),
                     IsDefault = table.Column<bool>(type: "boolean", nullable: false),
-                    LongitudeLatitude = table.Column<string>(type: "text", nullable: true)
+                    LongitudeLatitude = table.Column<string>(type: "text", nullable: true),
+                    Address = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -731,7 +739,9 @@ namespace Solvono.Infrastructure.Migrations
                     StartDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     Status = table.Column<int>(type: "integer", nullable: false),
                     Title = table.Column<string>(type: "text", nullable: true),
-                    UserId = table.Column<Guid>(type: "uuid", nullable: false)
+                    UserId = table.Column<Guid>(type: "uuid", nullable: false),
+                    Description = table.Column<string>(type: "text", nullable: true),
+                    EndDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -985,7 +995,10 @@ namespace Solvono.Infrastructure.Migrations
                     Title = table.Column<string>(type: "text", nullable: true),
                     UserId = table.Column<Guid>(type: "uuid", nullable: false),
                     ForUsers = table.Column<int>(type: "integer", nullable: false),
-                    StartDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
+                    StartDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    Description = table.Column<string>(type: "text", nullable: true),
+                    Is_Percentage = table.Column<bool>(type: "boolean", nullable: false),
+                    PromoQuantity = table.Column<int>(type: "integer", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -1124,7 +1137,12 @@ namespace Solvono.Infrastructure.Migrations
                     Name = table.Column<string>(type: "text", nullable: true),
                     Status = table.Column<int>(type: "integer", nullable: false),
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
-                    UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
+                    UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    DiscountType = table.Column<int>(type: "integer", nullable: false),
+                    Is_FreeDelivery = table.Column<bool>(type: "boolean", nullable: false),
+                    ItemAvailability = table.Column<int>(type: "integer", nullable: false),
+                    Keywords = table.Column<string>(type: "text", nullable: true),
+                    MenuType = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -1246,7 +1264,12 @@ namespace Solvono.Infrastructure.Migrations
                     ServiceFeePercentage = table.Column<decimal>(type: "numeric(18,2)", nullable: false),
                     Status = table.Column<int>(type: "integer", nullable: false),
                     SubTotal = table.Column<decimal>(type: "numeric(18,2)", nullable: false),
-                    UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
+                    UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    CancelReason = table.Column<string>(type: "text", nullable: true),
+                    DealId = table.Column<Guid>(type: "uuid", nullable: true),
+                    DeliverBy = table.Column<int>(type: "integer", nullable: false),
+                    PaymentOption = table.Column<string>(type: "text", nullable: true),
+                    SpecialInstructions = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -1558,7 +1581,10 @@ namespace Solvono.Infrastructure.Migrations
                     OrderId = table.Column<Guid>(type: "uuid", nullable: false),
                     SizeVariantId = table.Column<Guid>(type: "uuid", nullable: false),
                     UnitPrice = table.Column<decimal>(type: "numeric(18,2)", nullable: false),
-                    FoodItemId = table.Column<Guid>(type: "uuid", nullable: false)
+                    FoodItemId = table.Column<Guid>(type: "uuid", nullable: false),
+                    FoodItemName = table.Column<string>(type: "text", nullable: true),
+                    Quantity = table.Column<int>(type: "integer", nullable: false),
+                    SizeVariantName = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {

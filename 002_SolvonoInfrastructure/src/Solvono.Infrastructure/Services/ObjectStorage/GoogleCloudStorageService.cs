@@ -42,12 +42,17 @@ namespace Solvono.Infrastructure.Services.ObjectStorage
             }
         }
 
+        // The storage host is a setting (BaseUrl) where it is not Google's own
+        private StorageClient CreateStorageClient() => string.IsNullOrEmpty(_options.BaseUrl)
+            ? StorageClient.Create(_googleCredential)
+            : new StorageClientBuilder { Credential = _googleCredential, BaseUri = _options.BaseUrl.TrimEnd('/') + "/storage/v1/" }.Build();
+
         public async Task<List<string>> GetAllFilesInDirectory(string directoryName)
         {
             var fileNames = new List<string>();
             try
             {
-                using (StorageClient storageClient = StorageClient.Create(_googleCredential))
+                using (StorageClient storageClient = CreateStorageClient())
                 {
                     var projectFiles = storageClient.ListObjects(_options.GoogleCloudStorageBucketName, directoryName);
                     foreach(var file in projectFiles)
@@ -72,7 +77,13 @@ namespace Solvono.Infrastructure.Services.ObjectStorage
             try
             {
                 var urlSigner = UrlSigner.FromServiceAccountCredential(_googleCredential.UnderlyingCredential as ServiceAccountCredential);
-                string signedUrl = urlSigner.Sign(_options.GoogleCloudStorageBucketName, fileNameToRead, TimeSpan.FromMinutes(timeOutInMinutes));
+                var signOptions = UrlSigner.Options.FromDuration(TimeSpan.FromMinutes(timeOutInMinutes));
+                if (!string.IsNullOrEmpty(_options.BaseUrl))
+                {
+                    var baseUri = new Uri(_options.BaseUrl);
+                    signOptions = signOptions.WithScheme(baseUri.Scheme).WithHost(baseUri.Host).WithPort(baseUri.Port);
+                }
+                string signedUrl = urlSigner.Sign(UrlSigner.RequestTemplate.FromBucket(_options.GoogleCloudStorageBucketName).WithObjectName(fileNameToRead), signOptions);
 
                 _logger.LogInformation($"Signed url obtained for file {fileNameToRead}");
 
@@ -95,7 +106,7 @@ namespace Solvono.Infrastructure.Services.ObjectStorage
                 using (var _memoryStream = new MemoryStream())
                 {
                     await fileToUpload.CopyToAsync(_memoryStream);
-                    using (var storageClient = StorageClient.Create(_googleCredential))
+                    using (var storageClient = CreateStorageClient())
                     {
                         var uploadedFile = await storageClient.UploadObjectAsync(_options.GoogleCloudStorageBucketName,
                                                                                 fileNameToSave,
@@ -128,7 +139,7 @@ namespace Solvono.Infrastructure.Services.ObjectStorage
             try
             {
 
-                using (var storageClient = StorageClient.Create(_googleCredential))
+                using (var storageClient = CreateStorageClient())
                 {
                     await storageClient.DeleteObjectAsync(_options.GoogleCloudStorageBucketName, fileNameToDelete);
                 }

@@ -2,7 +2,6 @@ using Solvono.DataObject.DTOs.Stripe;
 using Solvono.Infrastructure.Services.Stripe;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Helpers.CalculateCharges;
-using Solvono.Shared.Models.Stripresp;
 using Microsoft.Extensions.Configuration;
 using Stripe;
 using System;

@@ -1,0 +1,9 @@
+namespace Solvono.DataObject.DTOs.GoogleStorage
+{
+    public class GoogleCloudStorageConfigOptions
+    {
+        public string GoogleCloudStorageBucketName { get; set; }
+        public string GCPStorageAuthFile { get; set; }
+        public string BaseUrl { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Solvono.Shared.Models.Stripe
+{
+    public class StripeSettings
+    {
+        public string SecretKey { get; set; }
+    }
+}
