@@ -8,7 +8,8 @@ namespace Solvono.Tests
     // that is dropped first, so that every run begins empty.
     public class SolvonoFactory : WebApplicationFactory<Program>
     {
-        public const string ConnectionString = "Host=127.0.0.1;Port=5432;Database=solvono_test;Username=solvono;Password=solvono";
+        // SOLVONO_TEST_DB lets several checkouts test side by side
+        public static readonly string ConnectionString = $"Host=127.0.0.1;Port=5432;Database={Environment.GetEnvironmentVariable("SOLVONO_TEST_DB") ?? "solvono_test"};Username=solvono;Password=solvono";
 
         public SolvonoFactory()
         {
