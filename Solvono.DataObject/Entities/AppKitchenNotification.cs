@@ -15,5 +15,14 @@ namespace Solvono.DataObject.Entities
         public string Title { get; set; }
         public string Type { get; set; }
         public bool Is_Read { get; set; }
+        public string ImageUrl { get; set; }
+        public string TargetUrl { get; set; }
+        public Guid? TargetId { get; set; }
+        public string TargetType { get; set; }
+        public string Url { get; set; }
+        public string Channel { get; set; }
+        public string DestinationType { get; set; }
+        public Guid? DestinationId { get; set; }
+        public DateTime ModifiedAt { get; set; }
     }
 }

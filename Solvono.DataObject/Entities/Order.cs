@@ -26,6 +26,7 @@ namespace Solvono.DataObject.Entities
         public decimal ServiceFeePercentage { get; set; }
         public OrderStatus Status { get; set; }
         public decimal SubTotal { get; set; }
+        public int CookingTime { get; set; }
         public DateTime UpdatedAt { get; set; }
         public ICollection<OrderFoodItems> OrderFoodItems { get; set; }
         public ICollection<OrderTimeRequest> OrderTimeRequests { get; set; }

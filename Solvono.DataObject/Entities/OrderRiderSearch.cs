@@ -7,5 +7,6 @@ namespace Solvono.DataObject.Entities
         public int MaxRiders { get; set; }
         public Guid OrderId { get; set; }
         public double RadiusInKm { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     }
 }

@@ -1,3 +1,5 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.Entities
 {
     public class OrderTimeRequest
@@ -5,5 +7,8 @@ namespace Solvono.DataObject.Entities
         public Guid Id { get; set; }
         public Order Order { get; set; }
         public Guid OrderId { get; set; }
+        public Status Status { get; set; }
+        public TimeSpan ExpiryTime { get; set; }
+        public DateTime CreatedAt { get; set; }
     }
 }

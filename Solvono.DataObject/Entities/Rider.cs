@@ -30,6 +30,7 @@ namespace Solvono.DataObject.Entities
         public string OrderPickIds { get; set; }
         public string PhoneNumber { get; set; }
         public string PostCode { get; set; }
+        public string Shift { get; set; }
         public ICollection<RiderVehicle> RiderVehicles { get; set; }
         public string SocialSecurityNumber { get; set; }
         public string State { get; set; }

@@ -6,6 +6,7 @@ namespace Solvono.DataObject.Entities
     {
         public Guid Id { get; set; }
         public decimal Amount { get; set; }
+        public decimal BalanceUsed { get; set; }
         public string Currency { get; set; }
         public string Description { get; set; }
         public Order Order { get; set; }

@@ -16,7 +16,7 @@ namespace Solvono.Shared.Enums
 
         public enum DeliveryType { Delivery, Pickup, Both }
 
-        public enum DiscountType { }
+        public enum DiscountType { Percentage }
 
         public enum ItemAvailability { }
 
@@ -36,7 +36,7 @@ namespace Solvono.Shared.Enums
         public enum OrderStatus
         {
             Pending, Accepted, Confirmed, Preparing, Ready, ReadyForPickup, OutForDelivery, OnDelivery, OnWay, PickedUp, Progress,
-            Delivered, Completed, Cancelled, Rejected, Returned, Refund, Refunded, PLACED,
+            Delivered, Completed, Cancelled, Rejected, Returned, Refund, Refunded, PLACED, InQueue, WaitingForPickup,
             Delieverd = Delivered, DELIVERED = Delivered, CANCELLED = Cancelled, REJECTED = Rejected, READY_FOR_PICKUP = ReadyForPickup, Ready_For_Pickup = ReadyForPickup
         }
 
@@ -54,7 +54,7 @@ namespace Solvono.Shared.Enums
 
         public enum SignupAs { Customer, Kitchen, Rider, customer = Customer, kitchen = Kitchen, rider = Rider }
 
-        public enum Status { Active, Inactive, Deleted }
+        public enum Status { Active, Inactive, Deleted, Pending }
 
         public enum TimePeriodFilter { Day, Week, Month, Year }
 

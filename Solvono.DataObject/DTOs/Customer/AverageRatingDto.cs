@@ -2,5 +2,6 @@ namespace Solvono.DataObject.DTOs.Customer
 {
     public class AverageRatingDto
     {
+        public decimal AverageRating { get; set; }
     }
 }

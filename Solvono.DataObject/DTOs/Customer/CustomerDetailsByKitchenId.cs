@@ -2,5 +2,7 @@ namespace Solvono.DataObject.DTOs.Customer
 {
     public class CustomerDetailsByKitchenId
     {
+        public int CustomerCount { get; set; }
+        public Guid KitchenId { get; set; }
     }
 }

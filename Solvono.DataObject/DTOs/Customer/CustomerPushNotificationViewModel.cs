@@ -1,8 +1,10 @@
+using Solvono.DataObject.DTOs.Notifcation;
+
 namespace Solvono.DataObject.DTOs.Customer
 {
     public class CustomerPushNotificationViewModel
     {
-        public string Customer { get; set; }
-        public string Kitchen { get; set; }
+        public NotififyUsersViewModel Customer { get; set; }
+        public NotififyUsersViewModel Kitchen { get; set; }
     }
 }

@@ -2,6 +2,7 @@ namespace Solvono.DataObject.DTOs.Food
 {
     public class KitchenTopPicksViewModel
     {
+        public int OrderedQuantity { get; set; }
         public DateTime CreatedAt { get; set; }
         public string Description { get; set; }
         public string GstTaxPercentage { get; set; }
@@ -12,6 +13,6 @@ namespace Solvono.DataObject.DTOs.Food
         public string Name { get; set; }
         public decimal Price { get; set; }
         public string RatedByUsers { get; set; }
-        public string Rating { get; set; }
+        public decimal Rating { get; set; }
     }
 }

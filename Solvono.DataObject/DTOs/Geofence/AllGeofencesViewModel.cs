@@ -2,5 +2,6 @@ namespace Solvono.DataObject.DTOs.Geofence
 {
     public class AllGeofencesViewModel
     {
+        public List<GeofenceViewModel> Geofences { get; set; }
     }
 }

@@ -2,6 +2,8 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class AllDealsViewModel
     {
+        public DateTime EndDateTime { get; set; }
+        public DateTime StartDateTime { get; set; }
         public string DealImage { get; set; }
         public int Discount { get; set; }
         public decimal DiscountType { get; set; }

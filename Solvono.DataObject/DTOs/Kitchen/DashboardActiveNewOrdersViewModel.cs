@@ -2,5 +2,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class DashboardActiveNewOrdersViewModel
     {
+        public int Active { get; set; }
+        public int New { get; set; }
     }
 }

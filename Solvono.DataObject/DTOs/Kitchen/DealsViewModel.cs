@@ -2,6 +2,10 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class DealsViewModel
     {
+        public DateTime EndDateTime { get; set; }
+        public GetIdWithTimeZoneViewModel Kitchen { get; set; }
+        public DateTime StartDateTime { get; set; }
+        public string ImagePath { get; set; }
         public List<AllDealsViewModel> Deals { get; set; }
         public int Discount { get; set; }
         public decimal DiscountType { get; set; }

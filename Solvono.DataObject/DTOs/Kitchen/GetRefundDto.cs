@@ -2,10 +2,11 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class GetRefundDto
     {
-        public string ActiveOrders { get; set; }
+        public string KitchenProfile { get; set; }
+        public decimal ActiveOrders { get; set; }
         public Guid Id { get; set; }
         public Guid KitchenId { get; set; }
         public string Name { get; set; }
-        public string PendingOrder { get; set; }
+        public decimal PendingOrder { get; set; }
     }
 }

@@ -4,6 +4,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class KitchenDataViewModel
     {
+        public string ImgUrl { get; set; }
         public KitchenAddressViewModel Address { get; set; }
         public string Address1 { get; set; }
         public string Address2 { get; set; }

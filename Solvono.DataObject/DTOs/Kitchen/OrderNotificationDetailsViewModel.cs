@@ -2,6 +2,10 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class OrderNotificationDetailsViewModel
     {
+        public DateTime OrderDate { get; set; }
+        public decimal OrderAmount { get; set; }
+        public string OrderNumber { get; set; }
+        public Guid OrderId { get; set; }
         public string ActualOrderValueFromCustomer { get; set; }
         public string ArabicOrderCode { get; set; }
         public OrderNotificationDropToViewModel Customer { get; set; }

@@ -1,7 +1,11 @@
+using Solvono.Shared.Enums;
+
 namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class WalletTransactionViewModel
     {
+        public DateTime CreatedAt { get; set; }
+        public decimal BalanceUsed { get; set; }
         public decimal Amount { get; set; }
         public decimal AmountBalance { get; set; }
         public DateTime Date { get; set; }
@@ -11,9 +15,9 @@ namespace Solvono.DataObject.DTOs.Kitchen
         public string KitchenName { get; set; }
         public string KitchenProfileImageUrl { get; set; }
         public Guid OrderId { get; set; }
-        public string Status { get; set; }
+        public GlobalEnums.TransactionStatus Status { get; set; }
         public DateTime TransactionDate { get; set; }
         public string TransactionType { get; set; }
-        public string Type { get; set; }
+        public GlobalEnums.TransactionType Type { get; set; }
     }
 }

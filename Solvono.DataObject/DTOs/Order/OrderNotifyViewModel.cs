@@ -1,9 +1,11 @@
+using Solvono.DataObject.DTOs.Notifcation;
+
 namespace Solvono.DataObject.DTOs.Order
 {
     public class OrderNotifyViewModel
     {
-        public string Customer { get; set; }
-        public string Kitchen { get; set; }
-        public string Rider { get; set; }
+        public NotififyUsersViewModel Customer { get; set; }
+        public NotififyUsersViewModel Kitchen { get; set; }
+        public NotififyUsersViewModel Rider { get; set; }
     }
 }

@@ -1,7 +1,23 @@
+using Solvono.Shared.Enums;
+
 namespace Solvono.DataObject.DTOs.Order
 {
     public class RiderOrderNotificationDetailsViewModel
     {
+        public string shift { get; set; }
+        public GlobalEnums.OrderStatus OrderStatus { get; set; }
+        public HashSet<Guid> foods { get; set; }
+        public string Longitute { get; set; }
+        public string Latitute { get; set; }
+        public string MapUrl { get; set; }
+        public string KitchenAddress { get; set; }
+        public string KitchenPhoneNo { get; set; }
+        public DateTime OrderDate { get; set; }
+        public string DeliveryAddress { get; set; }
+        public decimal OrderAmount { get; set; }
+        public decimal RiderFee { get; set; }
+        public Guid KitchenId { get; set; }
+        public Guid? RiderId { get; set; }
         public string ActualOrderValueFromCustomer { get; set; }
         public string ArabicOrderCode { get; set; }
         public string ClientName { get; set; }

@@ -1,11 +1,14 @@
+using Solvono.Shared.Enums;
 using Solvono.DataObject.DTOs.Kitchen;
 
 namespace Solvono.DataObject.DTOs.User
 {
     public class KitchenMeViewModel
     {
+        public string image_db_id { get; set; }
+        public string TypeOfCuisines { get; set; }
         public string AcceptingOrders { get; set; }
-        public KitchenMeAddressViewModel Address { get; set; }
+        public string Address { get; set; }
         public string Address1 { get; set; }
         public string Address2 { get; set; }
         public string Apartment { get; set; }
@@ -17,15 +20,15 @@ namespace Solvono.DataObject.DTOs.User
         public DateTime CreatedAt { get; set; }
         public int DeliveryCharges { get; set; }
         public int DeliveryDistance { get; set; }
-        public string DeliveryType { get; set; }
+        public GlobalEnums.DeliveryType DeliveryType { get; set; }
         public string DeviceToken { get; set; }
-        public string DineIn { get; set; }
+        public bool DineIn { get; set; }
         public List<KitchenDocumentsViewModel> Documents { get; set; }
         public string Email { get; set; }
         public DateTime EstimatedPreparationTime { get; set; }
         public string FirstName { get; set; }
         public string FoodHandlersPermit { get; set; }
-        public string FreeDelivery { get; set; }
+        public bool FreeDelivery { get; set; }
         public bool Has_CashPayment { get; set; }
         public bool Has_OnlinePayment { get; set; }
         public Guid Id { get; set; }
@@ -48,9 +51,9 @@ namespace Solvono.DataObject.DTOs.User
         public string PhoneNumber { get; set; }
         public string PostCode { get; set; }
         public string Profile_URL { get; set; }
-        public string Rating { get; set; }
+        public double Rating { get; set; }
         public KitchenRefunViewModel Refunds { get; set; }
-        public string Reviews { get; set; }
+        public List<RatingCountViewModel> Reviews { get; set; }
         public bool Send_Email { get; set; }
         public bool Send_Push { get; set; }
         public bool Send_SMS { get; set; }

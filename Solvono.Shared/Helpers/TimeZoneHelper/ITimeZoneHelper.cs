@@ -3,6 +3,7 @@ namespace Solvono.Shared.Helpers.TimeZoneHelper
     public interface ITimeZoneHelper
     {
         DateTime ConvertUtcToUserLocalTime(string userTimeZone, DateTime utcDateTime);
+        DateTime ConvertoToSpecificTimeZone(DateTime utcDateTime, string userTimeZone) => string.IsNullOrEmpty(userTimeZone) ? utcDateTime : ConvertUtcToUserLocalTime(userTimeZone, utcDateTime);
         DateTime ConvertUserLocalTimeToUtc(string userTimeZone, DateTime userLocalDateTime);
         bool CheckAvailability(string userTimeZone);
         IEnumerable<string> GetSystemTimeZones();

@@ -3,10 +3,18 @@ namespace Solvono.Shared.Helpers.TimeZoneHelper
     // Time zones are the system's ids (IANA names, or Windows names that .NET maps to them)
     public class TimeZoneHelper : ITimeZoneHelper
     {
-        public DateTime ConvertUtcToUserLocalTime(string userTimeZone, DateTime utcDateTime)
+        public DateTime ConvertUtcToUserLocalTime(string userTimeZone, DateTime utcDateTime) => ConvertUtcToLocal(userTimeZone, utcDateTime);
+
+        public static DateTime ConvertUtcToLocal(string userTimeZone, DateTime utcDateTime)
         {
             var timeZone = TimeZoneInfo.FindSystemTimeZoneById(userTimeZone);
             return TimeZoneInfo.ConvertTimeFromUtc(DateTime.SpecifyKind(utcDateTime, DateTimeKind.Utc), timeZone);
+        }
+
+        // Offset of a time zone from UTC now; no time zone given, no offset
+        public static TimeSpan GetUtcOffset(string timeZone)
+        {
+            return string.IsNullOrEmpty(timeZone) ? TimeSpan.Zero : TimeZoneInfo.FindSystemTimeZoneById(timeZone).GetUtcOffset(DateTime.UtcNow);
         }
 
         public DateTime ConvertUserLocalTimeToUtc(string userTimeZone, DateTime userLocalDateTime)

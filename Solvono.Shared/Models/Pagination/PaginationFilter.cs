@@ -4,6 +4,7 @@ namespace Solvono.Shared.Models.Pagination
     {
         public int PageNumber { get; set; }
         public int PageSize { get; set; }
+        public string TimeZone { get; set; }
 
         public PaginationFilter()
         {

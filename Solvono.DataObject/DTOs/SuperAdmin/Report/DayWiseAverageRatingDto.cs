@@ -2,6 +2,8 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Report
 {
     public class DayWiseAverageRatingDto
     {
+        public decimal Rating { get; set; }
+        public string KitchenName { get; set; }
         public decimal AverageRating { get; set; }
         public string Daily { get; set; }
         public string Day { get; set; }

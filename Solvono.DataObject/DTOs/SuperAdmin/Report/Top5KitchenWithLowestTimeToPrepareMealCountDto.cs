@@ -2,7 +2,8 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Report
 {
     public class Top5KitchenWithLowestTimeToPrepareMealCountDto
     {
-        public DateTime AverageCookingTime { get; set; }
+        public Guid KitchenId { get; set; }
+        public int AverageCookingTime { get; set; }
         public string KitchenName { get; set; }
     }
 }

@@ -1,6 +1,5 @@
 using System.Dynamic;
 using System.Linq.Expressions;
-using Solvono.DataObject.DTOs.CronJobs;
 using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.Food;
 using Solvono.DataObject.DTOs.Geofence;
@@ -11,7 +10,6 @@ using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.SuperAdmin.Dashboard;
 using Solvono.DataObject.DTOs.SuperAdmin.Faq;
 using Solvono.DataObject.DTOs.SuperAdmin.Geofencing;
-using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
 using Solvono.DataObject.DTOs.SuperAdmin.Report;
 using Solvono.DataObject.DTOs.User;
 using Solvono.DataObject.Entities;

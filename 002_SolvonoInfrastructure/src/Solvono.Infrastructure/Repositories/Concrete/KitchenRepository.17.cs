@@ -8,7 +8,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
-public partial class KitchenRepository(ApplicationDbContext context, IObjectStorageService objectStorageService) : GenericRepository<Kitchen>(context, objectStorageService), Solvono.Infrastructure.Repositories.Abstract.IKitchenRepository
+public partial class KitchenRepository : GenericRepository<Kitchen>, Solvono.Infrastructure.Repositories.Abstract.IKitchenRepository
 {
     public async Task<KitchenMeViewModel?> GetKitchenMeAsync(Guid userId, CancellationToken cancellationToken = default)
     {
@@ -87,7 +87,7 @@ public partial class KitchenRepository(ApplicationDbContext context, IObjectStor
                     .GroupBy(o => o.Rating)
                     .Select(celi => new RatingCountViewModel
                     {
-                        Rating = celi.Key,
+                        Rating = (Solvono.Shared.Enums.GlobalEnums.Rating)celi.Key,
                         Count = celi.Count(),
                     }).ToList(),
                 timings = kitchen.KitchenTimings != null ? kitchen.KitchenTimings

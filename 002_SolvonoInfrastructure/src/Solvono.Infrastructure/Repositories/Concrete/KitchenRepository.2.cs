@@ -4,27 +4,24 @@ using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Order;
+using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.SuperAdmin.Dashboard;
-using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
 using Solvono.DataObject.DTOs.User;
-using Solvono.DataObject.DTOs.Complaints;
-using Solvono.DataObject.DTOs.SuperAdmin.Customers;
 using Solvono.DataObject.DTOs.SuperAdmin.Report;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Enums;
 using Solvono.Shared.Helpers.CoordinatesHelper;
+using static Solvono.Shared.Enums.GlobalEnums;
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json;
 using System.Dynamic;
-using Solvono.Infrastructure.Options;
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
 public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
 {
-    public async Task<(FoodItem_Image FoodImage, int Size)> GetFoodImageAsync(Guid FoodImageId, CancellationToken cancellationToken = default)
+    public async Task<(FoodItem_Image, int)> GetFoodImageAsync(Guid FoodImageId, CancellationToken cancellationToken = default)
     {
-        var foodImage = await _context.FoodItemImages
+        var foodImage = await _context.FoodItem_Images
             .Where(fi => fi.Id == FoodImageId)
             .FirstOrDefaultAsync(cancellationToken);
 
@@ -33,6 +30,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         return (foodImage, size);
     }
 
+#if OTHER_PROGRAM // a repeat of GetKitchenMeAsync; the fuller one, written for this program's kitchen, is in KitchenRepository.17.cs
     public async Task<KitchenMeViewModel?> GetKitchenMeAsync(Guid userId, CancellationToken cancellationToken)
     {
         var kitchen = await _context.Kitchens.AsNoTracking()
@@ -48,6 +46,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
         return kitchen;
     }
+#endif
     public async Task<DashboardActiveNewOrdersViewModel> GetDashboardActiveAndNewOrdersAsync(Guid UserId, CancellationToken cancellationToken)
     {
         var kitchen = new DashboardActiveNewOrdersViewModel();
@@ -76,7 +75,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         // Step 1: Fetch the matching geofence with coordinates
         var matchedGeofence = (await _context.Geofences
            .Include(k => k.Coordinates)
-           .Where(c => c.Status == GeofenceStatus.Active &&
+           .Where(c => c.Status == Status.Active &&
                c.Coordinates.Any(cc => cc.Lattitude >= kitchenLatitude && cc.Longitude >= kitchenLongitude))
            .ToListAsync(cancellationToken))
            .Select(geofence => {
@@ -207,6 +206,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         }).ToList();
     }
 
+#if OTHER_PROGRAM // another program's order items with preparation durations; this program's version is in KitchenRepository.Written.cs
     public async Task<List<Top5KitchenWithLowestTimeToPrepareMealCountDto>?> GetTop5KitchensWithLowestCookingTimeAsync(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default)
     {
         // Step 1: Fetch delivered orders
@@ -263,6 +263,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             AverageCookingTime = kitchen.AverageCookingTime
         }).ToList();
     }
+#endif
 
     public async Task<List<DayWiseAverageRatingDto>?> GetAverageRatingsByKitchenAndDayAsync(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default)
     {
@@ -326,8 +327,8 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     public async Task<List<Top5KitchenWithComplaintPercentageDto>?> GetTop5KitchensWithMostComplaintsAsync(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default)
     {
         // Step 1: Fetch complaints linked to a kitchen
-        var filteredComplaints = await _context.UserComplaints
-            .Where(c => c.Order.KitchenId != null)
+        var filteredComplaints = await _context.KitchenComplaints
+            .Where(c => c.KitchenId != null)
             .ToListAsync(cancellationToken);
 
         // Step 2: Handle the case where there are no complaints
@@ -339,7 +340,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
         // Step 3: Group by KitchenId and calculate complaint counts
         var kitchenStats = filteredComplaints
-            .GroupBy(c => c.Order.KitchenId)
+            .GroupBy(c => c.KitchenId)
             .Select(group => new
             {
                 KitchenId = group.Key,
@@ -415,8 +416,8 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             .Select(k => new KitchenDataViewModel
             {
                 Name = k.Name,
-                Status = k.Status,
-                ImgUrl = k.UploadImage.ImagePath ?? string.Empty
+                Status = (int)k.User.Status,
+                ImgUrl = k.Image ?? string.Empty
             }).FirstOrDefaultAsync(cancellationToken);
     }
     public async Task<OrderNotificationDetailsViewModel?> GetOrderDetails(Guid OrderId, CancellationToken cancellationToken)
@@ -426,9 +427,9 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             .Select(o => new OrderNotificationDetailsViewModel
             {
                 OrderId = o.Id,
-                OrderNumber = o.OrderNo,
-                OrderAmount = o.TotalPrice,
-                OrderDate = o.OrderDate
+                OrderNumber = o.InvoiceNo,
+                OrderAmount = o.GrandTotal,
+                OrderDate = o.CreatedAt
             });
         return await query.FirstOrDefaultAsync(cancellationToken);
     }
@@ -449,18 +450,18 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
                 OrderId = o.Id,
                 RiderId = o.RiderId,
                 KitchenId = o.KitchenId,
-                RiderFee = o.RiderFee,
-                OrderNumber = o.OrderNo,
-                OrderAmount = o.TotalPrice,
-                DeliveryAddress = o.DeliveryAddress,
-                OrderDate = o.OrderDate,
+                RiderFee = o.DeliveryFee,
+                OrderNumber = o.InvoiceNo,
+                OrderAmount = o.GrandTotal,
+                DeliveryAddress = o.CustomerAddress.Address,
+                OrderDate = o.CreatedAt,
                 KitchenName = o.Kitchen.Name,
                 KitchenPhoneNo = o.Kitchen.PhoneNumber,
-                KitchenAddress = o.Kitchen.KitchenAddress,
-                MapUrl = o.PickLocationLongitudeLatitude == null ? "" : "https://www.google.com/maps/dir/" + o.PickLocationLongitudeLatitude.Replace(" ", "") + "/" + o.DeliveryLocationLongitudeLatitude.Replace(" ", ""),
-                Latitute = o.PickLocationLongitudeLatitude ?? "",
-                Longitute = o.DeliveryLocationLongitudeLatitude ?? "",
-                foods = o.OrderItems.Select(o => o.Food.Id).ToHashSet(),
+                KitchenAddress = o.Kitchen.Address,
+                MapUrl = o.Kitchen.LongitudeLatitude == null ? "" : "https://www.google.com/maps/dir/" + o.Kitchen.LongitudeLatitude.Replace(" ", "") + "/" + o.CustomerAddress.LongitudeLatitude.Replace(" ", ""),
+                Latitute = o.Kitchen.LongitudeLatitude ?? "",
+                Longitute = o.CustomerAddress.LongitudeLatitude ?? "",
+                foods = o.OrderFoodItems.Select(o => o.FoodItemId).ToHashSet(),
                 OrderStatus = o.Status,
                 shift = o.Rider != null ? o.Rider.Shift : default
             });

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
-using Azure.Core;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Review;
 using Solvono.DataObject.DTOs.SuperAdmin.Dashboard;
@@ -17,9 +16,9 @@ using Solvono.Infrastructure.Repositories.Abstract.Generic;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Models.Wrappers;
+using Solvono.Shared.Helpers.TimeZoneHelper;
+using Mapster;
 using Microsoft.EntityFrameworkCore;
-using static Google.Rpc.Context.AttributeContext.Types;
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
@@ -81,6 +80,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         return revenueByDay.Values.ToList();
     }
 
+#if OTHER_PROGRAM // another program's wallet transaction sources; this program's version is in KitchenRepository.Written.cs
     public async Task<ExpandoObject> GetKitchenRevenueGraphAsync(DashboardFilterDto dto, CancellationToken cancellationToken = default)
     {
         var transactions = await _context.WalletTransactions
@@ -132,6 +132,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
         return expando;
     }
+#endif
 
     public async Task<DealsViewModel> GetDealAsync(Guid DealId, string TimeZone, CancellationToken cancellationToken)
     {
@@ -139,7 +140,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             .AsNoTracking()
             .AsQueryable()
             .Include(k => k.Kitchen)
-            .Include(k => k.DealDescriptions.Where(dd => dd.DealId == DealId)).ThenInclude(k => k.Category)
+            .Include(k => k.DealFoods)
 
             .Where(b => b.Id == DealId);
 
@@ -185,7 +186,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
            .Include(k => k.Kitchen)
            .AsQueryable();
 
-        queryBuild = orderBy?.Invoke(queryBuild) ?? queryBuild.OrderByDescending(o => o.CreatedOnUtc);
+        queryBuild = orderBy?.Invoke(queryBuild) ?? queryBuild.OrderByDescending(o => o.From);
 
         int count = await queryBuild.CountAsync(cancellationToken);
 
@@ -354,10 +355,10 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             .Where(queryFilter)
             .ApplyTracking(asNoTracking)
             .Include(c => c.Customer)
-            .Include(r => r.Rider)
+            .Include(r => r.Order)
             .AsQueryable();
 
-        queryBuild = orderBy?.Invoke(queryBuild) ?? queryBuild.OrderByDescending(o => o.CreatedOnUtc);
+        queryBuild = orderBy?.Invoke(queryBuild) ?? queryBuild.OrderByDescending(o => o.CreatedAt);
 
         int count = await queryBuild.CountAsync(cancellationToken);
 
@@ -370,6 +371,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         return (data, count);
     }
 
+#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.Written.cs
     public async Task<(List<ChatUsersViewModel>, int)> GetKitchenChatCustomers(Expression<Func<KitchenCustomerChat, bool>> queryFilter, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
         var queryBuild = _context.KitchenCustomerChats.ApplyTracking(asNoTracking)
@@ -399,7 +401,9 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
                                   .ToListAsync(cancellationToken) ?? [];
         return (records, count);
     }
+#endif
 
+#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.Written.cs
     public async Task<(List<ChatUsersViewModel>, int)> GetKitchenChatRiders(Expression<Func<KitchenRiderChat, bool>> queryFilter, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
         var queryBuild = _context.KitchenRiderChats
@@ -429,7 +433,9 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
                                   .ToListAsync(cancellationToken) ?? [];
         return (records, count);
     }
+#endif
 
+#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.Written.cs
     public async Task<(List<ChattingViewModel>, int)> GetKitchenChatCustomerHistory(Expression<Func<KitchenCustomerChatHistory, bool>> queryFilter, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
         var queryBuild = _context.KitchenCustomerChatHistory.ApplyTracking(asNoTracking)
@@ -451,7 +457,9 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
                                   .ToListAsync(cancellationToken) ?? [];
         return (records, count);
     }
+#endif
 
+#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.Written.cs
     public async Task<(List<ChattingViewModel>, int)> GetKitchenChatRiderHistory(Expression<Func<KitchenRiderChatHistory, bool>> queryFilter, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
         var queryBuild = _context.KitchenRiderChatHistory.ApplyTracking(asNoTracking)
@@ -473,6 +481,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
                                   .ToListAsync(cancellationToken) ?? [];
         return (records, count);
     }
+#endif
 
 
 }

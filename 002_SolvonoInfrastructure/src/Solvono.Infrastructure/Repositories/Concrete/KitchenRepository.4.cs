@@ -2,11 +2,11 @@ using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Enums;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Shared.Helpers.CoordinatesHelper;
+using static Solvono.Shared.Enums.GlobalEnums;
 using Microsoft.EntityFrameworkCore;
 
 namespace Solvono.Infrastructure.Repositories.Concrete
@@ -89,7 +89,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             var nearestZone = (from geofence in await _context.Geofences
                                 .Include(k => k.Coordinates)
-                                .Where(c => c.Status == ZoneStatus.ACTIVE
+                                .Where(c => c.Status == Status.Active
                                             && c.Coordinates.Any(cc => cc.Lattitude >= kitchenLatitude
                                                                         && cc.Longitude >= kitchenLongitude))
 

@@ -5,7 +5,7 @@ using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services.ObjectStorage;
-using Solvono.Shared.Enums.GlobalEnums;
+using static Solvono.Shared.Enums.GlobalEnums;
 using Solvono.DataObject.DTOs.Food;
 using Solvono.DataObject.DTOs.Geofence;
 using Solvono.DataObject.DTOs.Kitchen;
@@ -18,6 +18,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete;
 
 public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
 {
+#if OTHER_PROGRAM // another program's sub-account and offer food items; this program's version is in KitchenRepository.Written.cs
     public async Task<string[]> DeleteFoodDeletedDealsAsync(Guid KitchenId, CancellationToken cancellationToken)
     {
         var deletedFoods = await _context.SubAccountFoodItems
@@ -48,6 +49,8 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
         return deletedImages.ToArray();
     }
+#endif
+#if OTHER_PROGRAM // another program's nullable discount; called by nothing
     private static decimal CalculatePrice(FoodItem foodItem)
     {
         var percentage = 100;
@@ -61,6 +64,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             return amount - (foodItem.Discount ?? 0);
         }
     }
+#endif
     public async Task<Refund?> GetRefundByKitchenIdAsync(Guid kitchenid, CancellationToken cancellationToken)
     {
         return await _context.Refunds.Where(k => k.KitchenId == kitchenid).FirstOrDefaultAsync(cancellationToken);
@@ -90,7 +94,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             PendingOrder = k.PendingOrder,
         }).ToListAsync(cancellationToken);
     }
-    public async Task<(List<GetRefundDto> items, int totalCount)> GetAllRefundsWithCountAsync(
+    public async Task<(List<GetRefundDto>, int)> GetAllRefundsWithCountAsync(
         Expression<Func<Refund, bool>>? queryFilter,
         Func<IQueryable<Refund>, IOrderedQueryable<Refund>>? orderBy,
         PaginationFilter? validFilter,
@@ -130,7 +134,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             {
                 item.KitchenProfile = await _context.Kitchens
                         .Where(k => k.Id == item.KitchenId)
-                        .Select(k => k.KitchenProfileImage)
+                        .Select(k => k.Image)
                         .FirstOrDefaultAsync(cancellationToken) is { } kitchenImage &&
                         !string.IsNullOrEmpty(kitchenImage)
                             ? _objectStorageService.GetObject(kitchenImage, 30)
@@ -141,6 +145,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         }
         return ([], totalCount);
     }
+#if OTHER_PROGRAM // another program's restaurant map (shop hours, colour codes); this program's version is in KitchenRepository.Written.cs
     public async Task<AllGeofencesViewModel?> GetAllGeofences(CancellationToken cancellationToken)
     {
         var geofences = await _context.Geofences.AsQueryable().ToListAsync(cancellationToken);
@@ -172,6 +177,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
         };
     }
+#endif
 
     private KitchenTopPicksViewModel Mapper(
 dynamic f)

@@ -1,23 +1,23 @@
 using System.Linq.Expressions;
-using Solvono.DataObject.DTOs.CronJobs;
 using Solvono.DataObject.DTOs.Food;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.User;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Enums;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Extensions;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Helpers.TimeZoneHelper;
+using DateTimeHelperTimeZoneHelper = Solvono.Shared.Helpers.TimeZoneHelper.TimeZoneHelper;
 using Solvono.Shared.Models.Pagination;
+using static Solvono.Shared.Enums.GlobalEnums;
 using Microsoft.EntityFrameworkCore;
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
-public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
+public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
 {
     private readonly ApplicationDbContext _context;
     private readonly IObjectStorageService _objectStorageService;
@@ -47,7 +47,7 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
             .ToListAsync(cancellationToken);
     }
 
-    public async Task<(List<KitchenNotificationsViewModel> , int Count)> GetNotificationsAsync(
+    public async Task<(List<KitchenNotificationsViewModel>, int)> GetNotificationsAsync(
         Expression<Func<AppKitchenNotification, bool>> queryFilter, 
         Func<IQueryable<AppKitchenNotification>, IOrderedQueryable<AppKitchenNotification>> orderBy, 
         PaginationFilter validFilter, 
@@ -74,13 +74,13 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
         {
             Id = k.Id,
             Title = k.Title,
-            Description = k.Description,
+            Description = k.Details,
             ImageUrl = k.ImageUrl,
             TargetUrl = k.TargetUrl,
             TargetId = k.TargetId,
             TargetType = k.TargetType,
             Url = k.Url,
-            HasRead = k.HasRead,
+            HasRead = k.Is_Read,
             Channel = k.Channel,
             DestinationType = k.DestinationType,
             DestinationId = k.DestinationId,
@@ -97,7 +97,7 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
         return (data, count);
     }
     
-    public async Task<(IQueryable<CustomerOrderReview> , int Count)> GetCustomerReviewsListAsync(
+    public async Task<(IQueryable<CustomerOrderReview>, int)> GetCustomerReviewsListAsync(
         Expression<Func<CustomerOrderReview, bool>> queryFilter, 
         Func<IQueryable<CustomerOrderReview>, IOrderedQueryable<CustomerOrderReview>> orderBy = null, 
         bool asNoTracking = true,
@@ -116,7 +116,7 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
     }
     
     
-    public async Task<(List<WalletTransactionViewModel> , int Count)> GetWalletHistoryAsync(
+    public async Task<(List<WalletTransactionViewModel>, int)> GetWalletHistoryAsync(
         Expression<Func<WalletTransaction, bool>> queryFilter, 
         Func<IQueryable<WalletTransaction>, IOrderedQueryable<WalletTransaction>> orderBy, 
         PaginationFilter validFilter, 
@@ -142,12 +142,12 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
         var data = await query.Select(k=> new WalletTransactionViewModel
         {
             Id = k.Id,
-            Type = k.Type,
+            Type = k.TransactionType,
             Status = k.Status,
             Description = k.Description,
             Amount = k.Amount,
             BalanceUsed = k.BalanceUsed,
-            CreatedAt = k.CreatedAt.Add(offset),
+            CreatedAt = k.TransactionDate.Add(offset),
         }).ApplyTracking(asNoTracking).ToListAsync(cancellationToken);
 
         foreach (var transaction in data)
@@ -157,7 +157,8 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
         return (data, count);
     }
     
-    public async Task<(List<DashboardNewOrActiveOrdersViewModel>, int Count)> GetAllNewOrActiveOrdersAsync(
+#if OTHER_PROGRAM // another program's order and food media, payment details and coupons, which this program does not have; this program's versions are in KitchenRepository.Written.cs
+    public async Task<(List<DashboardNewOrActiveOrdersViewModel>, int)> GetAllNewOrActiveOrdersAsync(
         Expression<Func<Order, bool>> queryFilter,
         Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy,
        PaginationFilter validFilter,
@@ -374,7 +375,7 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
         return (data, totalCount);
     }
 
-    public async Task<(List<KitchenTopPicksViewModel>, int Count)> GetKitchensPopularFoodsAsync(
+    public async Task<(List<KitchenTopPicksViewModel>, int)> GetKitchensPopularFoodsAsync(
         KitchenDashboardFilterDto kitchenDashboardFilterDto,
         Expression<Func<FoodItem, bool>>? queryFilter,
         Func<IQueryable<FoodItem>, IOrderedQueryable<FoodItem>>? orderBy,
@@ -457,6 +458,7 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
 
         return (data, totalCount);
     }
+#endif
 
     public async Task<Guid> GetUsersKitchenIdAsync(Guid userId, CancellationToken cancellationToken)
     {
@@ -484,7 +486,7 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
         var currentDateTime = DateTime.UtcNow;
         var query = _context.OrderTimeRequests
             .FromSqlRaw(
-                "SELECT * FROM OrderTimeRequests WHERE OrderId = {0} AND Status = {1} AND DATEADD(SECOND, DATEDIFF(SECOND, 0, ExpiryTime), CreatedAt) >= {2}",
+                "SELECT * FROM \"OrderTimeRequests\" WHERE \"OrderId\" = {0} AND \"Status\" = {1} AND \"CreatedAt\" + \"ExpiryTime\" >= {2}",
                 OrderId, (int)Status.Pending, currentDateTime);
         return await query.AnyAsync(cancellationToken);
     }
@@ -603,7 +605,7 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
         return await _context.OrderFoodItems.AnyAsync(n => n.SizeVariantId == SizeVariantId, cancellationToken);
     }
     
-    public async Task<(SizeVariant?, int Count)> GetSizeVariantWithCountAsync(Guid SizeVariantId, CancellationToken cancellationToken = default)
+    public async Task<(SizeVariant?, int)> GetSizeVariantWithCountAsync(Guid SizeVariantId, CancellationToken cancellationToken = default)
     {
         var query = _context.SizeVariants
             .Where(n => n.Id == SizeVariantId);
@@ -619,7 +621,7 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
         CancellationToken cancellationToken = default)
     {
         return await _context.FoodItemSectionOptions.AnyAsync(
-            n => n.FoodItemSectionId == SectionId && n.OrderFoodItemSectionOptions != null, cancellationToken);
+            n => n.FoodItemSectionId == SectionId && _context.OrderFoodItemSectionOptions.Any(o => o.FoodItemSectionOptionId == n.Id), cancellationToken);
     }
 
     public async Task<bool> HasSectionOptionOrderdAsync(Guid SectionOptionId,
