@@ -1,3 +1,5 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.Entities
 {
     public class CustomerRiderReview
@@ -10,6 +12,7 @@ namespace Solvono.DataObject.Entities
         public Guid? OrderId { get; set; }
         public Rider Rider { get; set; }
         public Guid RiderId { get; set; }
-        public int Rating { get; set; }
+        public Rating Rating { get; set; }
+        public string Comment { get; set; }
     }
 }

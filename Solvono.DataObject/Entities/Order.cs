@@ -43,5 +43,15 @@ namespace Solvono.DataObject.Entities
         public OrderDeliverBy DeliverBy { get; set; }
         public string PaymentOption { get; set; }
         public string SpecialInstructions { get; set; }
+        public string TrackingCode { get; set; }
+        public decimal Amount { get; set; }
+        public decimal CustomerCharges { get; set; }
+        public double? OrderRating { get; set; }
+        public string OrderReview { get; set; }
+        public string OrderReviewImages { get; set; }
+        public DateTime? AssignedAt { get; set; }
+        public int AssignTimeoutMinutes { get; set; }
+        public DateTime? ReportResolvedAt { get; set; }
+        public decimal RiderRevenueFromOrder { get; set; }
     }
 }

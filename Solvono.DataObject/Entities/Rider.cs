@@ -45,5 +45,6 @@ namespace Solvono.DataObject.Entities
         public ICollection<CustomerRiderReview> CustomerRiderReviews { get; set; }
         public ICollection<RiderCustomerReview> RiderCustomerReviews { get; set; }
         public ICollection<RiderComplaint> RiderComplaints { get; set; }
+        public DateTime? PickTime { get; set; }
     }
 }

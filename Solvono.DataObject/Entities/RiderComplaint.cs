@@ -1,3 +1,5 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.Entities
 {
     public class RiderComplaint
@@ -7,5 +9,7 @@ namespace Solvono.DataObject.Entities
         public Guid CustomerId { get; set; }
         public Rider Rider { get; set; }
         public Guid RiderId { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public Complaints_Status Status { get; set; }
     }
 }

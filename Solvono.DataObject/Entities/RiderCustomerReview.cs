@@ -1,3 +1,5 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.Entities
 {
     public class RiderCustomerReview
@@ -9,5 +11,7 @@ namespace Solvono.DataObject.Entities
         public Guid? OrderId { get; set; }
         public Rider Rider { get; set; }
         public Guid RiderId { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public Rating Rating { get; set; }
     }
 }

@@ -45,5 +45,11 @@ namespace Solvono.DataObject.Entities
         public ICollection<Kitchen> Kitchens { get; set; }
         public ICollection<KitchenCustomerChat> KitchenCustomerChats { get; set; }
         public ICollection<KitchenRiderChat> KitchenRiderChats { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string PhoneNumber { get; set; }
+        public string ProfileImageKey { get; set; }
+        public string ImageUrl { get; set; }
+        public double? Rating { get; set; }
     }
 }

@@ -17,5 +17,6 @@ namespace Solvono.DataObject.Entities
         public DateTime UpdatedAt { get; set; }
         public Wallet Wallet { get; set; }
         public Guid WalletId { get; set; }
+        public string PaymentMethod { get; set; }
     }
 }

@@ -10,6 +10,8 @@ namespace Solvono.Shared.Enums
 
         public enum ChatDeleteFor { None = 0, Deleted = 2 }
 
+        public enum Complaints_Status { Pending, Resolved }
+
         public enum DateRangeFilter { Today, CurrentWeek, CurrentMonth }
 
         public enum DealStatusType { Ongoing, Upcoming, Expired, Inactive }
@@ -17,6 +19,10 @@ namespace Solvono.Shared.Enums
         public enum DeliveryType { Delivery, Pickup, Both }
 
         public enum DiscountType { }
+
+        public enum EnumWeekFilter { ThisWeek, LastWeek, Last30Days, Last60Days }
+
+        public enum GraphType { Line }
 
         public enum ItemAvailability { }
 
@@ -37,6 +43,7 @@ namespace Solvono.Shared.Enums
         {
             Pending, Accepted, Confirmed, Preparing, Ready, ReadyForPickup, OutForDelivery, OnDelivery, OnWay, PickedUp, Progress,
             Delivered, Completed, Cancelled, Rejected, Returned, Refund, Refunded, PLACED,
+            RiderInitialRequest, RiderReceivedOrder, RiderCollectingOrder, RiderCollectedOrder, RiderDeliveringOrder, EscalatedDieSupport,
             Delieverd = Delivered, DELIVERED = Delivered, CANCELLED = Cancelled, REJECTED = Rejected, READY_FOR_PICKUP = ReadyForPickup, Ready_For_Pickup = ReadyForPickup
         }
 

@@ -2,6 +2,9 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class WalletTransactionViewModel
     {
+        public Guid WalletId { get; set; }
+        public string PaymentMethod { get; set; }
+        public DateTime CreatedDate { get; set; }
         public decimal Amount { get; set; }
         public decimal AmountBalance { get; set; }
         public DateTime Date { get; set; }

@@ -1,13 +1,16 @@
+using Solvono.Shared.Enums;
+using static Solvono.Shared.Enums.GlobalEnums;
 using Solvono.DataObject.DTOs.Response;
 
 namespace Solvono.DataObject.DTOs.Rider
 {
     public class RiderDetailsViewModel
     {
+        public UserStatus Status { get; set; }
         public int AssignedOrders { get; set; }
-        public string AverageRating { get; set; }
+        public decimal AverageRating { get; set; }
         public decimal Balance { get; set; }
-        public string CountReviews { get; set; }
+        public int CountReviews { get; set; }
         public string Email { get; set; }
         public string FirstName { get; set; }
         public string FullName { get; set; }
@@ -21,11 +24,11 @@ namespace Solvono.DataObject.DTOs.Rider
         public string PhoneNumber { get; set; }
         public string ProfileImageKey { get; set; }
         public RatingsDto Ratings { get; set; }
-        public string RiderDocuments { get; set; }
+        public List<RiderDocumentViewModel> RiderDocuments { get; set; }
         public int TodayCanceledOrders { get; set; }
         public int TodayCompletedOrders { get; set; }
         public Guid UserId { get; set; }
-        public string vehicalType { get; set; }
+        public GlobalEnums.VehicalType vehicalType { get; set; }
         public string VehicleModel { get; set; }
         public string VehicleNumber { get; set; }
     }

@@ -1,8 +1,10 @@
+using Solvono.DataObject.Entities;
+
 namespace Solvono.DataObject.DTOs.Rider
 {
     public class RiderDocumentsDetailViewModel
     {
-        public string DocumentType { get; set; }
+        public RiderDocumentType DocumentType { get; set; }
         public string FileKey { get; set; }
     }
 }

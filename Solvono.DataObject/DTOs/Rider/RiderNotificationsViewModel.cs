@@ -2,6 +2,7 @@ namespace Solvono.DataObject.DTOs.Rider
 {
     public class RiderNotificationsViewModel
     {
+        public string Body { get; set; }
         public DateTime CreatedAt { get; set; }
         public string Details { get; set; }
         public Guid Id { get; set; }

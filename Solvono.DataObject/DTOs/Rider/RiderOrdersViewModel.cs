@@ -3,7 +3,7 @@ namespace Solvono.DataObject.DTOs.Rider
     public class RiderOrdersViewModel
     {
         public decimal Amount { get; set; }
-        public DateTime AssignedAt { get; set; }
+        public DateTime? AssignedAt { get; set; }
         public string BoxType { get; set; }
         public DateTime CreatedAt { get; set; }
         public RiderOrderCustomerViewModel Customer { get; set; }
@@ -17,14 +17,14 @@ namespace Solvono.DataObject.DTOs.Rider
         public DateTime OrderDate { get; set; }
         public string OrderName { get; set; }
         public string OrderProgress { get; set; }
-        public string OrderRating { get; set; }
+        public double? OrderRating { get; set; }
         public string OrderReview { get; set; }
-        public string OrderReviewImages { get; set; }
+        public List<string> OrderReviewImages { get; set; }
         public string OrderStatus { get; set; }
         public string OrderType { get; set; }
         public string OriginAddress { get; set; }
         public string ParcelWeight { get; set; }
-        public DateTime ReportResolvedAt { get; set; }
+        public DateTime? ReportResolvedAt { get; set; }
         public Guid RiderId { get; set; }
         public string RiderProfileImageKey { get; set; }
         public string ShipBoxImage { get; set; }

@@ -1,3 +1,5 @@
+using Solvono.Shared.Enums;
+
 namespace Solvono.DataObject.DTOs.Rider
 {
     public class RiderVehicleDetailsViewModel
@@ -10,6 +12,6 @@ namespace Solvono.DataObject.DTOs.Rider
         public string VehicleImageKey { get; set; }
         public string VehicleModel { get; set; }
         public string VehicleNumber { get; set; }
-        public string VehicleType { get; set; }
+        public GlobalEnums.VehicalType VehicleType { get; set; }
     }
 }

@@ -1,9 +1,11 @@
+using static Solvono.Shared.Enums.GlobalEnums;
 using Solvono.DataObject.DTOs.Response;
 
 namespace Solvono.DataObject.DTOs.Rider
 {
     public class RiderWithDetailsViewModel
     {
+        public UserStatus Status { get; set; }
         public string AcceptedTrms { get; set; }
         public string AccountName { get; set; }
         public string AccountNumber { get; set; }
@@ -25,7 +27,7 @@ namespace Solvono.DataObject.DTOs.Rider
         public Guid CustomerId { get; set; }
         public string DeviceToken { get; set; }
         public string District { get; set; }
-        public string Documents { get; set; }
+        public List<RiderDocumentsDetailViewModel> Documents { get; set; }
         public string Email { get; set; }
         public string FirstName { get; set; }
         public string FoodHandlersPermit { get; set; }
@@ -86,7 +88,7 @@ namespace Solvono.DataObject.DTOs.Rider
         public Guid VehicleId { get; set; }
         public string VehicleModel { get; set; }
         public string VehicleNumber { get; set; }
-        public string Vehicles { get; set; }
+        public List<RiderVehicleDetailsViewModel> Vehicles { get; set; }
         public string Wallet { get; set; }
     }
 }

@@ -2,6 +2,10 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Report
 {
     public class DayWiseAverageRatingDto
     {
+        public decimal Ratings { get; set; }
+        public DayOfWeek DayOfWeek { get; set; }
+        public string Name { get; set; }
+        public Guid Id { get; set; }
         public decimal AverageRating { get; set; }
         public string Daily { get; set; }
         public string Day { get; set; }

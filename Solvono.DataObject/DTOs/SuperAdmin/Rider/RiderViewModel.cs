@@ -27,7 +27,7 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Rider
         public string NationalIdSerial { get; set; }
         public string PhoneNumber { get; set; }
         public string PlateLetters { get; set; }
-        public DateTime ProcessTime { get; set; }
+        public DateTime? ProcessTime { get; set; }
         public string ProfileImageKey { get; set; }
         public string Rider { get; set; }
         public Guid RiderId { get; set; }
@@ -36,7 +36,7 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Rider
         public Guid ServiceId { get; set; }
         public string ServiceName { get; set; }
         public string ServiceNameAr { get; set; }
-        public int Status { get; set; }
+        public string Status { get; set; }
         public int TotalCash { get; set; }
         public string VehicalNumber { get; set; }
         public string VehicalType { get; set; }

@@ -1,5 +1,4 @@
 using Solvono.DataObject.DTOs.Customer;
-using Solvono.DataObject.DTOs.Dashboard;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Rider;
@@ -19,7 +18,7 @@ using System.Threading.Tasks;
 
 namespace Solvono.Infrastructure.Repositories.Abstract
 {
-    public interface IRiderRepository : IGenericRepository<Rider>
+    public partial interface IRiderRepository : IGenericRepository<Rider>
     {
         Task<ExpandoObject> GetWorkGraphAsync(Guid UserId, GlobalEnums.TimePeriodFilter timePeriodFilter, CancellationToken cancellationToken = default);
         Task<bool> IsRiderAvailableAsync(Guid RiderId, CancellationToken cancellationToken = default);

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace Solvono.Infrastructure.Repositories.Abstract
 {
-    public interface IRiderRepository:IGenericRepository<Rider>
+    public partial interface IRiderRepository:IGenericRepository<Rider>
     {
         Task<ExpandoObject> GetPaidAmountsGroupedByDateAsync(
            Guid RiderId,

@@ -1,5 +1,3 @@
-using FirebaseAdmin.Auth.Multitenancy;
-using Solvono.DataObject.DTOs.Request;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.User;
@@ -9,8 +7,6 @@ using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Constants;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Handlers;
-using Solvono.Shared.Utils;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using StackExchange.Redis;

@@ -1,6 +1,5 @@
 using Solvono.DataObject.DTOs.SuperAdmin.Rider;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Enums;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Microsoft.EntityFrameworkCore;

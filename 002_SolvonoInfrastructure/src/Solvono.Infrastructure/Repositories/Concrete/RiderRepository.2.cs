@@ -12,6 +12,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
+using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.Infrastructure.Repositories.Concrete
 {
@@ -48,7 +49,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     },
                     Status = o.Status.ToString(),
                     Amount = o.Amount,
-                    DeliveryCharges = o.DeliveryCharges,
+                    DeliveryCharges = o.DeliveryFee,
                     CustomerCharges = o.CustomerCharges,
                     OrderRating = o.OrderRating,
                     OrderReview = o.OrderReview,
@@ -56,7 +57,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     AssignedAt = o.AssignedAt,
                     IsReported = o.Status == OrderStatus.EscalatedDieSupport,
                     ReportResolvedAt = o.ReportResolvedAt,
-                    RiderProfileImageKey = o.Rider!=null?o.Rider.ProfileImageKey:null
+                    RiderProfileImageKey = o.Rider!=null?o.Rider.Image:null
                 })
                 .ToListAsync(cancellationToken);
             return (result, totalCount);
@@ -68,6 +69,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 Id = rider.Id,
                 UserId = rider.UserId,
                 IsAvailable = rider.IsAvailable,
+                Status = rider.User.Status,
                 FirstName = rider.User.FirstName,
                 LastName = rider.User.LastName,
                 Email = rider.User.Email!,
@@ -78,7 +80,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 {
                     Id = vehicle.Id,
                     RiderId = vehicle.RiderId,
-                    VehicleType = vehicle.VehicleType,
+                    VehicleType = vehicle.VehicalType,
                     VehicleModel = vehicle.VehicleModel,
                     VehicleNumber = vehicle.VehicleNumber,
                     VehicleArea = vehicle.VehicleArea,
@@ -104,7 +106,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 LastName = rider.User.LastName,
                 Email = rider.User.Email!,
                 PhoneNumber = rider.User.PhoneNumber,
-                ProfileImageKey = rider.User.ProfileImageKey
+                ProfileImageKey = rider.User.ProfileImageKey,
+                Status = rider.User.Status
 
             }).FirstOrDefault(x => x.Id == RiderId && x.Status == UserStatus.Active)!;
         }

@@ -1,13 +1,20 @@
 using Solvono.DataObject.DTOs.SuperAdmin.Dashboard;
 using Solvono.DataObject.DTOs.SuperAdmin.Report;
 using Solvono.DataObject.DTOs.SuperAdmin.Rider;
+using Solvono.DataObject.DTOs.Customer;
+using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
+using CoordinatesHelper = Solvono.Shared.Helpers.CoordinatesHelper;
 using Solvono.Shared.Helpers.CoordinatesHelper;
 using Microsoft.EntityFrameworkCore;
 using System.Dynamic;
+using static Solvono.Shared.Enums.GlobalEnums;
+using Order_Status = Solvono.Shared.Enums.GlobalEnums.OrderStatus;
+using Geofence_Status = Solvono.Shared.Enums.GlobalEnums.Status;
+using Rating_Type = Solvono.Shared.Enums.GlobalEnums.Rating;
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
@@ -422,8 +429,8 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             {
                 Id = o.RiderId,
                 Name = o.Rider.User.Name,
-                o.TotalAmount,
-                AverageRating = (decimal?)o.CustomerRiderReviews.Where(r => r.Order.RiderId == o.RiderId).Average(r => (int)r.Rating)
+                o.GrandTotal,
+                AverageRating = (decimal?)_context.CustomerRiderReviews.Where(r => r.Order.RiderId == o.RiderId).Average(r => (int)r.Rating)
             })
             .ToListAsync(cancellationToken);
 
@@ -433,7 +440,7 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             {
                 o.Rider.User.Name,
                 o.Rider.User.CreatedAt,
-                AverageRating = (decimal?)o.CustomerRiderReviews.Where(r => r.Order.RiderId == o.RiderId).Average(r => (int)r.Rating)
+                AverageRating = (decimal?)_context.CustomerRiderReviews.Where(r => r.Order.RiderId == o.RiderId).Average(r => (int)r.Rating)
             })
             .ToListAsync(cancellationToken);
 
@@ -479,10 +486,10 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             var actualStartDate = startDate ?? DateTime.MinValue;
             var actualEndDate = endDate ?? DateTime.MaxValue;
             // Get complaint statistics by user
-            var complaintStats = await _context.Complaints
+            var complaintStats = await _context.RiderComplaints
             .AsNoTracking()
-            .Where(c => c.Technician.HasValue && c.CreatedAt >= actualStartDate && c.CreatedAt <= actualEndDate)
-            .GroupBy(c => c.Technician!.Value)
+            .Where(c => c.CreatedAt >= actualStartDate && c.CreatedAt <= actualEndDate)
+            .GroupBy(c => c.RiderId)
             .Select(g => new
             {
                 TechnicianId = g.Key,
@@ -504,10 +511,10 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             // Calculate total complaints across all users in the period
             var totalComplaints = complaintStats.Sum(c => c.ComplaintCount);
             // Get rating information for the top 5 riders in the same period
-            var ratings = await _context.Complaints
-            .Where(r => technicianIds.Contains(r.Technician!.Value) &&
+            var ratings = await _context.RiderComplaints
+            .Where(r => technicianIds.Contains(r.RiderId) &&
             r.CreatedAt >= actualStartDate && r.CreatedAt <= actualEndDate)
-            .GroupBy(r => r.Technician!.Value)
+            .GroupBy(r => r.RiderId)
             .Select(g => new
             {
                 RiderId = g.Key,
@@ -656,13 +663,13 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         {
             return await _context.Orders
                 .Where(o => o.RiderId == RiderId && o.Status == Order_Status.Delivered && o.CreatedAt >= startDate.Value && o.CreatedAt <= endDate.Value)
-                .SumAsync(o => o.TotalAmount, cancellationToken);
+                .SumAsync(o => o.GrandTotal, cancellationToken);
         }
         else
         {
             return await _context.Orders
                 .Where(o => o.RiderId == RiderId && o.Status == Order_Status.Delivered)
-                .SumAsync(o => o.TotalAmount, cancellationToken);
+                .SumAsync(o => o.GrandTotal, cancellationToken);
         }
     }
     public async Task<int> GetTotalCancelledOrdersByRiderIdAsync(Guid RiderId, DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default)
@@ -715,8 +722,8 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             {
                 Id = o.RiderId,
                 Name = o.Rider.User.Name,
-                o.TotalAmount,
-                AverageRating = (decimal?)o.CustomerRiderReviews.Where(r => r.Order.RiderId == o.RiderId).Average(r => (int)r.Rating)
+                o.GrandTotal,
+                AverageRating = (decimal?)_context.CustomerRiderReviews.Where(r => r.Order.RiderId == o.RiderId).Average(r => (int)r.Rating)
             })
             .ToListAsync(cancellationToken);
         var revenueList = await _context.Orders
@@ -725,7 +732,7 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             {
                 o.Rider.User.Name,
                 o.Rider.User.CreatedAt,
-                AverageRating = (decimal?)o.CustomerRiderReviews.Where(r => r.Order.RiderId == o.RiderId).Average(r => (int)r.Rating)
+                AverageRating = (decimal?)_context.CustomerRiderReviews.Where(r => r.Order.RiderId == o.RiderId).Average(r => (int)r.Rating)
             })
             .ToListAsync(cancellationToken);
         var revenueData = new List<decimal>();
@@ -752,7 +759,7 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         dynamicResponse.Renvues = revenueData;
         return dynamicResponse;
     }
-    public async Task<(List<DataObject.DTOs.Kitchen.WalletTransactionViewModel> Items, int TotalRecords)> GetWalletHistoryAsync(
+    public async Task<(List<DataObject.DTOs.Kitchen.WalletTransactionViewModel>, int)> GetWalletHistoryAsync(
         System.Linq.Expressions.Expression<Func<WalletTransaction, bool>> queryFilter,
         Func<IQueryable<WalletTransaction>, IOrderedQueryable<WalletTransaction>> orderBy,
         Shared.Models.Pagination.PaginationFilter validFilter,
@@ -772,11 +779,11 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             .Take(validFilter.PageSize)
             .Select(t => new DataObject.DTOs.Kitchen.WalletTransactionViewModel
             {
-                CreatedDate = t.CreatedAt,
+                CreatedDate = t.TransactionDate,
                 Amount = (decimal)t.Amount,
                 PaymentMethod = t.PaymentMethod ?? string.Empty,
-                Status = t.Status ?? string.Empty,
-                Type = t.Type ?? string.Empty,
+                Status = t.Status.ToString(),
+                Type = t.TransactionType.ToString(),
                 WalletId = t.WalletId
             })
             .ToListAsync(cancellationToken);

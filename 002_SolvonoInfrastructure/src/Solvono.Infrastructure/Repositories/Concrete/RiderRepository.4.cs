@@ -5,7 +5,6 @@ using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.SuperAdmin.Dashboard;
 using Solvono.DataObject.DTOs.SuperAdmin.Report;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Mappings;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;

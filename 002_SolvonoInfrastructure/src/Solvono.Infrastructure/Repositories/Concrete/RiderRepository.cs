@@ -1,6 +1,6 @@
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Rider;
-using Solvono.DataObject.DTOs.Search;
+using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Repositories.Abstract;
@@ -257,7 +257,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 ExpiryAt = u.ExpiryAt,
                 DocumentTypeName = u.DocumentType.IsOtherType != true ? u.DocumentType.DisplayName : u.DocumentType.OthreDocumentName,
                 DocumentTypeId = u.DocumentType.Id,
-                Documents = u.Documents.Select(x => new DocumentFileViewModel { Id = x.Id, FileUrl = _objectStorageService.GeneratePresignedUrl(x.Key) ?? "", IsPdf = x.IsPdf, Name = x.Name, Extension = x.Extension }).ToList(),
+                Documents = u.Documents.Select(x => new DocumentFileViewModel { Id = x.Id, FileUrl = _objectStorageService.GetObject(x.Key) ?? "", IsPdf = x.IsPdf, Name = x.Name, Extension = x.Extension }).ToList(),
             });
 
             // Apply pagination
@@ -290,8 +290,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             var selectedQuery = query.Select(u => new RiderNotificationsViewModel
             {
                 Id = u.Id,
-                Title = u.Notification.Title,
-                Body = u.Notification.Body,
+                Title = u.Title,
+                Body = u.Details,
                 CreatedAt = u.CreatedAt
             });
 
