@@ -38,7 +38,7 @@ namespace Solvono.Tests
         {
             var customerUser = new User
             {
-                Name = "customer", FirstName = "Ada", LastName = "Stone",
+                Name = "customer", FirstName = "Test", LastName = "Customer",
                 Email = TestData.Unique("customer") + "@test.local",
                 RoleId = SolvonoInitialData.SolvonoRoles.Customer_Role_Key,
                 CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow
@@ -81,7 +81,7 @@ namespace Solvono.Tests
             Assert.Equal(2, page.Count);
             Assert.Equal(new[] { reported.Id }, all.Where(o => o.IsReported).Select(o => o.Id));
             Assert.Equal("Completed", all.Single(o => o.Id == completed.Id).Status);
-            Assert.Equal("Ada Stone", all.Single(o => o.Id == completed.Id).Customer.Name);
+            Assert.Equal("Test Customer", all.Single(o => o.Id == completed.Id).Customer.Name);
 
             var counts = await repository.GetDashboardCountsAsync(rider.Id);
             Assert.Equal((1, 1, 3), (counts.Delivered, counts.Rejected, counts.TotalRequests));
