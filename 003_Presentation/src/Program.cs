@@ -61,6 +61,7 @@ builder.Services.AddScoped<IPaymentMethodRepository, PaymentMethodRepository>();
 builder.Services.AddScoped<IPaymentTransactionRepository, PaymentTransactionRepository>();
 builder.Services.AddScoped<IPublicRepository, PublicRepository>();
 builder.Services.AddScoped<IKitchenRepository, KitchenRepository>();
+builder.Services.AddScoped<IRiderRepository, RiderRepository>();
 builder.Services.AddSingleton<ITimeZoneHelper, TimeZoneHelper>();
 builder.Services.AddSingleton<IPaginationHelper, PaginationHelper>();
 #endregion
