@@ -14,5 +14,6 @@ namespace Solvono.DataObject.Entities
         public string Title { get; set; }
         public string Type { get; set; }
         public DateTime CreatedAt { get; set; }
+        public bool IsRead { get; set; }
     }
 }

@@ -26,5 +26,7 @@ namespace Solvono.DataObject.Entities
         public ICollection<ClaimedPromotions> ClaimedPromotions { get; set; }
         public User BlockBy { get; set; }
         public Guid? BlockById { get; set; }
+        public ICollection<CustomerAddress> CustomerAddresses { get; set; }
+        public string BlockReason { get; set; }
     }
 }

@@ -15,5 +15,6 @@ namespace Solvono.DataObject.Entities
         public ICollection<CustomerReviewToOrder_Like> CustomerReviewToOrder_Likes { get; set; }
         public ICollection<ReplyTo_CustomerReviewToOrder> ReplyTo_CustomerReviewToOrders { get; set; }
         public int Rating { get; set; }
+        public string Comment { get; set; }
     }
 }

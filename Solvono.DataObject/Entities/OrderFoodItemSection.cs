@@ -7,5 +7,6 @@ namespace Solvono.DataObject.Entities
         public Guid OrderFoodItemId { get; set; }
         public ICollection<OrderFoodItemSectionOption> OrderFoodItemSectionOptions { get; set; }
         public string Title { get; set; }
+        public Guid FoodItemSectionId { get; set; }
     }
 }

@@ -14,5 +14,6 @@ namespace Solvono.DataObject.Entities
         public string FoodItemName { get; set; }
         public int Quantity { get; set; }
         public string SizeVariantName { get; set; }
+        public string Notes { get; set; }
     }
 }

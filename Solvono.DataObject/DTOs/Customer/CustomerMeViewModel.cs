@@ -2,11 +2,15 @@ namespace Solvono.DataObject.DTOs.Customer
 {
     public class CustomerMeViewModel
     {
-        public string DateOfBirth { get; set; }
-        public string FirstName { get; set; }
-        public string GenderType { get; set; }
-        public string LastName { get; set; }
-        public string MiddleName { get; set; }
-        public string Mobile { get; set; }
+        public Guid Id { get; set; }
+        public Guid UserId { get; set; }
+        public string Name { get; set; }
+        public string Email { get; set; }
+        public string PhoneNumber { get; set; }
+        public string Biography { get; set; }
+        public string Image { get; set; }
+        public decimal WalletBalance { get; set; }
+        public CustomerMeAddressVeiwModel DefaultAddress { get; set; }
+        public List<CustomerMeAddressVeiwModel> Addresses { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace Solvono.DataObject.DTOs.Customer
         public DateTime CompletedTime { get; set; }
         public string DeliveryType { get; set; }
         public decimal DiscountAmount { get; set; }
-        public string Distance { get; set; }
+        public double Distance { get; set; }
         public decimal GrandTotal { get; set; }
         public string Items { get; set; }
         public string KitchenName { get; set; }

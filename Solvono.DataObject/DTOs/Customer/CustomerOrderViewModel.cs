@@ -7,7 +7,7 @@ namespace Solvono.DataObject.DTOs.Customer
         public string Coordinates { get; set; }
         public DateTime CreatedAt { get; set; }
         public decimal DeliveryCharges { get; set; }
-        public string FoodItems { get; set; }
+        public List<CustomerOrderFoodItemsViewModel> FoodItems { get; set; }
         public decimal GrandTotal { get; set; }
         public Guid Id { get; set; }
         public string InvoiceNo { get; set; }

@@ -14,5 +14,16 @@ namespace Solvono.DataObject.DTOs.Customer
         public string OrderNum { get; set; }
         public DateTime ReviewDateTime { get; set; }
         public string ReviewResplay { get; set; }
+        public Guid Id { get; set; }
+        public Guid CustomerId { get; set; }
+        public int Rating { get; set; }
+        public string Comment { get; set; }
+        public DateTime CreatedAt { get; set; }
+        public string Name { get; set; }
+        public string Image { get; set; }
+        public int Likes { get; set; }
+        public bool IsLiked { get; set; }
+        public bool IsLikedByMe { get; set; }
+        public bool HasReplies { get; set; }
     }
 }

@@ -1,3 +1,5 @@
+using Solvono.Shared.Enums;
+
 namespace Solvono.DataObject.DTOs.Customer
 {
     public class CustomerViewModel
@@ -9,9 +11,9 @@ namespace Solvono.DataObject.DTOs.Customer
         public string Image { get; set; }
         public DateTime JoiningDate { get; set; }
         public string Name { get; set; }
-        public string OtpVerified { get; set; }
+        public bool OtpVerified { get; set; }
         public string PhoneNumber { get; set; }
         public string SolvonoNum { get; set; }
-        public string Status { get; set; }
+        public GlobalEnums.UserStatus Status { get; set; }
     }
 }

@@ -2,7 +2,7 @@ namespace Solvono.DataObject.DTOs.Customer
 {
     public class OrderKitchen
     {
-        public string Distance { get; set; }
+        public double Distance { get; set; }
         public Guid Id { get; set; }
         public string Image { get; set; }
         public string Name { get; set; }

@@ -3,6 +3,6 @@ namespace Solvono.DataObject.DTOs.Customer
     public class ReOrderViewModel
     {
         public Guid KitchenId { get; set; }
-        public string OrderFoodItems { get; set; }
+        public List<ReOrderFoodItemViewModel> OrderFoodItems { get; set; }
     }
 }

@@ -5,15 +5,15 @@ namespace Solvono.DataObject.DTOs.Food
         public string Coordinates { get; set; }
         public string Description { get; set; }
         public Guid FoodId { get; set; }
-        public string GstTaxPercentage { get; set; }
+        public decimal GstTaxPercentage { get; set; }
         public Guid Id { get; set; }
         public string Image { get; set; }
         public bool IsFavourite { get; set; }
         public Guid KitchenId { get; set; }
         public string MenuType { get; set; }
         public string Name { get; set; }
-        public int Price { get; set; }
+        public decimal Price { get; set; }
         public int RatedByUsers { get; set; }
-        public int Rating { get; set; }
+        public double Rating { get; set; }
     }
 }

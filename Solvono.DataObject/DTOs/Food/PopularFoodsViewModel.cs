@@ -8,7 +8,7 @@ namespace Solvono.DataObject.DTOs.Food
         public string FoodMaxQuantity { get; set; }
         public string FoodName { get; set; }
         public string FoodType { get; set; }
-        public string GstTaxPercentage { get; set; }
+        public decimal GstTaxPercentage { get; set; }
         public bool HasStock { get; set; }
         public Guid Id { get; set; }
         public string Image { get; set; }
@@ -19,7 +19,7 @@ namespace Solvono.DataObject.DTOs.Food
         public decimal Price { get; set; }
         public string RateCounts { get; set; }
         public int RatedByUsers { get; set; }
-        public int Rating { get; set; }
+        public double Rating { get; set; }
         public PopularFoodsShopInfoViewModel ShopInfo { get; set; }
     }
 }

@@ -2,6 +2,6 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class CustomerSideDealFoodsViewModel
     {
-        public string FooditemSizevariants { get; set; }
+        public DealFoodSizeVariantViewModel FooditemSizevariants { get; set; }
     }
 }

@@ -2,6 +2,6 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class CustomerSideDealsViewModel
     {
-        public string DealFoods { get; set; }
+        public List<CustomerSideDealFoodsViewModel> DealFoods { get; set; }
     }
 }

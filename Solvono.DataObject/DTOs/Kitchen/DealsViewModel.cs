@@ -1,23 +1,25 @@
+using Solvono.Shared.Enums;
+
 namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class DealsViewModel
     {
         public List<AllDealsViewModel> Deals { get; set; }
-        public int Discount { get; set; }
-        public decimal DiscountType { get; set; }
+        public decimal Discount { get; set; }
+        public GlobalEnums.DiscountType DiscountType { get; set; }
         public List<DealFoodsViewModel> Foods { get; set; }
-        public string From { get; set; }
+        public DateTime From { get; set; }
         public Guid Id { get; set; }
         public string Image { get; set; }
         public bool IsActive { get; set; }
         public bool IsFreeDelivery { get; set; }
-        public string ItemAvailability { get; set; }
+        public GlobalEnums.ItemAvailability ItemAvailability { get; set; }
         public Guid KitchenId { get; set; }
         public string KitchenName { get; set; }
         public string Name { get; set; }
-        public string SheduleFrom { get; set; }
-        public string SheduleTo { get; set; }
-        public string To { get; set; }
+        public TimeSpan SheduleFrom { get; set; }
+        public TimeSpan SheduleTo { get; set; }
+        public DateTime To { get; set; }
         public int TotalCount { get; set; }
     }
 }

@@ -2,5 +2,6 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class FavouriteKitchensFoodsViewModel
     {
+        public Guid[] FavouriteBucket { get; set; }
     }
 }

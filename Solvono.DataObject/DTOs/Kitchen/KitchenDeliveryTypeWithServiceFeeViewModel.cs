@@ -1,9 +1,11 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class KitchenDeliveryTypeWithServiceFeeViewModel
     {
-        public string DeliveryType { get; set; }
-        public string FreeDelivery { get; set; }
+        public DeliveryType DeliveryType { get; set; }
+        public bool FreeDelivery { get; set; }
         public decimal ServiceFeeCommission { get; set; }
     }
 }

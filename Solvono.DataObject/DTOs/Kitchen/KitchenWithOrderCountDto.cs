@@ -6,7 +6,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
         public string ClosesAtUtc { get; set; }
         public DateTime CreatedAt { get; set; }
         public string DietaryOptions { get; set; }
-        public string FreeDelivery { get; set; }
+        public bool FreeDelivery { get; set; }
         public bool HasFood { get; set; }
         public bool HasStock { get; set; }
         public Guid Id { get; set; }
@@ -26,8 +26,8 @@ namespace Solvono.DataObject.DTOs.Kitchen
         public int OrderCount { get; set; }
         public string PhoneNumber { get; set; }
         public string RateCounts { get; set; }
-        public string RatedByUsers { get; set; }
-        public string Rating { get; set; }
+        public int RatedByUsers { get; set; }
+        public double Rating { get; set; }
         public int RatingFive { get; set; }
         public int RatingFour { get; set; }
         public int RatingOne { get; set; }

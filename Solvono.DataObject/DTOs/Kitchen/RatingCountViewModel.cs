@@ -1,3 +1,5 @@
+using Solvono.Shared.Enums;
+
 namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class RatingCountViewModel
@@ -5,6 +7,6 @@ namespace Solvono.DataObject.DTOs.Kitchen
         public int Count { get; set; }
         public string Rate { get; set; }
         public int RateCount { get; set; }
-        public string Rating { get; set; }
+        public GlobalEnums.Rating Rating { get; set; }
     }
 }

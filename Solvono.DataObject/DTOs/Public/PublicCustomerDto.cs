@@ -2,7 +2,7 @@ namespace Solvono.DataObject.DTOs.Public
 {
     public class PublicCustomerDto
     {
-        public int CustomerId { get; set; }
+        public Guid? CustomerId { get; set; }
         public decimal Latitude { get; set; }
         public decimal Longitude { get; set; }
     }

@@ -12,5 +12,8 @@ namespace Solvono.DataObject.DTOs.Review
         public string RiderName { get; set; }
         public string RiderNumberString { get; set; }
         public string With { get; set; }
+        public double? Rating { get; set; }
+        public int RatedBy { get; set; }
+        public Guid Id { get; set; }
     }
 }

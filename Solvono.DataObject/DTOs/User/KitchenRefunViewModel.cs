@@ -2,8 +2,8 @@ namespace Solvono.DataObject.DTOs.User
 {
     public class KitchenRefunViewModel
     {
-        public string ActiveOrdersPercentage { get; set; }
+        public decimal ActiveOrdersPercentage { get; set; }
         public Guid Id { get; set; }
-        public string PendingOrdersPercentage { get; set; }
+        public decimal PendingOrdersPercentage { get; set; }
     }
 }

@@ -6,5 +6,6 @@ namespace Solvono.Shared.Helpers.TimeZoneHelper
         DateTime ConvertUserLocalTimeToUtc(string userTimeZone, DateTime userLocalDateTime);
         bool CheckAvailability(string userTimeZone);
         IEnumerable<string> GetSystemTimeZones();
+        (TimeSpan Offset, DateTime LocalTime) GetOfflineTimezone(decimal latitude, decimal longitude);
     }
 }

@@ -24,5 +24,12 @@ namespace Solvono.Shared.Helpers.TimeZoneHelper
         {
             return TimeZoneInfo.GetSystemTimeZones().Select(t => t.Id);
         }
+
+        // Current local time at a point without a time-zone service: the nautical zone of its longitude (15 degrees an hour)
+        public (TimeSpan Offset, DateTime LocalTime) GetOfflineTimezone(decimal latitude, decimal longitude)
+        {
+            var offset = TimeSpan.FromHours(Math.Round((double)longitude / 15));
+            return (offset, DateTime.UtcNow.Add(offset));
+        }
     }
 }

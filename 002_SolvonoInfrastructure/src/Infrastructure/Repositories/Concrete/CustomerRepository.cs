@@ -13,7 +13,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Solvono.DataObject.DTOs.Customer;
-using Solvono.DataObject.DTOs.Authentication;
 using Solvono.DataObject.DTOs.Food;
 
 
@@ -207,7 +206,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
                         var weeklySale = await _context.Orders
                                            .Where(o => o.CustomerId == CustomerId && o.CreatedAt >= weekStart && o.CreatedAt <= weekEnd)
-                                           .SumAsync(o => o.Total, cancellationToken);
+                                           .SumAsync(o => o.GrandTotal, cancellationToken);
 
                         ((IDictionary<String, Object>)dict)[$"week{week}"] = weeklySale;
                     }
@@ -236,7 +235,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                         var yearlyMonthSale = await _context.Orders
                             .Where(o => o.CustomerId == CustomerId &&
                                        o.CreatedAt >= yearlyMonthStart && o.CreatedAt <= yearlyMonthEnd)
-                            .SumAsync(o => o.Total, cancellationToken);
+                            .SumAsync(o => o.GrandTotal, cancellationToken);
 
 
                         ((IDictionary<string, object>)dict)[$"month{startIndex}"] = yearlyMonthSale;
@@ -265,7 +264,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 var sale = await _context.Orders
                     .Where(o => o.CustomerId == CustomerId &&
                                o.CreatedAt >= monthStart && o.CreatedAt <= monthEnd)
-                    .SumAsync(o => o.Total, cancellationToken);
+                    .SumAsync(o => o.GrandTotal, cancellationToken);
 
                 // Update the dictionary with the calculated sale
                 int monthNumber = monthStart.Month;

@@ -8,7 +8,6 @@ using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Promotions;
 using Solvono.DataObject.DTOs.Public;
 using Solvono.DataObject.DTOs.Review;
-using Solvono.DataObject.DTOs.SuperAdmin.Customer;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract.Generic;
 using Solvono.Shared.Enums;

@@ -1,12 +1,10 @@
 using Google.Apis.Upload;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Data;
-using Solvono.Infrastructure.Data.Seeds;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Helpers.Time;
 using Solvono.Shared.Helpers.TimeZoneHelper;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Http.Features;
@@ -14,19 +12,15 @@ using Microsoft.EntityFrameworkCore;
 using Solvono.DataObject.DTOs;
 using Solvono.DataObject.DTOs.Auth;
 using Solvono.DataObject.DTOs.Kitchen;
-using Solvono.DataObject.DTOs.Search;
-using Solvono.DataObject.DTOs.Shared;
 using Solvono.Infrastructure.Repositories.Abstract.Generic;
-using Solvono.Shared.Enums.GlobalEnums;
-using Solvono.Shared.Utils;
-using Stripe;
+using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
-public partial class CustomerRepository(ApplicationDbContext context, IObjectStorageService objectStorageService, ITimeZoneHelper timeZoneHelper)
-        : GenericRepository<Customer>(context), ICustomerRepository
+public partial class CustomerRepository
+        : GenericRepository<Customer>, ICustomerRepository
 {
-    public async Task<DealsViewModel> GetDeal(Guid DealId, CancellationToken cancellationToken = default)
+    public async Task<DealsViewModel> GetDealDetailsAsync(Guid DealId, CancellationToken cancellationToken = default)
     {
         var result = await _context.Deals.Where(d => d.Id == DealId).Select(d => new DealsViewModel()
         {

@@ -1,29 +1,21 @@
-using Solvono.DataObject.DTOs.Common;
-using Solvono.DataObject.DTOs.Pagination;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.ViaModels;
 using Solvono.Infrastructure.Data;
-using Solvono.Infrastructure.DatabaseExtensions;
-using Solvono.Infrastructure.Helpers.CacheHelpers.Abstract;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
-using Solvono.Infrastructure.Response.Abstract;
-using Solvono.Infrastructure.Services.Email.Abstract;
 using Solvono.Infrastructure.Services.ObjectStorage;
-using Solvono.Shared.Configuration;
 using Solvono.Shared.Constants;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Utilities.Helpers.ObjectMapper.Abstract;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using System.Linq.Expressions;
+using Solvono.Shared.Models.Pagination;
 
 namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<(List<DataObject.DTOs.Food.FreeDeliveryFoodsViewModel>, int)> GetFoodItemsFreeDeliveryPaginated(PaginationFilter validFilter, Func<IQueryable<FoodItem>, IOrderedQueryable<FoodItem>>? orderBy, Expression<Func<FoodItem, bool>> queryFilter, Guid? CustomerId, bool asNoTracking = true, CancellationToken cancellationToken = default)
+        public async Task<(List<DataObject.DTOs.Food.FreeDeliveryFoodsViewModel>, int)> GetFreeDeliveryFoodsAsync(Guid? CustomerId, Expression<Func<FoodItem, bool>> queryFilter, Func<IQueryable<FoodItem>, IOrderedQueryable<FoodItem>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             var query = _context.FoodItems
                 .Include(f => f.FoodItem_Images)   // include food item images

@@ -1,7 +1,6 @@
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Category;
 using Solvono.DataObject.DTOs.Customer;
-using Solvono.DataObject.DTOs.DayTiming;
 using Solvono.DataObject.DTOs.Public;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Data;
@@ -9,7 +8,6 @@ using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Exceptions;
 using Solvono.Shared.Helpers.CalculateCharges;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
@@ -17,9 +15,9 @@ using System;
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
-public partial class CustomerRepository(ApplicationDbContext context, IObjectStorageService objectStorageService) :GenericRepository<Customer>(context), ICustomerRepository
+public partial class CustomerRepository :GenericRepository<Customer>, ICustomerRepository
 {
-    public async Task<CustomerKitchenViewModel> GetCustomerKitchenVisitAsync(Guid UserId, PublicCustomerKitchenVisitDto publicCustomerKitchenVisitDto, CancellationToken cancellationToken)
+    public async Task<CustomerKitchenViewModel> GetKitchenDetailsAsync(Guid UserId, PublicCustomerKitchenVisitDto publicCustomerKitchenVisitDto, CancellationToken cancellationToken)
     {
         var datetimenow = DateTime.UtcNow;
 

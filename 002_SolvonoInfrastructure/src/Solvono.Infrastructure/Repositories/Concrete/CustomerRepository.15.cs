@@ -1,23 +1,9 @@
 using Google.Api.Gax.ResourceNames;
 using Google.Apis.Auth;
 using Google.Apis.Storage.v1.Data;
-using Solvono.DataObject.DTOs.Abstract;
 using Solvono.DataObject.DTOs.Customer;
-using Solvono.DataObject.DTOs.Customer.Coupon;
-using Solvono.DataObject.DTOs.Customer.Favourite;
-using Solvono.DataObject.DTOs.Customer.Notification;
-using Solvono.DataObject.DTOs.Customer.Ratings;
-using Solvono.DataObject.DTOs.Customer.ResturantFilter;
-using Solvono.DataObject.DTOs.Customer.ResturantHome;
-using Solvono.DataObject.DTOs.DealOrder;
-using Solvono.DataObject.DTOs.Location;
-using Solvono.DataObject.DTOs.Notification;
 using Solvono.DataObject.DTOs.Order;
-using Solvono.DataObject.DTOs.OwnerDashBord;
-using Solvono.DataObject.DTOs.Payments;
-using Solvono.DataObject.DTOs.SuperAdminDashBord;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Models;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
@@ -35,7 +21,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<List<DealVariantDetailsViewModel>?> GetAllDealVariantDetailsWithAvailabilityCheck(Guid DealId, CancellationToken cancellationToken)
+        public async Task<List<DealVariantDetailsViewModel>?> GetOrderDealFoodsVariantDeatailAsync(Guid DealId, CancellationToken cancellationToken)
         {
             // Fetch the list of SizeVariantIds
             var sizeVariantIds = await _context.DealFoods

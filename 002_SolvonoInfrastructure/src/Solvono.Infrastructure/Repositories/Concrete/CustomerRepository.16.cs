@@ -12,7 +12,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<OrderDealWithFoodsViewModel> GetOrderDealWithFoodsByDealIdAsync(Guid DealId, CancellationToken cancellationToken = default)
+        public async Task<OrderDealWithFoodsViewModel> GetOrderDealWithFoodsAsync(Guid DealId, CancellationToken cancellationToken = default)
         {
             var deal = await _context.Deals.Where(d => d.Id == DealId).Select(d => new
             {

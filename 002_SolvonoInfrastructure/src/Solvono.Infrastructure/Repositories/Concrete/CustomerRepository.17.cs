@@ -1,25 +1,19 @@
-using Solvono.DataObject.DTOs.Respone.Payment.Refund;
-using Solvono.DataObject.DTOs.Respone.Review;
 using Solvono.DataObject.DTOs.Review;
-using Solvono.DataObject.DTOs.Request.CallSessions;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Enums.Notifications;
-using Solvono.DataObject.Enums.Orders;
-using Solvono.DataObject.Exceptions;
-using Solvono.Infrastructure.Contexts;
 using Solvono.Infrastructure.Extensions;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Microsoft.EntityFrameworkCore;
 using Solvono.Shared.Models.Pagination;
 using System.Linq.Expressions;
+using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<(List<CustomerPendingOrderReviewViewModel> Data, int TotalRecords)>
-         GetCustomerPendingKitchenReviewsAsync(Expression<Func<Order, bool>> queryFilter, bool asNoTracking, Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy, CancellationToken cancellationToken, PaginationFilter validFilter)
+        public async Task<(List<CustomerPendingOrderReviewViewModel>, int)>
+         GetPendingReviewsToOrdersAsync(Expression<Func<Order, bool>> queryFilter, Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             try
             {
@@ -44,7 +38,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
                 // Get kitchen IDs with eligible orders for review queries
                 var kitchenIds = orders
-                    .Where(o => o.OrderStatus == OrderStatus.Delivered || o.OrderStatus == OrderStatus.Completed)
+                    .Where(o => o.Status == OrderStatus.Delivered || o.Status == OrderStatus.Completed)
                     .Select(o => o.KitchenId)
                     .Distinct()
                     .ToList();
@@ -57,7 +51,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 // Create dictionaries: 1. Kitchen Ratings
                 kitchenRatings = kitchenRatingsData
                     .GroupBy(r => r.KitchenId)
-                    .ToDictionary(g => g.Key, g => g.Average(r => r.KitchenRating));
+                    .ToDictionary(g => g.Key, g => g.Average(r => r.Rating));
 
                 //2. KitchenRatedBy
                 kitchenRatedBy = kitchenRatingsData
@@ -99,7 +93,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
                 // Get rider IDs with eligible orders for review queries
                 var riderIds = orders
-                    .Where(o => o.OrderStatus == OrderStatus.Delivered || o.OrderStatus == OrderStatus.Completed)
+                    .Where(o => o.Status == OrderStatus.Delivered || o.Status == OrderStatus.Completed)
                     .Select(o => o.RiderId)
                     .Distinct()
                     .ToList();
@@ -111,7 +105,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
                 // Create dictionaries: 1. Rider Ratings
                 this.riderRatings = riderRatings
-            .GroupBy(r => r.RiderId).ToDictionary(g => g.Key, g => g.Average(r => r.RiderRating));
+            .GroupBy(r => r.RiderId).ToDictionary(g => g.Key, g => g.Average(r => r.Rating));
 
                 // 2. RiderRatedBy
                 riderRatedBy = riderRatings

@@ -1,13 +1,9 @@
 using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.Review;
-using Solvono.DataObject.DTOs.Review.Rider;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Enums;
-using Solvono.Infrastructure.Context;
 using Solvono.Infrastructure.Extensions;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
-using Solvono.Shared.Constants.User;
 using Solvono.Shared.Extensions;
 using Solvono.Shared.Models.Pagination;
 using Mapster;
@@ -19,12 +15,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<(List<CustomerRiderReviewViewModel> Orders,int TotalCount)>
-        GetAllWithRiderReviewsAsync(PaginationFilter validFilter,
-                                    System.Linq.Expressions.Expression<Func<Order, bool>> queryFilter,
-                                    bool asNoTracking,
-                                    Func<IQueryable<Order>, IOrderedQueryable<Order>>? orderBy,
-                                    CancellationToken cancellationToken)
+        public async Task<(List<CustomerRiderReviewViewModel>, int)>
+        GetPendingReviewsToRdersAsync(System.Linq.Expressions.Expression<Func<Order, bool>> queryFilter, Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             IQueryable<Order> query = _context.Orders.Where(queryFilter ?? (k=>true))
                                 .ApplyTracking(asNoTracking)
@@ -78,6 +70,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             return (list,totalCount);
         }
     
+#if OTHER_PROGRAM // stays out: another program's (_customerPromotionRepository, EntityStatus, Kitchen.CoverPictureUri); called by nothing
         public async Task<(List<CustomerPromotionViewModel> Promotions ,int TotalCount)>
             GetCustomerPromotions(
                         Guid UserId,
@@ -119,5 +112,6 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             return (promotions, TotalCount);
         }
+#endif
     }
 }

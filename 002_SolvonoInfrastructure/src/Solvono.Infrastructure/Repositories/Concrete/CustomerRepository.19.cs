@@ -1,53 +1,25 @@
 using System.Linq.Expressions;
 using Microsoft.EntityFrameworkCore;
 using Solvono.DataObject.DTOs;
-using Solvono.DataObject.DTOs.Acceptance;
-using Solvono.DataObject.DTOs.Cart;
-using Solvono.DataObject.DTOs.CartOld;
-using Solvono.DataObject.DTOs.Combo;
-using Solvono.DataObject.DTOs.Common;
 using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.Food;
-using Solvono.DataObject.DTOs.Food.SizeVariants;
-using Solvono.DataObject.DTOs.Government_Taxes;
 using Solvono.DataObject.DTOs.Kitchen;
-using Solvono.DataObject.DTOs.Kitchen.Ticket;
-using Solvono.DataObject.DTOs.Kitchen_DTOs;
-using Solvono.DataObject.DTOs.Kitchen_DTOs.Menu;
-using Solvono.DataObject.DTOs.Order_DTOs;
-using Solvono.DataObject.DTOs.Order_DTOs.OrderFilters;
-using Solvono.DataObject.DTOs.Order_DTOs.OrderSearch;
-using Solvono.DataObject.DTOs.Order_DTOs.OrderTicket;
-using Solvono.DataObject.DTOs.Payment_DTOs;
-using Solvono.DataObject.DTOs.PickUpData_DTOs;
-using Solvono.DataObject.DTOs.Reorder;
-using Solvono.DataObject.DTOs.Reports;
-using Solvono.DataObject.DTOs.Reports.FilterDTOs.Driver;
-using Solvono.DataObject.DTOs.Reports.ReadModels.Driver;
-using Solvono.DataObject.DTOs.Review_DTOs;
-using Solvono.DataObject.DTOs.Review_DTOs.ReviewFilters;
-using Solvono.DataObject.DTOs.Review_DTOs.Reviews;
-using Solvono.DataObject.DTOs.Review_DTOs.ReviewSearch;
-using Solvono.DataObject.DTOs.Review_DTOs.ReviewTicket;
 using Solvono.DataObject.DTOs.User;
-using Solvono.DataObject.DTOs.User_DTOs;
 using Solvono.DataObject.Entities;
-using Solvono.Infrastructure.Contexts;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services.ObjectStorage;
-using Solvono.Services.PaginationManager;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Enums.GlobalEnums;
-using Solvono.Shared.ExtensionMethods;
+using Solvono.Shared.Models.Pagination;
+using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.Infrastructure.Repositories.Concrete
 {
 
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<(List<PopularFoodsViewModel> data, int recordsTotal)> GetPopularFoods(PageResponse validFilter, Expression<Func<FoodItem, bool>>? queryFilter, Func<IQueryable<FoodItem>, IOrderedQueryable<FoodItem>>? orderBy = null, bool asNoTracking = false, Guid? CustomerId = null, CancellationToken cancellationToken = default)
+        public async Task<(List<PopularFoodsViewModel>, int)> GetTopFoodsAsync(Guid? CustomerId, Expression<Func<FoodItem, bool>> queryFilter, Func<IQueryable<FoodItem>, IOrderedQueryable<FoodItem>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             var foodItemsQuery = _context.FoodItems
                 .Include(f => f.FoodItem_Images)

@@ -2,7 +2,6 @@ using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.Notifcation;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Review;
-using Solvono.DataObject.DTOs.SuperAdmin.Customer;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Extensions;
@@ -34,7 +33,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 PaginationFilter validFilter,
                 bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
-            return await GetRecordsWithCountAsync(
+            return await GetRecordsWithCountAsync<CustomerAddress, AddressVeiwModel>(
                     queryFilter,
                     orderBy,
                     address => address,
@@ -48,7 +47,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         public async Task<(List<FavouriteKitchensViewModel>, int)> GetFavouriteKitchenAsync(Expression<Func<FavouriteKitchen, bool>> queryFilter, IOrderedQueryable<FavouriteKitchen> orderBy, PaginationFilter validFilter, bool asNoTracking = true,
                                                 CancellationToken cancellationToken = default)
         {
-            return await GetRecordsWithCountAsync(
+            return await GetRecordsWithCountAsync<FavouriteKitchen, FavouriteKitchensViewModel>(
                    queryFilter,
                    null,
                    kitchen => kitchen,
@@ -93,6 +92,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                                 .AnyAsync(r => r.CustomerId == CustomerId && r.OrderId == OrderId && r.RiderId == RiderId, cancellationToken);
         }
 
+#if OTHER_PROGRAM // stays out: another program's review model (KitchenRate, FoodRate, Note, Replay, Order.Num); built from Integrations/.../CustomerRepository.cs
         public async Task<(List<CustomerSideKitchenReviewsViewModel>, int)> GetKitchenReviewsAsync(Guid CustomerId, Expression<Func<CustomerOrderReview, bool>> queryFilter, Func<IQueryable<CustomerOrderReview>, IOrderedQueryable<CustomerOrderReview>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             return await GetRecordsWithCountAsync(
@@ -118,7 +118,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     cancellationToken
                 );
         }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's (Order.OrderAssignment, Type, Num, TotalPrice); built from CustomerRepository.18.cs
         public async Task<(List<CustomerRiderReviewViewModel>, int)> GetPendingReviewsToRdersAsync(Expression<Func<Order, bool>> queryFilter, Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             return await GetRecordsWithCountAsync(
@@ -141,12 +143,13 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     cancellationToken
                 );
         }
+#endif
 
 
         public async Task<(List<FavouriteFoodsViewModel>, int)> GetFavouriteFoodAsync(Expression<Func<FavouriteFood, bool>> queryFilter, IOrderedQueryable<FavouriteFood> orderBy, PaginationFilter validFilter, bool asNoTracking = true,
                                                 CancellationToken cancellationToken = default)
         {
-            return await GetRecordsWithCountAsync(
+            return await GetRecordsWithCountAsync<FavouriteFood, FavouriteFoodsViewModel>(
                    queryFilter,
                    null,
                    food => food,
@@ -235,7 +238,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 PaginationFilter validFilter,
                 bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
-            return await GetRecordsWithCountAsync(
+            return await GetRecordsWithCountAsync<Customer, CustomerViewModel>(
                     queryFilter,
                     orderBy,
                     customer => customer,
@@ -299,7 +302,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 PaginationFilter validFilter,
                 bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
-            return await GetRecordsWithCountAsync(
+            return await GetRecordsWithCountAsync<AppCustomerNotification, NotificationViewModel>(
                     queryFilter,
                     orderBy,
                     notification => notification,

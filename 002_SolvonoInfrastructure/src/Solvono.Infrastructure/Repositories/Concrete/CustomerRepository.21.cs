@@ -1,6 +1,4 @@
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.ViewModels;
-using Solvono.Infrastructure.Data.EFCoreServices;
 using Solvono.Infrastructure.Extensions;
 using Solvono.Infrastructure.Repositories.Abstract;
 using System;
@@ -11,16 +9,16 @@ using System.Threading;
 using System.Threading.Tasks;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Public;
-using Solvono.ObjectStorage;
 using Solvono.Shared.Enums;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Microsoft.EntityFrameworkCore;
+using Solvono.Shared.Models.Pagination;
 
 namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<(List<KitchenWithOrderCountDto>, int)> GetKitchensAsync(PublicCustomerDto publicCustomerDto, PaginationFilter validFilter, Expression<Func<Kitchen, bool>> queryFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
+        public async Task<(List<KitchenWithOrderCountDto>, int)> GetTopKitchensAsync(PublicCustomerDto publicCustomerDto, Expression<Func<Kitchen, bool>> queryFilter, Func<IQueryable<Kitchen>, IOrderedQueryable<Kitchen>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             var userLat = publicCustomerDto.Latitude;  // Retrieve latitude from PublicCustomerDto
             var userLon = publicCustomerDto.Longitude; // Retrieve longitude from PublicCustomerDto
@@ -56,7 +54,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             var openKitchens = kitchens
                 .Where(k => k.Kitchen.KitchenTimings.Any(t => t.DayOfWeek == currentDayOfWeek))
                 .Where(k => k.Kitchen.KitchenTimings.Any(t => t.DayOfWeek == currentDayOfWeek &&
-                            t.FromTime <= currentTime && currentTime <= t.ToTime)) // Check current time is within open timings
+                            t.OpeningTime <= currentTime && currentTime <= t.ClosingTime)) // Check current time is within open timings
                 .ToList(); // Materialize the query results here
 
             // Materialize the total count before pagination
@@ -93,7 +91,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     .GroupBy(r => r.Rating)
                     .Select(g => new RatingCountViewModel
                     {
-                        Rating = g.Key,
+                        Rating = (GlobalEnums.Rating)g.Key,
                         Count = g.Count() // Count the number of reviews for each rating
                     })
                     .ToListAsync();

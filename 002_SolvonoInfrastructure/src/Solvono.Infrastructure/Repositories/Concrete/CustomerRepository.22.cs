@@ -1,10 +1,7 @@
 using Solvono.DataObject.DTOs.Food;
 using Solvono.Infrastructure.Repositories.Abstract;
-using Solvono.DataObject.SpTypeInstances;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Helpers;
 using Solvono.Infrastructure.Data;
-using Solvono.Infrastructure.Helpers;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Constants;
@@ -18,12 +15,15 @@ using System.Reflection.Metadata;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Transactions;
+using Solvono.Shared.Models.Pagination;
+using Solvono.Infrastructure.Helpers;
+using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<(List<PopularFoodsViewModel> foods, int count)> GetPopularFoodsAsync(Guid? CustomerId, PaginationFilter validFilter, CancellationToken cancellationToken)
+        public async Task<(List<PopularFoodsViewModel>, int)> GetTopPicksFoodsBySearchAsync(Guid? CustomerId, PaginationFilter validFilter, CancellationToken cancellationToken)
         {
             var haslogs = await _context.TopPicksLogs.AnyAsync();
             if (!haslogs) return (new List<PopularFoodsViewModel>(), 0);

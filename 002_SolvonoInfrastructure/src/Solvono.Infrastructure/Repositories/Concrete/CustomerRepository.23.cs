@@ -1,15 +1,11 @@
-using Solvono.DataObject.DTOs.Delivery;
 using Solvono.DataObject.DTOs.Food;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
-using Solvono.Infrastructure.Utilities;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Enums.Exceptions;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Models.WrapperModels;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
@@ -17,6 +13,7 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
+using Solvono.DataObject.DTOs.Customer;
 
 namespace Solvono.Infrastructure.Repositories.Concrete
 {
@@ -27,7 +24,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             return default;
         }
 
-        public async Task<VariantDetailsViewModel> GetVariantDetails(Guid kitchenId, Guid foodId, Guid sizeVariantId, CancellationToken cancellationToken)
+        public async Task<VariantDetailsViewModel> GetVariantPriceAsync(Guid kitchenId, Guid foodId, Guid sizeVariantId, CancellationToken cancellationToken)
         {
             return await _context.SizeVariants
             .Where(s => s.FoodItem.Category.KitchenId == kitchenId && s.FoodItemId == foodId && s.Id == sizeVariantId)
@@ -51,6 +48,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
         }
 
+#if OTHER_PROGRAM // stays out: another program's deals (Deal_MenuItems, DealRedeems, DealRatings, _cloudStorage); called by nothing
         public async Task<(List<CustomerSideDealsViewModel>, int)> GetCustomerSideAssignedDeal(bool asNoTracking, Expression<Func<Deal, Boolean>> queryFilter, CancellationToken cancellationToken, Func<IQueryable<Deal>, IOrderedQueryable<Deal>>? orderBy = null, PaginationFilter validFilter = null)
         {
             var response = GetActiveDealQuery(asNoTracking);
@@ -94,7 +92,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             }
         }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's deals (Deal_MenuItems, DealRedeems, DealRatings, _cloudStorage); called by nothing
         public async Task<(List<CustomerSideDealsViewModel> viewModels, int TotalRecords)> GetRecommendedDeals(bool asNoTracking, CancellationToken cancellationToken, PaginationFilter validFilter)
         {
             var response = GetActiveDealQuery(asNoTracking);
@@ -133,7 +133,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             return (viewmodelForDeal, TotalRecords);
 
         }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's deals (Deal_MenuItems, DealRedeems, DealRatings, _cloudStorage); called by nothing
         public async Task<(List<CustomerSideDealsViewModel>, int)> GetAvailableDeals(bool asNoTracking, Expression<Func<Deal, Boolean>> queryFilter, CancellationToken cancellationToken, Func<IQueryable<Deal>, IOrderedQueryable<Deal>>? orderBy = null, PaginationFilter validFilter = null)
         {
             var dealSource = _context.Deals.AsQueryable();
@@ -242,7 +244,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 return (deals, totalRecords);
             }
         }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's deals (Deal_MenuItems, DealRedeems, DealRatings, _cloudStorage); called by nothing
         private async Task<List<CustomerSideDealsViewModel>> ProcessCustomerDealQuery(List<Deal> deals)
         {
             var viewmodelForDeal = new List<CustomerSideDealsViewModel>();
@@ -279,7 +283,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             return viewmodelForDeal;
         }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's deals (Deal_MenuItems, DealRedeems, DealRatings, _cloudStorage); called by nothing
         private async Task<List<CustomerSideDealsViewModel>> ProcessAnonymousCustomerDealQuery(IQueryable<Deal> deals)
         {
 
@@ -318,7 +324,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             return viewmodelForDeal;
         }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's deals (Deal_MenuItems, DealRedeems, DealRatings, _cloudStorage); called by nothing
         private IQueryable<Deal> GetActiveDealQuery(bool asNoTracking)
         {
             var currentDateTime = DateTime.UtcNow;
@@ -331,5 +339,6 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             return response;
         }
+#endif
     }
 }

@@ -2,9 +2,6 @@ using Solvono.Infrastructure.Data;
 using Solvono.DataObject.Entities;
 using Microsoft.EntityFrameworkCore;
 using Solvono.DataObject.DTOs;
-using Solvono.DataObject.DTOs.Chat;
-using Solvono.DataObject.DTOs.DxBusinessLogic;
-using Solvono.DataObject.DTOs.Vendor;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using System.Linq.Expressions;
@@ -16,7 +13,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Solvono.DataObject.DTOs.Customer;
 using Microsoft.Extensions.Logging;
-using Solvono.DataObject.DTOs.Common;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.Order;
@@ -25,6 +21,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
+#if OTHER_PROGRAM // stays out: another program's (DealDetails, DealTags, FoodItemTags, CategoryVatTaxings, VatTaxings, FoodItem set); built from backend/.../CustomerRepository.cs
         public async Task<ReOrderViewModel> GetReOrderFoodsDetailsAsync(List<PreviousOrderSizeVariantsViewModel> orderData, CancellationToken cancellationToken)
         {
             var result = new ReOrderViewModel();
@@ -390,6 +387,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             return result;
         }
+#endif
         public async Task<TopPicksLogs?>
              GetTopPickAsync(string Keyword, CancellationToken cancellationToken = default)
         {
@@ -400,6 +398,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         {
            return await _context.Deals.Where(d=>d.Id== DealId).FirstOrDefaultAsync(cp => cp.Id == DealId, cancellationToken);
         }
+#if OTHER_PROGRAM // stays out: another program's (OrderDeal.DealId/OrderDealDetails, Meal); built from CustomerRepository.16.cs
         public async Task<OrderDealWithFoodsViewModel> GetOrderDealWithFoodsAsync(Guid DealId, CancellationToken cancellationToken = default)
         {
             var dealDetails = await _context.OrderDeals
@@ -489,6 +488,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             return dealWithFoods;
         }
+#endif
+#if OTHER_PROGRAM // stays out: another program's (OrderDeal.OrderDealDetails, Meal); built from CustomerRepository.15.cs
         public async Task<List<DealVariantDetailsViewModel>> GetOrderDealFoodsVariantDeatailAsync(Guid DealId, CancellationToken cancellationToken=default)
         {
             return await _context.OrderDeals
@@ -510,6 +511,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 })
                 .ToListAsync(cancellationToken);
         }
+#endif
+#if OTHER_PROGRAM // stays out: another program's (Deal.DealDetails, DealTags, DealAccessibilities, DealPricings); built from CustomerRepository.10.cs
         public async Task<DealsViewModel?> GetDealDetailsAsync(Guid DealId, CancellationToken cancellationToken = default)
         {
             return await _context.Deals.Where(d => d.Id == DealId)
@@ -584,6 +587,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 }).FirstOrDefaultAsync();
                     
         }
+#endif
+#if OTHER_PROGRAM // stays out: another program's (Deal.DealDetails, DealTags, DealPricings, DxPlatformType); built from source/.../CustomerRepository.cs
         public async Task<(List<CustomerSideDealsViewModel> data, int TotalRecords)> KitchenDealsAsync(Expression<Func<Deal, bool>> queryFilter,
            Func<IQueryable<Deal>, IOrderedQueryable<Deal>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
@@ -616,6 +621,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             return (kitchenDeals!, totalRecords);
         }
+#endif
         public async Task<PaymentTransaction?> GetOrdersPaymentTransactionAsync(Guid Orderid, CancellationToken cancellationToken = default)
         {
             return await _context.PaymentTransactions.FirstOrDefaultAsync(p=>p.OrderId==Orderid, cancellationToken);
@@ -718,7 +724,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         public async Task UpdateReadAllNotificationsAsync(Guid CustomerId, CancellationToken cancellationToken)
         {
             _context.AppCustomerNotifications
-          .Where(i => i.Receiver.AppUsers!.Any(u=>u.Id == CustomerId) && i.IsRead == false).ExecuteUpdate(s => s.SetProperty(u => u.IsRead, u => true));
+          .Where(i => i.CustomerId == CustomerId && i.IsRead == false).ExecuteUpdate(s => s.SetProperty(u => u.IsRead, u => true));
         }
 
         public void UpdateNotificationAsync(AppCustomerNotification appCustomerNotification)

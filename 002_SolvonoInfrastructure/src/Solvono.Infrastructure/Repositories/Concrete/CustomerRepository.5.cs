@@ -1,19 +1,13 @@
 namespace Solvono.Infrastructure.Repositories.Concrete
 {
     using Solvono.DataObject.DTOs.Customer;
-    using Solvono.DataObject.DTOs.Pagination;
     using Solvono.DataObject.Entities;
-    using Solvono.Infrastructure.Contexts;
     using Solvono.Infrastructure.Extensions;
     using Solvono.Infrastructure.Repositories.Abstract;
     using Solvono.Infrastructure.Repositories.Concrete.Generic;
-    using Solvono.Shared.Enums.Filters;
     using Solvono.Shared.Helpers.CalculateCharges;
-    using Solvono.Shared.Models.CommonAPIResposne;
     using Solvono.Shared.Models.Pagination;
-    using Solvono.Shared.Resources;
     using Microsoft.AspNetCore.Http;
-    using Microsoft.Data.SqlClient;
     using Microsoft.EntityFrameworkCore;
     using System;
     using System.Collections.Generic;
@@ -24,6 +18,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
+#if OTHER_PROGRAM // stays out: another program's (Customer.ApplicationUserId, ApplicationUser, NotFoundException); called by nothing
         public async Task<CustomerMeViewModel> GetMeAsync(Guid UserId, CancellationToken cancellationToken = default)
         {
             var customer = await _context.Customers.AsNoTracking()
@@ -39,11 +34,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                         }).FirstOrDefaultAsync(cancellationToken) ?? throw new NotFoundException("customer not found !");
             return customer;
         }
+#endif
 
-        public async Task<(List<CustomerOrderKitchenViewModel> custOrders, int total)> GetOrderSummaryAsNoTrackingAsync(bool asNoTracking,
-            Expression<Func<Order, bool>>? queryFilter,
-            PaginationFilter validFilter,
-            CancellationToken cancellationToken = default)
+        public async Task<(List<CustomerOrderKitchenViewModel>, int)> GetCustomerCompletedCancelledOrdersAsync(Expression<Func<Order, bool>> queryFilter, Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             var query = _context.Orders.AsQueryable();
 

@@ -1,12 +1,6 @@
-using Solvono.DataObject.Context;
-using Solvono.DataObject.Context.ChefOrder;
-using Solvono.DataObject.Context.CustomerOrder;
-using Solvono.DataObject.Context.Helper;
 using Solvono.DataObject.DTOs.Customer;
-using Solvono.DataObject.DTOs.Pagination;
 using Solvono.DataObject.DTOs.User;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Enums;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Extensions;
 using Solvono.Infrastructure.Repositories.Abstract;
@@ -15,16 +9,13 @@ using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Helpers.CalculateCharges;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
+using Solvono.Shared.Models.Pagination;
 
 namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<(List<CustomerOrderViewModel> data, int count)> GetCustomerOrdersAsync(
-            Pagination validFilter, Expression<Func<Order, bool>> queryFilter,
-            Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy,
-            CancellationToken cancellationToken,
-            bool asNoTracking = true)
+        public async Task<(List<CustomerOrderViewModel>, int)> GetCustomerOrdersAsync(Expression<Func<Order, bool>> queryFilter, Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             var query = _context.Orders.Include(o => o.PaymentTransaction).
                 Include(o=>o.CustomerAddress)

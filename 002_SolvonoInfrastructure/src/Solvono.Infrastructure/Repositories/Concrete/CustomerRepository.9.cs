@@ -17,7 +17,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<ExpandoObject> GetOrdersChartAsync(Guid customerId, TimePeriodFilter timePeriodFilter, CancellationToken cancellationToken)
+        public async Task<ExpandoObject> GetDateOrderGraphAsync(Guid customerId, TimePeriodFilter timePeriodFilter, CancellationToken cancellationToken)
         {
             var now = DateTime.UtcNow;
             DateTime currentStartDate = DateTime.MinValue, currentEndDate = DateTime.MinValue;

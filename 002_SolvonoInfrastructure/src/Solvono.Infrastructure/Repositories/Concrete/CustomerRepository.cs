@@ -16,7 +16,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
-public class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
+public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
 {
     private readonly ApplicationDbContext _context;
     private readonly IObjectStorageService _objectStorageService;
@@ -30,6 +30,7 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
     }
 
 
+#if OTHER_PROGRAM // stays out: another program's (reads Order.Status.Name; here Status is an enum); built from CustomerRepository.9.cs
     public async Task<ExpandoObject> GetDateOrderGraphAsync(Guid customerId, GlobalEnums.TimePeriodFilter timePeriodFilter, CancellationToken cancellationToken = default)
     {
         var endDate = DateTime.UtcNow;
@@ -151,6 +152,8 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
 
         return mergedObject;
     }
+#endif
+#if OTHER_PROGRAM // stays out: another program's (Order.Source, OrderItems, OrderStatusHistories, FoodItem.Kitchen)
     public async Task<(List<CustomerOrderViewModel> Data, int RecordsFiltered)> GetCustomerOrdersAsync_previous(
     Expression<Func<Order, bool>> queryFilter,
     Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy,
@@ -261,8 +264,10 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
 
         return await Task.FromResult((orderViewModels, orderCount));
     }
+#endif
 
 
+#if OTHER_PROGRAM // stays out: another program's (Order.Source, OrderItems, OrderStatusHistories); built from CustomerRepository.7.cs
     public async Task<(List<CustomerOrderViewModel> Data, int RecordsFiltered)> GetCustomerOrdersAsync(
     Expression<Func<Order, bool>> queryFilter,
     Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy,
@@ -406,7 +411,9 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
 
         return await Task.FromResult((orderViewModels, orderCount));
     }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's (Order.Source, OrderItems, OrderStatusHistories); built from CustomerRepository.5.cs
     public async Task<(List<CustomerOrderKitchenViewModel> Data, int RecordsFiltered)> GetCustomerCompletedCancelledOrdersAsync(
         Expression<Func<Order, bool>> queryFilter,
         Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy,
@@ -549,7 +556,9 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
 
         return await Task.FromResult((orderViewModels, orderCount));
     }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's (Kitchen.KitchenName, LogoUrl, Timings, FoodItems); built from CustomerRepository.21.cs
     public async Task<(List<KitchenWithOrderCountDto> Data, int RecordsFiltered)> GetTopKitchensAsync(
          PublicCustomerDto publicCustomerDto,
          Expression<Func<Kitchen, bool>> queryFilter,
@@ -628,7 +637,9 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
 
         return await Task.FromResult((kitchenViewModels, kitchenViewModels.Count()));
     }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's (Kitchen.KitchenName, LogoUrl, Timings, FoodItems); built from CustomerRepository.14.cs
     public async Task<CustomerKitchenViewModel> GetKitchenDetailsAsync(Guid UserId, PublicCustomerKitchenVisitDto publicCustomerKitchenVisitDto, CancellationToken cancellationToken)
     {
         var infoOnly = false;
@@ -689,7 +700,9 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
 
         return await Task.FromResult(kitchenViewModels);
     }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's (FoodItem.OrderItems, Images, Discounts, Price); built from CustomerRepository.19.cs
     public async Task<(List<PopularFoodsViewModel> Data, int RecordsFiltered)> GetTopFoodsAsync(
          Guid? CustomerId,
          Expression<Func<FoodItem, bool>> queryFilter,
@@ -799,7 +812,9 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
 
         return await Task.FromResult((foodViewModels, foodViewModels.Count()));
     }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's (FoodItem.OrderItems, Images, Discounts, Price); built from CustomerRepository.13.cs
     public async Task<(List<FreeDeliveryFoodsViewModel> Data, int RecordsFiltered)> GetFreeDeliveryFoodsAsync(
         Guid? CustomerId,
         Expression<Func<FoodItem, bool>> queryFilter,
@@ -909,7 +924,9 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
 
         return await Task.FromResult((foodViewModels, foodViewModels.Count()));
     }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's (FoodItem.OrderItems, Images, Discounts, Price); built from CustomerRepository.22.cs
     public async Task<(List<PopularFoodsViewModel> Data, int RecordsFiltered)> GetTopPicksFoodsBySearchAsync(
         Guid? CustomerId,
         PaginationFilter validFilter,
@@ -1014,6 +1031,8 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
 
         return await Task.FromResult((foodViewModels, foodViewModels.Count()));
     }
+#endif
+#if OTHER_PROGRAM // stays out: another program's (User.UserName, DOB, PhoneNumberConfirmed, Customer.GenderType, Wallet.WalletBalance); this program's is in CustomerRepository.Helpers.cs
     public async Task<CustomerMeViewModel> GetCustomerMeAsync(Guid UserId, CancellationToken cancellationToken)
     {
         var user = await _context.Customers
@@ -1091,6 +1110,7 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
             }
         );
     }
+#endif
 
     public async Task<Customer> GetCustomerAsync(Guid UserId, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
@@ -1179,6 +1199,7 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
             .FirstOrDefaultAsync(cancellationToken));
     }
 
+#if OTHER_PROGRAM // stays out: another program's (Kitchen.RiderMinCost, KitchenPackagingRate); built from Implementation/.../CustomerRepository.cs
     public async Task<OrderKitchenCoordsAndChargesViewModel> GetKitchenCoordinatesWithChargesAsync(Guid KitchenId, CancellationToken cancellationToken = default)
     {
         var entity = await _context.Kitchens
@@ -1193,6 +1214,7 @@ public class CustomerRepository : GenericRepository<Customer>, ICustomerReposito
 
         return entity;
     }
+#endif
 
     public async Task<string> GetCustomerAddressCoordinatesAsync(Guid CustomerAddressId, CancellationToken cancellationToken = default)
     {

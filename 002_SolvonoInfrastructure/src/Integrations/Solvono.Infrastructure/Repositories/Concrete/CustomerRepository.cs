@@ -1,7 +1,5 @@
 using System.Linq.Expressions;
-using Solvono.DataObject.DTOs.Common.Pagination;
 using Solvono.DataObject.DTOs.Customer;
-using Solvono.DataObject.DTOs.Dashboard;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Promotions;
 using Solvono.DataObject.DTOs.Review;
@@ -12,7 +10,6 @@ using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Services;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Models.Constants;
 using Solvono.Shared.Models.Pagination;
 using Microsoft.EntityFrameworkCore;
 
@@ -20,13 +17,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<(List<CustomerSideKitchenReviewsViewModel>, int)> GetPaginatedKitchenReviews(
-        Guid CustomerId,
-        Expression<Func<CustomerOrderReview, bool>> queryFilter = null,
-        bool asNoTracking = false,
-        Func<IQueryable<CustomerOrderReview>, IOrderedQueryable<CustomerOrderReview>> orderBy = null,
-        CancellationToken cancellationToken = default,
-        PaginationFilter validFilter = null)
+        public async Task<(List<CustomerSideKitchenReviewsViewModel>, int)> GetKitchenReviewsAsync(Guid CustomerId, Expression<Func<CustomerOrderReview, bool>> queryFilter, Func<IQueryable<CustomerOrderReview>, IOrderedQueryable<CustomerOrderReview>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             var ApplyMapping = _context.CustomerOrderReviews
                 .Where(queryFilter ?? (k => true))
@@ -60,6 +51,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             return (data, Rowcount);
         }
 
+#if OTHER_PROGRAM // stays out: another program's (Kitchen.FixedDeliveryFees, PickupLocation); built from DorviVio.Infrastructure/.../CustomerRepository.cs
         public async Task<KitchenDeliveryTypeWithServiceFeeViewModel> GetKitchenDeliveryTypeWithServiceFee(Guid KitchenId, CancellationToken cancellationToken = default)
         {
             var details = await _context.Kitchens
@@ -124,5 +116,6 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             }
             return kitschenToReturn;
         }
+#endif
     }
 }

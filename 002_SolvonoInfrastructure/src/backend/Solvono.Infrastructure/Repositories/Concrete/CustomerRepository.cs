@@ -13,7 +13,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        public async Task<ReOrderViewModel> PreviousOrder(List<PreviousOrderSizeVariantsViewModel> orderData, CancellationToken cancellationToken)
+        public async Task<ReOrderViewModel> GetReOrderFoodsDetailsAsync(List<PreviousOrderSizeVariantsViewModel> orderData, CancellationToken cancellationToken)
         {
 
             // Pre-fetch related data to avoid N+1 queries

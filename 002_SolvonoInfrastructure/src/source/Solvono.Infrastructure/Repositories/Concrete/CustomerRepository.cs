@@ -1,29 +1,19 @@
 using System.Linq.Expressions;
-using Solvono.Infrastructure.DBContext;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Microsoft.EntityFrameworkCore;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Microsoft.AspNetCore.Http;
-using FirebaseAdmin.Auth;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Filters.Kitchen;
-using Solvono.DataObject.Wrappers.Abstract;
-using Solvono.DataObject.Wrappers.Concrete;
 using Solvono.Infrastructure.Extensions;
+using Solvono.Shared.Models.Pagination;
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
 public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
 {
-    public async Task<(List<CustomerSideDealsViewModel> Data, int TotalRecords)> ApplyFiltersAsync(
-     DealGetFilter validFilter,
-     Expression<Func<Deal, bool>>? queryFilter = null,
-     CancellationToken cancellationToken = default!,
-     CustomerSideDealGetFilter? filter = default!,
-     Func<IQueryable<Deal>, IOrderedQueryable<Deal>>? orderBy = null,
-     bool asNoTracking = true)
+    public async Task<(List<CustomerSideDealsViewModel>, int)> KitchenDealsAsync(Expression<Func<Deal, bool>> queryFilter, Func<IQueryable<Deal>, IOrderedQueryable<Deal>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
         // 1. Base query with tracking control
         var dealQuery = _context.Deals.AsQueryable().ApplyTracking(asNoTracking);

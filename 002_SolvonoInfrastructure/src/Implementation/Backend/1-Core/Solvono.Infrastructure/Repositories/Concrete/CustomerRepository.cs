@@ -1,33 +1,13 @@
 #region Using Directives
-using AutoMapper;
-using AutoMapper.QueryableExtensions;
-using InfraErrors;
 using Solvono.DataObject.DTOs;
-using Solvono.DataObject.DTOs.Account;
-using Solvono.DataObject.DTOs.Blog;
-using Solvono.DataObject.DTOs.Common;
 using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.Food;
-using Solvono.DataObject.DTOs.Kitchens;
 using Solvono.DataObject.DTOs.Public;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Helpers;
-using Solvono.DataObject.QueryObject;
-using Solvono.DataObject.Shared;
 using Solvono.Infrastructure.Data;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Shared;
-using Solvono.Shared.Enums.Account;
-using Solvono.Shared.Enums.Coupon;
-using Solvono.Shared.Enums.Customer;
-using Solvono.Shared.Enums.Foods;
-using Solvono.Shared.Enums.Franchises;
-using Solvono.Shared.Enums.Kitchen;
-using Solvono.Shared.Enums.Payment;
-using Solvono.Shared.Enums.Settings;
-using Solvono.Shared.Enums.Ticket;
-using Solvono.Shared.Extensions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
@@ -36,13 +16,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Solvono.DataObject.DTOs.Kitchen;
 #endregion
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
 public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
 {
-    public async Task<OrderKitchenCoordsAndChargesViewModel?> GetKitchenAndCoordsAndDistanceChargesById(Guid KitchenId, CancellationToken cancellationToken = default)
+    public async Task<OrderKitchenCoordsAndChargesViewModel?> GetKitchenCoordinatesWithChargesAsync(Guid KitchenId, CancellationToken cancellationToken = default)
     {
         var response = await _context.Kitchens
             .AsNoTracking()
@@ -67,6 +48,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
         return response;
     }
 
+#if OTHER_PROGRAM // stays out: another program's (KitchenDayOffs, KitchenStatuses, KitchenSchedules, AutoMapper ProjectTo); built from CustomerRepository.14.cs
     public async Task<CustomerKitchenViewModel> GetCustomerKitchen(Guid UserId, PublicCustomerKitchenVisitDto publicCustomerKitchenVisitDto, CancellationToken cancellationToken = default)
     {
         var CurrentDateTime = DateTime.UtcNow;
@@ -169,7 +151,9 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
             .ProjectTo<CustomerKitchenViewModel>(_mapper.ConfigurationProvider, new { UserId = UserId })
             .FirstOrDefaultAsync(cancellationToken);
     }
+#endif
 
+#if OTHER_PROGRAM // stays out: another program's (context function GetFilteredFreeDeliveryFoods); called by nothing
     public async Task<(List<FreeDeliveryFoodsViewModel>, int)> GetFreeDeliveryFoods(Guid KitchenId, int Skip, int Take, CancellationToken cancellationToken = default)
     {
         var query = _context.GetFilteredFreeDeliveryFoods(KitchenId).Skip(Skip).Take(Take);
@@ -177,4 +161,5 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
 
         return (new(), TotalCount);
     }
+#endif
 }
