@@ -11,7 +11,6 @@ namespace Solvono.DataObject.DTOs.Review
         public Guid RiderId { get; set; }
         public string RiderName { get; set; }
         public string RiderNumberString { get; set; }
-        public string With { get; set; }
         public double? Rating { get; set; }
         public int RatedBy { get; set; }
         public Guid Id { get; set; }

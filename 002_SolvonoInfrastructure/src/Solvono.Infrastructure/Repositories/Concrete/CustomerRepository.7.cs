@@ -63,8 +63,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     Price = food.UnitPrice,
                     Quantity = food.Quantity,
                     Sections = o.DealId == null
-                    ? (_context.OrderFoodItemSectionOptions.Any(of => of.OrderFoodItemSection.OrderFoodItemId == food.FoodItemId)
-                        ? _context.OrderFoodItemSectionOptions.Where(of=>of.OrderFoodItemSection.OrderFoodItemId==food.FoodItemId)
+                    ? (_context.OrderFoodItemSectionOptions.Any(of => of.OrderFoodItemSection.OrderFoodItemId == food.Id)
+                        ? _context.OrderFoodItemSectionOptions.Where(of=>of.OrderFoodItemSection.OrderFoodItemId==food.Id)
                         .Select(sec => new CustomerSectionsViewModel
                         {
                             Section = sec.OrderFoodItemSection.Title,
