@@ -1,5 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.Public;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Data;
@@ -308,6 +309,31 @@ namespace Solvono.Tests
             Dictionary<string, int> months = graph.data;
             Assert.Equal(12, months.Count);
             Assert.Equal(2, months[DateTime.UtcNow.ToString("MMM")]);
+        }
+
+        [Fact]
+        public async Task KitchenDetails_ShowTheDistanceToThePoint_CategoriesWithFoods_AndPromotionsForThisUser()
+        {
+            using var scope = factory.Services.CreateScope();
+            var context = scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
+            var kitchen = TestData.AddKitchen(context);
+            TestData.AddFood(context, kitchen, TestData.Unique("food"), 5m);
+            context.Categories.Add(new Category { KitchenId = kitchen.Id, Name = "empty", CreatedAt = DateTime.UtcNow });
+            var customer = AddCustomer(context);
+            Promotion Promo(string code, PromoForUsers forUsers, int startDays) =>
+                new() { KitchenId = kitchen.Id, UserId = kitchen.UserId, PromoCode = code, CodeName = code, ForUsers = forUsers, Status = OfferStatus.Active, StartDate = DateTime.UtcNow.AddDays(startDays), EndDate = DateTime.UtcNow.AddDays(startDays + 2), CreatedAt = DateTime.UtcNow };
+            context.Promotions.AddRange(Promo("JOINED-NOW", PromoForUsers.New, -1), Promo("JOINED-BEFORE", PromoForUsers.New, -10), Promo("RUNNING", PromoForUsers.Existing, -1), Promo("COMING", PromoForUsers.Existing, 3));
+            context.CustomerOrderReviews.Add(new CustomerOrderReview { CustomerId = customer.Id, KitchenId = kitchen.Id, Rating = 3, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow });
+            context.SaveChanges();
+
+            var details = await Repository(scope).GetKitchenDetailsAsync(customer.UserId, new PublicCustomerKitchenVisitDto { KitchenId = kitchen.Id, LatitudeLongitude = "51.6,-0.12" });
+
+            Assert.Equal(kitchen.Name, details.Name);
+            Assert.InRange(details.Distance, 11m, 11.2m);
+            Assert.Equal(34m, details.ETA);
+            Assert.Equal(3, details.Rating);
+            Assert.NotEqual("empty", Assert.Single(details.Categories).Name);
+            Assert.Equal(new[] { "JOINED-NOW", "RUNNING" }, details.Promotions.Select(p => p.CodeName).Order());
         }
     }
 }
