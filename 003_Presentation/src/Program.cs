@@ -62,6 +62,7 @@ builder.Services.AddScoped<IPaymentTransactionRepository, PaymentTransactionRepo
 builder.Services.AddScoped<IPublicRepository, PublicRepository>();
 builder.Services.AddScoped<IKitchenRepository, KitchenRepository>();
 builder.Services.AddScoped<IRiderRepository, RiderRepository>();
+builder.Services.AddScoped<ICustomerRepository, CustomerRepository>();
 builder.Services.AddSingleton<ITimeZoneHelper, TimeZoneHelper>();
 builder.Services.AddSingleton<IPaginationHelper, PaginationHelper>();
 #endregion
