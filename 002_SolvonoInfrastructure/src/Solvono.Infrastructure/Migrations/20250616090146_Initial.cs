@@ -165,7 +165,8 @@ namespace Solvono.Infrastructure.Migrations
                     DemandLevel = table.Column<string>(type: "text", nullable: true),
                     MaxRiders = table.Column<int>(type: "integer", nullable: false),
                     OrderId = table.Column<Guid>(type: "uuid", nullable: false),
-                    RadiusInKm = table.Column<double>(type: "double precision", nullable: false)
+                    RadiusInKm = table.Column<double>(type: "double precision", nullable: false),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -204,6 +205,20 @@ namespace Solvono.Infrastructure.Migrations
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_RiderColumns", x => x.Id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "RiderDocumentType",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    DisplayName = table.Column<string>(type: "text", nullable: true),
+                    IsOtherType = table.Column<bool>(type: "boolean", nullable: true),
+                    OthreDocumentName = table.Column<string>(type: "text", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_RiderDocumentType", x => x.Id);
                 });
 
             migrationBuilder.CreateTable(
@@ -421,7 +436,13 @@ namespace Solvono.Infrastructure.Migrations
                     SolvonoNumber = table.Column<string>(type: "text", nullable: true),
                     Status = table.Column<int>(type: "integer", nullable: false),
                     TimeZone = table.Column<string>(type: "text", nullable: true),
-                    UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
+                    UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    FirstName = table.Column<string>(type: "text", nullable: true),
+                    LastName = table.Column<string>(type: "text", nullable: true),
+                    PhoneNumber = table.Column<string>(type: "text", nullable: true),
+                    ProfileImageKey = table.Column<string>(type: "text", nullable: true),
+                    ImageUrl = table.Column<string>(type: "text", nullable: true),
+                    Rating = table.Column<double>(type: "double precision", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -472,7 +493,8 @@ namespace Solvono.Infrastructure.Migrations
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     UserId = table.Column<Guid>(type: "uuid", nullable: false),
-                    BlockById = table.Column<Guid>(type: "uuid", nullable: true)
+                    BlockById = table.Column<Guid>(type: "uuid", nullable: true),
+                    BlockReason = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -611,12 +633,14 @@ namespace Solvono.Infrastructure.Migrations
                     OrderPickIds = table.Column<string>(type: "text", nullable: true),
                     PhoneNumber = table.Column<string>(type: "text", nullable: true),
                     PostCode = table.Column<string>(type: "text", nullable: true),
+                    Shift = table.Column<string>(type: "text", nullable: true),
                     SocialSecurityNumber = table.Column<string>(type: "text", nullable: true),
                     State = table.Column<string>(type: "text", nullable: true),
                     Street = table.Column<string>(type: "text", nullable: true),
                     UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     UserId = table.Column<Guid>(type: "uuid", nullable: false),
-                    VerifiedById = table.Column<Guid>(type: "uuid", nullable: true)
+                    VerifiedById = table.Column<Guid>(type: "uuid", nullable: true),
+                    PickTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -713,7 +737,14 @@ namespace Solvono.Infrastructure.Migrations
                     CustomerId = table.Column<Guid>(type: "uuid", nullable: false),
                     IsDefault = table.Column<bool>(type: "boolean", nullable: false),
                     LongitudeLatitude = table.Column<string>(type: "text", nullable: true),
-                    Address = table.Column<string>(type: "text", nullable: true)
+                    Address = table.Column<string>(type: "text", nullable: true),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    Street = table.Column<string>(type: "text", nullable: true),
+                    Apartment = table.Column<string>(type: "text", nullable: true),
+                    PostCode = table.Column<string>(type: "text", nullable: true),
+                    City = table.Column<string>(type: "text", nullable: true),
+                    State = table.Column<string>(type: "text", nullable: true),
+                    Country = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -1064,7 +1095,9 @@ namespace Solvono.Infrastructure.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     CustomerId = table.Column<Guid>(type: "uuid", nullable: false),
-                    RiderId = table.Column<Guid>(type: "uuid", nullable: false)
+                    RiderId = table.Column<Guid>(type: "uuid", nullable: false),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    Status = table.Column<int>(type: "integer", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -1091,11 +1124,21 @@ namespace Solvono.Infrastructure.Migrations
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     Image = table.Column<string>(type: "text", nullable: true),
                     RiderId = table.Column<Guid>(type: "uuid", nullable: false),
-                    Title = table.Column<string>(type: "text", nullable: true)
+                    Title = table.Column<string>(type: "text", nullable: true),
+                    Type = table.Column<string>(type: "text", nullable: true),
+                    Status = table.Column<string>(type: "text", nullable: true),
+                    ExpiryAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    FileKey = table.Column<string>(type: "text", nullable: true),
+                    DocumentTypeId = table.Column<Guid>(type: "uuid", nullable: true)
                 },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_RiderDocuments", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_RiderDocuments_RiderDocumentType_DocumentTypeId",
+                        column: x => x.DocumentTypeId,
+                        principalTable: "RiderDocumentType",
+                        principalColumn: "Id");
                     table.ForeignKey(
                         name: "FK_RiderDocuments_Riders_RiderId",
                         column: x => x.RiderId,
@@ -1110,7 +1153,15 @@ namespace Solvono.Infrastructure.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     RiderId = table.Column<Guid>(type: "uuid", nullable: false),
-                    VehicalType = table.Column<int>(type: "integer", nullable: false)
+                    VehicalType = table.Column<int>(type: "integer", nullable: false),
+                    VehicleModel = table.Column<string>(type: "text", nullable: true),
+                    VehicleNumber = table.Column<string>(type: "text", nullable: true),
+                    LicenseNumber = table.Column<string>(type: "text", nullable: true),
+                    VehicleArea = table.Column<string>(type: "text", nullable: true),
+                    VehicleImageKey = table.Column<string>(type: "text", nullable: true),
+                    IsInsuranceCompleted = table.Column<bool>(type: "boolean", nullable: false),
+                    IsLisenceCompleted = table.Column<bool>(type: "boolean", nullable: false),
+                    Status = table.Column<int>(type: "integer", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -1264,12 +1315,23 @@ namespace Solvono.Infrastructure.Migrations
                     ServiceFeePercentage = table.Column<decimal>(type: "numeric(18,2)", nullable: false),
                     Status = table.Column<int>(type: "integer", nullable: false),
                     SubTotal = table.Column<decimal>(type: "numeric(18,2)", nullable: false),
+                    CookingTime = table.Column<int>(type: "integer", nullable: false),
                     UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     CancelReason = table.Column<string>(type: "text", nullable: true),
                     DealId = table.Column<Guid>(type: "uuid", nullable: true),
                     DeliverBy = table.Column<int>(type: "integer", nullable: false),
                     PaymentOption = table.Column<string>(type: "text", nullable: true),
-                    SpecialInstructions = table.Column<string>(type: "text", nullable: true)
+                    SpecialInstructions = table.Column<string>(type: "text", nullable: true),
+                    TrackingCode = table.Column<string>(type: "text", nullable: true),
+                    Amount = table.Column<decimal>(type: "numeric", nullable: false),
+                    CustomerCharges = table.Column<decimal>(type: "numeric", nullable: false),
+                    OrderRating = table.Column<double>(type: "double precision", nullable: true),
+                    OrderReview = table.Column<string>(type: "text", nullable: true),
+                    OrderReviewImages = table.Column<string>(type: "text", nullable: true),
+                    AssignedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    AssignTimeoutMinutes = table.Column<int>(type: "integer", nullable: false),
+                    ReportResolvedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    RiderRevenueFromOrder = table.Column<decimal>(type: "numeric", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -1303,6 +1365,27 @@ namespace Solvono.Infrastructure.Migrations
                         principalTable: "Riders",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Restrict);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "RiderDocumentFile",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    Key = table.Column<string>(type: "text", nullable: true),
+                    Name = table.Column<string>(type: "text", nullable: true),
+                    Extension = table.Column<string>(type: "text", nullable: true),
+                    IsPdf = table.Column<bool>(type: "boolean", nullable: false),
+                    RiderDocumentsId = table.Column<Guid>(type: "uuid", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_RiderDocumentFile", x => x.Id);
+                    table.ForeignKey(
+                        name: "FK_RiderDocumentFile_RiderDocuments_RiderDocumentsId",
+                        column: x => x.RiderDocumentsId,
+                        principalTable: "RiderDocuments",
+                        principalColumn: "Id");
                 });
 
             migrationBuilder.CreateTable(
@@ -1402,7 +1485,8 @@ namespace Solvono.Infrastructure.Migrations
                     Push = table.Column<int>(type: "integer", nullable: false),
                     Title = table.Column<string>(type: "text", nullable: true),
                     Type = table.Column<string>(type: "text", nullable: true),
-                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    IsRead = table.Column<bool>(type: "boolean", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -1433,7 +1517,16 @@ namespace Solvono.Infrastructure.Migrations
                     Push = table.Column<int>(type: "integer", nullable: false),
                     Title = table.Column<string>(type: "text", nullable: true),
                     Type = table.Column<string>(type: "text", nullable: true),
-                    Is_Read = table.Column<bool>(type: "boolean", nullable: false)
+                    Is_Read = table.Column<bool>(type: "boolean", nullable: false),
+                    ImageUrl = table.Column<string>(type: "text", nullable: true),
+                    TargetUrl = table.Column<string>(type: "text", nullable: true),
+                    TargetId = table.Column<Guid>(type: "uuid", nullable: true),
+                    TargetType = table.Column<string>(type: "text", nullable: true),
+                    Url = table.Column<string>(type: "text", nullable: true),
+                    Channel = table.Column<string>(type: "text", nullable: true),
+                    DestinationType = table.Column<string>(type: "text", nullable: true),
+                    DestinationId = table.Column<Guid>(type: "uuid", nullable: true),
+                    ModifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -1463,7 +1556,8 @@ namespace Solvono.Infrastructure.Migrations
                     Push = table.Column<int>(type: "integer", nullable: false),
                     RiderId = table.Column<Guid>(type: "uuid", nullable: false),
                     Title = table.Column<string>(type: "text", nullable: true),
-                    Type = table.Column<string>(type: "text", nullable: true)
+                    Type = table.Column<string>(type: "text", nullable: true),
+                    IsRead = table.Column<bool>(type: "boolean", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -1493,7 +1587,8 @@ namespace Solvono.Infrastructure.Migrations
                     KitchenId = table.Column<Guid>(type: "uuid", nullable: true),
                     OrderId = table.Column<Guid>(type: "uuid", nullable: true),
                     UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
-                    Rating = table.Column<int>(type: "integer", nullable: false)
+                    Rating = table.Column<int>(type: "integer", nullable: false),
+                    Comment = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -1527,7 +1622,8 @@ namespace Solvono.Infrastructure.Migrations
                     CustomerId = table.Column<Guid>(type: "uuid", nullable: false),
                     OrderId = table.Column<Guid>(type: "uuid", nullable: true),
                     RiderId = table.Column<Guid>(type: "uuid", nullable: false),
-                    Rating = table.Column<int>(type: "integer", nullable: false)
+                    Rating = table.Column<int>(type: "integer", nullable: false),
+                    Comment = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -1584,7 +1680,8 @@ namespace Solvono.Infrastructure.Migrations
                     FoodItemId = table.Column<Guid>(type: "uuid", nullable: false),
                     FoodItemName = table.Column<string>(type: "text", nullable: true),
                     Quantity = table.Column<int>(type: "integer", nullable: false),
-                    SizeVariantName = table.Column<string>(type: "text", nullable: true)
+                    SizeVariantName = table.Column<string>(type: "text", nullable: true),
+                    Notes = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -1602,7 +1699,10 @@ namespace Solvono.Infrastructure.Migrations
                 columns: table => new
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
-                    OrderId = table.Column<Guid>(type: "uuid", nullable: false)
+                    OrderId = table.Column<Guid>(type: "uuid", nullable: false),
+                    Status = table.Column<int>(type: "integer", nullable: false),
+                    ExpiryTime = table.Column<TimeSpan>(type: "interval", nullable: false),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -1657,7 +1757,9 @@ namespace Solvono.Infrastructure.Migrations
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     CustomerId = table.Column<Guid>(type: "uuid", nullable: false),
                     OrderId = table.Column<Guid>(type: "uuid", nullable: true),
-                    RiderId = table.Column<Guid>(type: "uuid", nullable: false)
+                    RiderId = table.Column<Guid>(type: "uuid", nullable: false),
+                    CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    Rating = table.Column<int>(type: "integer", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -1688,6 +1790,7 @@ namespace Solvono.Infrastructure.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     Amount = table.Column<decimal>(type: "numeric(18,2)", nullable: false),
+                    BalanceUsed = table.Column<decimal>(type: "numeric", nullable: false),
                     Currency = table.Column<string>(type: "text", nullable: true),
                     Description = table.Column<string>(type: "text", nullable: true),
                     OrderId = table.Column<Guid>(type: "uuid", nullable: true),
@@ -1696,7 +1799,8 @@ namespace Solvono.Infrastructure.Migrations
                     TransactionDate = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     TransactionType = table.Column<int>(type: "integer", nullable: false),
                     UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
-                    WalletId = table.Column<Guid>(type: "uuid", nullable: false)
+                    WalletId = table.Column<Guid>(type: "uuid", nullable: false),
+                    PaymentMethod = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -1807,7 +1911,8 @@ namespace Solvono.Infrastructure.Migrations
                 {
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     OrderFoodItemId = table.Column<Guid>(type: "uuid", nullable: false),
-                    Title = table.Column<string>(type: "text", nullable: true)
+                    Title = table.Column<string>(type: "text", nullable: true),
+                    FoodItemSectionId = table.Column<Guid>(type: "uuid", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -2272,6 +2377,16 @@ namespace Solvono.Infrastructure.Migrations
                 name: "IX_RiderCustomerReviews_RiderId",
                 table: "RiderCustomerReviews",
                 column: "RiderId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_RiderDocumentFile_RiderDocumentsId",
+                table: "RiderDocumentFile",
+                column: "RiderDocumentsId");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_RiderDocuments_DocumentTypeId",
+                table: "RiderDocuments",
+                column: "DocumentTypeId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_RiderDocuments_RiderId",
