@@ -3,6 +3,11 @@ using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
 using Serilog;
+using Solvono.Business.Abstract;
+using Solvono.Business.Abstract.JwtToken;
+using Solvono.Business.Concrete;
+using Solvono.Business.Concrete.JwtToken;
+using Solvono.Business.Configuration;
 using Solvono.DataObject.DTOs.GoogleStorage;
 using Solvono.DataObject.DTOs.Twillio;
 using Solvono.Infrastructure.Data;
@@ -21,6 +26,7 @@ using Solvono.Infrastructure.Services.Stripe;
 using Solvono.Infrastructure.Services.Twillio;
 using Solvono.Presentation.Middlewares;
 using Solvono.Shared.Helpers.Pagination;
+using Solvono.Shared.Helpers.PaswordEncryption;
 using Solvono.Shared.Helpers.TimeZoneHelper;
 using Solvono.Shared.Models.Stripe;
 using StackExchange.Redis;
@@ -64,6 +70,7 @@ builder.Services.AddScoped<IKitchenRepository, KitchenRepository>();
 builder.Services.AddScoped<IRiderRepository, RiderRepository>();
 builder.Services.AddScoped<ICustomerRepository, CustomerRepository>();
 builder.Services.AddSingleton<ITimeZoneHelper, TimeZoneHelper>();
+builder.Services.AddSingleton<PasswordConfiguration>();
 builder.Services.AddSingleton<IPaginationHelper, PaginationHelper>();
 #endregion
 
@@ -96,6 +103,12 @@ builder.Services.AddStackExchangeRedisCache(options =>
     options.InstanceName = builder.Configuration["Redis:InstanceName"];
 });
 builder.Services.AddSingleton<IRedisCacheService, RedisCacheService>();
+#endregion
+
+#region Services
+builder.Services.AddAutoMapper(cfg => cfg.AddProfile<AutoMapperProfile>());
+builder.Services.AddScoped<IJwtToken, JwtToken>();
+builder.Services.AddScoped<IUserTimeZone, UserTimeZone>();
 #endregion
 
 #region Authentication and policies

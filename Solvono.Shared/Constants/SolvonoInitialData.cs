@@ -33,7 +33,7 @@ namespace Solvono.Shared.Constants
             public static readonly Guid SuperAdmin_Key = new("b0618163-be60-4e4f-a3c4-a6c71332bf2b");
             public const string SuperAdmin_Name = "Super Admin";
             public const string SuperAdmin_Email = "superadmin@solvono.com";
-            public const string SuperAdmin_Password = "unirU3KDNVX/g7bp47AOjUxM9dfgc7cPyTNFvKt86bL4kkxAh4ik1Ib7xA8Y3D1f";
+            public const string SuperAdmin_Password = "Admin@12345";
             public const string SuperAdmin_SolvonoNumber = "SOL-00001";
             public const string SuperAdmin_TimeZone = "UTC";
             public const GlobalEnums.UserStatus SuperAdmin_Status = GlobalEnums.UserStatus.Active;

@@ -19,14 +19,15 @@ namespace Solvono.Business.Concrete
         // Initialize Base Service
         public BaseService(IUnitOfWork unitOfWork, IMapper mapper)
         {
-            this.unitOfWork = unitOfWork;
-            this.mapper = mapper;
+            _unitOfWork = this.unitOfWork = unitOfWork;
+            _mapper = this.mapper = mapper;
         }
 
         public BaseService(IUnitOfWork unitOfWork, IJwtToken jwtToken, IMapper mapper)
         {
-            this.unitOfWork = unitOfWork;
-            this.mapper = mapper;
+            _unitOfWork = this.unitOfWork = unitOfWork;
+            _jwtToken = jwtToken;
+            _mapper = this.mapper = mapper;
         }
 
         public BaseService(IUnitOfWork unitOfWork, IJwtToken jwtToken, IMapper mapper, ITimeZoneHelper timeZoneHelper, Serilog.ILogger logger)

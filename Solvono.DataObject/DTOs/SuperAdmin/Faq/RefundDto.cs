@@ -1,4 +1,4 @@
-namespace Solvono.DataObject.DTOs.Kitchen
+namespace Solvono.DataObject.DTOs.SuperAdmin.Faq
 {
     public class RefundDto
     {
