@@ -1,10 +1,12 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.DataObject.Entities
 {
     public class AppRiderNotification
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public DateTime CreatedAt { get; set; }
         public string Details { get; set; }
         public Order Order { get; set; }

@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class BillingPlan
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public ICollection<BillingPlanFeatures> BillingPlanFeatures { get; set; }
         public DateTime CreatedAt { get; set; }
         public decimal Price { get; set; }

@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class BillingPlanFeatures
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public BillingPlan BillingPlan { get; set; }
         public Guid BillingPlanId { get; set; }
         public DateTime CreatedAt { get; set; }

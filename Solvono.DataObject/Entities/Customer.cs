@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class Customer
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public string Biography { get; set; }
         public string DeviceToken { get; set; }
         public string Image { get; set; }
@@ -28,5 +31,8 @@ namespace Solvono.DataObject.Entities
         public Guid? BlockById { get; set; }
         public ICollection<CustomerAddress> CustomerAddresses { get; set; }
         public string BlockReason { get; set; }
+        public string FirstName { get; set; }
+        public string MiddleName { get; set; }
+        public string LastName { get; set; }
     }
 }

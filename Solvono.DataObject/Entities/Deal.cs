@@ -1,10 +1,12 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.DataObject.Entities
 {
     public class Deal
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public ICollection<DealFood> DealFoods { get; set; }
         public decimal Discount { get; set; }
         public DiscountType DiscountType { get; set; }

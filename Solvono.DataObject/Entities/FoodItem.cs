@@ -1,10 +1,12 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.DataObject.Entities
 {
     public class FoodItem
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public Category Category { get; set; }
         public Guid CategoryId { get; set; }
         public string Description { get; set; }

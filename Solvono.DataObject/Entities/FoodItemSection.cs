@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class FoodItemSection
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public FoodItem FoodItem { get; set; }
         public Guid FoodItemId { get; set; }
         public ICollection<FoodItemSectionOption> FoodItemSectionOptions { get; set; }

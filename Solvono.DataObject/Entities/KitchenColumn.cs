@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class KitchenColumn
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public bool Commission { get; set; }
         public bool KitchenId { get; set; }
         public bool Name { get; set; }

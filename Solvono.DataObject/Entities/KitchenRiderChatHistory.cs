@@ -1,10 +1,12 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.DataObject.Entities
 {
     public class KitchenRiderChatHistory
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public ChatDeleteFor ChatDeleteFor { get; set; }
         public KitchenRiderChat KitchenRiderChat { get; set; }
         public Guid KitchenRiderChatId { get; set; }

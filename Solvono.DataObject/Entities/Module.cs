@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class Module
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public bool Can_Accept_Reject { get; set; }
         public bool Can_Active_InActive { get; set; }
         public bool Can_Block_UnBlock { get; set; }

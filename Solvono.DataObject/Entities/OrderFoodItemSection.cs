@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class OrderFoodItemSection
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public OrderFoodItems OrderFoodItems { get; set; }
         public Guid OrderFoodItemId { get; set; }
         public ICollection<OrderFoodItemSectionOption> OrderFoodItemSectionOptions { get; set; }

@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class OrderFoodItemSectionOption
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public Guid FoodItemSectionOptionId { get; set; }
         public OrderFoodItemSection OrderFoodItemSection { get; set; }
         public Guid OrderFoodItemSectionId { get; set; }

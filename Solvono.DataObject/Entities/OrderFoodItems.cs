@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class OrderFoodItems
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public decimal Discount { get; set; }
         public decimal GstTaxPercentage { get; set; }
         public Order Order { get; set; }

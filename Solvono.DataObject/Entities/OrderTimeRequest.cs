@@ -1,10 +1,12 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.DataObject.Entities
 {
     public class OrderTimeRequest
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public Order Order { get; set; }
         public Guid OrderId { get; set; }
         public Status Status { get; set; }

@@ -1,3 +1,4 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using Solvono.Shared.Enums;
 using static Solvono.Shared.Enums.GlobalEnums;
 
@@ -5,7 +6,8 @@ namespace Solvono.DataObject.Entities
 {
     public class Promotion
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public string CodeName { get; set; }
         public DateTime CreatedAt { get; set; }
         public decimal Discount { get; set; }

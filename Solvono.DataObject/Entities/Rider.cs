@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class Rider
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public string Address { get; set; }
         public string Address1 { get; set; }
         public string Address2 { get; set; }

@@ -1,8 +1,11 @@
+using System.ComponentModel.DataAnnotations.Schema;
+
 namespace Solvono.DataObject.Entities
 {
     public class RoleModulePermission
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public bool IsVerify_UnVerify { get; set; }
         public bool Is_Accept_Reject { get; set; }
         public bool Is_Active_InActive { get; set; }

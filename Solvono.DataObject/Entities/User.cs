@@ -1,10 +1,12 @@
+using System.ComponentModel.DataAnnotations.Schema;
 using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.DataObject.Entities
 {
     public class User
     {
-        public Guid Id { get; set; }
+        [DatabaseGenerated(DatabaseGeneratedOption.None)]
+        public Guid Id { get; set; } = Guid.NewGuid();
         public string APIKey { get; set; }
         public ICollection<Customer> BlockCustomers { get; set; }
         public ICollection<Kitchen> BlockKitchens { get; set; }
@@ -51,5 +53,6 @@ namespace Solvono.DataObject.Entities
         public string ProfileImageKey { get; set; }
         public string ImageUrl { get; set; }
         public double? Rating { get; set; }
+        public string SmsOtp { get; set; }
     }
 }

@@ -59,6 +59,8 @@ namespace Solvono.Shared.Enums
 
         public enum SearchAll { Name, Email, PhoneNumber, SolvonoNumber, Title, Date, Created, Role, ClientName, KitchenName, TaxName, name = Name, title = Title, roleName = Role }
 
+        public enum SignupType { GoogleLogin = 1, AppleSignin = 3 }
+
         public enum SignupAs { Customer, Kitchen, Rider, customer = Customer, kitchen = Kitchen, rider = Rider }
 
         public enum Status { Active, Inactive, Deleted, Pending }

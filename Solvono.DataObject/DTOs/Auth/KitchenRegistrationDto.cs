@@ -1,3 +1,5 @@
+using Microsoft.AspNetCore.Http;
+
 namespace Solvono.DataObject.DTOs.Auth
 {
     public class KitchenRegistrationDto
@@ -7,13 +9,13 @@ namespace Solvono.DataObject.DTOs.Auth
         public string ConfirmPassword { get; set; }
         public string Email { get; set; }
         public string FirstName { get; set; }
-        public string Image { get; set; }
-        public string Kitchen_Images { get; set; }
+        public IFormFile Image { get; set; }
+        public List<IFormFile> Kitchen_Images { get; set; }
         public string Kitchen_Timings { get; set; }
         public string LastName { get; set; }
         public string MiddleName { get; set; }
         public string Name { get; set; }
-        public string Other_Documnets { get; set; }
+        public List<IFormFile> Other_Documnets { get; set; }
         public string OwnerName { get; set; }
         public string Password { get; set; }
         public string TimeZone { get; set; }

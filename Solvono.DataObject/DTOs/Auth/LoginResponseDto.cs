@@ -1,11 +1,9 @@
-using Solvono.DataObject.Entities;
-
 namespace Solvono.DataObject.DTOs.Auth
 {
     public class LoginResponseDto
     {
         public string RefreshToken { get; set; }
         public string Token { get; set; }
-        public string UserData { get; set; }
+        public dynamic UserData { get; set; }
     }
 }

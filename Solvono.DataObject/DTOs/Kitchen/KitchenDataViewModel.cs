@@ -4,6 +4,8 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class KitchenDataViewModel
     {
+        public double AverageRating { get; set; }
+        public int totalRatingCount { get; set; }
         public string ImgUrl { get; set; }
         public KitchenAddressViewModel Address { get; set; }
         public string Address1 { get; set; }
@@ -39,7 +41,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
         public string PostCode { get; set; }
         public decimal Rating { get; set; }
         public KitchenRefunViewModel Refunds { get; set; }
-        public string Reviews { get; set; }
+        public List<RatingCountViewModel> Reviews { get; set; }
         public int ReviewsCount { get; set; }
         public string SocialSecurityNumber { get; set; }
         public string State { get; set; }

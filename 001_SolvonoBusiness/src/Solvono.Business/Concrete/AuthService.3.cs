@@ -2,65 +2,19 @@ using Google.Apis.Auth;
 using Hangfire;
 using Solvono.Business.Abstract;
 using Solvono.DataObject.DTOs;
-using Solvono.DataObject.DTOs.ActivityLog;
 using Solvono.DataObject.DTOs.Auth;
 using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.Kitchen;
-using Solvono.DataObject.DTOs.Request;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.User;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract.Generic;
 using Solvono.Infrastructure.Repositories.Concrete;
-using Solvono.Infrastructure.Repositories.Concrete.Cached;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
-using Solvono.Infrastructure.Services.FileUploadService;
-using Solvono.Infrastructure.Services.Jwt;
-using Solvono.Infrastructure.Settings;
 using Solvono.Shared.Constants;
-using Solvono.Shared.Constants.EmailTemplates;
-using Solvono.Shared.Constants.EmailTemplates.AccountDelete;
-using Solvono.Shared.Constants.EmailTemplates.AccountPending;
-using Solvono.Shared.Constants.EmailTemplates.AccountUnVerified;
-using Solvono.Shared.Constants.EmailTemplates.AccountVerified;
-using Solvono.Shared.Constants.EmailTemplates.AdminChangeEmail;
-using Solvono.Shared.Constants.EmailTemplates.AdminChangePayment;
-using Solvono.Shared.Constants.EmailTemplates.AdminKitchenResetLicenseNumber;
-using Solvono.Shared.Constants.EmailTemplates.AdminRefund;
-using Solvono.Shared.Constants.EmailTemplates.AdminResendOtp;
-using Solvono.Shared.Constants.EmailTemplates.AdminResetPassword;
-using Solvono.Shared.Constants.EmailTemplates.AdminRiderResetInsuranceCard;
-using Solvono.Shared.Constants.EmailTemplates.AdminRiderResetSsn;
-using Solvono.Shared.Constants.EmailTemplates.AdminRiderResetVehicleDetails;
-using Solvono.Shared.Constants.EmailTemplates.ChangeEmail;
-using Solvono.Shared.Constants.EmailTemplates.ChangePayment;
-using Solvono.Shared.Constants.EmailTemplates.ChatNotification;
-using Solvono.Shared.Constants.EmailTemplates.CompleteVerificationKitchen;
-using Solvono.Shared.Constants.EmailTemplates.CompleteVerificationRider;
-using Solvono.Shared.Constants.EmailTemplates.DeleteAccount;
-using Solvono.Shared.Constants.EmailTemplates.DepositeToRider;
-using Solvono.Shared.Constants.EmailTemplates.ForgotPassword;
-using Solvono.Shared.Constants.EmailTemplates.Invite;
-using Solvono.Shared.Constants.EmailTemplates.KitchenResetLicenseNumber;
-using Solvono.Shared.Constants.EmailTemplates.LowBalanceKichen;
-using Solvono.Shared.Constants.EmailTemplates.OtpVerification;
-using Solvono.Shared.Constants.EmailTemplates.PendingPayment;
-using Solvono.Shared.Constants.EmailTemplates.PriceAdjustment;
-using Solvono.Shared.Constants.EmailTemplates.RefundOrder;
-using Solvono.Shared.Constants.EmailTemplates.ReminderToCompleteVerification;
-using Solvono.Shared.Constants.EmailTemplates.ResetPassword;
-using Solvono.Shared.Constants.EmailTemplates.RiderResetInsuranceCard;
-using Solvono.Shared.Constants.EmailTemplates.RiderResetSsn;
-using Solvono.Shared.Constants.EmailTemplates.RiderResetVehicleDetails;
-using Solvono.Shared.Constants.EmailTemplates.SignUp;
-using Solvono.Shared.Constants.EmailTemplates.UpdateEmail;
-using Solvono.Shared.Constants.EmailTemplates.UserStatus;
-using Solvono.Shared.Constants.SolvonoInitialData;
-using Solvono.Shared.Email.Concrete;
+using static Solvono.Shared.Constants.SolvonoInitialData;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Persistence;
-using Solvono.Shared.Querying;
 using Newtonsoft.Json;
 using Serilog;
 using System;
@@ -72,7 +26,7 @@ using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.Business.Concrete
 {
-    public class AuthService : BaseService, IAuthService
+    public partial class AuthService : BaseService, IAuthService
     {
         public async Task<ResponseDto<LoginResponseDto>> GoogleSignInForAllAsync(GoogleSignInDto googleSignInDto, CancellationToken cancellationToken)
         {

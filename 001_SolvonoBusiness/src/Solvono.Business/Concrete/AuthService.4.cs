@@ -11,10 +11,8 @@ using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.User;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
-using Solvono.Shared.Attributes;
 using Solvono.Shared.Constants;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Extentions;
 using Solvono.Shared.Helpers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
@@ -27,7 +25,6 @@ using System.Net.Http.Headers;
 using System.Security.Claims;
 using System.Security.Cryptography.X509Certificates;
 using static Solvono.Shared.Enums.GlobalEnums;
-using static Solvono.Shared.StaticPermissions.StaticPermissions;
 using NotificationConstants = Solvono.Shared.Constants.NotificationConstants;
 using Task = System.Threading.Tasks.Task;
 namespace Solvono.Business.Concrete
@@ -153,7 +150,7 @@ namespace Solvono.Business.Concrete
                 dynamic loggedInUser = new ExpandoObject();
                 switch (user.RoleId)
                 {
-                    case SolvonoInitialData.SolvonoRoles.Kitchen_Role_Key:
+                    case Guid roleId when roleId == SolvonoInitialData.SolvonoRoles.Kitchen_Role_Key:
                         var kitchen = await _kitchenRepository.GetKitchenAsync(user.Id, false, cancellationToken);
                         var kitchenData = await _kitchenRepository.GetKitchenDataAsync(user.Id, cancellationToken);
                         loggedInUser.UserMode = SignupAs.Kitchen;
@@ -234,7 +231,7 @@ namespace Solvono.Business.Concrete
                         kitchen.UpdatedAt = DateTime.UtcNow;
                         await _kitchenRepository.UpdateAsync(kitchen);
                         break;
-                    case SolvonoInitialData.SolvonoRoles.Rider_Role_Key:
+                    case Guid roleId when roleId == SolvonoInitialData.SolvonoRoles.Rider_Role_Key:
                         var rider = await _riderRepository.GetRiderAsync(user.Id, false, cancellationToken);
                         loggedInUser.Is_Online = rider.Is_Online;
                         // Rider Details
@@ -290,7 +287,7 @@ namespace Solvono.Business.Concrete
                         rider.UpdatedAt = DateTime.UtcNow;
                         await _riderRepository.UpdateAsync(rider);
                         break;
-                    case SolvonoInitialData.SolvonoRoles.Customer_Role_Key:
+                    case Guid roleId when roleId == SolvonoInitialData.SolvonoRoles.Customer_Role_Key:
                         // User Data
                         loggedInUser.Name = user.Name;
                         loggedInUser.Email = user.Email;

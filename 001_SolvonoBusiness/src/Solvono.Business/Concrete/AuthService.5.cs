@@ -12,16 +12,12 @@ using Google.Apis.Auth.OAuth2;
 using System.IdentityModel.Tokens.Jwt;
 using Microsoft.IdentityModel.Tokens;
 using System.Security.Cryptography;
-using Completo.Infrastructure.Services.Abstract;
-using Solvono.DataObject.Responses;
 using Solvono.DataObject.DTOs.Auth;
 using Solvono.Shared.Helpers.GeneralHelpers;
 using Solvono.Shared.Enums;
 using Microsoft.AspNetCore.Mvc;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Kitchen;
-using Game.DataObject.DTOs.CommonEntities;
-using Completo.Business.Abstract;
 using Newtonsoft.Json;
 using System.Net.Mail;
 using NetTopologySuite.Geometries;
@@ -29,7 +25,6 @@ using NetTopologySuite;
 using Solvono.DataObject.DTOs;
 using Solvono.Infrastructure.Extensions;
 using Microsoft.EntityFrameworkCore;
-using Solvono.DataObject.Context;
 using System.Dynamic;
 using Microsoft.CSharp.RuntimeBinder;
 
@@ -43,7 +38,7 @@ namespace Solvono.Business.Concrete
             {
                 dynamic data = new System.Dynamic.ExpandoObject();
                 data.user = await _userRepository.GetByIdAsync(userId,
-                        includeDeleted: true, cancellationToken: cancellationToken);
+                        cancellationToken: cancellationToken);
 
                 if (data.user == null)
                 {
@@ -162,7 +157,7 @@ namespace Solvono.Business.Concrete
 
                 // Step 4: Check OTP expiry
                 var currentTime = DateTime.UtcNow;
-                var otpSentTime = DateTime.Parse(latestRecord.OtpTime.ToString());
+                var otpSentTime = DateTime.Parse(latestRecord.CreatedAt.ToString());
                 var expiryDuration = TimeSpan.FromMinutes(5);
 
                 if (otpSentTime.Add(expiryDuration) >= currentTime)
@@ -203,7 +198,7 @@ namespace Solvono.Business.Concrete
     
     public static class NotificationHelper
         {
-            public static (string body, Dictionary<string, string> data) GetCustomerRegistrationNotification(string customerName)
+            public static (string Body, Dictionary<string, string> Data) GetCustomerRegistrationNotification(string customerName)
             {
                 string title = "New Customer Registration Request";
                 string body = $"{customerName} has requested to be added to the kitchen app. Please review and process the request.";

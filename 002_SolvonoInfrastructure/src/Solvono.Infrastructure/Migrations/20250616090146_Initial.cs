@@ -182,7 +182,7 @@ namespace Solvono.Infrastructure.Migrations
                     IsVerified = table.Column<bool>(type: "boolean", nullable: false),
                     OTP = table.Column<string>(type: "text", nullable: true),
                     PhoneNumber = table.Column<string>(type: "text", nullable: true),
-                    UserSignupAs = table.Column<int>(type: "integer", nullable: false)
+                    UserSignupAs = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -442,7 +442,8 @@ namespace Solvono.Infrastructure.Migrations
                     PhoneNumber = table.Column<string>(type: "text", nullable: true),
                     ProfileImageKey = table.Column<string>(type: "text", nullable: true),
                     ImageUrl = table.Column<string>(type: "text", nullable: true),
-                    Rating = table.Column<double>(type: "double precision", nullable: true)
+                    Rating = table.Column<double>(type: "double precision", nullable: true),
+                    SmsOtp = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -494,7 +495,10 @@ namespace Solvono.Infrastructure.Migrations
                     UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     UserId = table.Column<Guid>(type: "uuid", nullable: false),
                     BlockById = table.Column<Guid>(type: "uuid", nullable: true),
-                    BlockReason = table.Column<string>(type: "text", nullable: true)
+                    BlockReason = table.Column<string>(type: "text", nullable: true),
+                    FirstName = table.Column<string>(type: "text", nullable: true),
+                    MiddleName = table.Column<string>(type: "text", nullable: true),
+                    LastName = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {

@@ -1,13 +1,11 @@
 using AutoMapper;
 using Solvono.Business.Abstract;
-using Solvono.Business.Mapper;
 using Solvono.DataObject.DTOs.Auth;
 using Solvono.DataObject.DTOs.Response;
 
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Shared.Constants;
-using Solvono.Shared.Utilities.Email;
 
 namespace Solvono.Business.Concrete
 {

@@ -15,7 +15,6 @@ using Microsoft.AspNetCore.Http;
 using Serilog;
 using Solvono.DataObject.Entities;
 using Solvono.DataObject.DTOs.Customer;
-using Solvono.DataObject.DTOs.OrderDTOs;
 using System.IO;
 
 namespace Solvono.Business.Concrete

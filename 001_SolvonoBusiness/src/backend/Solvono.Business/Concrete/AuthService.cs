@@ -1,33 +1,23 @@
 using System;
 using AutoMapper;
 using Solvono.Business.Abstract;
-using Solvono.DataObject.DTOs.Admin;
 using Solvono.DataObject.DTOs.Auth;
-using Solvono.DataObject.DTOs.Request;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.Entities;
-using Solvono.Infrastructure.Helper;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Caching.Memory;
 using Serilog;
 using System.Net.Mail;
-using static Solvono.Business.Helper.ResponseHelper;
-using static Solvono.DataObject.DTOs.DTO;
 using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
-using Solvono.Shared.Utilities.ResultDto;
-using Solvono.Shared.Models.Notifcations;
 using Google.Apis.Auth;
 using System.Security.Claims;
 using System.IdentityModel.Tokens.Jwt;
 using Google.Apis.Auth.OAuth2;
-using Solvono.DataObject.DTOs.Otp;
 using Solvono.Shared.Constants;
 using Solvono.Shared.Enums;
 using static Solvono.Shared.Enums.GlobalEnums;
-using Solvono.DataObject.DTOs.Token;
 using Microsoft.AspNetCore.Mvc;
-using Solvono.DataObject.DTOs.Location;
 
 namespace Solvono.Business.Concrete
 {

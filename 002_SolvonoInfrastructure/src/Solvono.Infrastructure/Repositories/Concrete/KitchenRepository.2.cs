@@ -417,7 +417,12 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             {
                 Name = k.Name,
                 Status = (int)k.User.Status,
-                ImgUrl = k.Image ?? string.Empty
+                ImgUrl = k.Image ?? string.Empty,
+                License = k.License,
+                WalletBalance = k.User.Wallet != null ? k.User.Wallet.Balance : 0,
+                totalRatingCount = k.CustomerOrderReviews.Count(),
+                AverageRating = k.CustomerOrderReviews.Any() ? k.CustomerOrderReviews.Average(r => r.Rating) : 0,
+                Reviews = k.CustomerOrderReviews.GroupBy(r => r.Rating).Select(g => new RatingCountViewModel { Rating = (Rating)g.Key, Count = g.Count() }).ToList()
             }).FirstOrDefaultAsync(cancellationToken);
     }
     public async Task<OrderNotificationDetailsViewModel?> GetOrderDetails(Guid OrderId, CancellationToken cancellationToken)

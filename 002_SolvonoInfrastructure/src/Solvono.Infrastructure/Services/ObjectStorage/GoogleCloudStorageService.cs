@@ -96,7 +96,7 @@ namespace Solvono.Infrastructure.Services.ObjectStorage
             }
         }
 
-        public async Task<ExpandoObject> CreateObject(string fileNameToSave, IFormFile fileToUpload)
+        public async Task<dynamic> CreateObject(string fileNameToSave, IFormFile fileToUpload)
         {
             dynamic response = new System.Dynamic.ExpandoObject();
             try
@@ -126,7 +126,7 @@ namespace Solvono.Infrastructure.Services.ObjectStorage
             {
                 _logger.LogError($"Error while uploading file {fileNameToSave}: {ex.Message}");
 
-                response.StatusCode = 400;
+                response.statusCode = 400;
                 response.Message = "Error while uploading file " + fileNameToSave + ": " + ex.Message;
 
                 return response;

@@ -10,7 +10,6 @@ using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Abstract.Generic;
 using Solvono.Infrastructure.Services.EmailService;
-using Solvono.Infrastructure.Services.Jwt;
 using Solvono.Shared.Constants;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Helpers.PaswordEncryption;
