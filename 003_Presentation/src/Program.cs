@@ -96,6 +96,7 @@ builder.Services.AddSingleton<ITwilioService, TwilioService>();
 builder.Services.AddSingleton<ISmsService, SmsService>();
 builder.Services.AddSingleton<IEmailService, EmailService>();
 builder.Services.AddSingleton<IFirebaseNotificationService>(_ => new FirebaseNotificationService(builder.Configuration["Firebase:ServiceAccountPath"]));
+builder.Services.AddSingleton(sp => (FirebaseNotificationService)sp.GetRequiredService<IFirebaseNotificationService>());
 builder.Services.AddSingleton<IConnectionMultiplexer>(_ => ConnectionMultiplexer.Connect(builder.Configuration["Redis:Configuration"]));
 builder.Services.AddStackExchangeRedisCache(options =>
 {
@@ -109,6 +110,11 @@ builder.Services.AddSingleton<IRedisCacheService, RedisCacheService>();
 builder.Services.AddAutoMapper(cfg => cfg.AddProfile<AutoMapperProfile>());
 builder.Services.AddScoped<IJwtToken, JwtToken>();
 builder.Services.AddScoped<IUserTimeZone, UserTimeZone>();
+builder.Services.AddScoped<IPublicService, PublicService>();
+builder.Services.AddScoped<IOrderService, OrderService>();
+builder.Services.AddScoped<IPaymentService, PaymentService>();
+builder.Services.AddScoped<IPaymentMethodService, Solvono.Business.Concrete.PaymentMethodService>();
+builder.Services.AddScoped<INotificationService, NotificationService>();
 #endregion
 
 #region Authentication and policies

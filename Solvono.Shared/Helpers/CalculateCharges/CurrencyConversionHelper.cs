@@ -13,5 +13,8 @@ namespace Solvono.Shared.Helpers.CalculateCharges
 
         public static decimal ConvertFromSmallestUnit(long amount, string currency)
             => ZeroDecimalCurrencies.Contains(currency) ? amount : amount / 100m;
+
+        public static decimal ConvertFromSmallestUnit(decimal amount, string currency)
+            => ZeroDecimalCurrencies.Contains(currency) ? amount : amount / 100m;
     }
 }

@@ -8,7 +8,6 @@ using Solvono.Business.Abstract.JwtToken;
 using Solvono.Infrastructure.Services.Stripe;
 using Solvono.DataObject.DTOs.Stripe;
 using Solvono.DataObject.Entities;
-using Solvono.Shared.Wrappers;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.Shared.Models.Pagination;
 using Solvono.DataObject.DTOs.PaymentMethod;

@@ -2,9 +2,7 @@ using AutoMapper;
 using Solvono.Business.Abstract;
 using Solvono.Business.Abstract.JwtToken;
 using Solvono.DataObject.DTOs.Customer;
-using Solvono.DataObject.DTOs.Notification;
 using Solvono.DataObject.DTOs.Order;
-using Solvono.DataObject.DTOs.RateReview;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Stripe;
 using Solvono.DataObject.Entities;
@@ -12,13 +10,10 @@ using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Abstract.UnitOfWork;
 using Solvono.Infrastructure.Services.Stripe;
 using Solvono.Infrastructure.Services.Twillio;
-using Solvono.Shared.Constants.SaveImage;
 using Solvono.Shared.Helpers.CalculateCharges;
-using Solvono.Shared.Helpers.MapHelper;
 using Solvono.Shared.Helpers.Pagination;
 using Solvono.Shared.Helpers.TimeZoneHelper;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Serilog;
 using Stripe;
 using static Solvono.Shared.Enums.GlobalEnums;
@@ -76,7 +71,7 @@ namespace Solvono.Business.Concrete
                         {
                             topPick.Count = topPick.Count + 1;
 
-                            _ = _customerRepository.UpdateTopPicksLogsAsync(topPick);
+                            _customerRepository.UpdateTopPicksLogsAsync(topPick);
                             await _unitOfWork.SaveChangesAsync();
                         }
                         else
@@ -818,7 +813,7 @@ namespace Solvono.Business.Concrete
                 long amountInCents = CurrencyConversionHelper.ConvertToSmallestUnit(amount, "USD");
                 var options = new Stripe.Checkout.SessionCreateOptions
                 {
-                    PaymentMethodTypes = new List<string> { "card" },
+                    AllowedPaymentMethodTypes = new List<string> { "card" },
                     LineItems = new List<Stripe.Checkout.SessionLineItemOptions>
                    {
                        new()
@@ -1060,7 +1055,7 @@ namespace Solvono.Business.Concrete
         {
             var options = new Stripe.Checkout.SessionCreateOptions
             {
-                PaymentMethodTypes = new List<string> { "card" },
+                AllowedPaymentMethodTypes = new List<string> { "card" },
                 LineItems = new List<Stripe.Checkout.SessionLineItemOptions>
             {
                 new Stripe.Checkout.SessionLineItemOptions

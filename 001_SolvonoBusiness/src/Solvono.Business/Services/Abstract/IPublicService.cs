@@ -1,6 +1,5 @@
 using Solvono.DataObject.DTOs.Banner;
 using Solvono.DataObject.DTOs.Category;
-using Solvono.DataObject.DTOs.Common_DTOs;
 using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.Faq;
 using Solvono.DataObject.DTOs.Food;
@@ -8,7 +7,6 @@ using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Stripe;
 using Solvono.DataObject.DTOs.Stripe;
 using System.Threading;

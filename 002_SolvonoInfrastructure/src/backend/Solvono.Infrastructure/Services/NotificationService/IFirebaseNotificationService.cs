@@ -6,5 +6,5 @@ public interface IFirebaseNotificationService
     string token,
     string title,
     string body,
-    Dictionary<string, string> data, CancellationToken cancellationToken);
+    Dictionary<string, string> data = null, CancellationToken cancellationToken = default);
 }
