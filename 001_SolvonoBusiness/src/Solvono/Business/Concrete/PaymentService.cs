@@ -73,7 +73,7 @@ public class PaymentService : BaseService, IPaymentService
             // Handle the event
             switch (stripeEvent.Type)
             {
-                case "payment_intent.cancelled":
+                case "payment_intent.canceled":
                     if (stripeEvent.Data.Object is PaymentIntent cancelledPaymentIntent)
                     {
                         _logger.Information("Payment succeeded: " + cancelledPaymentIntent.Id);
