@@ -2,6 +2,7 @@ using AutoMapper;
 using Solvono.Business.Abstract;
 using Solvono.Business.Abstract.JwtToken;
 using Solvono.DataObject.DTOs.Customer;
+using Solvono.DataObject.DTOs.Notification;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Stripe;
