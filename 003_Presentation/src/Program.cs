@@ -109,6 +109,7 @@ builder.Services.AddSingleton<IRedisCacheService, RedisCacheService>();
 builder.Services.AddAutoMapper(cfg => cfg.AddProfile<AutoMapperProfile>());
 builder.Services.AddScoped<IJwtToken, JwtToken>();
 builder.Services.AddScoped<IUserTimeZone, UserTimeZone>();
+builder.Services.AddScoped<IRiderService, RiderService>();
 #endregion
 
 #region Authentication and policies

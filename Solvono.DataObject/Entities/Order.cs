@@ -53,6 +53,9 @@ namespace Solvono.DataObject.Entities
         public DateTime? AssignedAt { get; set; }
         public int AssignTimeoutMinutes { get; set; }
         public DateTime? ReportResolvedAt { get; set; }
+        public DateTime? OrderCompletionTime { get; set; }
+        public string DeliveredImage { get; set; }
+        public DateTime? OutForDeiveryTime { get; set; }
         public decimal RiderRevenueFromOrder { get; set; }
     }
 }

@@ -47,5 +47,9 @@ namespace Solvono.DataObject.Entities
         public ICollection<RiderCustomerReview> RiderCustomerReviews { get; set; }
         public ICollection<RiderComplaint> RiderComplaints { get; set; }
         public DateTime? PickTime { get; set; }
+        public string ApprovalReason { get; set; }
+        public string BlockReason { get; set; }
+        public DateTime? VerifiedAt { get; set; }
+        public string VerifiedReason { get; set; }
     }
 }

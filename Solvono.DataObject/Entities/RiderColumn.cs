@@ -10,5 +10,6 @@ namespace Solvono.DataObject.Entities
         public Guid UserId { get; set; }
         public bool formattedCreatedAt { get; set; }
         public bool solvonoNumber { get; set; }
+        public bool PhoneNumber { get; set; }
     }
 }

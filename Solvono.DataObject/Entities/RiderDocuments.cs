@@ -8,11 +8,5 @@ namespace Solvono.DataObject.Entities
         public Rider Rider { get; set; }
         public Guid RiderId { get; set; }
         public string Title { get; set; }
-        public string Type { get; set; }
-        public string Status { get; set; }
-        public DateTime? ExpiryAt { get; set; }
-        public string FileKey { get; set; }
-        public RiderDocumentType DocumentType { get; set; }
-        public ICollection<RiderDocumentFile> Documents { get; set; }
     }
 }

@@ -9,5 +9,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
         public string Image { get; set; }
         public string Name { get; set; }
         public OrderKitchenRatingViewModel Rating { get; set; }
+        public string DeviceToken { get; set; }
+        public bool Send_Push { get; set; }
     }
 }

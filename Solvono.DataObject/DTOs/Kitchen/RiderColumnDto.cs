@@ -2,12 +2,12 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class RiderColumnDto
     {
-        public string Email { get; set; }
-        public DateTime formattedCreatedAt { get; set; }
-        public string Name { get; set; }
-        public string Orders { get; set; }
-        public string PhoneNumber { get; set; }
-        public decimal Revenue { get; set; }
-        public string solvonoNum { get; set; }
+        public bool Email { get; set; }
+        public bool formattedCreatedAt { get; set; }
+        public bool Name { get; set; }
+        public bool Orders { get; set; }
+        public bool PhoneNumber { get; set; }
+        public bool Revenue { get; set; }
+        public bool solvonoNum { get; set; }
     }
 }

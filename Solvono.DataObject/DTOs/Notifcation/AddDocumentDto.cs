@@ -1,8 +1,10 @@
+using Microsoft.AspNetCore.Http;
+
 namespace Solvono.DataObject.DTOs.Notifcation
 {
     public class AddDocumentDto
     {
-        public string Image { get; set; }
+        public IFormFile Image { get; set; }
         public string Title { get; set; }
     }
 }

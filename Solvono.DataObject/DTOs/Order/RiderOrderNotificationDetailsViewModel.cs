@@ -1,10 +1,17 @@
 using Solvono.Shared.Enums;
+using Solvono.DataObject.DTOs.Kitchen;
 
 namespace Solvono.DataObject.DTOs.Order
 {
     public class RiderOrderNotificationDetailsViewModel
     {
         public string shift { get; set; }
+        public OrderNotificationKitchenViewModel Kitchen { get; set; }
+        public OrderNotificationDropToViewModel Customer { get; set; }
+        public OrderNotificationDropToViewModel Rider { get; set; }
+        public List<Guid> OrderFoods { get; set; }
+        public decimal DeliveryFee { get; set; }
+        public string InvoiceNo { get; set; }
         public GlobalEnums.OrderStatus OrderStatus { get; set; }
         public HashSet<Guid> foods { get; set; }
         public string Longitute { get; set; }

@@ -1,8 +1,10 @@
+using Microsoft.AspNetCore.Http;
+
 namespace Solvono.DataObject.DTOs.Rider
 {
     public class CompleteRiderOrderDto
     {
-        public string DeliveredImage { get; set; }
+        public IFormFile DeliveredImage { get; set; }
         public Guid OrderId { get; set; }
     }
 }

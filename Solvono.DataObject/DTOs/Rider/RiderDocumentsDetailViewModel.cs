@@ -1,10 +1,8 @@
-using Solvono.DataObject.Entities;
-
 namespace Solvono.DataObject.DTOs.Rider
 {
     public class RiderDocumentsDetailViewModel
     {
-        public RiderDocumentType DocumentType { get; set; }
-        public string FileKey { get; set; }
+        public string Image { get; set; }
+        public string Title { get; set; }
     }
 }

@@ -10,8 +10,8 @@ namespace Solvono.DataObject.DTOs.Rider
         public IFormFile Front { get; set; }
         public string InsuranceCard { get; set; }
         public string LicenseNumber { get; set; }
-        public string New_Images { get; set; }
-        public string PreviousImages { get; set; }
+        public List<IFormFile> New_Images { get; set; }
+        public Guid[] PreviousImages { get; set; }
         public string SocialSecurityNumber { get; set; }
         public string VehicleModel { get; set; }
         public string VehicleNumber { get; set; }

@@ -10,6 +10,6 @@ namespace Solvono.DataObject.DTOs.Rider
         public IFormFile Image { get; set; }
         public string LastName { get; set; }
         public string MiddleName { get; set; }
-        public string VehicalType { get; set; }
+        public int? VehicalType { get; set; }
     }
 }

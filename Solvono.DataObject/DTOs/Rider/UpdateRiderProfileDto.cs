@@ -1,3 +1,5 @@
+using Microsoft.AspNetCore.Http;
+
 namespace Solvono.DataObject.DTOs.Rider
 {
     public class UpdateRiderProfileDto
@@ -5,7 +7,7 @@ namespace Solvono.DataObject.DTOs.Rider
         public string Address { get; set; }
         public string Biography { get; set; }
         public string GetType { get; set; }
-        public string Image { get; set; }
+        public IFormFile Image { get; set; }
         public string LicenseNumber { get; set; }
         public string LongitudeLatitude { get; set; }
         public string Name { get; set; }

@@ -18,6 +18,15 @@ namespace Solvono.Shared.Helpers.CalculateCharges
             return (decimal)ZoneVerifyHelper.HaversineDistance((double)latitude, (double)longitude, double.Parse(to[0]), double.Parse(to[1]));
         }
 
+        // "latitude,longitude" with latitude in [-90, 90] and longitude in [-180, 180]
+        public static bool IsValidLatitudeLongitude(string latitudeLongitude)
+        {
+            var parts = latitudeLongitude.Split(',');
+            return parts.Length == 2
+                && double.TryParse(parts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var lat) && lat >= -90 && lat <= 90
+                && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var lng) && lng >= -180 && lng <= 180;
+        }
+
         // Minutes to cover the distance at the given speed (km/h)
         public static decimal CalculateETA(decimal distance, decimal speed)
         {

@@ -4,14 +4,11 @@ using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Review;
 using Solvono.DataObject.DTOs.Rider;
-using Solvono.DataObject.DTOs.Search;
 using Solvono.DataObject.DTOs.Stripe;
-using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
 using Solvono.DataObject.DTOs.SuperAdmin.Rider;
 using Solvono.DataObject.Entities;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using System.Dynamic;
 using System.Security.Claims;
 

@@ -1,13 +1,9 @@
 using AutoMapper;
 using Solvono.Business.Abstract;
-using Solvono.DataObject.DTOs.Gai;
 using Solvono.DataObject.DTOs.Kitchen;
-using Solvono.DataObject.DTOs.PagingFiltering;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Rider;
-using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
 using Solvono.DataObject.DTOs.SuperAdmin.Rider;
-using Solvono.DataObject.DTOs.SuperAdmin.Users;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Services.NotificationService;
@@ -15,7 +11,6 @@ using Solvono.Shared.Constants;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Extensions;
 using Solvono.Shared.Helpers.CalculateCharges;
-using Solvono.Shared.Helpers.General;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
@@ -584,7 +579,7 @@ public partial class RiderService : BaseService, IRiderService
                 var imagePath = _config["FilePaths:RiderImagesPath"];
                 var fileName = Path.GetFileName(image.FileName.Replace('\\', '/'));
                 var RiderPicPath = imagePath + "/" + DateTime.UtcNow.Ticks.ToString() + fileName;
-                var result = await _objectStorageService.CreateObject(RiderPicPath, image);
+                dynamic result = await _objectStorageService.CreateObject(RiderPicPath, image);
 
                 if (result.statusCode == 200)
                 {

@@ -18,8 +18,6 @@ using Solvono.Shared.Enums;
 using Solvono.Shared.Helpers.GeneralHelpers;
 using Solvono.Shared.Helpers.Pagination;
 using Solvono.Shared.Helpers.TimeZoneHelper;
-using Solvono.Shared.Helpers.Validator;
-using Solvono.Shared.Models.General;
 using Solvono.Shared.Models.Pagination;
 using Microsoft.Extensions.Configuration;
 using Stripe;
@@ -29,14 +27,14 @@ namespace Solvono.Business.Concrete
 {
     public partial class RiderService : BaseService, IRiderService
     {
-        public async Task<ResponseDto<Solvono.Shared.Wrappers.Response<List<RiderNotificationsViewModel>>>> GetNotificationsAsync(NotificationDto notificationDto, PaginationFilter filter, CancellationToken cancellationToken = default)
+        public async Task<ResponseDto<Solvono.Shared.Models.Pagination.Response<List<RiderNotificationsViewModel>>>> GetNotificationsAsync(NotificationDto notificationDto, PaginationFilter filter, CancellationToken cancellationToken = default)
         {
             try
             {
                 if (!Guid.TryParse(await _jwtToken.ExtractUserId(cancellationToken), out Guid UserId))
                 {
                     _logger.Error($"\n\n Rider GetNotificationsAsync Invalid GUID! UserId: {UserId}");
-                    return new ResponseDto<Solvono.Shared.Wrappers.Response<List<RiderNotificationsViewModel>>>
+                    return new ResponseDto<Solvono.Shared.Models.Pagination.Response<List<RiderNotificationsViewModel>>>
                     {
                         Message = "Invalid user ID format!",
                         Status = 401
@@ -65,9 +63,9 @@ namespace Solvono.Business.Concrete
                 Expression<Func<AppRiderNotification, bool>> filterExpression = notification =>
                        notification.RiderId == RiderId && notification.CreatedAt.Date >= notificationDto.StartDate.Value.Date && notification.CreatedAt.Date <= notificationDto.EndDate.Value.Date;
                 Func<IQueryable<AppRiderNotification>, IOrderedQueryable<AppRiderNotification>> sortFunc = query => query.OrderByDescending(k => k.CreatedAt);
-                var (NotificationsList, TotalData) = await _riderRepository.GetNotificationsAsync(filterExpression, sortFunc, paginationFilter, trackChanges: true, cancellationToken);
+                var (NotificationsList, TotalData) = await _riderRepository.GetNotificationsAsync(filterExpression, sortFunc, paginationFilter, asNoTracking: false, cancellationToken);
                 var result = _paginationHelper.CreatePagedResponse(NotificationsList, paginationFilter, TotalData);
-                var pagedResponse = new Solvono.Shared.Wrappers.Response<List<RiderNotificationsViewModel>>
+                var pagedResponse = new Solvono.Shared.Models.Pagination.Response<List<RiderNotificationsViewModel>>
                 {
                     ResponseData = result.ResponseData,
                     currentPage = paginationFilter.PageNumber,
@@ -77,7 +75,7 @@ namespace Solvono.Business.Concrete
                     hasPrevious = result.hasPrevious,
                     hasNext = result.hasNext
                 };
-                return new ResponseDto<Solvono.Shared.Wrappers.Response<List<RiderNotificationsViewModel>>>
+                return new ResponseDto<Solvono.Shared.Models.Pagination.Response<List<RiderNotificationsViewModel>>>
                 {
                     Data = pagedResponse,
                     Message = pagedResponse.ResponseData.Any() ? "Notifications found" : "Notifications not found",
@@ -87,7 +85,7 @@ namespace Solvono.Business.Concrete
             catch (OperationCanceledException)
             {
                 _logger.Error($"Operation was canceled during Rider GetNotificationsAsync.");
-                return new ResponseDto<Solvono.Shared.Wrappers.Response<List<RiderNotificationsViewModel>>>
+                return new ResponseDto<Solvono.Shared.Models.Pagination.Response<List<RiderNotificationsViewModel>>>
                 {
                     Message = "Operation timed out.",
                     Status = 408 // Request Timeout
@@ -96,7 +94,7 @@ namespace Solvono.Business.Concrete
             catch (Exception ex)
             {
                 _logger.Error("An error occurred while retreving the Rider GetNotificationsAsync: " + ex.Message);
-                return new ResponseDto<Solvono.Shared.Wrappers.Response<List<RiderNotificationsViewModel>>>
+                return new ResponseDto<Solvono.Shared.Models.Pagination.Response<List<RiderNotificationsViewModel>>>
                 {
                     Message = "An error occurred while retrieving notifications: " + ex.Message,
                     Status = 500
@@ -104,14 +102,14 @@ namespace Solvono.Business.Concrete
             }
         }
 
-        public async Task<ResponseDto<Solvono.Shared.Wrappers.Response<List<DocumentViewModel>>>> GetDocumentsAsync(PaginationFilter filter, CancellationToken cancellationToken = default)
+        public async Task<ResponseDto<Solvono.Shared.Models.Pagination.Response<List<DocumentViewModel>>>> GetDocumentsAsync(PaginationFilter filter, CancellationToken cancellationToken = default)
         {
             try
             {
                 if (!Guid.TryParse(await _jwtToken.ExtractUserId(cancellationToken), out Guid UserId))
                 {
                     _logger.Error($"\n\n Rider GetDocumentsAsync Invalid GUID! UserId: {UserId}");
-                    return new ResponseDto<Solvono.Shared.Wrappers.Response<List<DocumentViewModel>>>
+                    return new ResponseDto<Solvono.Shared.Models.Pagination.Response<List<DocumentViewModel>>>
                     {
                         Message = "Invalid user ID format!",
                         Status = 401
@@ -121,9 +119,9 @@ namespace Solvono.Business.Concrete
                 var paginationFilter = new PaginationFilter(filter.PageNumber, filter.PageSize);
                 Expression<Func<RiderDocuments, bool>> filterExpression = document => document.RiderId == RiderId.Value;
                 Func<IQueryable<RiderDocuments>, IOrderedQueryable<RiderDocuments>> sortFunc = query => query.OrderByDescending(k => k.CreatedAt);
-                var (DocumentsList, TotalData) = await _riderRepository.GetRiderDocumentsAsync(filterExpression, sortFunc, paginationFilter, trackChanges: true, cancellationToken);
+                var (DocumentsList, TotalData) = await _riderRepository.GetRiderDocumentsAsync(filterExpression, sortFunc, paginationFilter, asNoTracking: false, cancellationToken);
                 var result = _paginationHelper.CreatePagedResponse(DocumentsList, paginationFilter, TotalData);
-                var pagedResponse = new Solvono.Shared.Wrappers.Response<List<DocumentViewModel>>
+                var pagedResponse = new Solvono.Shared.Models.Pagination.Response<List<DocumentViewModel>>
                 {
                     ResponseData = result.ResponseData,
                     currentPage = paginationFilter.PageNumber,
@@ -133,7 +131,7 @@ namespace Solvono.Business.Concrete
                     hasPrevious = result.hasPrevious,
                     hasNext = result.hasNext
                 };
-                return new ResponseDto<Solvono.Shared.Wrappers.Response<List<DocumentViewModel>>>
+                return new ResponseDto<Solvono.Shared.Models.Pagination.Response<List<DocumentViewModel>>>
                 {
                     Data = pagedResponse,
                     Message = pagedResponse.ResponseData.Any() ? "Documents found" : "Documents not found",
@@ -143,7 +141,7 @@ namespace Solvono.Business.Concrete
             catch (OperationCanceledException)
             {
                 _logger.Error($"Operation was canceled during Rider GetDocumentsAsync.");
-                return new ResponseDto<Solvono.Shared.Wrappers.Response<List<DocumentViewModel>>>
+                return new ResponseDto<Solvono.Shared.Models.Pagination.Response<List<DocumentViewModel>>>
                 {
                     Message = "Operation timed out.",
                     Status = 408 // Request Timeout
@@ -152,7 +150,7 @@ namespace Solvono.Business.Concrete
             catch (Exception ex)
             {
                 _logger.Error("An error occurred while retreving the Rider GetDocumentsAsync: " + ex.Message);
-                return new ResponseDto<Solvono.Shared.Wrappers.Response<List<DocumentViewModel>>>
+                return new ResponseDto<Solvono.Shared.Models.Pagination.Response<List<DocumentViewModel>>>
                 {
                     Message = "An error occurred while retrieving documents: " + ex.Message,
                     Status = 500

@@ -1,14 +1,11 @@
 using System;
 using System.Security.Cryptography;
 using AutoMapper;
-using Solvono.Infrastructure.Settings;
-using Solvono.DataObject.DTOs.Request;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.Shared.Enums;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Business.Abstract;
-using Solvono.DataObject.Models;
 using Solvono.Infrastructure.Repositories.Concrete;
 using Microsoft.EntityFrameworkCore;
 using System.Security.Claims;
@@ -32,7 +29,6 @@ using Solvono.DataObject.DTOs.Review;
 using Stripe;
 using Charge = Stripe.Charge;
 using Refund = Solvono.DataObject.Entities.Refund;
-using Coupon = Solvono.DataObject.Entities.Coupon;
 
 namespace Solvono.Business.Concrete
 {
@@ -264,7 +260,7 @@ namespace Solvono.Business.Concrete
                     string FoodPicFolderPath = _config["FilePaths:FoodImagesPath"];
                     string FoodPicPath = FoodPicFolderPath + "/" + DateTime.UtcNow.Ticks.ToString() + postedFile.FileName;
 
-                    var fileSaveResponse = await _objectStorageService.CreateObject(FoodPicFolderPath, postedFile);
+                    dynamic fileSaveResponse = await _objectStorageService.CreateObject(FoodPicPath, postedFile);
 
                     if (fileSaveResponse.statusCode == 200)
                     {

@@ -7,21 +7,17 @@ using System.Threading;
 using System.Threading.Tasks;
 using Solvono.Business.Abstract;
 using Solvono.DataObject;
-using Solvono.DataObject.DTOs.Authentication;
 using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.JwtSettings;
 using Solvono.Infrastructure.Extensions;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Helpers.Pagination;
 using Solvono.Shared.Helpers.TimeZoneHelper;
-using Solvono.Shared.Models.Loging;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.IdentityModel.JsonWebTokens;
 
@@ -105,9 +101,9 @@ public partial class RiderService : BaseService, IRiderService
 
             var (ridersOrders, totalCount) = await _riderRepository.GetRiderOrdersAsync(
                 filterExceptStatus,
-                orderByDescending: null,
+                orderBy: null,
                 validFilter,
-                trackChanges: true,
+                asNoTracking: false,
                 cancellationToken);
 
             var pagedRiderOrders = _paginationHelper.CreatePagedResponse(ridersOrders, validFilter, totalCount);

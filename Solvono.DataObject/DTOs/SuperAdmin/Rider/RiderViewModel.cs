@@ -2,6 +2,10 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Rider
 {
     public class RiderViewModel
     {
+        public int NewRequestCount { get; set; }
+        public string FormattedUpdatedAt { get; set; }
+        public string FormattedCreatedAt { get; set; }
+        public DateTime UpdatedAt { get; set; }
         public string AccHolderName { get; set; }
         public string AccNumber { get; set; }
         public string Address { get; set; }

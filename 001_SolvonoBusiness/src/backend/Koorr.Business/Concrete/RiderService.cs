@@ -1,9 +1,7 @@
 using AutoMapper;
 using Solvono.Business.Abstract;
 using Solvono.Business.Abstract.JwtToken;
-using Solvono.DataObject.Dto;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Pagination;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Abstract.UnitOfWork;
 using Solvono.Infrastructure.Services.NotificationService;
@@ -13,7 +11,6 @@ using Solvono.Shared.Constants;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Helpers.Pagination;
 using Solvono.Shared.Helpers.TimeZoneHelper;
-using Solvono.Shared.Helpers.CurrencyConverter;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
@@ -24,7 +21,6 @@ using System.Security.Principal;
 using System.Threading;
 using System.Threading.Tasks;
 using Hangfire;
-using Solvono.Business.Jobs;
 using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.Business.Concrete

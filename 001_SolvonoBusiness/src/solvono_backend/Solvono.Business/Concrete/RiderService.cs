@@ -2,8 +2,6 @@ using Solvono.Business.Abstract;
 using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.Infrastructure.Repositories.Abstract;
-using Solvono.Shared.Helper;
-using Solvono.Shared.Helper.Extensions;
 using Microsoft.AspNetCore.Http;
 using System;
 using System.Threading;
@@ -12,9 +10,11 @@ using System.Threading.Tasks;
 
 namespace Solvono.Business.Concrete
 {
-    public class RiderService : BaseService, IRiderService
+    public partial class RiderService : BaseService, IRiderService
     {
+#if OTHER_PROGRAM // a repeat of the field the constructor's piece (backend/Koorr.Business/Concrete/RiderService.cs) holds
         private readonly IRiderRepository _riderRepository;
+#endif
 
         public async Task<ResponseDto<RiderDashboardCountsViewModel>> GetDashboardCountsAsync(CancellationToken cancellationToken)
         {

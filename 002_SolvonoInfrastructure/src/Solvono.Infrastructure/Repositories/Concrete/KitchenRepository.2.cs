@@ -463,7 +463,15 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
                 Longitute = o.CustomerAddress.LongitudeLatitude ?? "",
                 foods = o.OrderFoodItems.Select(o => o.FoodItemId).ToHashSet(),
                 OrderStatus = o.Status,
-                shift = o.Rider != null ? o.Rider.Shift : default
+                shift = o.Rider != null ? o.Rider.Shift : default,
+                // the members the rider's accept and out-for-delivery notifications read
+                Id = o.Id,
+                InvoiceNo = o.InvoiceNo,
+                DeliveryFee = o.DeliveryFee,
+                OrderFoods = o.OrderFoodItems.Select(f => f.FoodItemId).ToList(),
+                Kitchen = new OrderNotificationKitchenViewModel { Id = o.Kitchen.Id, Name = o.Kitchen.Name, Image = o.Kitchen.Image, Geolocation = o.Kitchen.LongitudeLatitude, Address = o.Kitchen.Address, Rating = new OrderKitchenRatingViewModel(), DeviceToken = o.Kitchen.DeviceToken, Send_Push = o.Kitchen.User.Send_Push },
+                Customer = new OrderNotificationDropToViewModel { Id = o.CustomerId, Address = o.CustomerAddress.Address, Geolocation = o.CustomerAddress.LongitudeLatitude, DeviceToken = o.Customer.DeviceToken, Send_Push = o.Customer.User.Send_Push },
+                Rider = o.RiderId == null ? null : new OrderNotificationDropToViewModel { Id = o.Rider.Id, DeviceToken = o.Rider.DeviceToken, Send_Push = o.Rider.User.Send_Push }
             });
         return (await query.FirstOrDefaultAsync(cancellationToken));
     }

@@ -90,10 +90,10 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 }).ToList(),
                 Documents = rider.Documents!.Select(document => new RiderDocumentsDetailViewModel
                 {
-                    DocumentType = document.DocumentType,
-                    FileKey = document.FileKey,
+                    Title = document.Title,
+                    Image = document.Image,
                 }).ToList()
-            }).FirstOrDefault(x => x.Id == RiderId && x.Status == UserStatus.Active)!;
+            }).FirstOrDefault(x => x.UserId == RiderId && x.Status == UserStatus.Active)!;
         }
 
         public async Task<RiderDetailsViewModel> GetRiderLoginDetailsAsync(Guid RiderId, CancellationToken cancellationToken = default)
@@ -109,7 +109,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 ProfileImageKey = rider.User.ProfileImageKey,
                 Status = rider.User.Status
 
-            }).FirstOrDefault(x => x.Id == RiderId && x.Status == UserStatus.Active)!;
+            }).FirstOrDefault(x => x.UserId == RiderId && x.Status == UserStatus.Active)!;
         }
 
         public async Task<List<RiderVehicle>> GetRiderVehiclesAsync(Expression<Func<RiderVehicle, bool>>? filter = null, Func<IQueryable<RiderVehicle>, IOrderedQueryable<RiderVehicle>>? orderBy = null, bool asNoTracking = true, CancellationToken cancellationToken = default)
@@ -334,7 +334,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     IsActive = r.User.Status == UserStatus.Active,
                     ProfileImageKey = r.User.ProfileImageKey,
                     ProcessTime = r.PickTime,
-                }).FirstAsync(k => k.RiderId == riderId);
+                }).FirstOrDefaultAsync(k => k.RiderId == riderId);
             return riderData;
         }
 

@@ -751,9 +751,9 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         }
         dynamic dynamicResponse = new ExpandoObject();
         dynamicResponse.TechnicianNames = techInfoByOrder;
-        if (!dynamicResponse.TechnicianNames.Any())
+        if (!techInfoByOrder.Any())
         {
-            dynamicResponse.TechnicianNames.Add("None");
+            dynamicResponse.TechnicianNames = new List<string> { "None" };
         }
         dynamicResponse.Dates = dates;
         dynamicResponse.Renvues = revenueData;

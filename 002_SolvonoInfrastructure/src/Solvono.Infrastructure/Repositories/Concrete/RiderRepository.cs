@@ -252,12 +252,10 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             var selectedQuery = query.Select(u => new DocumentViewModel
             {
                 ReferenceId = u.Id,
-                Type = u.Type,
-                Status = u.Status,
-                ExpiryAt = u.ExpiryAt,
-                DocumentTypeName = u.DocumentType.IsOtherType != true ? u.DocumentType.DisplayName : u.DocumentType.OthreDocumentName,
-                DocumentTypeId = u.DocumentType.Id,
-                Documents = u.Documents.Select(x => new DocumentFileViewModel { Id = x.Id, FileUrl = _objectStorageService.GetObject(x.Key) ?? "", IsPdf = x.IsPdf, Name = x.Name, Extension = x.Extension }).ToList(),
+                Id = u.Id,
+                Title = u.Title,
+                Image = _objectStorageService.GetObject(u.Image, 30) ?? "",
+                CreatedAt = u.CreatedAt,
             });
 
             // Apply pagination

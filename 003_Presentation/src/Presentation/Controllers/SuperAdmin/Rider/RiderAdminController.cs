@@ -1,13 +1,9 @@
 using Solvono.Business.Abstract;
-using Solvono.Business.Concrete.Rider;
-using Solvono.Business.Utils;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Response;
-using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
 using Solvono.DataObject.DTOs.SuperAdmin.Rider;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Models.RabbitMQ;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System;
@@ -30,7 +26,7 @@ namespace Solvono.Presentation.Controllers.SuperAdmin.Rider
 
         
         [HttpGet("all")]
-        public async Task<ResponseDto<Shared.Wrappers.Response<List<RiderViewModel>>>> GetAllRidersAsync([FromQuery]
+        public async Task<ResponseDto<Shared.Models.Pagination.Response<List<RiderViewModel>>>> GetAllRidersAsync([FromQuery]
                                         PaginationFilter filter, [FromQuery] GlobalEnums.UserStatus status ,string key, string search, string sorting, CancellationToken cancellationToken)
         {
             return await _riderSerivce.GetAllRidersAsync(filter, status, key, search, sorting,cancellationToken);

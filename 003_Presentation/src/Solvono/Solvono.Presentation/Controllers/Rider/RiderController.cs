@@ -5,7 +5,6 @@ using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Review;
-using Solvono.DataObject.DTOs.Search;
 using Solvono.DataObject.DTOs.Stripe;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Models.Pagination;
@@ -133,7 +132,7 @@ namespace Solvono.Presentation.Controllers.Rider
         }
 
         [HttpGet("document")]
-        public Task<ResponseDto<Shared.Wrappers.Response<List<DocumentViewModel>>>> GetDocuments([FromQuery] PaginationFilter filter, CancellationToken cancellationToken)
+        public Task<ResponseDto<Shared.Models.Pagination.Response<List<DocumentViewModel>>>> GetDocuments([FromQuery] PaginationFilter filter, CancellationToken cancellationToken)
         {
             return _riderService.GetDocumentsAsync(filter, cancellationToken);
         }
@@ -145,7 +144,7 @@ namespace Solvono.Presentation.Controllers.Rider
         }
 
         [HttpGet("orders")]
-        public Task<ResponseDto<Shared.Wrappers.Response<List<RiderOrdersViewModel>>>> RiderOrdersAsync([FromQuery] RiderOrdersDto riderOrdersDto, [FromQuery] PaginationFilter filter, CancellationToken cancellationToken)
+        public Task<ResponseDto<Shared.Models.Pagination.Response<List<RiderOrdersViewModel>>>> RiderOrdersAsync([FromQuery] RiderOrdersDto riderOrdersDto, [FromQuery] PaginationFilter filter, CancellationToken cancellationToken)
         {
             return _riderService.GetRiderOrdersAsync(riderOrdersDto, filter, cancellationToken);
         }
@@ -164,13 +163,13 @@ namespace Solvono.Presentation.Controllers.Rider
         }
 
         [HttpGet("wallet-history")]
-        public Task<ResponseDto<Shared.Wrappers.Response<List<WalletTransactionViewModel>>>> WalletHistory([FromQuery] DatesFilterDto datesFilterDto, [FromQuery] PaginationFilter filter, CancellationToken cancellationToken)
+        public Task<ResponseDto<Shared.Models.Pagination.Response<List<WalletTransactionViewModel>>>> WalletHistory([FromQuery] DatesFilterDto datesFilterDto, [FromQuery] PaginationFilter filter, CancellationToken cancellationToken)
         {
             return _riderService.GetWalletHistoryAsync(datesFilterDto, filter, cancellationToken);
         }
 
         [HttpGet("notificatons")]
-        public Task<ResponseDto<Shared.Wrappers.Response<List<RiderNotificationsViewModel>>>> NotificationsAsync([FromQuery] NotificationDto notificationDto, [FromQuery] PaginationFilter filter, CancellationToken cancellationToken)
+        public Task<ResponseDto<Shared.Models.Pagination.Response<List<RiderNotificationsViewModel>>>> NotificationsAsync([FromQuery] NotificationDto notificationDto, [FromQuery] PaginationFilter filter, CancellationToken cancellationToken)
         {
             return _riderService.GetNotificationsAsync(notificationDto, filter, cancellationToken);
         }

@@ -2,7 +2,6 @@ using Solvono.Business.Abstract;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Shared.Enums;
 using Solvono.DataObject.DTOs.Response;
-using Solvono.Shared.Wrappers;
 using Microsoft.AspNetCore.Http;
 using Serilog;
 using Solvono.Shared.Helpers.Pagination;
@@ -13,9 +12,7 @@ using Solvono.Shared.Models.Pagination;
 using Solvono.DataObject.DTOs.SuperAdmin.Report;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Customer;
-using Solvono.DataObject.DTOs.Search;
 using System.Dynamic;
-using Solvono.Shared.GoogleMaps;
 
 namespace Solvono.Business.Concrete;
 
@@ -123,8 +120,8 @@ public partial class RiderService : BaseService, IRiderService
 
             var ridersData = await _riderRepository.GetRidersWithCountAsync(predicate, orderBy, pagination, true, cancellationToken);
 
-            var riders = ridersData.Riders;
-            var totalRecords = ridersData.TotalCount;
+            var riders = ridersData.Item1;
+            var totalRecords = ridersData.Item2;
 
             var pendingRidersCount = await _riderRepository.CountPendingAsync(k => k.User.Status == GlobalEnums.UserStatus.Pending, cancellationToken);
 
