@@ -116,6 +116,7 @@ builder.Services.AddScoped<IOrderService, OrderService>();
 builder.Services.AddScoped<IPaymentService, PaymentService>();
 builder.Services.AddScoped<IPaymentMethodService, Solvono.Business.Concrete.PaymentMethodService>();
 builder.Services.AddScoped<INotificationService, NotificationService>();
+builder.Services.AddScoped<IRiderService, RiderService>();
 #endregion
 
 #region Authentication and policies
