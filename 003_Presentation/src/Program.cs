@@ -109,6 +109,7 @@ builder.Services.AddSingleton<IRedisCacheService, RedisCacheService>();
 builder.Services.AddAutoMapper(cfg => cfg.AddProfile<AutoMapperProfile>());
 builder.Services.AddScoped<IJwtToken, JwtToken>();
 builder.Services.AddScoped<IUserTimeZone, UserTimeZone>();
+builder.Services.AddScoped<ICustomerService, Solvono.Business.Concrete.CustomerService>();
 #endregion
 
 #region Authentication and policies

@@ -2,5 +2,6 @@ namespace Solvono.DataObject.DTOs.Customer
 {
     public class BlockCustomerDto
     {
+        public string BlockReason { get; set; }
     }
 }

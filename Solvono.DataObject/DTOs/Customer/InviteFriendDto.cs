@@ -2,5 +2,6 @@ namespace Solvono.DataObject.DTOs.Customer
 {
     public class InviteFriendDto
     {
+        public string Email { get; set; }
     }
 }

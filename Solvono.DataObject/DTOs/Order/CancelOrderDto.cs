@@ -2,5 +2,7 @@ namespace Solvono.DataObject.DTOs.Order
 {
     public class CancelOrderDto
     {
+        public Guid OrderId { get; set; }
+        public string CancelReason { get; set; }
     }
 }

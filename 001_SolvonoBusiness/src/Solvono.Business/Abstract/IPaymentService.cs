@@ -1,4 +1,3 @@
-using Solvono.DataObject.DTOs.Payment;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Stripe;
 

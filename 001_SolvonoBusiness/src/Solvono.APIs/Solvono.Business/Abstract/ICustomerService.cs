@@ -9,7 +9,6 @@ using Solvono.DataObject.DTOs.Review;
 using Solvono.DataObject.DTOs.SuperAdmin.Customer;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Microsoft.AspNetCore.Http;
 
 namespace Solvono.Business.Abstract;

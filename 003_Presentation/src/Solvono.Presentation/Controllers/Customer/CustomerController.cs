@@ -14,7 +14,6 @@ using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Stripe;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

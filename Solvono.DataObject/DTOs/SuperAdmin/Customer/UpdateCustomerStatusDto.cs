@@ -1,0 +1,11 @@
+using Solvono.Shared.Enums;
+
+namespace Solvono.DataObject.DTOs.SuperAdmin.Customer
+{
+    public class UpdateCustomerStatusDto
+    {
+        public Guid CustomerId { get; set; }
+        public GlobalEnums.UserStatus Status { get; set; }
+        public string BlockReason { get; set; }
+    }
+}
