@@ -117,6 +117,7 @@ builder.Services.AddScoped<IPaymentService, PaymentService>();
 builder.Services.AddScoped<IPaymentMethodService, Solvono.Business.Concrete.PaymentMethodService>();
 builder.Services.AddScoped<INotificationService, NotificationService>();
 builder.Services.AddScoped<IRiderService, RiderService>();
+builder.Services.AddScoped<ICustomerService, Solvono.Business.Concrete.CustomerService>();
 #endregion
 
 #region Authentication and policies
