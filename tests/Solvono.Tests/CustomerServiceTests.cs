@@ -25,22 +25,6 @@ namespace Solvono.Tests
     [Collection(SolvonoCollection.Name)]
     public class CustomerServiceTests(SolvonoFactory factory, ITestOutputHelper output)
     {
-        // CustomerController also takes IPaymentService, which comes into the build with PaymentService (issue 11);
-        // until then the test host fills the gap (TryAdd: the program's own registration wins once it exists).
-        // The process holds one default FirebaseApp, so this host shares the first host's push service.
-        private static WebApplicationFactory<Program> host;
-        private WebApplicationFactory<Program> Host => host ??= factory.WithWebHostBuilder(b => b.ConfigureTestServices(s =>
-        {
-            s.TryAddScoped<IPaymentService, PaymentServiceNotMergedYet>();
-            s.AddSingleton(factory.Services.GetRequiredService<IFirebaseNotificationService>());
-        }));
-
-        private class PaymentServiceNotMergedYet : IPaymentService
-        {
-            public Task HandleWebhookEvent(string json, string signatureHeader, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-            public Task<DataObject.DTOs.Response.ResponseDto<object>> WithdrawFromSolvonoWalletAsync(Guid userId, long amountInCents, string stripeExternalAccountId, CancellationToken cancellationToken) => throw new NotSupportedException();
-        }
-
         private static readonly HttpClient StandIn = new() { BaseAddress = new Uri("http://127.0.0.1:12111"), DefaultRequestHeaders = { { "Authorization", "Bearer sk_test_standin" } } };
 
         private record World(Customer Customer, Kitchen Kitchen, FoodItem Food, FoodItemSectionOption Option, CustomerAddress Address, Promotion Promo, HttpClient Client);
@@ -49,7 +33,7 @@ namespace Solvono.Tests
         // a zone with a 5% service fee and a delivery band, and a 10% promotion
         private async Task<World> MakeWorldAsync()
         {
-            using var scope = Host.Services.CreateScope();
+            using var scope = factory.Services.CreateScope();
             var context = scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
             double lat = -40 - Random.Shared.NextDouble(), lon = 170 + Random.Shared.NextDouble();
             string Point(double dLat, double dLon) => FormattableString.Invariant($"{lat + dLat},{lon + dLon}");
@@ -91,7 +75,7 @@ namespace Solvono.Tests
             context.Customers.Add(customer);
             context.SaveChanges();
 
-            var client = Host.CreateClient();
+            var client = factory.CreateClient();
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await scope.ServiceProvider.GetRequiredService<IJwtToken>().GenerateToken(user));
             return new World(customer, kitchen, food, option, address, promo, client);
         }
@@ -125,7 +109,7 @@ namespace Solvono.Tests
 
         private T Db<T>(Func<ApplicationDbContext, T> read)
         {
-            using var scope = Host.Services.CreateScope();
+            using var scope = factory.Services.CreateScope();
             return read(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
         }
 
@@ -258,6 +242,13 @@ namespace Solvono.Tests
             var intent = JsonDocument.Parse(await StandIn.GetStringAsync($"v1/payment_intents/{order.PaymentTransaction.PaymentIntentId}")).RootElement;
             Assert.Equal(orderId.ToString(), intent.GetProperty("metadata").GetProperty("order_id").GetString());
             Assert.Equal((long)(order.GrandTotal * 100), intent.GetProperty("amount").GetInt64());
+
+            // Paid at the stand-in, the signed event reaches the webhook and the order's transaction is paid
+            var paidEvent = await (await StandIn.PostAsync($"_standin/stripe/payment_intents/{order.PaymentTransaction.PaymentIntentId}/pay", null)).Content.ReadAsStringAsync();
+            var webhook = new HttpRequestMessage(HttpMethod.Post, "/webhook") { Content = new StringContent(paidEvent, System.Text.Encoding.UTF8, "application/json") };
+            webhook.Headers.Add("Stripe-Signature", OutsideServicesTests.Sign(paidEvent, "whsec_standin"));
+            Assert.True((await factory.CreateClient().SendAsync(webhook)).IsSuccessStatusCode);
+            Assert.True(Db(c => c.PaymentTransactions.Single(t => t.OrderId == orderId).IsPaid));
 
             // The promotion is claimed: a second order can't use it
             Assert.Equal("Promo code already used!", (await Send(w, HttpMethod.Post, "customer/create-order", OrderOf(w, w.Promo.Id))).GetProperty("message").GetString());
@@ -409,7 +400,7 @@ namespace Solvono.Tests
         public async Task Admin_CustomerDetailsStatusAndBlock()
         {
             var w = await MakeWorldAsync();
-            using var scope = Host.Services.CreateScope();
+            using var scope = factory.Services.CreateScope();
             scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = new DefaultHttpContext
             {
                 User = new ClaimsPrincipal(new ClaimsIdentity([new Claim(ClaimTypes.NameIdentifier, SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key.ToString())], "test"))
