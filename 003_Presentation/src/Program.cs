@@ -5,8 +5,14 @@ using Microsoft.IdentityModel.Tokens;
 using Serilog;
 using Solvono.Business.Abstract;
 using Solvono.Business.Abstract.JwtToken;
+using Solvono.Business.Abstract.SuperAdmin;
+using Solvono.Business.Abstract.SuperAdmin.SubAdmin;
+using Solvono.Business.Common.Abstract;
+using Solvono.Business.Common.Concrete;
 using Solvono.Business.Concrete;
 using Solvono.Business.Concrete.JwtToken;
+using Solvono.Business.Concrete.SuperAdmin;
+using Solvono.Business.Concrete.SuperAdmin.SubAdmin;
 using Solvono.Business.Configuration;
 using Solvono.DataObject.DTOs.GoogleStorage;
 using Solvono.DataObject.DTOs.Twillio;
@@ -109,6 +115,20 @@ builder.Services.AddSingleton<IRedisCacheService, RedisCacheService>();
 builder.Services.AddAutoMapper(cfg => cfg.AddProfile<AutoMapperProfile>());
 builder.Services.AddScoped<IJwtToken, JwtToken>();
 builder.Services.AddScoped<IUserTimeZone, UserTimeZone>();
+builder.Services.AddScoped<ICommonService, CommonService>();
+builder.Services.AddScoped<IAdminNotificationService, AdminNotificationService>();
+builder.Services.AddScoped<IBannerService, BannerService>();
+builder.Services.AddScoped<IBillingService, Solvono.Business.Concrete.SuperAdmin.BillingService>();
+builder.Services.AddScoped<IDashboardService, DashboardService>();
+builder.Services.AddScoped<IFAQService, FAQService>();
+builder.Services.AddScoped<IGeofencingService, GeofencingService>();
+builder.Services.AddScoped<IPromotionService, PromotionService>();
+builder.Services.AddScoped<IRefundService, Solvono.Business.Concrete.SuperAdmin.RefundService>();
+builder.Services.AddScoped<IReportsService, ReportsService>();
+builder.Services.AddScoped<ISuperAdminService, SuperAdminService>();
+builder.Services.AddScoped<ITaxService, Solvono.Business.Concrete.SuperAdmin.TaxService>();
+builder.Services.AddScoped<IRoleManagmentService, RoleManagmentService>();
+builder.Services.AddScoped<IUserManagmentService, UserManagmentService>();
 #endregion
 
 #region Authentication and policies

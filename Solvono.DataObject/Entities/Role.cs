@@ -8,5 +8,6 @@ namespace Solvono.DataObject.Entities
         public ICollection<RoleModulePermission> RoleModulePermissions { get; set; }
         public ICollection<User> Users { get; set; }
         public bool IsActive { get; set; }
+        public DateTime UpdatedAt { get; set; }
     }
 }

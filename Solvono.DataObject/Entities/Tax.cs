@@ -9,5 +9,6 @@ namespace Solvono.DataObject.Entities
         public decimal Percentage { get; set; }
         public User User { get; set; }
         public Guid UserId { get; set; }
+        public DateTime UpdatedAt { get; set; }
     }
 }

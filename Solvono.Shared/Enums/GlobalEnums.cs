@@ -35,7 +35,7 @@ namespace Solvono.Shared.Enums
 
         public enum NotificationType { LogIn }
 
-        public enum OfferStatus { Active, Deleted }
+        public enum OfferStatus { Active, Deleted, Publish }
 
         public enum OrderDeliverBy { Kitchen, Solvono, CustomerPickup }
 
@@ -61,7 +61,7 @@ namespace Solvono.Shared.Enums
 
         public enum SignupAs { Customer, Kitchen, Rider, customer = Customer, kitchen = Kitchen, rider = Rider }
 
-        public enum Status { Active, Inactive, Deleted, Pending }
+        public enum Status { Active, Inactive, Deleted, Pending, Block }
 
         public enum TimePeriodFilter { Day, Week, Month, Year }
 

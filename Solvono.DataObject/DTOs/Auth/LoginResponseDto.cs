@@ -6,6 +6,6 @@ namespace Solvono.DataObject.DTOs.Auth
     {
         public string RefreshToken { get; set; }
         public string Token { get; set; }
-        public string UserData { get; set; }
+        public object UserData { get; set; }
     }
 }

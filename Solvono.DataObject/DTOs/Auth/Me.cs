@@ -1,3 +1,5 @@
+using Solvono.DataObject.DTOs.SuperAdmin.SubAdmin;
+
 namespace Solvono.DataObject.DTOs.Auth
 {
     public class Me
@@ -10,7 +12,7 @@ namespace Solvono.DataObject.DTOs.Auth
         public string Image { get; set; }
         public bool IsSuperAdmin { get; set; }
         public string Name { get; set; }
-        public string Permissions { get; set; }
+        public List<ModulePermissionDto> Permissions { get; set; }
         public string Phone { get; set; }
         public string RoleName { get; set; }
         public int State { get; set; }

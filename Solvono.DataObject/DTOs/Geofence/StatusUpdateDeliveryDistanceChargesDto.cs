@@ -3,6 +3,6 @@ namespace Solvono.DataObject.DTOs.Geofence
     public class StatusUpdateDeliveryDistanceChargesDto
     {
         public Guid Id { get; set; }
-        public string status { get; set; }
+        public bool status { get; set; }
     }
 }

@@ -2,9 +2,9 @@ namespace Solvono.DataObject.DTOs.Geofence
 {
     public class UpdateDeliveryDistanceChargesDto
     {
-        public string From { get; set; }
+        public decimal? From { get; set; }
         public Guid Id { get; set; }
-        public decimal Price { get; set; }
-        public string To { get; set; }
+        public decimal? Price { get; set; }
+        public decimal? To { get; set; }
     }
 }

@@ -3,7 +3,7 @@ namespace Solvono.DataObject.DTOs.Tax
     public class UpdateTaxViewModel
     {
         public string Name { get; set; }
-        public string Percentage { get; set; }
-        public DateTime UpdatedAt { get; set; }
+        public decimal Percentage { get; set; }
+        public string UpdatedAt { get; set; }
     }
 }

@@ -4,6 +4,8 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Banner
 {
     public class GetBannerDto
     {
+        public string FormaatedEndDate { get; set; }
+        public string FormaatedStartDate { get; set; }
         public DateTime CreatedAt { get; set; }
         public string CreatedBy { get; set; }
         public string Description { get; set; }

@@ -2,6 +2,6 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Billing
 {
     public class BillingPlanDto
     {
-        public string Features { get; set; }
+        public List<string> Features { get; set; }
     }
 }

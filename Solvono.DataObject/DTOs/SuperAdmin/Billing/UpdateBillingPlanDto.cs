@@ -2,7 +2,7 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Billing
 {
     public class UpdateBillingPlanDto
     {
-        public string Features { get; set; }
+        public List<string> Features { get; set; }
         public Guid Id { get; set; }
     }
 }

@@ -2,9 +2,9 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Dashboard
 {
     public class DashboardMetric
     {
-        public int CurrentCount { get; set; }
+        public string CurrentCount { get; set; }
         public string Label { get; set; }
-        public int PreviousCount { get; set; }
+        public string PreviousCount { get; set; }
         public int Progress { get; set; }
     }
 }

@@ -4,11 +4,11 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Dashboard
     {
         public string Amount { get; set; }
         public string Customer { get; set; }
-        public DateTime Date { get; set; }
+        public string Date { get; set; }
         public Guid Id { get; set; }
         public string Kitchen { get; set; }
         public string OrderNo { get; set; }
         public string ReceiptNo { get; set; }
-        public string Status { get; set; }
+        public bool Status { get; set; }
     }
 }

@@ -9,9 +9,9 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Promotion
         public string CodeName { get; set; }
         public string Description { get; set; }
         public decimal Discount { get; set; }
-        public DateTime EndDate { get; set; }
-        public DateTime FormattedEndDate { get; set; }
-        public DateTime FormattedStartDate { get; set; }
+        public DateTime? EndDate { get; set; }
+        public string FormattedEndDate { get; set; }
+        public string FormattedStartDate { get; set; }
         public PromoForUsers ForUsers { get; set; }
         public Guid Id { get; set; }
         public bool Is_Percentage { get; set; }
@@ -19,7 +19,7 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.Promotion
         public decimal MinBasketValue { get; set; }
         public string PromoCode { get; set; }
         public int PromoQuantity { get; set; }
-        public DateTime StartDate { get; set; }
+        public DateTime? StartDate { get; set; }
         public GlobalEnums.OfferStatus Status { get; set; }
     }
 }

@@ -1,8 +1,10 @@
+using Solvono.Shared.Enums;
+
 namespace Solvono.DataObject.DTOs.SuperAdmin.Promotion
 {
     public class UpdatePromotionDto
     {
         public Guid Id { get; set; }
-        public string status { get; set; }
+        public GlobalEnums.OfferStatus status { get; set; }
     }
 }

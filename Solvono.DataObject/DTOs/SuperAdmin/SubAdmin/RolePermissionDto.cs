@@ -2,7 +2,7 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.SubAdmin
 {
     public class RolePermissionDto
     {
-        public string Permissions { get; set; }
+        public List<ModulePermissionDto> Permissions { get; set; }
         public Guid RoleId { get; set; }
     }
 }

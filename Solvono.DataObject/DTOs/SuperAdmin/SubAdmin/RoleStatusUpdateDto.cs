@@ -3,6 +3,6 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.SubAdmin
     public class RoleStatusUpdateDto
     {
         public Guid Id { get; set; }
-        public string status { get; set; }
+        public bool status { get; set; }
     }
 }

@@ -3,6 +3,6 @@ namespace Solvono.DataObject.DTOs.SuperAdmin.SubAdmin
     public class UserStatusUpdateDto
     {
         public Guid Id { get; set; }
-        public string status { get; set; }
+        public int status { get; set; }
     }
 }

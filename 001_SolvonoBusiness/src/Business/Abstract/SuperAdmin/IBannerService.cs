@@ -2,7 +2,6 @@ using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.SuperAdmin.Banner;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 
 namespace Solvono.Business.Abstract.SuperAdmin
 {

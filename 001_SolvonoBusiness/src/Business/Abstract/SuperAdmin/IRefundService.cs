@@ -3,7 +3,6 @@ using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.SuperAdmin.Faq;
 using Solvono.DataObject.Entities;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 
 namespace Solvono.Business.Abstract.SuperAdmin
 {

@@ -1,6 +1,5 @@
 using Solvono.DataObject.DTOs.Auth;
 using Solvono.DataObject.DTOs.Response;
-using Solvono.DataObject.DTOs.SuperAdmin.Auth;
 
 namespace Solvono.Business.Abstract.SuperAdmin
 {

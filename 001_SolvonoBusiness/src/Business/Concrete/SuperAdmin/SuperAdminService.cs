@@ -3,7 +3,6 @@ using Solvono.Business.Abstract.JwtToken;
 using Solvono.Business.Abstract.SuperAdmin;
 using Solvono.DataObject.DTOs.Auth;
 using Solvono.DataObject.DTOs.Response;
-using Solvono.DataObject.DTOs.SuperAdmin.Auth;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Abstract.Generic;
@@ -196,7 +195,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                     {
                         _objectStorageService.RemoveObject(userDetail.Image);
                         var profilePicPath = _config["FilePaths:ProfilePath"] + "/" + DateTime.UtcNow.Ticks.ToString() + dto.ProfileImage.FileName;
-                        var uploadPic = await _objectStorageService.CreateObject(profilePicPath, dto.ProfileImage);
+                        dynamic uploadPic = await _objectStorageService.CreateObject(profilePicPath, dto.ProfileImage);
                         if (uploadPic.statusCode == 200)
                         {
                             userDetail.Image = profilePicPath;
@@ -212,7 +211,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                     else
                     {
                         var profilePicPath = _config["FilePaths:ProfilePath"] + "/" + DateTime.UtcNow.Ticks.ToString() + dto.ProfileImage.FileName;
-                        var uploadPic = await _objectStorageService.CreateObject(profilePicPath, dto.ProfileImage);
+                        dynamic uploadPic = await _objectStorageService.CreateObject(profilePicPath, dto.ProfileImage);
                         if (uploadPic.statusCode == 200)
                         {
                             userDetail.Image = profilePicPath;

@@ -71,7 +71,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                     var Bannerimage = bannerDto.Image.FileName;
                     var BannerImagesPath = _config["FilePaths:BannerImagesPath"];
                     var BannerPicPath = BannerImagesPath + "/" + ((DateTime.UtcNow.Ticks).ToString()) + Bannerimage;
-                    var r = await _objectStorageService.CreateObject(BannerPicPath, bannerDto.Image);
+                    dynamic r = await _objectStorageService.CreateObject(BannerPicPath, bannerDto.Image);
                     if (r.statusCode == 200)
                     {
                         banner.Image = BannerPicPath;
@@ -145,7 +145,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
 
                     _objectStorageService.RemoveObject(existingBanner.Image);
 
-                    var r = await _objectStorageService.CreateObject(BannerPicPath, bannerDto.Image);
+                    dynamic r = await _objectStorageService.CreateObject(BannerPicPath, bannerDto.Image);
                     
                     if (r.statusCode == 200)
                     {
@@ -246,14 +246,14 @@ namespace Solvono.Business.Concrete.SuperAdmin
             return response;
         }
 
-        public async Task<ResponseDto<Shared.Wrappers.Response<List<GetBannerDto>>>> GetAllBannersAsync(PaginationFilter filter, string key, string search, CancellationToken cancellationToken = default)
+        public async Task<ResponseDto<Response<List<GetBannerDto>>>> GetAllBannersAsync(PaginationFilter filter, string key, string search, CancellationToken cancellationToken = default)
         {
             try
             {
                 if (!Guid.TryParse(await _jwtToken.ExtractUserId(cancellationToken), out Guid UserId))
                 {
                     _logger.Error($"\n\n GetAllKitchens Invalid GUID! UserId: {UserId}");
-                    return new ResponseDto<Shared.Wrappers.Response<List<GetBannerDto>>>
+                    return new ResponseDto<Response<List<GetBannerDto>>>
                     {
                         Message = "Invalid user ID format!",
                         Status = 401
@@ -284,7 +284,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                 predicate,
                 orderBy,
                 paginationFilter,
-                showAll: true,
+                asNoTracking: true,
                 cancellationToken);
                 bannerDto = bannerDto.Select(b =>
                     {
@@ -300,7 +300,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
 
                 var pagedResponse = _paginationHelper.CreatePagedResponse(bannerDto, paginationFilter, totalRecords);
 
-                var paginationModel = new Shared.Wrappers.Response<List<GetBannerDto>>
+                var paginationModel = new Response<List<GetBannerDto>>
                 {
                     ResponseData = pagedResponse.ResponseData,
                     currentPage = paginationFilter.PageNumber,
@@ -311,7 +311,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                     hasNext = pagedResponse.hasNext
                 };
 
-                return new ResponseDto<Shared.Wrappers.Response<List<GetBannerDto>>>
+                return new ResponseDto<Response<List<GetBannerDto>>>
                 {
                     Status = 200,
                     Message = paginationModel.ResponseData.Any() ? "Banners retreived successfully" : "Banners not found!",
@@ -321,7 +321,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
             catch (OperationCanceledException)
             {
                 _logger.Error("Operation was canceled during GetAllKitchens.");
-                return new ResponseDto<Shared.Wrappers.Response<List<GetBannerDto>>>
+                return new ResponseDto<Response<List<GetBannerDto>>>
                 {
                     Message = "Operation timed out.",
                     Status = 408
@@ -331,7 +331,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
             {
                 _logger.Error("An error occurred while retreving the banners: " + ex.Message);
 
-                return new ResponseDto<Shared.Wrappers.Response<List<GetBannerDto>>>
+                return new ResponseDto<Response<List<GetBannerDto>>>
                 {
                     Message = "An error occurred while retrieving banners: " + ex.Message,
                     Status = 500

@@ -21,8 +21,6 @@ using Solvono.DataObject.DTOs.Kitchen;
 using System.Linq.Expressions;
 using System.Collections.Generic;
 using Solvono.DataObject.Entities;
-using Solvono.Shared.Wrappers;
-using Solvono.DataObject.DTOs.ImprovementProduct;
 
 namespace Solvono.Business.Concrete.SuperAdmin
 {

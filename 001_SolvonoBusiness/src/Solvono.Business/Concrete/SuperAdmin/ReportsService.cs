@@ -7,11 +7,11 @@ using Solvono.Infrastructure.Repositories.Abstract.UnitOfWork;
 using Serilog;
 using Solvono.DataObject.DTOs.SuperAdmin.Report;
 using Solvono.Shared.Enums;
+using static Solvono.Shared.Enums.GlobalEnums;
 using AutoMapper;
 using Solvono.DataObject.Entities;
 using System.Linq.Expressions;
 using Solvono.Shared.Extensions;
-using Solvono.DataObject.DTOs.SuperAdmin.DetailModels;
 using Solvono.Shared.Helpers.TimeZoneHelper;
 using System.Dynamic;
 

@@ -14,7 +14,6 @@ using Solvono.Shared.Helpers.TimeZoneHelper;
 using Serilog;
 using Microsoft.EntityFrameworkCore;
 using Solvono.DataObject.DTOs.Response;
-using Solvono.Shared.Wrappers;
 
 namespace Solvono.Business.Concrete.SuperAdmin;
 

@@ -11,7 +11,6 @@ using Solvono.Shared.Enums;
 using Solvono.Shared.Helpers.Pagination;
 using Solvono.Shared.Helpers.TimeZoneHelper;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -534,8 +533,8 @@ namespace Solvono.Business.Concrete.SuperAdmin.SubAdmin
                 var (permissions, totalRecords) = await _permissionRep.GetAllAsync(
                     filter: null,
                     orderBy: query => query.OrderByDescending(p => p.CreatedAt),
-                    paginationFilter: validFilter,
-                    isTrackingOff: true,
+                    validFilter: validFilter,
+                    asNoTracking: true,
                     cancellationToken: cancellationToken
                 );
 
@@ -602,11 +601,11 @@ namespace Solvono.Business.Concrete.SuperAdmin.SubAdmin
                 }
 
                 var (roles, totalRecords) = await _permissionRep.GetRolesFromRoleModulePermissionAsync(
-                    predicate: predicate,
+                    filter: predicate,
                     orderBy: q => q.OrderBy(r => r.Name),
-                    paginationFilter: filter,
-                    isTrackingOff: true,
-                    ct: cancellationToken
+                    validFilter: filter,
+                    asNoTracking: true,
+                    cancellationToken: cancellationToken
                 );
 
                 if (roles == null || !roles.Any())

@@ -195,7 +195,7 @@ namespace Solvono.Business.Concrete.SuperAdmin.SubAdmin
             return response;
         }
 
-        public async Task<ResponseDto<Shared.Wrappers.Response<List<UserWithRoleDto>>>> GetAllUsersWithRoleAsync(
+        public async Task<ResponseDto<Response<List<UserWithRoleDto>>>> GetAllUsersWithRoleAsync(
             PaginationFilter filter,
             string? key,
             string? search,
@@ -231,14 +231,14 @@ namespace Solvono.Business.Concrete.SuperAdmin.SubAdmin
                     filterByRole,
                     orderBy,
                     validFilter,
-                    trackChanges: true,
+                    asNoTracking: false,
                     cancellationToken);
 
 
 
                 if (result == null || !result.Any())
                 {
-                    return new ResponseDto<Shared.Wrappers.Response<List<UserWithRoleDto>>>
+                    return new ResponseDto<Response<List<UserWithRoleDto>>>
                     {
                         Status = 404,
                         Message = "No users found!",
@@ -247,9 +247,9 @@ namespace Solvono.Business.Concrete.SuperAdmin.SubAdmin
 
                 var users = _paginationHelpers.CreatePagedResponse(result, validFilter, totalCount);
 
-                var pagedResponse = new Shared.Wrappers.Response<List<UserWithRoleDto>>
+                var pagedResponse = new Response<List<UserWithRoleDto>>
                 {
-                    ResponseData = ((Shared.Wrappers.Response<List<UserWithRoleDto>>)users).ResponseData,
+                    ResponseData = ((Response<List<UserWithRoleDto>>)users).ResponseData,
                     currentPage = validFilter.PageNumber,
                     pageSize = validFilter.PageSize,
                     totalCount = users.totalCount,
@@ -258,7 +258,7 @@ namespace Solvono.Business.Concrete.SuperAdmin.SubAdmin
                     hasNext = users.hasNext
                 };
 
-                return new ResponseDto<Shared.Wrappers.Response<List<UserWithRoleDto>>>
+                return new ResponseDto<Response<List<UserWithRoleDto>>>
                 {
                     Status = 200,
                     Message = "Users with roles retrieved successfully.",
@@ -268,7 +268,7 @@ namespace Solvono.Business.Concrete.SuperAdmin.SubAdmin
             catch (OperationCanceledException)
             {
                 _logger.Error("Operation was canceled during fetching users.");
-                return new ResponseDto<Shared.Wrappers.Response<List<UserWithRoleDto>>>
+                return new ResponseDto<Response<List<UserWithRoleDto>>>
                 {
                     Status = 408,
                     Message = "Operation timed out."
@@ -277,7 +277,7 @@ namespace Solvono.Business.Concrete.SuperAdmin.SubAdmin
             catch (Exception ex)
             {
                 _logger.Error($"An unexpected error occurred while fetching users: {ex}");
-                return new ResponseDto<Shared.Wrappers.Response<List<UserWithRoleDto>>>
+                return new ResponseDto<Response<List<UserWithRoleDto>>>
                 {
                     Status = 500,
                     Message = "An unexpected error occurred while fetching users."

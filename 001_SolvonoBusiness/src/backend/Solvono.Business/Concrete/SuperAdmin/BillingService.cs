@@ -272,7 +272,7 @@ public class BillingService : BaseService, IBillingService
         {
             await _unitOfWork.BeginTransactionAsync(cancellationToken);
 
-            var existingBillingPlan = await _billingPlanRepository.GetByIdAsync(billingPlanDto.Id, trackChanges: true, cancellationToken: cancellationToken);
+            var existingBillingPlan = await _billingPlanRepository.GetByIdAsync(billingPlanDto.Id, tracking: true, cancellationToken: cancellationToken);
             if (existingBillingPlan == null)
             {
                 return new ResponseDto<UpdateBillingPlanDto>
@@ -346,7 +346,7 @@ public class BillingService : BaseService, IBillingService
         {
             await _unitOfWork.BeginTransactionAsync(cancellationToken);
 
-            var existingBillingPlan = await _billingPlanRepository.GetByIdAsync(id, trackChanges: true, cancellationToken: cancellationToken);
+            var existingBillingPlan = await _billingPlanRepository.GetByIdAsync(id, tracking: true, cancellationToken: cancellationToken);
             if (existingBillingPlan == null)
             {
                 return new ResponseDto<string>

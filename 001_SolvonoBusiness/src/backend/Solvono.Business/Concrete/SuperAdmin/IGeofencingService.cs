@@ -1,6 +1,5 @@
 using Solvono.DataObject.Entities;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Solvono.Shared.Enums;
 using Microsoft.EntityFrameworkCore;
 using System;

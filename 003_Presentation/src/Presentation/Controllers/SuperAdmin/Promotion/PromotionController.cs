@@ -34,7 +34,7 @@ namespace Solvono.Presentation.Controllers.SuperAdmin.Promotion
         }
 
         [HttpGet("all")]
-        public async Task<ResponseDto<Shared.Wrappers.Response<List<PromotionViewModel>>>> GetAllPromotions([FromQuery] PaginationFilter filter, string key, string search, CancellationToken cancellationToken)
+        public async Task<ResponseDto<Response<List<PromotionViewModel>>>> GetAllPromotions([FromQuery] PaginationFilter filter, string key, string search, CancellationToken cancellationToken)
         {
             return await _promotionService.GetAllPromotionsAsync(filter, key, search, cancellationToken);
         }

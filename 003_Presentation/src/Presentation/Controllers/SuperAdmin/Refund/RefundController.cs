@@ -36,7 +36,7 @@ namespace Solvono.Presentation.Controllers.SuperAdmin.Refund
         }
 
         [HttpGet("all")]
-        public async Task<ResponseDto<Shared.Wrappers.Response<List<GetRefundDto>>>> GetAllRefunds([FromQuery] PaginationFilter filter, string key, string search, CancellationToken cancellationToken)
+        public async Task<ResponseDto<Response<List<GetRefundDto>>>> GetAllRefunds([FromQuery] PaginationFilter filter, string key, string search, CancellationToken cancellationToken)
         {
             return await _refundService.GetAllRefundsAsync(filter, key, search, cancellationToken);
         }

@@ -27,7 +27,7 @@ namespace Solvono.Presentation.Controllers.SuperAdmin.SubAdmin
         }
 
         [HttpGet("all")]
-        public async Task<ResponseDto<Shared.Wrappers.Response<List<UserWithRoleDto>>>> GetAllUsersWithRoleNameAsync
+        public async Task<ResponseDto<Response<List<UserWithRoleDto>>>> GetAllUsersWithRoleNameAsync
                 ([FromQuery] PaginationFilter filter, string key, string search, CancellationToken cancellationToken)
         {
             return await _userManagmentService.GetAllUsersWithRoleAsync(filter, key, search, cancellationToken);

@@ -2,7 +2,6 @@ using Solvono.Business.Abstract.SuperAdmin.SubAdmin;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.SuperAdmin.SubAdmin;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using System;

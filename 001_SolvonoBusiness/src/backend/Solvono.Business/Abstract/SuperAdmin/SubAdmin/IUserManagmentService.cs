@@ -1,7 +1,6 @@
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.SuperAdmin.SubAdmin;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 
 namespace Solvono.Business.Abstract.SuperAdmin.SubAdmin
 {

@@ -6,7 +6,6 @@ using Solvono.Business.Abstract.SuperAdmin;
 using Solvono.DataObject.DTOs.SuperAdmin.Banner;
 using Solvono.Shared.Models.Pagination;
 using Solvono.Shared.Enums;
-using Solvono.Shared.Wrappers;
 using Solvono.DataObject.DTOs.Response;
 namespace Solvono.Presentation.Controllers.SuperAdmin.Banners
 {
@@ -37,7 +36,7 @@ namespace Solvono.Presentation.Controllers.SuperAdmin.Banners
 
         // GET
         [HttpGet("all")]
-        public async Task<ResponseDto<Shared.Wrappers.Response<List<GetBannerDto>>>> GetAllBanners([FromQuery] PaginationFilter filter, string? key, string? search, CancellationToken cancellationToken)
+        public async Task<ResponseDto<Response<List<GetBannerDto>>>> GetAllBanners([FromQuery] PaginationFilter filter, string? key, string? search, CancellationToken cancellationToken)
         {
             return await _bannerService.GetAllBannersAsync(filter, key, search, cancellationToken);
         }
