@@ -150,7 +150,9 @@ builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
 // Role names as InitialSeeder writes them
 builder.Services.AddAuthorization(options =>
 {
-    options.AddPolicy("AdminsOnlyPolicy", policy => policy.RequireRole("SuperAdmin", "Sub-Admin"));
+    // Sub-admins carry the name of the role the super admin gave them (RoleManagment), so every role but the app users' is an admin role
+    options.AddPolicy("AdminsOnlyPolicy", policy => policy.RequireAssertion(context => context.User.Identity?.IsAuthenticated == true
+        && !context.User.IsInRole("Kitchen") && !context.User.IsInRole("Rider") && !context.User.IsInRole("Customers")));
     options.AddPolicy("AppUsersPolicy", policy => policy.RequireRole("Kitchen", "Rider", "Customers"));
     options.AddPolicy("CustomerPolicy", policy => policy.RequireRole("Customers"));
     options.AddPolicy("KitchenPolicy", policy => policy.RequireRole("Kitchen"));

@@ -7,7 +7,7 @@ namespace Solvono.DataObject.Entities
         public Guid CreatedBy { get; set; }
         public decimal From { get; set; }
         public Geofence Geofence { get; set; }
-        public Guid GeofenceId { get; set; }
+        public Guid? GeofenceId { get; set; }
         public bool IsActive { get; set; }
         public decimal Price { get; set; }
         public decimal To { get; set; }

@@ -83,7 +83,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                     Permissions = user.Role?.RoleModulePermissions?
                         .Select(p => new Solvono.DataObject.DTOs.SuperAdmin.SubAdmin.ModulePermissionDto
                         {
-                            ModuleId = p.Id,
+                            ModuleId = p.ModuleId,
                             RoleId = p.RoleId,
                             ModuleName = p.Module?.Name ?? "Unknown",
                             IsView = p.Is_View,

@@ -303,7 +303,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     {
         // Calculate the average rating across all reviews
         var averageRating = await _context.CustomerOrderReviews
-            .AverageAsync(c => c.Rating);
+            .AverageAsync(c => (double?)c.Rating) ?? 0;
 
         // Return the result with only the average rating
         dynamic result = new ExpandoObject();

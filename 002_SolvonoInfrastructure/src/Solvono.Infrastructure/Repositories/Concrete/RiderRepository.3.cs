@@ -467,9 +467,9 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
 
         dynamicResponse.TechnicianNames = techInfoByOrder;
 
-        if (!dynamicResponse.TechnicianNames.Any())
+        if (!Enumerable.Any(dynamicResponse.TechnicianNames))
         {
-            dynamicResponse.TechnicianNames.Add("None");
+            dynamicResponse.TechnicianNames = new List<string> { "None" };
         }
 
         dynamicResponse.Dates = dates;
