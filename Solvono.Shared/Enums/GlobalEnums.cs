@@ -61,7 +61,7 @@ namespace Solvono.Shared.Enums
 
         public enum SignupAs { Customer, Kitchen, Rider, customer = Customer, kitchen = Kitchen, rider = Rider }
 
-        public enum Status { Active, Inactive, Deleted, Pending, Block }
+        public enum Status { Active, Inactive, Deleted, Pending }
 
         public enum TimePeriodFilter { Day, Week, Month, Year }
 

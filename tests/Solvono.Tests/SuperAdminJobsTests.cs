@@ -76,7 +76,9 @@ namespace Solvono.Tests
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Post, "/superadmin/Refund/add", new { kitchenId = kitchen.Id, activeOrders = 3m, pendingOrder = 1m })));
             var id = Db(c => c.Refunds.Single(r => r.KitchenId == kitchen.Id).Id);
             await Call(admin, HttpMethod.Get, "/superadmin/Refund/all?PageNumber=1&PageSize=10");
-            Assert.Equal(200, Status(await Call(admin, HttpMethod.Get, $"/superadmin/Refund/getby/{id}")));
+            var refund = await Call(admin, HttpMethod.Get, $"/superadmin/Refund/getby/{id}");
+            Assert.Equal(3m, refund.GetProperty("data").GetProperty("activeOrders").GetDecimal());
+            Assert.Equal(1m, refund.GetProperty("data").GetProperty("pendingOrder").GetDecimal());
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/Refund/update/{id}", new { id, kitchenId = kitchen.Id, activeOrders = 4m, pendingOrder = 0m })));
             await Call(admin, HttpMethod.Get, "/superadmin/Refund/all-kitchens");
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Delete, $"/superadmin/Refund/{id}")));
@@ -222,10 +224,66 @@ namespace Solvono.Tests
             var me = await Call(subAdmin, HttpMethod.Get, "/superadmin/admin/me");
             Assert.False(me.GetProperty("data").GetProperty("isSuperAdmin").GetBoolean());
             var permission = Assert.Single(me.GetProperty("data").GetProperty("permissions").EnumerateArray());
+            Assert.Equal(moduleId, permission.GetProperty("moduleId").GetGuid());
             Assert.True(permission.GetProperty("isView").GetBoolean());
+            Assert.True(permission.GetProperty("isDelete").GetBoolean());
+            Assert.False(permission.GetProperty("isCreate_Update").GetBoolean());
 
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Delete, $"/superadmin/users/delete?id={userId}")));
             await Call(admin, HttpMethod.Delete, $"/superadmin/role/delete?Id={roleId}");
+        }
+
+        [Fact]
+        public async Task Reports_CountNewAndBlockedKitchensOfThePeriod()
+        {
+            var admin = await AdminClient();
+            async Task<(int New, int Blocked, int PreNew)> Counts()
+            {
+                var data = (await Call(admin, HttpMethod.Get, "/superadmin/reports/all?FilterBy=ThisMonth")).GetProperty("data");
+                return (data.GetProperty("newKitchens").GetProperty("count").GetInt32(), data.GetProperty("blockKitchens").GetProperty("count").GetInt32(),
+                    data.GetProperty("newKitchens").GetProperty("preCount").GetInt32());
+            }
+            var before = await Counts();
+            NewKitchen();
+            var blocked = NewKitchen();
+            Db(c => c.Users.Where(u => u.Id == blocked.UserId).ExecuteUpdate(u => u.SetProperty(x => x.Status, UserStatus.Blocked)));
+
+            var after = await Counts();
+
+            Assert.Equal(before.New + 1, after.New);
+            Assert.Equal(before.Blocked + 1, after.Blocked);
+            Assert.Equal(before.PreNew, after.PreNew);
+        }
+
+        [Fact]
+        public async Task Mistakes_TheCodeChecksFor_AreAnsweredWithTheirStatus()
+        {
+            var admin = await AdminClient();
+            var triangle = new[] { new { lat = 51.0, lng = -1.0 }, new { lat = 51.0, lng = 1.0 }, new { lat = 52.0, lng = 1.0 } };
+            var zone = await Call(admin, HttpMethod.Post, "/superadmin/geofencing/add", new { name = TestData.Unique("zone"), coordinates = triangle, distance = Array.Empty<object>() });
+            Assert.Equal(400, Status(zone));
+            Assert.Equal(409, Status(await Call(admin, HttpMethod.Post, "/superadmin/geofencing/delivery-charges", new { from = 5m, to = 2m, price = 1m })));
+
+            var tax = TestData.Unique("tax");
+            await Call(admin, HttpMethod.Post, "/superadmin/tax/add", new { name = tax, percentage = 5m });
+            Assert.Equal(400, Status(await Call(admin, HttpMethod.Post, "/superadmin/tax/add", new { name = tax, percentage = 6m })));
+
+            var kitchen = NewKitchen();
+            await Call(admin, HttpMethod.Post, "/superadmin/Refund/add", new { kitchenId = kitchen.Id, activeOrders = 1m, pendingOrder = 0m });
+            var again = await Call(admin, HttpMethod.Post, "/superadmin/Refund/add", new { kitchenId = kitchen.Id, activeOrders = 2m, pendingOrder = 0m });
+            Assert.Equal("Refund Already found!", again.GetProperty("message").GetString());
+        }
+
+        [Fact]
+        public async Task AppUsers_AreKeptOutOfSuperAdminRoutes()
+        {
+            var kitchen = NewKitchen();
+            Db(c => c.Users.Where(u => u.Id == kitchen.UserId).ExecuteUpdate(u => u.SetProperty(x => x.Is_EmailOtpVerified, true)));
+            var client = await ClientFor(kitchen.UserId);
+
+            var response = await client.GetAsync("/superadmin/faq/all");
+
+            Assert.Equal(System.Net.HttpStatusCode.Forbidden, response.StatusCode);
         }
 
         [Fact]

@@ -46,8 +46,8 @@ namespace Solvono.Business.Concrete.SuperAdmin
                     return new ResponseDto<ReportsResponseDto> { Message = "Invalid user ID format!", Status = 401 };
                 }
 
-                int BlockStatus = (int)Status.Block;
-                int ActiveStatus = (int)Status.Active;
+                int BlockStatus = (int)UserStatus.Blocked;
+                int ActiveStatus = (int)UserStatus.Active;
 
                 DateTime currentStartDate = DateTime.MinValue, currentEndDate = DateTime.MinValue;
                 DateTime previousStartDate = DateTime.MinValue, previousEndDate = DateTime.MinValue;
