@@ -122,7 +122,22 @@ namespace Solvono.Tests
             await Call(admin, HttpMethod.Get, "/superadmin/Billing/all");
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Get, $"/superadmin/Billing/getby/{id}")));
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/Billing/update/{id}", new { id, name, description = "d2", price = 19.99m, durationInMonths = 2, features = new[] { "c" } })));
+            var kitchen = NewKitchen();
+            var invoice = TestData.Unique("INV");
+            var transactionId = Db(c =>
+            {
+                var user = new User { Name = TestData.Unique("customer"), Email = TestData.Unique("customer") + "@test.local", RoleId = SolvonoInitialData.SolvonoRoles.Customer_Role_Key, Status = UserStatus.Active, TimeZone = "UTC", CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
+                var order = new Order { KitchenId = kitchen.Id, Customer = new Customer { User = user, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow }, InvoiceNo = invoice, Status = OrderStatus.Delivered, GrandTotal = 42.5m, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
+                order.PaymentTransaction = new PaymentTransaction { User = user, Amount = 42.5m, IsPaid = true, TransactionDate = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
+                c.Orders.Add(order);
+                c.SaveChanges();
+                return order.PaymentTransaction.Id;
+            });
             await Call(admin, HttpMethod.Get, "/superadmin/Billing/all-kitchen-trancations");
+            var csv = await admin.GetStringAsync($"/superadmin/Billing/DownloadTransaction/{transactionId}");
+            File.AppendAllText(Path.Combine(Path.GetTempPath(), "solvono-admin-routes.txt"), $"GET /superadmin/Billing/DownloadTransaction/{{id}} -> {csv.Replace("\n", " | ")}\n");
+            Assert.Contains(kitchen.Name, csv);
+            Assert.Contains("42.5", csv);
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Delete, $"/superadmin/Billing/{id}")));
         }
 
@@ -208,6 +223,8 @@ namespace Solvono.Tests
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Get, $"/superadmin/role/getby/{roleId}")));
             await Call(admin, HttpMethod.Get, "/superadmin/role/getall-permissions?PageNumber=1&PageSize=10");
             await Call(admin, HttpMethod.Get, "/superadmin/role/all?PageNumber=1&PageSize=10");
+            await Call(admin, HttpMethod.Get, "/superadmin/role/access");
+            await Call(admin, HttpMethod.Get, "/superadmin/role/roleddl");
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/role?Id={roleId}&Name={roleName}b", null)));
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/role/status?Id={roleId}&status=true", null)));
 
@@ -215,6 +232,7 @@ namespace Solvono.Tests
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Post, "/superadmin/users", new { email, name = "Sub", roleId, roleName, timeZone = "UTC" })));
             var userId = Db(c => c.Users.Single(u => u.Email == email).Id);
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Get, $"/superadmin/users/getby{userId}")));
+            await Call(admin, HttpMethod.Get, "/superadmin/users/all?PageNumber=1&PageSize=10");
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/users/update?Id={userId}&Name=Sub%20Two&RoleId={roleId}", null)));
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/users/status?Id={userId}&status={(int)UserStatus.Active}", null)));
 
@@ -284,35 +302,6 @@ namespace Solvono.Tests
             var response = await client.GetAsync("/superadmin/faq/all");
 
             Assert.Equal(System.Net.HttpStatusCode.Forbidden, response.StatusCode);
-        }
-
-        [Fact]
-        public async Task Walk()
-        {
-            var admin = await AdminClient();
-            var faq = await Call(admin, HttpMethod.Post, "/superadmin/faq/add", new { question = TestData.Unique("q"), answer = "a" });
-            Assert.Equal(200, Status(faq));
-            await Call(admin, HttpMethod.Get, "/superadmin/faq/all");
-            await Call(admin, HttpMethod.Get, "/superadmin/tax/all?PageNumber=1&PageSize=10");
-            await Call(admin, HttpMethod.Get, "/superadmin/geofencing/all?PageNumber=1&PageSize=10");
-            await Call(admin, HttpMethod.Get, "/superadmin/geofencing/default-commissions");
-            await Call(admin, HttpMethod.Get, "/superadmin/geofencing/delivery-charges");
-            await Call(admin, HttpMethod.Get, "/superadmin/dashboard/kpis?FilterBy=CurrentMonth");
-            await Call(admin, HttpMethod.Get, "/superadmin/dashboard/transactions?FilterBy=CurrentMonth");
-            await Call(admin, HttpMethod.Get, "/superadmin/dashboard/visitors?FilterBy=CurrentMonth");
-            await Call(admin, HttpMethod.Get, "/superadmin/reports/all?FilterBy=ThisMonth");
-            await Call(admin, HttpMethod.Get, "/superadmin/AdminNotifications/all?FilterBy=Today");
-            await Call(admin, HttpMethod.Get, "/superadmin/admin/me");
-            await Call(admin, HttpMethod.Get, "/superadmin/role/all?PageNumber=1&PageSize=10");
-            await Call(admin, HttpMethod.Get, "/superadmin/role/access");
-            await Call(admin, HttpMethod.Get, "/superadmin/role/roleddl");
-            await Call(admin, HttpMethod.Get, "/superadmin/users/all?PageNumber=1&PageSize=10");
-            await Call(admin, HttpMethod.Get, "/superadmin/banner/all?PageNumber=1&PageSize=10");
-            await Call(admin, HttpMethod.Get, "/superadmin/Billing/all");
-            await Call(admin, HttpMethod.Get, "/superadmin/Billing/all-kitchen-trancations");
-            await Call(admin, HttpMethod.Get, "/superadmin/Promotion/all?PageNumber=1&PageSize=10");
-            await Call(admin, HttpMethod.Get, "/superadmin/Refund/all?PageNumber=1&PageSize=10");
-            await Call(admin, HttpMethod.Get, "/superadmin/Refund/all-kitchens");
         }
     }
 }
