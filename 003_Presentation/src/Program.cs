@@ -5,8 +5,14 @@ using Microsoft.IdentityModel.Tokens;
 using Serilog;
 using Solvono.Business.Abstract;
 using Solvono.Business.Abstract.JwtToken;
+using Solvono.Business.Abstract.SuperAdmin;
+using Solvono.Business.Abstract.SuperAdmin.SubAdmin;
+using Solvono.Business.Common.Abstract;
+using Solvono.Business.Common.Concrete;
 using Solvono.Business.Concrete;
 using Solvono.Business.Concrete.JwtToken;
+using Solvono.Business.Concrete.SuperAdmin;
+using Solvono.Business.Concrete.SuperAdmin.SubAdmin;
 using Solvono.Business.Configuration;
 using Solvono.DataObject.DTOs.GoogleStorage;
 using Solvono.DataObject.DTOs.Twillio;
@@ -118,6 +124,20 @@ builder.Services.AddScoped<IPaymentMethodService, Solvono.Business.Concrete.Paym
 builder.Services.AddScoped<INotificationService, NotificationService>();
 builder.Services.AddScoped<IRiderService, RiderService>();
 builder.Services.AddScoped<ICustomerService, Solvono.Business.Concrete.CustomerService>();
+builder.Services.AddScoped<ICommonService, CommonService>();
+builder.Services.AddScoped<IAdminNotificationService, AdminNotificationService>();
+builder.Services.AddScoped<IBannerService, BannerService>();
+builder.Services.AddScoped<IBillingService, Solvono.Business.Concrete.SuperAdmin.BillingService>();
+builder.Services.AddScoped<IDashboardService, DashboardService>();
+builder.Services.AddScoped<IFAQService, FAQService>();
+builder.Services.AddScoped<IGeofencingService, GeofencingService>();
+builder.Services.AddScoped<IPromotionService, PromotionService>();
+builder.Services.AddScoped<IRefundService, Solvono.Business.Concrete.SuperAdmin.RefundService>();
+builder.Services.AddScoped<IReportsService, ReportsService>();
+builder.Services.AddScoped<ISuperAdminService, SuperAdminService>();
+builder.Services.AddScoped<ITaxService, Solvono.Business.Concrete.SuperAdmin.TaxService>();
+builder.Services.AddScoped<IRoleManagmentService, RoleManagmentService>();
+builder.Services.AddScoped<IUserManagmentService, UserManagmentService>();
 #endregion
 
 #region Authentication and policies
@@ -139,7 +159,9 @@ builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
 // Role names as InitialSeeder writes them
 builder.Services.AddAuthorization(options =>
 {
-    options.AddPolicy("AdminsOnlyPolicy", policy => policy.RequireRole("SuperAdmin", "Sub-Admin"));
+    // Sub-admins carry the name of the role the super admin gave them (RoleManagment), so every role but the app users' is an admin role
+    options.AddPolicy("AdminsOnlyPolicy", policy => policy.RequireAssertion(context => context.User.Identity?.IsAuthenticated == true
+        && !context.User.IsInRole("Kitchen") && !context.User.IsInRole("Rider") && !context.User.IsInRole("Customers")));
     options.AddPolicy("AppUsersPolicy", policy => policy.RequireRole("Kitchen", "Rider", "Customers"));
     options.AddPolicy("CustomerPolicy", policy => policy.RequireRole("Customers"));
     options.AddPolicy("KitchenPolicy", policy => policy.RequireRole("Kitchen"));

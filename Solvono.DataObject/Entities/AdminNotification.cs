@@ -1,11 +1,9 @@
-using System.ComponentModel.DataAnnotations.Schema;
 using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.DataObject.Entities
 {
     public class AdminNotification
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public DateTime CreatedAt { get; set; }
         public string Details { get; set; }

@@ -1,10 +1,7 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace Solvono.DataObject.Entities
 {
     public class BillingPlan
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public ICollection<BillingPlanFeatures> BillingPlanFeatures { get; set; }
         public DateTime CreatedAt { get; set; }

@@ -1,10 +1,7 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace Solvono.DataObject.Entities
 {
     public class CustomerOrderReview
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public DateTime CreatedAt { get; set; }
         public Customer Customer { get; set; }

@@ -1,11 +1,9 @@
-using System.ComponentModel.DataAnnotations.Schema;
 using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.DataObject.Entities
 {
     public class Deal
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public ICollection<DealFood> DealFoods { get; set; }
         public decimal Discount { get; set; }

@@ -1,16 +1,13 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace Solvono.DataObject.Entities
 {
     public class DeliveryDistanceCharge
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public DateTime CreatedAt { get; set; }
         public Guid CreatedBy { get; set; }
         public decimal From { get; set; }
         public Geofence Geofence { get; set; }
-        public Guid GeofenceId { get; set; }
+        public Guid? GeofenceId { get; set; }
         public bool IsActive { get; set; }
         public decimal Price { get; set; }
         public decimal To { get; set; }

@@ -1,11 +1,9 @@
-using System.ComponentModel.DataAnnotations.Schema;
 using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.DataObject.Entities
 {
     public class FoodItem
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public Category Category { get; set; }
         public Guid CategoryId { get; set; }

@@ -1,10 +1,7 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace Solvono.DataObject.Entities
 {
     public class KitchenColumn
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public bool Commission { get; set; }
         public bool KitchenId { get; set; }

@@ -1,10 +1,7 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace Solvono.DataObject.Entities
 {
     public class Module
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public bool Can_Accept_Reject { get; set; }
         public bool Can_Active_InActive { get; set; }

@@ -1,10 +1,7 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace Solvono.DataObject.Entities
 {
     public class OrderDeal
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public decimal Discount { get; set; }
         public Order Order { get; set; }

@@ -1,10 +1,7 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace Solvono.DataObject.Entities
 {
     public class OrderFoodItemSectionOption
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public Guid FoodItemSectionOptionId { get; set; }
         public OrderFoodItemSection OrderFoodItemSection { get; set; }

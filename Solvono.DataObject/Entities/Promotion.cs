@@ -1,4 +1,3 @@
-using System.ComponentModel.DataAnnotations.Schema;
 using Solvono.Shared.Enums;
 using static Solvono.Shared.Enums.GlobalEnums;
 
@@ -6,7 +5,6 @@ namespace Solvono.DataObject.Entities
 {
     public class Promotion
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public string CodeName { get; set; }
         public DateTime CreatedAt { get; set; }

@@ -1,15 +1,13 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace Solvono.DataObject.Entities
 {
     public class Role
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public Guid? CreatedBy { get; set; }
         public string Name { get; set; }
         public ICollection<RoleModulePermission> RoleModulePermissions { get; set; }
         public ICollection<User> Users { get; set; }
         public bool IsActive { get; set; }
+        public DateTime UpdatedAt { get; set; }
     }
 }

@@ -1,10 +1,7 @@
-using System.ComponentModel.DataAnnotations.Schema;
-
 namespace Solvono.DataObject.Entities
 {
     public class Tax
     {
-        [DatabaseGenerated(DatabaseGeneratedOption.None)]
         public Guid Id { get; set; } = Guid.NewGuid();
         public DateTime CreatedAt { get; set; }
         public bool IsActive { get; set; }
@@ -12,5 +9,6 @@ namespace Solvono.DataObject.Entities
         public decimal Percentage { get; set; }
         public User User { get; set; }
         public Guid UserId { get; set; }
+        public DateTime UpdatedAt { get; set; }
     }
 }

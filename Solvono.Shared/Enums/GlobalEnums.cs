@@ -35,7 +35,7 @@ namespace Solvono.Shared.Enums
 
         public enum NotificationType { LogIn }
 
-        public enum OfferStatus { Active, Deleted }
+        public enum OfferStatus { Active, Deleted, Publish }
 
         public enum OrderDeliverBy { Kitchen, Solvono, CustomerPickup }
 

@@ -29,9 +29,10 @@ namespace Solvono.Tests
             return customer;
         }
 
-        private static Order AddOrder(ApplicationDbContext context, Customer customer, Kitchen kitchen, OrderStatus status, Rider rider = null)
+        private static Order AddOrder(ApplicationDbContext context, Customer customer, Kitchen kitchen, OrderStatus status, Rider rider = null, Action<Order> fill = null)
         {
             var order = new Order { CustomerId = customer.Id, KitchenId = kitchen.Id, Rider = rider, InvoiceNo = TestData.Unique("INV"), Status = status, GrandTotal = 10, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
+            fill?.Invoke(order);
             context.Orders.Add(order);
             context.SaveChanges();
             return order;
@@ -66,10 +67,13 @@ namespace Solvono.Tests
             var address = context.CustomerAddresses.Single(a => a.CustomerId == customer.Id);
             for (int i = 0; i < 3; i++)
             {
-                var pending = AddOrder(context, customer, kitchen, OrderStatus.Pending);
-                pending.CustomerAddressId = address.Id;
-                pending.PaymentTransaction = new PaymentTransaction { UserId = customer.UserId, Amount = 10, IsPaid = i > 0, TransactionDate = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
-                pending.OrderFoodItems = [new OrderFoodItems { FoodItemName = "dal", SizeVariantName = "Regular", Quantity = 2, UnitPrice = 5, OrderFoodItemSections = [new OrderFoodItemSection { Title = "Spice", OrderFoodItemSectionOptions = [new OrderFoodItemSectionOption { Title = "Hot" }] }] }];
+                var paid = i > 0;
+                AddOrder(context, customer, kitchen, OrderStatus.Pending, fill: pending =>
+                {
+                    pending.CustomerAddressId = address.Id;
+                    pending.PaymentTransaction = new PaymentTransaction { UserId = customer.UserId, Amount = 10, IsPaid = paid, TransactionDate = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
+                    pending.OrderFoodItems = [new OrderFoodItems { FoodItemName = "dal", SizeVariantName = "Regular", Quantity = 2, UnitPrice = 5, OrderFoodItemSections = [new OrderFoodItemSection { Title = "Spice", OrderFoodItemSectionOptions = [new OrderFoodItemSectionOption { Title = "Hot" }] }] }];
+                });
             }
             AddOrder(context, customer, kitchen, OrderStatus.Delivered).CustomerAddressId = address.Id;
             AddOrder(context, other, kitchen, OrderStatus.Pending);

@@ -7,11 +7,11 @@ using Solvono.Infrastructure.Repositories.Abstract.UnitOfWork;
 using Serilog;
 using Solvono.DataObject.DTOs.SuperAdmin.Report;
 using Solvono.Shared.Enums;
+using static Solvono.Shared.Enums.GlobalEnums;
 using AutoMapper;
 using Solvono.DataObject.Entities;
 using System.Linq.Expressions;
 using Solvono.Shared.Extensions;
-using Solvono.DataObject.DTOs.SuperAdmin.DetailModels;
 using Solvono.Shared.Helpers.TimeZoneHelper;
 using System.Dynamic;
 
@@ -46,8 +46,8 @@ namespace Solvono.Business.Concrete.SuperAdmin
                     return new ResponseDto<ReportsResponseDto> { Message = "Invalid user ID format!", Status = 401 };
                 }
 
-                int BlockStatus = (int)Status.Block;
-                int ActiveStatus = (int)Status.Active;
+                int BlockStatus = (int)UserStatus.Blocked;
+                int ActiveStatus = (int)UserStatus.Active;
 
                 DateTime currentStartDate = DateTime.MinValue, currentEndDate = DateTime.MinValue;
                 DateTime previousStartDate = DateTime.MinValue, previousEndDate = DateTime.MinValue;
