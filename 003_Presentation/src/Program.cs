@@ -2,10 +2,16 @@ using System.Text;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
+using Hangfire;
+using Hangfire.PostgreSql;
 using Serilog;
 using Solvono.Business.Abstract;
+using Solvono.Business.Abstract.BackgroundJobsService;
 using Solvono.Business.Abstract.JwtToken;
+using Solvono.Business.Common.Abstract;
+using Solvono.Business.Common.Concrete;
 using Solvono.Business.Concrete;
+using Solvono.Business.Concrete.BackgroundJobs;
 using Solvono.Business.Concrete.JwtToken;
 using Solvono.Business.Configuration;
 using Solvono.DataObject.DTOs.GoogleStorage;
@@ -109,6 +115,11 @@ builder.Services.AddSingleton<IRedisCacheService, RedisCacheService>();
 builder.Services.AddAutoMapper(cfg => cfg.AddProfile<AutoMapperProfile>());
 builder.Services.AddScoped<IJwtToken, JwtToken>();
 builder.Services.AddScoped<IUserTimeZone, UserTimeZone>();
+builder.Services.AddScoped<ICommonService, CommonService>();
+builder.Services.AddScoped<IKitchenService, KitchenService>();
+builder.Services.AddScoped<IFoodService, FoodService>();
+builder.Services.AddScoped<ICategoryService, CategoryService>();
+builder.Services.AddScoped<IJobSchedulerService, JobSchedulerService>();
 #endregion
 
 #region Authentication and policies
@@ -139,6 +150,11 @@ builder.Services.AddAuthorization(options =>
 });
 #endregion
 
+#region Background jobs (Hangfire, storage in the same PostgreSQL)
+builder.Services.AddHangfire(config => config.UsePostgreSqlStorage(options => options.UseNpgsqlConnection(builder.Configuration.GetConnectionString("DefaultConnection"))));
+builder.Services.AddHangfireServer();
+#endregion
+
 builder.Services.AddHttpContextAccessor();
 builder.Services.AddControllers();
 
@@ -147,6 +163,7 @@ var app = builder.Build();
 using (var scope = app.Services.CreateScope())
 {
     InitialSeeder.Seeder(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
+    scope.ServiceProvider.GetRequiredService<IJobSchedulerService>().RecurringJobs();
 }
 
 app.UseSerilogRequestLogging();

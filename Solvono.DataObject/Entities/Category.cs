@@ -9,5 +9,6 @@ namespace Solvono.DataObject.Entities
         public Kitchen Kitchen { get; set; }
         public Guid KitchenId { get; set; }
         public string Name { get; set; }
+        public DateTime UpdatedAt { get; set; }
     }
 }

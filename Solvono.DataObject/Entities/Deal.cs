@@ -19,5 +19,6 @@ namespace Solvono.DataObject.Entities
         public TimeSpan SheduleFrom { get; set; }
         public TimeSpan SheduleTo { get; set; }
         public DateTime To { get; set; }
+        public DateTime UpdatedAt { get; set; }
     }
 }

@@ -59,5 +59,6 @@ namespace Solvono.DataObject.Entities
         public string MiddleName { get; set; }
         public bool Has_OnlinePayment { get; set; }
         public bool Has_CashPayment { get; set; }
+        public string Language { get; set; }
     }
 }

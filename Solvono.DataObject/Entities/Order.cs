@@ -54,5 +54,10 @@ namespace Solvono.DataObject.Entities
         public int AssignTimeoutMinutes { get; set; }
         public DateTime? ReportResolvedAt { get; set; }
         public decimal RiderRevenueFromOrder { get; set; }
+        public DateTime? OutForDeiveryTime { get; set; }
+        public string RejectReason { get; set; }
+        public string DeliveredImage { get; set; }
+        public DateTime? OrderCompletionTime { get; set; }
+        public CancelledBy? CancelledBy { get; set; }
     }
 }

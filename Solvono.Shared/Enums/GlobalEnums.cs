@@ -37,6 +37,8 @@ namespace Solvono.Shared.Enums
 
         public enum OfferStatus { Active, Deleted }
 
+        public enum CancelledBy { KITCHEN }
+
         public enum OrderDeliverBy { Kitchen, Solvono, CustomerPickup }
 
         public enum OrderStatus

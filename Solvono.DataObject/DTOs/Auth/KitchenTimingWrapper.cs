@@ -1,7 +1,9 @@
+using Solvono.DataObject.DTOs.Kitchen;
+
 namespace Solvono.DataObject.DTOs.Auth
 {
     public class KitchenTimingWrapper
     {
-        public string Timings { get; set; }
+        public List<KitchenTimingDto> Timings { get; set; }
     }
 }

@@ -1,8 +1,10 @@
+using Microsoft.AspNetCore.Http;
+
 namespace Solvono.DataObject.DTOs.Category
 {
     public class AddCategoryDto
     {
-        public string Image { get; set; }
+        public IFormFile Image { get; set; }
         public string Name { get; set; }
     }
 }

@@ -1,9 +1,11 @@
+using Microsoft.AspNetCore.Http;
+
 namespace Solvono.DataObject.DTOs.Category
 {
     public class UpdateCategoryDto
     {
         public Guid Id { get; set; }
-        public string Image { get; set; }
+        public IFormFile Image { get; set; }
         public string Name { get; set; }
     }
 }

@@ -5,6 +5,7 @@ namespace Solvono.DataObject.DTOs.Food
 {
     public class FoodDetailsViewModel
     {
+        public decimal ServiceFeePercentage { get; set; }
         public CategoriesViewModel categories { get; set; }
         public decimal? Charges { get; set; }
         public GlobalEnums.DeliveryType DeliveryType { get; set; }

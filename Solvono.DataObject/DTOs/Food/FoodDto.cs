@@ -1,3 +1,5 @@
+using Microsoft.AspNetCore.Http;
+
 namespace Solvono.DataObject.DTOs.Food
 {
     public class FoodDto
@@ -6,7 +8,7 @@ namespace Solvono.DataObject.DTOs.Food
         public string Description { get; set; }
         public List<FoodItemSectionDto> FoodItemSectionDtos { get; set; }
         public List<FoodSizeVariantDto> foodSizeVariantDtos { get; set; }
-        public string Images { get; set; }
+        public List<IFormFile> Images { get; set; }
         public string Ingredients { get; set; }
         public string Keywords { get; set; }
         public string Name { get; set; }

@@ -1,9 +1,11 @@
+using Solvono.DataObject.DTOs.Kitchen;
+
 namespace Solvono.DataObject.DTOs.Geofence
 {
     public class GeofenceVM
     {
-        public string Coordinates { get; set; }
-        public string Distance { get; set; }
+        public List<CoordinateVM> Coordinates { get; set; }
+        public List<AddDeliveryDistanceChargesDto> Distance { get; set; }
         public Guid Id { get; set; }
         public string Name { get; set; }
     }

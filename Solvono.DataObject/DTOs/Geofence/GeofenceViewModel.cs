@@ -4,7 +4,7 @@ namespace Solvono.DataObject.DTOs.Geofence
     {
         public List<GeofenceCoordinatesViewModel> Coordinates { get; set; }
         public double Distance { get; set; }
-        public decimal DistanceCharges { get; set; }
+        public List<DeliveryDistanceChargesViewModel> DistanceCharges { get; set; }
         public Guid Id { get; set; }
         public string Name { get; set; }
     }

@@ -1,8 +1,10 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class AddChatUserDto
     {
-        public string ChatMode { get; set; }
+        public UserChatMode ChatMode { get; set; }
         public Guid UserId { get; set; }
     }
 }

@@ -1,13 +1,17 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
+using Microsoft.AspNetCore.Http;
+
 namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class AddDealDto
     {
         public decimal DiscountType { get; set; }
-        public string FoodSizeVariantIds { get; set; }
+        public List<Guid> FoodSizeVariantIds { get; set; }
         public DateTime From { get; set; }
-        public string Image { get; set; }
-        public string ItemAvailability { get; set; }
+        public IFormFile Image { get; set; }
+        public int ItemAvailability { get; set; }
         public string Name { get; set; }
-        public string To { get; set; }
+        public DateTime To { get; set; }
     }
 }

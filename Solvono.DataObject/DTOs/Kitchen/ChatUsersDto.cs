@@ -1,7 +1,9 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class ChatUsersDto
     {
-        public string ChatMode { get; set; }
+        public UserChatMode ChatMode { get; set; }
     }
 }

@@ -4,6 +4,6 @@ namespace Solvono.DataObject.DTOs.Kitchen
     {
         public Guid OrderId { get; set; }
         public string Reason { get; set; }
-        public DateTime RquestTime { get; set; }
+        public int RquestTime { get; set; }
     }
 }

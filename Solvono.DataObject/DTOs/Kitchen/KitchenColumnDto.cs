@@ -2,13 +2,13 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class KitchenColumnDto
     {
-        public decimal Commission { get; set; }
-        public DateTime formattedCreatedAt { get; set; }
-        public Guid KitchenId { get; set; }
-        public string KitchenName { get; set; }
-        public string OwnerName { get; set; }
-        public decimal Revenue { get; set; }
-        public string SolvonoNum { get; set; }
-        public int TotalOrders { get; set; }
+        public bool Commission { get; set; }
+        public bool formattedCreatedAt { get; set; }
+        public bool KitchenId { get; set; }
+        public bool KitchenName { get; set; }
+        public bool OwnerName { get; set; }
+        public bool Revenue { get; set; }
+        public bool SolvonoNum { get; set; }
+        public bool TotalOrders { get; set; }
     }
 }

@@ -2,7 +2,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class KitchenDashboardDatesRevenue
     {
-        public DateTime Date { get; set; }
-        public int Total { get; set; }
+        public string Date { get; set; }
+        public decimal Total { get; set; }
     }
 }

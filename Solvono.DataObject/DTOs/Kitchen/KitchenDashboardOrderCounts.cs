@@ -2,9 +2,9 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class KitchenDashboardOrderCounts
     {
-        public string Cancelled { get; set; }
-        public string Delivered { get; set; }
-        public string Rejected { get; set; }
-        public string Returned { get; set; }
+        public int Cancelled { get; set; }
+        public int Delivered { get; set; }
+        public int Rejected { get; set; }
+        public int Returned { get; set; }
     }
 }

@@ -3,6 +3,6 @@ namespace Solvono.DataObject.DTOs.Kitchen
     public class KitchenDashboardRevenue
     {
         public List<KitchenDashboardDatesRevenue> DatesRevenue { get; set; }
-        public int Total { get; set; }
+        public decimal Total { get; set; }
     }
 }

@@ -2,7 +2,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class KitchenDashboardReviews
     {
-        public int Rating { get; set; }
+        public decimal Rating { get; set; }
         public int TotalReviews { get; set; }
     }
 }

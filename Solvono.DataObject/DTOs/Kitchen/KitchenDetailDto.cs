@@ -14,7 +14,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
         public string Country { get; set; }
         public DateTime CreatedAt { get; set; }
         public string Email { get; set; }
-        public DateTime FormattedCreatedAt { get; set; }
+        public string FormattedCreatedAt { get; set; }
         public Guid Id { get; set; }
         public GeofenceVM KitchenGeofence { get; set; }
         public string KitchenName { get; set; }

@@ -1,11 +1,13 @@
+using Microsoft.AspNetCore.Http;
+
 namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class KitchenDocumentUpdateDto
     {
         public string FoodHandlersPermit { get; set; }
         public string License { get; set; }
-        public string New_Images { get; set; }
-        public string PreviousImages { get; set; }
+        public List<IFormFile> New_Images { get; set; }
+        public Guid[] PreviousImages { get; set; }
         public string SocialSecurityNumber { get; set; }
     }
 }

@@ -1,9 +1,11 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class KitchenUserChattingDto
     {
-        public string ChatMode { get; set; }
-        public string Chatting { get; set; }
+        public UserChatMode ChatMode { get; set; }
+        public List<ChattingDto> Chatting { get; set; }
         public Guid KitcheChatId { get; set; }
     }
 }

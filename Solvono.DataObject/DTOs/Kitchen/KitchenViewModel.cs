@@ -4,6 +4,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class KitchenViewModel
     {
+        public string FormattedDate { get; set; }
         public string AccountPayableContactEmail { get; set; }
         public string AccountPayableContactName { get; set; }
         public string AccountPayableContactNumber { get; set; }

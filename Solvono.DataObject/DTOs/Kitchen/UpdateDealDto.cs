@@ -1,19 +1,23 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
+using Microsoft.AspNetCore.Http;
+
 namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class UpdateDealDto
     {
-        public int Discount { get; set; }
-        public decimal DiscountType { get; set; }
-        public string FoodSizeVariantIds { get; set; }
-        public string From { get; set; }
+        public decimal? Discount { get; set; }
+        public decimal? DiscountType { get; set; }
+        public List<Guid> FoodSizeVariantIds { get; set; }
+        public DateTime? From { get; set; }
         public Guid Id { get; set; }
-        public string Image { get; set; }
-        public bool IsActive { get; set; }
-        public bool IsFreeDelivery { get; set; }
-        public string ItemAvailability { get; set; }
+        public IFormFile Image { get; set; }
+        public bool? IsActive { get; set; }
+        public bool? IsFreeDelivery { get; set; }
+        public int? ItemAvailability { get; set; }
         public string Name { get; set; }
-        public string SheduleFrom { get; set; }
-        public string SheduleTo { get; set; }
-        public string To { get; set; }
+        public TimeSpan? SheduleFrom { get; set; }
+        public TimeSpan? SheduleTo { get; set; }
+        public DateTime? To { get; set; }
     }
 }

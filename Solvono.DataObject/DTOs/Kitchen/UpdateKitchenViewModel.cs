@@ -4,7 +4,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
     {
         public string Address { get; set; }
         public string Biography { get; set; }
-        public string Kitchen_Images { get; set; }
+        public List<KitchenImagesViewModel> Kitchen_Images { get; set; }
         public string LongitudeLatitude { get; set; }
         public string Name { get; set; }
         public string OwnerName { get; set; }

@@ -1,8 +1,10 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.DTOs.Order
 {
     public class OrderDeliverByDto
     {
-        public string OrderDeliverBy { get; set; }
+        public OrderDeliverBy OrderDeliverBy { get; set; }
         public Guid OrderId { get; set; }
     }
 }

@@ -1,7 +1,9 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.DTOs.Order
 {
     public class OrdersByStatusDto
     {
-        public string status { get; set; }
+        public OrderStatus? status { get; set; }
     }
 }

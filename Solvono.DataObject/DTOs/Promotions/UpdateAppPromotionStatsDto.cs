@@ -1,8 +1,10 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.DTOs.Promotions
 {
     public class UpdateAppPromotionStatsDto
     {
         public Guid Id { get; set; }
-        public string status { get; set; }
+        public OfferStatus status { get; set; }
     }
 }

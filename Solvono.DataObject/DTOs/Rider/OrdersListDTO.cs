@@ -1,3 +1,5 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.DTOs.Rider
 {
     public class OrdersListDTO

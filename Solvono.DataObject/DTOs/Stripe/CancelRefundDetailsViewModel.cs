@@ -1,8 +1,10 @@
+using static Solvono.Shared.Enums.GlobalEnums;
+
 namespace Solvono.DataObject.DTOs.Stripe
 {
     public class CancelRefundDetailsViewModel
     {
         public decimal Amount { get; set; }
-        public string Status { get; set; }
+        public PaymentIntentOperationStatus Status { get; set; }
     }
 }

@@ -23,5 +23,14 @@ namespace Solvono.Shared.Helpers.CalculateCharges
         {
             return Math.Ceiling(distance / speed * 60);
         }
+
+        public static bool IsValidLatitudeLongitude(string latitudeLongitude)
+        {
+            var parts = latitudeLongitude.Split(',');
+            return parts.Length == 2
+                && double.TryParse(parts[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var latitude)
+                && double.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var longitude)
+                && latitude >= -90 && latitude <= 90 && longitude >= -180 && longitude <= 180;
+        }
     }
 }

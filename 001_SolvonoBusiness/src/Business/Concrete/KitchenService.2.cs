@@ -3,7 +3,6 @@ using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.Business.Abstract;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Enum;
 using Newtonsoft.Json;
 using Solvono.DataObject.DTOs.Auth;
 using Microsoft.AspNetCore.Http;

@@ -1,25 +1,15 @@
-using Autofac;
 using AutoMapper;
-using Solvono.Shared.Utils.Abstract;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.Business.Abstract;
-using Solvono.Infrastructure.Services.Caching.Abstract;
-using Solvono.Infrastructure.Services.Log.Abstract;
 using Solvono.Infrastructure.Services.ObjectStorage;
-using Solvono.Infrastructure.Services.RabbitMQ.Abstract;
-using Solvono.Infrastructure.Services.Wallet;
 using Microsoft.Extensions.Configuration;
 using Serilog;
 using System.Dynamic;
-using Solvono.Business.FilterSortn;
 using System.Security.Claims;
 using Microsoft.AspNetCore.Http;
-using Solvono.Business.BackgJobs.Abstract;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
-using Solvono.Infrastructure.Utilities.Providers;
-using Solvono.Shared.Utils.Concrete;
 using Microsoft.EntityFrameworkCore;
 
 namespace Solvono.Business.Concrete

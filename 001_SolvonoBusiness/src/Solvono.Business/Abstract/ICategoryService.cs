@@ -1,7 +1,6 @@
 using Solvono.DataObject.DTOs.Category;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 
 namespace Solvono.Business.Abstract
 {

@@ -14,8 +14,6 @@ using Solvono.DataObject.DTOs.Review;
 using Solvono.DataObject.DTOs.Rider;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
-using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
 using Solvono.DataObject.DTOs.Notifcation;
 using Solvono.DataObject.DTOs.Deal;
 using Solvono.DataObject.DTOs.Stripe;

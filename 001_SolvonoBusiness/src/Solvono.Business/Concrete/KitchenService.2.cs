@@ -5,7 +5,6 @@ using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Microsoft.AspNetCore.Http;
 using static Solvono.Shared.Enums.GlobalEnums;
 

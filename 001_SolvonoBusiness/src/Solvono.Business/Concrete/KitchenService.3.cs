@@ -5,14 +5,10 @@ using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Review;
 using Solvono.DataObject.Entities;
-using Solvono.Infrastructure.Logger;
 using Solvono.Infrastructure.Repositories.Abstract;
-using Solvono.Infrastructure.UnitOfWork;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Helpers.Pagination;
-using Solvono.Shared.Helpers.Security.JWT;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 

@@ -9,7 +9,6 @@ using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.DataObject.Entities;
 using Microsoft.Extensions.Configuration;
 using Serilog;
-using Solvono.DataObject.DTOs.Orders;
 using Solvono.DataObject.DTOs.Promotions;
 using Solvono.DataObject.DTOs.User;
 using Microsoft.EntityFrameworkCore;

@@ -4,12 +4,8 @@ using Solvono.DataObject.Entities;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Response;
-using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
-using Solvono.DataObject.DTOs.SuperAdmin.User;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Abstract.Generic;
-using Solvono.DataObject.DTOs.Notifications.Email;
-using Solvono.Business.HelperService.Abstract;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Constants;
 using Solvono.Shared.Helpers.CalculateCharges;
@@ -41,7 +37,7 @@ namespace Solvono.Business.Concrete
                     response.Data = null;
                     return response;
                 }
-                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, trackChanges: false, cancellationToken);
+                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, asNoTracking: true, cancellationToken);
                 if (kitchen == null)
                 {
                     _logger.Error("Kitchen not found" + UserId.ToString());
@@ -197,7 +193,7 @@ namespace Solvono.Business.Concrete
                     response.Data = null;
                     return response;
                 }
-                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, trackChanges: false, cancellationToken);
+                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, asNoTracking: true, cancellationToken);
                 if (kitchen == null)
                 {
                     _logger.Error("Kitchen not found." + UserId.ToString());
@@ -248,7 +244,7 @@ namespace Solvono.Business.Concrete
                     response.Data = null;
                     return response;
                 }
-                var order = await _orderRepository.GetByIdAsync(orderDeliverByDto.OrderId, null, null, trackChanges: false, cancellationToken);
+                var order = await _orderRepository.GetByIdAsync(orderDeliverByDto.OrderId, null, null, tracking: false, cancellationToken);
                 if (order == null)
                 {
                     _logger.Error($"UpdateOrderDeliverTypeAsync: Order not found. UserId:  {UserId} , OrderId: {orderDeliverByDto.OrderId}");
@@ -300,7 +296,7 @@ namespace Solvono.Business.Concrete
                     response.Data = null;
                     return response;
                 }
-                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, trackChanges: false, cancellationToken);
+                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, asNoTracking: true, cancellationToken);
                 if (kitchen == null)
                 {
                     _logger.Error("Kitchen not found." + UserId.ToString());
@@ -350,7 +346,7 @@ namespace Solvono.Business.Concrete
                     response.Data = null;
                     return response;
                 }
-                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, trackChanges: false, cancellationToken);
+                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, asNoTracking: true, cancellationToken);
                 if (kitchen == null)
                 {
                     _logger.Error("kitchen not found." + UserId.ToString());
@@ -401,7 +397,7 @@ namespace Solvono.Business.Concrete
                     response.Data = null;
                     return response;
                 }
-                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, trackChanges: false, cancellationToken);
+                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, asNoTracking: true, cancellationToken);
                 if (kitchen == null)
                 {
                     _logger.Error("kitchen not found." + UserId.ToString());
@@ -446,7 +442,7 @@ namespace Solvono.Business.Concrete
                     response.Data = null;
                     return response;
                 }
-                var user = await _userRepository.GetByIdAsync(UserId, null, null, trackChanges: false, cancellationToken);
+                var user = await _userRepository.GetByIdAsync(UserId, null, null, tracking: false, cancellationToken);
                 if (user == null)
                 {
                     _logger.Error("User not found." + UserId.ToString());

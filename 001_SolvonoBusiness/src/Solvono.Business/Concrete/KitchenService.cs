@@ -4,9 +4,7 @@ using Solvono.Business.Abstract;
 using Solvono.Business.Common.Abstract;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Response;
-using Solvono.DataObject.Enums;
 using Solvono.Infrastructure.Repositories.Abstract;
-using Solvono.Shared.DTO;
 
 namespace Solvono.Business.Concrete;
 
@@ -86,6 +84,7 @@ public partial class KitchenService : BaseService, IKitchenService
         return response;
     }
 
+#if KITCHEN_DASHBOARD_RATINGS_REPEAT // repeat: the fuller GetKitchenDashboardRatingsAsync (NewSolvonoServer piece) is built
     public async Task<ResponseDto<KitchenDashboardReviews>> GetKitchenDashboardRatingsAsync(CancellationToken cancellationToken)
     {
         var response = new ResponseDto<KitchenDashboardReviews>();
@@ -121,5 +120,6 @@ public partial class KitchenService : BaseService, IKitchenService
         
         return response;
     }
+#endif
 
 }

@@ -1,19 +1,9 @@
 using AutoMapper;
 using Google.Apis.Logging;
 using Solvono.Business.Abstract;
-using Solvono.DataObject.DTOs.BaseLocation;
-using Solvono.DataObject.DTOs.BaseRestaurantsBranch;
-using Solvono.DataObject.DTOs.Common;
-using Solvono.DataObject.DTOs.Identity;
 using Solvono.DataObject.DTOs.Kitchen;
-using Solvono.DataObject.DTOs.Payment;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.Entities;
-using Solvono.DataObject.Enums;
-using Solvono.Infrastructure.AspectResult;
-using Solvono.Infrastructure.Const;
-using Solvono.Infrastructure.Repository.Kitchen;
-using Solvono.Infrastructure.Repository.RestaurantReview;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
@@ -21,7 +11,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using static Solvono.Shared.SharedClientDataTypes;
 
 namespace Solvono.Business.Concrete
 {

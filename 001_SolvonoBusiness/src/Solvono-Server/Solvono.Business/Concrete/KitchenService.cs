@@ -1,29 +1,22 @@
 using AutoMapper;
 using Solvono.Business.Abstract;
 using Solvono.DataObject.DTOs.Customer;
-using Solvono.DataObject.DTOs.General;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Rider;
-using Solvono.DataObject.DTOs.Token;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
-using Solvono.Infrastructure.Services.EmailServices.Abstract;
 using Solvono.Infrastructure.Services.NotificationService;
 using Solvono.Infrastructure.Services.ObjectStorage;
-using Solvono.Infrastructure.Services.SmsServices;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Extensions;
 using Solvono.Shared.Helpers.CalculateCharges;
-using Solvono.Shared.Helpers.Jwt;
-using Solvono.Shared.Imports;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using Serilog;
 using static Solvono.Shared.Enums.GlobalEnums;
-using static Solvono.Shared.Extensions.CommonExtension;
 
 namespace Solvono.Business.Concrete
 {

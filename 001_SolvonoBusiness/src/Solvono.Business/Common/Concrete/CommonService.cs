@@ -14,6 +14,7 @@ using Solvono.Infrastructure.Services.ObjectStorage;
 using Solvono.Shared.Helpers.CoordinatesHelper;
 using Solvono.Shared.Helpers.TimeZoneHelper;
 using NetTopologySuite.Geometries;
+using Coordinate = NetTopologySuite.Geometries.Coordinate;
 using Serilog;
 
 namespace Solvono.Business.Common.Concrete;

@@ -6,7 +6,6 @@ using Solvono.DataObject.DTOs.Geofence;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.SuperAdmin.Geofencing;
-using Solvono.DataObject.DTOs.Token;
 using Solvono.DataObject.DTOs.Stripe;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;

@@ -12,7 +12,6 @@ using Solvono.Shared.Constants;
 using Solvono.Shared.Helpers.Pagination;
 using Solvono.Shared.Helpers.TimeZoneHelper;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Microsoft.Extensions.Configuration;
 using Microsoft.IdentityModel.Tokens;
 using Serilog;
@@ -64,7 +63,7 @@ public class CategoryService : BaseService, ICategoryService
             {
                 return query.OrderByDescending(k => k.CreatedAt);
             };
-            var result = await _categoryRepository.GetAllCategoriesWithCountAsync(UserId, filterExpression, orderBy, validFilter.PageNumber, validFilter.PageSize, Track: true, cancellationToken);
+            var result = await _categoryRepository.GetAllCategoriesWithCountAsync(UserId, filterExpression, orderBy, validFilter.PageNumber, validFilter.PageSize, asNoTracking: false, cancellationToken);
             var Categories = result.Item1;
             int total = result.Item2;
 
@@ -215,7 +214,7 @@ public class CategoryService : BaseService, ICategoryService
                 return response;
             }
             //Get Category
-            var category = await _categoryRepository.GetByIdAsync(udpateCategoryDto.Id, Track: true, cancellationToken: cancellationToken);
+            var category = await _categoryRepository.GetByIdAsync(udpateCategoryDto.Id, tracking: true, cancellationToken: cancellationToken);
             if (category is null)
             {
                 response.Data = null;

@@ -4,7 +4,6 @@ using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.Deal;
 using Solvono.DataObject.DTOs.Food;
 using Solvono.DataObject.DTOs.Kitchen;
-using Solvono.DataObject.DTOs.Kitchen.Requests;
 using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Extensions;
@@ -14,7 +13,6 @@ using Solvono.Shared.Constants;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Helpers.Pagination;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
 using System;
@@ -53,9 +51,9 @@ namespace Solvono.Business.Concrete
 
 
 				var (OrdersList, totalRecords) = await _foodRepository.GetTopFoodsAsync(
-					whereClause: whereClause,
+					queryFilter: whereClause,
 					orderBy: null,
-					paginationFilter: new PaginationFilter() { PageNumber = validFilter.PageNumber, PageSize = validFilter.PageSize },
+					validFilter: new PaginationFilter() { PageNumber = validFilter.PageNumber, PageSize = validFilter.PageSize },
 					asNoTracking: true,
 					cancellationToken: CancellationToken.None
 				);
@@ -125,9 +123,9 @@ namespace Solvono.Business.Concrete
 				var whereClause = !string.IsNullOrEmpty(Name) ? (System.Linq.Expressions.Expression<Func<FoodItem, bool>>)(food => food.Category.KitchenId == kitchenid && food.Name.Contains(Name)) : (food => food.Category.KitchenId == kitchenid);
 
 				var (OrdersList, totalRecords) = await _foodRepository.FoodsForDealAsync(
-					whereClause: whereClause,
+					queryFilter: whereClause,
 					orderBy: null,
-					paginationFilter: new PaginationFilter() { PageNumber = validFilter.PageNumber, PageSize = validFilter.PageSize },
+					validFilter: new PaginationFilter() { PageNumber = validFilter.PageNumber, PageSize = validFilter.PageSize },
 					asNoTracking: true,
 					cancellationToken: CancellationToken.None
 				);
@@ -231,7 +229,7 @@ namespace Solvono.Business.Concrete
 					OrderFilter,
 					whereClause,
 					orderBy: null,
-					paginationFilter: new PaginationFilter { PageNumber = validFilter.PageNumber, PageSize = validFilter.PageSize },
+					validFilter: new PaginationFilter { PageNumber = validFilter.PageNumber, PageSize = validFilter.PageSize },
 					asNoTracking: true,
 					cancellationToken: CancellationToken.None
 				);

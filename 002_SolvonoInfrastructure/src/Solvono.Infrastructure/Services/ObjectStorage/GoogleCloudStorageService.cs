@@ -96,7 +96,7 @@ namespace Solvono.Infrastructure.Services.ObjectStorage
             }
         }
 
-        public async Task<ExpandoObject> CreateObject(string fileNameToSave, IFormFile fileToUpload)
+        public async Task<dynamic> CreateObject(string fileNameToSave, IFormFile fileToUpload)
         {
             dynamic response = new System.Dynamic.ExpandoObject();
             try

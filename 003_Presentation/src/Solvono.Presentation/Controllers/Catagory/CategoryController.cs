@@ -19,7 +19,7 @@ public class CategoryController : BaseController
     [HttpGet]
     public Task<
         Solvono.DataObject.DTOs.Response.ResponseDto<
-            Solvono.Shared.Wrappers.Response<List<CategoriesViewModel>>
+            Solvono.Shared.Models.Pagination.Response<List<CategoriesViewModel>>
         >
     > GetAllCategoriesAsync(
         Guid? KitchenId,

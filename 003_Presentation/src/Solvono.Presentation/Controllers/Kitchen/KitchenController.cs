@@ -1,6 +1,5 @@
 using System.Dynamic;
 using Solvono.Business.Abstract;
-using Solvono.DataObject.DTOs.Chat;
 using Solvono.DataObject.DTOs.Deal;
 using Solvono.DataObject.DTOs.Food;
 using Solvono.DataObject.DTOs.Kitchen;
@@ -13,7 +12,6 @@ using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.SuperAdmin.Promotion;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 

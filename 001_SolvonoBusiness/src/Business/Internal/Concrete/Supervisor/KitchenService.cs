@@ -1,9 +1,7 @@
 using AutoMapper;
 using Solvono.Business.Abstract;
-using Solvono.Business.Rules;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Response;
-using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
 using Solvono.DataObject.DTOs.SuperAdmin.Promotion;
 using Solvono.DataObject.DTOs.SuperAdmin.Report;
 using Solvono.DataObject.Entities;
@@ -11,7 +9,6 @@ using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Helpers.Pagination;
 using Solvono.Shared.Models.Pagination;
-using Solvono.Shared.Wrappers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
 using System.Linq.Expressions;
@@ -47,7 +44,7 @@ namespace Solvono.Business.Concrete
                             PageNumber = validFilter.PageNumber,
                             PageSize = validFilter.PageSize
                         },
-                        isTracking: true,
+                        asNoTracking: false,
                         cancellationToken: cancellationToken);
 
                     chatHistory = customerFilterResult.Item1;
@@ -67,7 +64,7 @@ namespace Solvono.Business.Concrete
                             PageNumber = validFilter.PageNumber,
                             PageSize = validFilter.PageSize
                         },
-                        isTracking: true,
+                        asNoTracking: false,
                         cancellationToken: cancellationToken);
 
                     chatHistory = riderFilterResult.Item1;
@@ -297,7 +294,7 @@ namespace Solvono.Business.Concrete
                 var user = await _userRepository.GetById(UserId, cancellationToken);
                 var validFilter = new PaginationFilter(filter.PageNumber, filter.PageSize);
 
-                Expression<Func<Promotion, bool>> filterCondition = promotion => promotion.Kitchen.UserId == UserId && promotion.Status != PromotionStatus.Deleted;
+                Expression<Func<Promotion, bool>> filterCondition = promotion => promotion.Kitchen.UserId == UserId && promotion.Status != OfferStatus.Deleted;
                 Func<IQueryable<Promotion>, IOrderedQueryable<Promotion>> orderBy = query => query.OrderByDescending(k => k.CreatedAt);
 
 
@@ -305,7 +302,7 @@ namespace Solvono.Business.Concrete
                     filterCondition,
                     orderBy,
                     validFilter,
-                    isTracking: true,
+                    asNoTracking: false,
                     cancellationToken
                 );
                 promotions = promotions.Select(b =>

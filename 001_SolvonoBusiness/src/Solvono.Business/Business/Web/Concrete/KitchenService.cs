@@ -4,24 +4,13 @@ using Solvono.Infrastructure.Repositories.Abstract.Generic;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Infrastructure.Repositories.Concrete;
-using Solvono.Infrastructure.Utilities;
 using Solvono.Shared.Constants;
-using SolvonoOrderServices.Infrastructure.Utilities;
 using Serilog;
 using Solvono.Infrastructure.Services.ObjectStorage;
 using Microsoft.Extensions.Configuration;
-using Solvono.Models.ResponseModels;
-using Solvono.Infrastructure.Repositories.Concrete.Stored_Procedures;
-using Solvono.Infrastructure.Repositories.Abstract.Stored_Procedures;
-using Solvono.Infrastructure.Repositories.Concrete.Stored_Repositories;
-using Solvono.Infrastructure.Repositories.Abstract.Stored_Repositories;
 using NetTopologySuite.Geometries;
 using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.Kitchen;
-using static Solvono.Shared.Utilities.MethodUtils;
-using Autofac.Core;
-using Solvono.Infrastructure.Utilities.Emails;
-using Solvono.Models.RequestModels;
 using Solvono.DataObject.DTOs.Stripe;
 using Microsoft.EntityFrameworkCore.Update.Internal;
 using Solvono.DataObject.DTOs.Customer;
@@ -30,7 +19,6 @@ using Solvono.Shared.Enums;
 using System.Buffers;
 using Newtonsoft.Json;
 using Solvono.DataObject.DTOs.Response;
-using Solvono.DataObject.DTOs.Rider.Documents;
 using Solvono.DataObject.DTOs.Order;
 using Solvono.DataObject.Entities;
 using static Solvono.Shared.Enums.GlobalEnums;
@@ -141,7 +129,7 @@ namespace Solvono.Business.Concrete
                 {
                     if (!order.RiderId.HasValue)
                     {
-                        order.DeliverBy = OrderDeliverBy.KITCHEN;
+                        order.DeliverBy = OrderDeliverBy.Kitchen;
                         order.OutForDeiveryTime = DateTime.UtcNow;
                          response.Message = "Order updated to out for delivery sucessfully";
                     }
@@ -296,7 +284,7 @@ namespace Solvono.Business.Concrete
 
                 else if (order.Status == OrderStatus.DELIVERED)
                 {
-                    if (order.DeliverBy == OrderDeliverBy.RIDER)
+                    if (order.DeliverBy == OrderDeliverBy.Solvono)
                     {
                         await _unitOfWork.RollbackAsync(cancellationToken);
                         response.Data = null;

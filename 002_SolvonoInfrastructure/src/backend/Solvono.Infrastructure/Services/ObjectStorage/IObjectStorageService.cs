@@ -7,6 +7,6 @@ public interface IObjectStorageService
 {
     Task<List<string>> GetAllFilesInDirectory(string directoryName);
     string GetObject(string filePath, int timeOutInMinutes = 30);
-    Task<ExpandoObject> CreateObject(string filePathAndName, IFormFile file);
+    Task<dynamic> CreateObject(string filePathAndName, IFormFile file);
     Task<ExpandoObject> RemoveObject(string filePathAndName);
 }
