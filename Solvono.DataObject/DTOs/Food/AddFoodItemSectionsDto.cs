@@ -3,6 +3,6 @@ namespace Solvono.DataObject.DTOs.Food
     public class AddFoodItemSectionsDto
     {
         public Guid FoodItemId { get; set; }
-        public string foodItemSectionDtos { get; set; }
+        public List<FoodItemSectionDto> foodItemSectionDtos { get; set; }
     }
 }

@@ -2,7 +2,7 @@ namespace Solvono.DataObject.DTOs.Food
 {
     public class AddFoodSectionOptionsDto
     {
-        public string foodItemSectionOptionDtos { get; set; }
+        public List<FoodItemSectionOptionDto> foodItemSectionOptionDtos { get; set; }
         public Guid FoodSectionId { get; set; }
     }
 }

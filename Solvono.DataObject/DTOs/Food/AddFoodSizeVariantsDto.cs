@@ -3,6 +3,6 @@ namespace Solvono.DataObject.DTOs.Food
     public class AddFoodSizeVariantsDto
     {
         public Guid FoodItemId { get; set; }
-        public string foodSizeVariantDtos { get; set; }
+        public List<FoodSizeVariantDto> foodSizeVariantDtos { get; set; }
     }
 }

@@ -2,7 +2,7 @@ namespace Solvono.DataObject.DTOs.Food
 {
     public class UpdateFoodItemSectionDto
     {
-        public string FoodItemSectionOptionDtos { get; set; }
+        public List<FoodItemSectionOptionDto> FoodItemSectionOptionDtos { get; set; }
         public bool? HasPrice { get; set; }
         public Guid Id { get; set; }
         public bool? IsRequired { get; set; }

@@ -44,6 +44,7 @@ public class AutoMapperProfile : Profile
         CreateMap<FoodItem, FoodDto>().ReverseMap();
         CreateMap<FoodItemSectionDto, FoodItemSection>().ForMember(dest => dest.FoodItemSectionOptions, opt => opt.MapFrom(src => src.FoodItemSectionOptionDtos));
         CreateMap<UpdateFoodItemSectionDto, FoodItemSection>().ForMember(dest => dest.FoodItemSectionOptions, opt => opt.MapFrom(src => src.FoodItemSectionOptionDtos));
+        CreateMap<FoodItemSection, FoodItemSectionViewModel>();
         CreateMap<FoodItemSectionOption, FoodItemSectionOptionDto>().ReverseMap();
         CreateMap<FoodItemSectionOption, AddFoodSectionOptionsDto>().ReverseMap();
         CreateMap<FoodItemSectionOption, FoodItemSectionOptionViewModel>().ReverseMap();
