@@ -98,7 +98,7 @@ namespace Solvono.Tests
                 (HttpMethod.Post, "kitchen/add-chat-history", JsonContent.Create(new { ChatMode = UserChatMode.Customer, KitcheChatId = Guid.NewGuid(), Chatting = new[] { new { Mode = UserChatMode.User, Message = "hello" } } })),
                 (HttpMethod.Post, "kitchen/add-promotion", JsonContent.Create(new { Name = TestData.Unique("promo"), Code = TestData.Unique("CODE"), Discount = 10, From = DateTime.UtcNow.AddDays(1), To = DateTime.UtcNow.AddDays(5) })),
                 (HttpMethod.Post, "kitchen/create-order-time-request", JsonContent.Create(new { OrderId = orderId, RquestTime = 10, Reason = "busy" })),
-                (HttpMethod.Put, "kitchen/update-order-status", Form(("OrderId", orderId.ToString()), ("status", ((int)OrderStatus.Accepted).ToString()))),
+                (HttpMethod.Put, "kitchen/update-order-status", Form(("Id", orderId.ToString()), ("status", ((int)OrderStatus.Accepted).ToString()))),
                 (HttpMethod.Put, "kitchen/availability-status?Status=false", null),
                 (HttpMethod.Put, "kitchen/dine-in?Status=true", null),
                 (HttpMethod.Put, "kitchen", Form(("Name", "New name"), ("Address", "1 Road"), ("LongitudeLatitude", "51.5,-0.12"))),
@@ -167,10 +167,25 @@ namespace Solvono.Tests
         {
             var (client, _) = await KitchenClientAsync();
 
-            var (status, message) = await CallAsync(client, HttpMethod.Put, "kitchen/update-order-status", Form(("OrderId", Guid.NewGuid().ToString()), ("status", ((int)OrderStatus.Accepted).ToString())));
+            var (status, message) = await CallAsync(client, HttpMethod.Put, "kitchen/update-order-status", Form(("Id", Guid.NewGuid().ToString()), ("status", ((int)OrderStatus.Accepted).ToString())));
 
             Assert.Equal(400, status);
             Assert.Equal("Order not found!", message);
+        }
+
+        [Fact]
+        public async Task UpdateOrderStatus_KitchenAcceptsItsPendingOrder()
+        {
+            var (client, kitchen) = await KitchenClientAsync();
+            Guid orderId;
+            using (var scope = factory.Services.CreateScope())
+                orderId = AddOrder(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>(), kitchen, OrderStatus.Pending).Id;
+
+            var (status, _) = await CallAsync(client, HttpMethod.Put, "kitchen/update-order-status", Form(("Id", orderId.ToString()), ("status", ((int)OrderStatus.Accepted).ToString())));
+
+            Assert.Equal(200, status);
+            using var check = factory.Services.CreateScope();
+            Assert.Equal(OrderStatus.Accepted, check.ServiceProvider.GetRequiredService<ApplicationDbContext>().Orders.Single(o => o.Id == orderId).Status);
         }
 
         [Fact]
