@@ -207,20 +207,27 @@ namespace Solvono.Tests
         }
 
         [Fact]
-        public async Task SearchRiderAgainJob_IsScheduledEveryMinute_AndRuns()
+        public async Task SearchRiderAgainJob_IsScheduledEveryMinute_AndPingsANearbyRiderForAWaitingOrder()
         {
+            var deviceToken = TestData.Unique("rider-device");
+            using (var scope = factory.Services.CreateScope())
+            {
+                var context = scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
+                var kitchen = TestData.AddKitchen(context);
+                var order = AddOrder(context, kitchen, OrderStatus.Accepted);
+                var riderUser = new User { Name = TestData.Unique("rider"), Email = TestData.Unique("rider") + "@test.local", RoleId = SolvonoInitialData.SolvonoRoles.Rider_Role_Key, Status = UserStatus.Active, Send_Push = true, TimeZone = "UTC", CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
+                context.Riders.Add(new Rider { User = riderUser, Is_Online = true, IsAvailable = true, LongitudeLatitude = kitchen.LongitudeLatitude, DeviceToken = deviceToken, CreatedAt = DateTime.UtcNow });
+                context.OrderRiderSearches.Add(new OrderRiderSearch { OrderId = order.Id, DemandLevel = "Normal", MaxRiders = 5, RadiusInKm = 5 });
+                context.SaveChanges();
+            }
             using var connection = JobStorage.Current.GetConnection();
-            var job = Hangfire.Storage.StorageConnectionExtensions.GetRecurringJobs(connection).Single(j => j.Id == "SearchRiderAgainJob");
-            Assert.Equal("*/1 * * * *", job.Cron);
+            Assert.Equal("*/1 * * * *", Hangfire.Storage.StorageConnectionExtensions.GetRecurringJobs(connection).Single(j => j.Id == "SearchRiderAgainJob").Cron);
 
             RecurringJob.TriggerJob("SearchRiderAgainJob");
-            var succeeded = false;
-            for (var i = 0; i < 60 && !succeeded; i++)
-            {
+            for (var i = 0; i < 60 && !FirebaseAdmin.Messaging.FirebaseMessaging.SentMessages.Any(m => m.Message.Token == deviceToken); i++)
                 await Task.Delay(1000);
-                succeeded = Hangfire.Storage.StorageConnectionExtensions.GetRecurringJobs(connection).Single(j => j.Id == "SearchRiderAgainJob").LastJobState == "Succeeded";
-            }
-            Assert.True(succeeded);
+
+            Assert.Contains(FirebaseAdmin.Messaging.FirebaseMessaging.SentMessages, m => m.Message.Token == deviceToken && m.Message.Notification.Title == NotificationConstants.OrderFirebaseNotification.NewOrder.Title);
         }
     }
 }

@@ -429,7 +429,25 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
                 OrderId = o.Id,
                 OrderNumber = o.InvoiceNo,
                 OrderAmount = o.GrandTotal,
-                OrderDate = o.CreatedAt
+                OrderDate = o.CreatedAt,
+                Id = o.Id,
+                GrandTotal = o.GrandTotal,
+                DeliveryFee = o.DeliveryFee,
+                Kitchen = new OrderNotificationKitchenViewModel
+                {
+                    Id = o.Kitchen.Id,
+                    Name = o.Kitchen.Name,
+                    Image = o.Kitchen.Image,
+                    Geolocation = o.Kitchen.LongitudeLatitude,
+                    Address = o.Kitchen.Address,
+                    Rating = new OrderKitchenRatingViewModel { TotalRatings = o.Kitchen.CustomerOrderReviews.Sum(r => r.Rating), RatedByUsers = o.Kitchen.CustomerOrderReviews.Count() }
+                },
+                Customer = new OrderNotificationDropToViewModel
+                {
+                    Id = o.CustomerId,
+                    Address = o.CustomerAddress.Address,
+                    Geolocation = o.CustomerAddress.LongitudeLatitude
+                }
             });
         return await query.FirstOrDefaultAsync(cancellationToken);
     }
