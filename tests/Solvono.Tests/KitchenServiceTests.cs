@@ -123,6 +123,24 @@ namespace Solvono.Tests
             };
             foreach (var (method, url, content) in calls)
                 if ((await CallAsync(client, method, url, content)).status == 500) failed.Add(url);
+
+            // deal and promotion made with the kitchen's own food and promotion
+            Guid variantId, promotionId;
+            using (var scope = factory.Services.CreateScope())
+            {
+                var context = scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
+                variantId = TestData.AddFood(context, kitchen, TestData.Unique("rice"), 4).SizeVariants.First().Id;
+                promotionId = context.Promotions.Single(p => p.KitchenId == kitchen.Id).Id;
+            }
+            var owned = new (HttpMethod method, string url, HttpContent content)[]
+            {
+                (HttpMethod.Post, "kitchen/add-deal", Form(("Name", "Deal"), ("From", DateTime.UtcNow.AddDays(1).ToString("o")), ("To", DateTime.UtcNow.AddDays(3).ToString("o")), ("DiscountType", "0"), ("ItemAvailability", "0"), ("FoodSizeVariantIds", variantId.ToString()))),
+                (HttpMethod.Get, $"kitchen/promotion-by-id?id={promotionId}", null),
+                (HttpMethod.Put, "kitchen/update-promotion-status", JsonContent.Create(new { Id = promotionId, status = OfferStatus.Active })),
+                (HttpMethod.Delete, $"kitchen/delete-promotion?id={promotionId}", null),
+            };
+            foreach (var (method, url, content) in owned)
+                if ((await CallAsync(client, method, url, content)).status == 500) failed.Add(url);
             Assert.Empty(failed);
         }
 

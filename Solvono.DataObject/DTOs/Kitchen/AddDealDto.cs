@@ -6,7 +6,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
 {
     public class AddDealDto
     {
-        public decimal DiscountType { get; set; }
+        public int DiscountType { get; set; }
         public List<Guid> FoodSizeVariantIds { get; set; }
         public DateTime From { get; set; }
         public IFormFile Image { get; set; }

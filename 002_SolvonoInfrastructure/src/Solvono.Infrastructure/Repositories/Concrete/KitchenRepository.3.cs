@@ -153,8 +153,8 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         {
             item.ImagePath = _objectStorageService.GetObject(item.ImagePath);
         }
-        item.StartDateTime = TimeZoneHelper.ConvertUtcToLocal(item.Kitchen.TimeZone, item.StartDateTime);
-        item.EndDateTime = TimeZoneHelper.ConvertUtcToLocal(item.Kitchen.TimeZone, item.EndDateTime);
+        item.StartDateTime = TimeZoneHelper.ConvertUtcToLocal(TimeZone, item.StartDateTime);
+        item.EndDateTime = TimeZoneHelper.ConvertUtcToLocal(TimeZone, item.EndDateTime);
 
 
         return item!;
