@@ -1,5 +1,3 @@
-using static Solvono.Shared.Enums.GlobalEnums;
-
 namespace Solvono.DataObject.DTOs.Rider
 {
     public class OrdersListDTO
