@@ -2,14 +2,18 @@ using System.Text;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
+using Hangfire;
+using Hangfire.PostgreSql;
 using Serilog;
 using Solvono.Business.Abstract;
+using Solvono.Business.Abstract.BackgroundJobsService;
 using Solvono.Business.Abstract.JwtToken;
 using Solvono.Business.Abstract.SuperAdmin;
 using Solvono.Business.Abstract.SuperAdmin.SubAdmin;
 using Solvono.Business.Common.Abstract;
 using Solvono.Business.Common.Concrete;
 using Solvono.Business.Concrete;
+using Solvono.Business.Concrete.BackgroundJobs;
 using Solvono.Business.Concrete.JwtToken;
 using Solvono.Business.Concrete.SuperAdmin;
 using Solvono.Business.Concrete.SuperAdmin.SubAdmin;
@@ -138,6 +142,10 @@ builder.Services.AddScoped<ISuperAdminService, SuperAdminService>();
 builder.Services.AddScoped<ITaxService, Solvono.Business.Concrete.SuperAdmin.TaxService>();
 builder.Services.AddScoped<IRoleManagmentService, RoleManagmentService>();
 builder.Services.AddScoped<IUserManagmentService, UserManagmentService>();
+builder.Services.AddScoped<IKitchenService, KitchenService>();
+builder.Services.AddScoped<IFoodService, FoodService>();
+builder.Services.AddScoped<ICategoryService, CategoryService>();
+builder.Services.AddScoped<IJobSchedulerService, JobSchedulerService>();
 #endregion
 
 #region Authentication and policies
@@ -170,6 +178,11 @@ builder.Services.AddAuthorization(options =>
 });
 #endregion
 
+#region Background jobs (Hangfire, storage in the same PostgreSQL)
+builder.Services.AddHangfire(config => config.UsePostgreSqlStorage(options => options.UseNpgsqlConnection(builder.Configuration.GetConnectionString("DefaultConnection"))));
+builder.Services.AddHangfireServer();
+#endregion
+
 builder.Services.AddHttpContextAccessor();
 builder.Services.AddControllers();
 
@@ -178,6 +191,7 @@ var app = builder.Build();
 using (var scope = app.Services.CreateScope())
 {
     InitialSeeder.Seeder(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
+    scope.ServiceProvider.GetRequiredService<IJobSchedulerService>().RecurringJobs();
 }
 
 app.UseSerilogRequestLogging();

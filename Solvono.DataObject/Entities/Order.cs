@@ -57,5 +57,7 @@ namespace Solvono.DataObject.Entities
         public string DeliveredImage { get; set; }
         public DateTime? OutForDeiveryTime { get; set; }
         public decimal RiderRevenueFromOrder { get; set; }
+        public string RejectReason { get; set; }
+        public CancelledBy? CancelledBy { get; set; }
     }
 }

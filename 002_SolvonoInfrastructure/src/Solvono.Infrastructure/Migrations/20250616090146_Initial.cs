@@ -200,25 +200,12 @@ namespace Solvono.Infrastructure.Migrations
                     Revenue = table.Column<bool>(type: "boolean", nullable: false),
                     UserId = table.Column<Guid>(type: "uuid", nullable: false),
                     formattedCreatedAt = table.Column<bool>(type: "boolean", nullable: false),
-                    solvonoNumber = table.Column<bool>(type: "boolean", nullable: false)
+                    solvonoNumber = table.Column<bool>(type: "boolean", nullable: false),
+                    PhoneNumber = table.Column<bool>(type: "boolean", nullable: false)
                 },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_RiderColumns", x => x.Id);
-                });
-
-            migrationBuilder.CreateTable(
-                name: "RiderDocumentType",
-                columns: table => new
-                {
-                    Id = table.Column<Guid>(type: "uuid", nullable: false),
-                    DisplayName = table.Column<string>(type: "text", nullable: true),
-                    IsOtherType = table.Column<bool>(type: "boolean", nullable: true),
-                    OthreDocumentName = table.Column<string>(type: "text", nullable: true)
-                },
-                constraints: table =>
-                {
-                    table.PrimaryKey("PK_RiderDocumentType", x => x.Id);
                 });
 
             migrationBuilder.CreateTable(
@@ -228,7 +215,8 @@ namespace Solvono.Infrastructure.Migrations
                     Id = table.Column<Guid>(type: "uuid", nullable: false),
                     CreatedBy = table.Column<Guid>(type: "uuid", nullable: true),
                     Name = table.Column<string>(type: "text", nullable: true),
-                    IsActive = table.Column<bool>(type: "boolean", nullable: false)
+                    IsActive = table.Column<bool>(type: "boolean", nullable: false),
+                    UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -360,7 +348,7 @@ namespace Solvono.Infrastructure.Migrations
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     CreatedBy = table.Column<Guid>(type: "uuid", nullable: false),
                     From = table.Column<decimal>(type: "numeric(18,2)", nullable: false),
-                    GeofenceId = table.Column<Guid>(type: "uuid", nullable: false),
+                    GeofenceId = table.Column<Guid>(type: "uuid", nullable: true),
                     IsActive = table.Column<bool>(type: "boolean", nullable: false),
                     Price = table.Column<decimal>(type: "numeric(18,2)", nullable: false),
                     To = table.Column<decimal>(type: "numeric(18,2)", nullable: false),
@@ -558,7 +546,8 @@ namespace Solvono.Infrastructure.Migrations
                     VerifiedReason = table.Column<string>(type: "text", nullable: true),
                     MiddleName = table.Column<string>(type: "text", nullable: true),
                     Has_OnlinePayment = table.Column<bool>(type: "boolean", nullable: false),
-                    Has_CashPayment = table.Column<bool>(type: "boolean", nullable: false)
+                    Has_CashPayment = table.Column<bool>(type: "boolean", nullable: false),
+                    Language = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -644,7 +633,11 @@ namespace Solvono.Infrastructure.Migrations
                     UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     UserId = table.Column<Guid>(type: "uuid", nullable: false),
                     VerifiedById = table.Column<Guid>(type: "uuid", nullable: true),
-                    PickTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: true)
+                    PickTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    ApprovalReason = table.Column<string>(type: "text", nullable: true),
+                    BlockReason = table.Column<string>(type: "text", nullable: true),
+                    VerifiedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    VerifiedReason = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -698,7 +691,8 @@ namespace Solvono.Infrastructure.Migrations
                     IsActive = table.Column<bool>(type: "boolean", nullable: false),
                     Name = table.Column<string>(type: "text", nullable: true),
                     Percentage = table.Column<decimal>(type: "numeric(18,2)", nullable: false),
-                    UserId = table.Column<Guid>(type: "uuid", nullable: false)
+                    UserId = table.Column<Guid>(type: "uuid", nullable: false),
+                    UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -802,7 +796,8 @@ namespace Solvono.Infrastructure.Migrations
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     Image = table.Column<string>(type: "text", nullable: true),
                     KitchenId = table.Column<Guid>(type: "uuid", nullable: false),
-                    Name = table.Column<string>(type: "text", nullable: true)
+                    Name = table.Column<string>(type: "text", nullable: true),
+                    UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -831,7 +826,8 @@ namespace Solvono.Infrastructure.Migrations
                     Name = table.Column<string>(type: "text", nullable: true),
                     SheduleFrom = table.Column<TimeSpan>(type: "interval", nullable: false),
                     SheduleTo = table.Column<TimeSpan>(type: "interval", nullable: false),
-                    To = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
+                    To = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
+                    UpdatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false)
                 },
                 constraints: table =>
                 {
@@ -1128,21 +1124,11 @@ namespace Solvono.Infrastructure.Migrations
                     CreatedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: false),
                     Image = table.Column<string>(type: "text", nullable: true),
                     RiderId = table.Column<Guid>(type: "uuid", nullable: false),
-                    Title = table.Column<string>(type: "text", nullable: true),
-                    Type = table.Column<string>(type: "text", nullable: true),
-                    Status = table.Column<string>(type: "text", nullable: true),
-                    ExpiryAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
-                    FileKey = table.Column<string>(type: "text", nullable: true),
-                    DocumentTypeId = table.Column<Guid>(type: "uuid", nullable: true)
+                    Title = table.Column<string>(type: "text", nullable: true)
                 },
                 constraints: table =>
                 {
                     table.PrimaryKey("PK_RiderDocuments", x => x.Id);
-                    table.ForeignKey(
-                        name: "FK_RiderDocuments_RiderDocumentType_DocumentTypeId",
-                        column: x => x.DocumentTypeId,
-                        principalTable: "RiderDocumentType",
-                        principalColumn: "Id");
                     table.ForeignKey(
                         name: "FK_RiderDocuments_Riders_RiderId",
                         column: x => x.RiderId,
@@ -1335,7 +1321,12 @@ namespace Solvono.Infrastructure.Migrations
                     AssignedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
                     AssignTimeoutMinutes = table.Column<int>(type: "integer", nullable: false),
                     ReportResolvedAt = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
-                    RiderRevenueFromOrder = table.Column<decimal>(type: "numeric", nullable: false)
+                    OrderCompletionTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    DeliveredImage = table.Column<string>(type: "text", nullable: true),
+                    OutForDeiveryTime = table.Column<DateTime>(type: "timestamp without time zone", nullable: true),
+                    RiderRevenueFromOrder = table.Column<decimal>(type: "numeric", nullable: false),
+                    RejectReason = table.Column<string>(type: "text", nullable: true),
+                    CancelledBy = table.Column<int>(type: "integer", nullable: true)
                 },
                 constraints: table =>
                 {
@@ -1369,27 +1360,6 @@ namespace Solvono.Infrastructure.Migrations
                         principalTable: "Riders",
                         principalColumn: "Id",
                         onDelete: ReferentialAction.Restrict);
-                });
-
-            migrationBuilder.CreateTable(
-                name: "RiderDocumentFile",
-                columns: table => new
-                {
-                    Id = table.Column<Guid>(type: "uuid", nullable: false),
-                    Key = table.Column<string>(type: "text", nullable: true),
-                    Name = table.Column<string>(type: "text", nullable: true),
-                    Extension = table.Column<string>(type: "text", nullable: true),
-                    IsPdf = table.Column<bool>(type: "boolean", nullable: false),
-                    RiderDocumentsId = table.Column<Guid>(type: "uuid", nullable: true)
-                },
-                constraints: table =>
-                {
-                    table.PrimaryKey("PK_RiderDocumentFile", x => x.Id);
-                    table.ForeignKey(
-                        name: "FK_RiderDocumentFile_RiderDocuments_RiderDocumentsId",
-                        column: x => x.RiderDocumentsId,
-                        principalTable: "RiderDocuments",
-                        principalColumn: "Id");
                 });
 
             migrationBuilder.CreateTable(
@@ -2381,16 +2351,6 @@ namespace Solvono.Infrastructure.Migrations
                 name: "IX_RiderCustomerReviews_RiderId",
                 table: "RiderCustomerReviews",
                 column: "RiderId");
-
-            migrationBuilder.CreateIndex(
-                name: "IX_RiderDocumentFile_RiderDocumentsId",
-                table: "RiderDocumentFile",
-                column: "RiderDocumentsId");
-
-            migrationBuilder.CreateIndex(
-                name: "IX_RiderDocuments_DocumentTypeId",
-                table: "RiderDocuments",
-                column: "DocumentTypeId");
 
             migrationBuilder.CreateIndex(
                 name: "IX_RiderDocuments_RiderId",

@@ -1,7 +1,6 @@
 using Solvono.Business.Abstract;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Response;
-using Solvono.DataObject.DTOs.SuperAdmin.Kitchen;
 using Solvono.Shared.Enums;
 using Solvono.Shared.Models.Pagination;
 using Microsoft.AspNetCore.Authorization;
