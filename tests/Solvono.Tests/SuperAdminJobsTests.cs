@@ -293,6 +293,37 @@ namespace Solvono.Tests
         }
 
         [Fact]
+        public async Task Kitchens_ListedByStatus_ApprovedThenBlocked()
+        {
+            var admin = await AdminClient();
+            var kitchen = NewKitchen();
+            Db(c => c.Users.Where(u => u.Id == kitchen.UserId).ExecuteUpdate(u => u.SetProperty(x => x.Status, UserStatus.NotVerified)));
+            var listed = await Call(admin, HttpMethod.Get, $"/superadmin/kitchen/all?status={UserStatus.NotVerified}&key=title&search={kitchen.Name}");
+            Assert.Equal(kitchen.Id, listed.GetProperty("data").GetProperty("responseData")[0].GetProperty("id").GetGuid());
+
+            Assert.Equal(409, Status(await Call(admin, HttpMethod.Put, $"/superadmin/kitchen/approve-kitchen?kitchenId={kitchen.Id}", new { accepted = false, reason = "no" })));
+            Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/kitchen/approve-kitchen?kitchenId={kitchen.Id}", new { accepted = true, reason = "fine" })));
+            Assert.Equal(UserStatus.Active, Db(c => c.Users.Single(u => u.Id == kitchen.UserId).Status));
+            Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/kitchen/block-kitchen?kitchenId={kitchen.Id}", new { accepted = true, reason = "spam" })));
+            Assert.Equal(("spam", UserStatus.Blocked), Db(c => c.Kitchens.Where(k => k.Id == kitchen.Id).Select(k => new { k.BlockReason, k.User.Status }).AsEnumerable().Select(k => (k.BlockReason, k.Status)).Single()));
+        }
+
+        [Fact]
+        public async Task Customers_ListedWithTheirUserRow_AndBlocked()
+        {
+            var admin = await AdminClient();
+            var user = new User { Name = TestData.Unique("customer"), Email = TestData.Unique("customer") + "@test.local", RoleId = SolvonoInitialData.SolvonoRoles.Customer_Role_Key, Status = UserStatus.Pending, TimeZone = "UTC", CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
+            var customer = Db(c => { var added = new Customer { User = user, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow }; c.Customers.Add(added); c.SaveChanges(); return added; });
+
+            var row = (await Call(admin, HttpMethod.Get, $"/superadmin/customer/all?status={UserStatus.Pending}&key=Email&search={user.Email}")).GetProperty("data").GetProperty("responseData")[0];
+            Assert.Equal((customer.Id, user.Name), (row.GetProperty("id").GetGuid(), row.GetProperty("name").GetString()));
+
+            Assert.Equal(400, Status(await Call(admin, HttpMethod.Put, $"/superadmin/customer/block-customer?customerId={customer.Id}", new { blockReason = "" })));
+            Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/customer/block-customer?customerId={customer.Id}", new { blockReason = "spam" })));
+            Assert.Equal(UserStatus.Blocked, Db(c => c.Users.Single(u => u.Id == user.Id).Status));
+        }
+
+        [Fact]
         public async Task AppUsers_AreKeptOutOfSuperAdminRoutes()
         {
             var kitchen = NewKitchen();

@@ -20,6 +20,11 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         private Dictionary<Guid, double> riderRatings = new();
         private Dictionary<Guid, int> riderRatedBy = new();
 
+        // The admin's customer list shows the customer's user row
+        static CustomerRepository() => TypeAdapterConfig<Customer, CustomerViewModel>.NewConfig()
+            .Map(d => d.Email, s => s.User.Email).Map(d => d.Name, s => s.User.Name).Map(d => d.JoiningDate, s => s.User.CreatedAt)
+            .Map(d => d.OtpVerified, s => s.User.Is_EmailOtpVerified).Map(d => d.SolvonoNum, s => s.User.SolvonoNumber).Map(d => d.Status, s => s.User.Status);
+
         #region Me
 
         public async Task<CustomerMeViewModel?> GetCustomerMeAsync(Guid UserId, CancellationToken cancellationToken = default)
@@ -75,9 +80,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             if (orderBy != null)
                 query = orderBy(query);
 
-            var records = await query.ApplyPagination(validFilter).Select(selector).ToListAsync(cancellationToken);
+            var records = await query.ApplyPagination(validFilter).Select(selector).ProjectToType<TResult>().ToListAsync(cancellationToken);
 
-            return (records.Adapt<List<TResult>>(), totalRecords);
+            return (records, totalRecords);
         }
 
         #endregion
