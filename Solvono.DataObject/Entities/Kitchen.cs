@@ -10,6 +10,7 @@ namespace Solvono.DataObject.Entities
         public string Address2 { get; set; }
         public string Apartment { get; set; }
         public string ApprovalReason { get; set; }
+        public string AdditionalNotes { get; set; }
         public string Biography { get; set; }
         public User BlockBy { get; set; }
         public Guid? BlockById { get; set; }

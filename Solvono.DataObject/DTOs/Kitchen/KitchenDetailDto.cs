@@ -1,4 +1,5 @@
 using Solvono.DataObject.DTOs.Geofence;
+using Solvono.Shared.Enums;
 
 namespace Solvono.DataObject.DTOs.Kitchen
 {
@@ -27,7 +28,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
         public string Revenue { get; set; }
         public string SolvonoNum { get; set; }
         public string State { get; set; }
-        public string Status { get; set; }
+        public GlobalEnums.UserStatus Status { get; set; }
         public int TotalOrders { get; set; }
         public DateTime UpdatedAt { get; set; }
     }

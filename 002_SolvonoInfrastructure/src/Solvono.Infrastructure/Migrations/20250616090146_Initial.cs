@@ -515,6 +515,7 @@ namespace Solvono.Infrastructure.Migrations
                     Address2 = table.Column<string>(type: "text", nullable: true),
                     Apartment = table.Column<string>(type: "text", nullable: true),
                     ApprovalReason = table.Column<string>(type: "text", nullable: true),
+                    AdditionalNotes = table.Column<string>(type: "text", nullable: true),
                     Biography = table.Column<string>(type: "text", nullable: true),
                     BlockById = table.Column<Guid>(type: "uuid", nullable: true),
                     BlockReason = table.Column<string>(type: "text", nullable: true),

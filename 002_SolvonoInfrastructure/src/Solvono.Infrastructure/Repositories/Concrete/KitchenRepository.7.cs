@@ -2,10 +2,14 @@ using Solvono.DataObject.DTOs.Geofence;
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Data;
+#if OTHER_PROGRAM // the mapper GetPagedKitchensAsync calls
 using Solvono.Infrastructure.Mapper;
+#endif
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
+#if OTHER_PROGRAM
 using Solvono.Shared.Models.Common;
+#endif
 using Solvono.Shared.Models.Pagination;
 using Microsoft.EntityFrameworkCore;
 using System.Linq.Expressions;
@@ -14,6 +18,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete;
 
 public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
 {
+#if OTHER_PROGRAM // needs a mapper (Solvono.Infrastructure.Mapper) this program doesn't have; GetAllKitchenWithCountAsync is the member the services call
     public async Task<(List<KitchenDetailDto> kitchens, int totalCount)> GetPagedKitchensAsync(PaginationFilter validFilter, bool asNoTracking, Expression<Func<Kitchen, bool>>? queryFilter, Func<IQueryable<Kitchen>, IOrderedQueryable<Kitchen>> orderBy, CancellationToken cancellationToken)
     {
         IQueryable<Kitchen> kitchensQuery = _context.Kitchens;
@@ -28,7 +33,8 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         var kitchens = await kitchensQuery.Select(k => k.ToKitchenDetailDto()).ToListAsync(cancellationToken);
         return (kitchens, kitchensTotalCount);
     }
-    public async Task<AllGeofencesViewModel> GetAllGeofencesAsync(CancellationToken cancellationToken)
+#endif
+    public async Task<AllGeofencesViewModel> GetAllGeofences(CancellationToken cancellationToken)
     {
         return new AllGeofencesViewModel
         {
@@ -47,7 +53,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             }).ToListAsync(cancellationToken)
         };
     }
-    public async Task<string[]> DeleteKitchenWithRelationsAsync(Guid KitchenId, CancellationToken cancellationToken)
+    public async Task<string[]> DeleteFoodDeletedDealsAsync(Guid KitchenId, CancellationToken cancellationToken)
     {
         var dealIds = await _context.DealFoods
         .Where(d => d.Deal.KitchenId == KitchenId && !_context.SizeVariants.Any(sv => sv.Id == d.FoodSizeVariantId))
@@ -68,8 +74,10 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
         return [];
     }
+#if OTHER_PROGRAM // a Messages table this program doesn't have
     public async Task DeleteKitchenMessagesAsync(Guid[] messagesIds, CancellationToken cancellationToken)
     {
         await _context.Messages.Where(m => messagesIds.Contains(m.Id)).ExecuteDeleteAsync(cancellationToken);
     }
+#endif
 }

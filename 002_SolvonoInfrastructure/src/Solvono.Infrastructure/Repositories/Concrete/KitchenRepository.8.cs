@@ -1,6 +1,8 @@
 using Solvono.DataObject.DTOs.Kitchen;
 using Solvono.DataObject.DTOs.Order;
+#if OTHER_PROGRAM // the revenue rows GetKitchenRevenueData makes
 using Solvono.DataObject.DTOs.SuperAdmin.Dashboard;
+#endif
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Extensions;
 using Solvono.Infrastructure.Repositories.Abstract;
@@ -73,6 +75,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             return (pagedKitchens, totalRecords);
         }
 
+#if OTHER_PROGRAM // another program's: revenue by weekday from wallet transactions and orders of shop users with cake items; called by nothing
         public async Task<List<DashboarRevenue>> GetKitchenRevenueData(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken)
         {
             // Fetch transactions with valid orders without using navigation property filtering
@@ -249,5 +252,6 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             return (orders, totalRecords);
         }
+#endif
     }
 }

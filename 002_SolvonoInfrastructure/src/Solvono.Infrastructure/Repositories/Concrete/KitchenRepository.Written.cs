@@ -166,38 +166,10 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
     #region Super admin
 
+    // The kitchen list as KitchenRepository.8 pages it
     public async Task<(List<KitchenDetailDto>, int)> GetAllKitchenWithCountAsync(Expression<Func<Kitchen, bool>> queryFilter, Func<IQueryable<Kitchen>, IOrderedQueryable<Kitchen>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
-        var query = _context.Kitchens.ApplyTracking(asNoTracking).Where(queryFilter ?? (k => true));
-        int count = await query.CountAsync(cancellationToken);
-        query = orderBy != null ? orderBy(query) : query.OrderByDescending(k => k.CreatedAt);
-
-        var kitchens = await query.ApplyPagination(validFilter).Select(k => new KitchenDetailDto
-        {
-            Id = k.Id,
-            KitchenName = k.Name,
-            OwnerName = k.User.Name,
-            SolvonoNum = k.User.SolvonoNumber,
-            Email = k.User.Email,
-            License = k.License,
-            PhoneNumber = k.PhoneNumber,
-            LongitudeLatitude = k.LongitudeLatitude,
-            Address = k.Address,
-            City = k.City,
-            State = k.State,
-            Country = k.Country,
-            Biography = k.Biography,
-            BlockReason = k.BlockReason,
-            ApprovalReason = k.ApprovalReason,
-            Commission = k.Commisiion,
-            Status = k.User.Status.ToString(),
-            CreatedAt = k.CreatedAt,
-            UpdatedAt = k.UpdatedAt,
-            TotalOrders = k.Orders.Count,
-            Revenue = k.Orders.Sum(o => o.GrandTotal).ToString("N0")
-        }).ToListAsync(cancellationToken);
-
-        return (kitchens, count);
+        return await GetAllKitchenPaginated(validFilter, asNoTracking, queryFilter, orderBy, cancellationToken);
     }
 
     public async Task<KitchenViewModel> GetKitchenData(Guid kitchenId, CancellationToken cancellationToken = default)
@@ -251,20 +223,6 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
         return await GetKitchensWithinGeofence(coordinates.Min(c => c.Lattitude), coordinates.Max(c => c.Lattitude),
             coordinates.Min(c => c.Longitude), coordinates.Max(c => c.Longitude), cancellationToken);
-    }
-
-    public async Task<AllGeofencesViewModel> GetAllGeofences(CancellationToken cancellationToken)
-    {
-        return new AllGeofencesViewModel
-        {
-            Geofences = await _context.Geofences.AsNoTracking()
-                .Select(g => new GeofenceViewModel
-                {
-                    Id = g.Id,
-                    Name = g.Name,
-                    Coordinates = g.Coordinates.Select(c => new GeofenceCoordinatesViewModel { Latitude = c.Lattitude, Longitude = c.Longitude }).ToList()
-                }).ToListAsync(cancellationToken)
-        };
     }
 
     #endregion
@@ -351,27 +309,6 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         foreach (var group in amounts.GroupBy(a => a.Date.DayOfWeek))
             byDay[group.Key].Progress = group.Sum(a => a.Amount);
         return byDay.Values.ToList();
-    }
-
-    #endregion
-
-    #region Deals
-
-    public async Task<string[]> DeleteFoodDeletedDealsAsync(Guid KitchenId, CancellationToken cancellationToken)
-    {
-        var dealIds = await _context.DealFoods
-            .Where(d => d.Deal.KitchenId == KitchenId && !_context.SizeVariants.Any(sv => sv.Id == d.FoodSizeVariantId))
-            .Select(df => df.DealId)
-            .Distinct()
-            .ToListAsync(cancellationToken);
-
-        if (!dealIds.Any())
-            return [];
-
-        await _context.DealFoods.Where(df => dealIds.Contains(df.DealId)).ExecuteDeleteAsync(cancellationToken);
-        var imagePaths = await _context.Deals.Where(d => dealIds.Contains(d.Id)).Select(d => d.Image).ToArrayAsync(cancellationToken);
-        await _context.Deals.Where(d => dealIds.Contains(d.Id)).ExecuteDeleteAsync(cancellationToken);
-        return imagePaths;
     }
 
     #endregion

@@ -22,10 +22,21 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             OrderStatus.OutForDelivery
         };
 
-        public async Task<RiderCurrentOrderViewModel> GetCurrentOrderAsync(Guid RiderId, bool asNoTracking = true, CancellationToken cancellationToken = default)
+        public Task<RiderCurrentOrderViewModel> GetCurrentOrderAsync(Guid RiderId, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
-            return await _context.Orders.ApplyTracking(asNoTracking)
-                .Where(o => o.RiderId == RiderId && CurrentOrderStatuses.Contains(o.Status))
+            return CurrentOrders(RiderId, null, asNoTracking).FirstOrDefaultAsync(cancellationToken);
+        }
+
+        public Task<RiderCurrentOrderViewModel> GetCurrentOrderByIdAsync(Guid RiderId, Guid orderid, bool asNoTracking = true, CancellationToken cancellationToken = default)
+        {
+            return CurrentOrders(RiderId, orderid, asNoTracking).FirstOrDefaultAsync(cancellationToken);
+        }
+
+        // The rider's current orders (or the one asked for), newest change first
+        private IQueryable<RiderCurrentOrderViewModel> CurrentOrders(Guid riderId, Guid? orderId, bool asNoTracking)
+        {
+            return _context.Orders.ApplyTracking(asNoTracking)
+                .Where(o => o.RiderId == riderId && CurrentOrderStatuses.Contains(o.Status) && (orderId == null || o.Id == orderId))
                 .OrderByDescending(o => o.UpdatedAt)
                 .Select(o => new RiderCurrentOrderViewModel
                 {
@@ -51,40 +62,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     },
                     StoreLocation = o.Kitchen.Address,
                     CustomerOrderLocation = o.CustomerAddress != null ? o.CustomerAddress.Address : null
-                })
-                .FirstOrDefaultAsync(cancellationToken);
-        }
-
-        public async Task<RiderCurrentOrderViewModel> GetCurrentOrderByIdAsync(Guid RiderId, Guid orderid, bool asNoTracking = true, CancellationToken cancellationToken = default)
-        {
-            return await _context.Orders.ApplyTracking(asNoTracking)
-                .Where(o => o.Id == orderid && o.RiderId == RiderId && CurrentOrderStatuses.Contains(o.Status))
-                .Select(o => new RiderCurrentOrderViewModel
-                {
-                    CustomerOrderIdentifier = o.Id.ToString(),
-                    OrderNumber = o.InvoiceNo,
-                    OrderStatusType = o.Status.ToString(),
-                    OrderDateTime = o.CreatedAt,
-                    OrderTotalAmount = o.GrandTotal,
-                    IsAssignedToRider = o.RiderId != null,
-                    RiderName = o.Rider.User.Name,
-                    Customer = new CustomerOrderCustomerViewModel
-                    {
-                        CustomerOrderCustomerIdentifier = o.CustomerId.ToString(),
-                        FullName = o.Customer.User.Name,
-                        EmailAddress = o.Customer.User.Email,
-                        Mobile = o.Customer.PhoneNumber
-                    },
-                    Store = new CustomerOrderStoreViewModel
-                    {
-                        StoreIdentifier = o.KitchenId.ToString(),
-                        StoreName = o.Kitchen.Name,
-                        Mobile = o.Kitchen.PhoneNumber
-                    },
-                    StoreLocation = o.Kitchen.Address,
-                    CustomerOrderLocation = o.CustomerAddress != null ? o.CustomerAddress.Address : null
-                })
-                .FirstOrDefaultAsync(cancellationToken);
+                });
         }
 
         public async Task<List<TrackOrdersViewModel>> GetMultipleTrackOrdersAsync(List<Guid> orderIdentifiers, CancellationToken cancellationToken)
