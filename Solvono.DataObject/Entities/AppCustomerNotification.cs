@@ -13,7 +13,7 @@ namespace Solvono.DataObject.Entities
         public NotificationPushStatus Push { get; set; }
         public string Title { get; set; }
         public string Type { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public bool IsRead { get; set; }
     }
 }

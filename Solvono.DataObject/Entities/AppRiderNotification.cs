@@ -5,7 +5,7 @@ namespace Solvono.DataObject.Entities
     public class AppRiderNotification
     {
         public Guid Id { get; set; } = Guid.NewGuid();
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public string Details { get; set; }
         public Order Order { get; set; }
         public Guid? OrderId { get; set; }

@@ -7,7 +7,7 @@ namespace Solvono.DataObject.Entities
         public string DeviceToken { get; set; }
         public string Image { get; set; }
         public string PhoneNumber { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public DateTime UpdatedAt { get; set; }
         public User User { get; set; }
         public Guid UserId { get; set; }

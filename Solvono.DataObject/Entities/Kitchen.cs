@@ -19,7 +19,7 @@ namespace Solvono.DataObject.Entities
         public string City { get; set; }
         public decimal Commisiion { get; set; }
         public string Country { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public DeliveryType DeliveryType { get; set; }
         public string DeviceToken { get; set; }
         public bool DineIn { get; set; }

@@ -13,7 +13,7 @@ namespace Solvono.DataObject.Entities
         public Guid? BlockById { get; set; }
         public string City { get; set; }
         public string Country { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public string DeviceToken { get; set; }
         public ICollection<RiderDocuments> Documents { get; set; }
         public string FirstName { get; set; }

@@ -9,7 +9,7 @@ namespace Solvono.DataObject.Entities
         public ICollection<Customer> BlockCustomers { get; set; }
         public ICollection<Kitchen> BlockKitchens { get; set; }
         public ICollection<Rider> BlockRiders { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public string Currency { get; set; }
         public string Email { get; set; }
         public string EmailOtp { get; set; }

@@ -4,7 +4,7 @@ namespace Solvono.DataObject.Entities
     {
         public Guid Id { get; set; } = Guid.NewGuid();
         public decimal Balance { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public bool IsActive { get; set; }
         public DateTime UpdatedAt { get; set; }
         public User User { get; set; }
