@@ -450,7 +450,7 @@ namespace Solvono.Business.Concrete
                 }
 
                 //Is previously reviewed
-                if (await _riderRepository.GetReviewToCustomerExistsAsync(UserId, reviewDto.OrderId, reviewDto.CustomerId, cancellationToken))
+                if (await _riderRepository.GetReviewToCustomerExistsAsync(await _riderRepository.GetRiderIdByUserIdAsync(UserId) ?? Guid.Empty, reviewDto.OrderId, reviewDto.CustomerId, cancellationToken))
                 {
                     response.Status = 400;
                     response.Data = null;
