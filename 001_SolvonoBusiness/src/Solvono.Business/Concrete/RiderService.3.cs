@@ -384,6 +384,7 @@ namespace Solvono.Business.Concrete
 
                         // e: Rider->DELIVERY FEE TO WALLET
                         riderWalletAddup = Order.DeliveryFee - KitchenDeliveryCommission; ;
+                        Order.RiderRevenueFromOrder = riderWalletAddup;
                         RiderWallet.Balance += riderWalletAddup;
 
                         var RiderTransaction = new WalletTransaction

@@ -560,13 +560,13 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         if (startDate.HasValue && endDate.HasValue)
         {
             totalOrders = await _context.Orders
-       .CountAsync(o => o.RiderId == RiderId && o.Status == Order_Status.Delivered &&
+       .CountAsync(o => o.RiderId == RiderId && o.Status == Order_Status.Completed &&
                         o.CreatedAt >= startDate.Value && o.CreatedAt <= endDate.Value, cancellationToken);
         }
         else
         {
             totalOrders = await _context.Orders
-            .CountAsync(o => o.RiderId == RiderId && o.Status == Order_Status.Delivered, cancellationToken);
+            .CountAsync(o => o.RiderId == RiderId && o.Status == Order_Status.Completed, cancellationToken);
         }
         return totalOrders;
     }
@@ -592,14 +592,14 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         if (startDate.HasValue && endDate.HasValue)
         {
             totalEarning = await _context.Orders
-       .Where(o => o.RiderId == RiderId && o.Status == Order_Status.Delivered &&
+       .Where(o => o.RiderId == RiderId && o.Status == Order_Status.Completed &&
                         o.CreatedAt >= startDate.Value && o.CreatedAt <= endDate.Value)
        .SumAsync(o => o.RiderRevenueFromOrder, cancellationToken);
         }
         else
         {
             totalEarning = await _context.Orders
-            .Where(o => o.RiderId == RiderId && o.Status == Order_Status.Delivered)
+            .Where(o => o.RiderId == RiderId && o.Status == Order_Status.Completed)
            .SumAsync(o => o.RiderRevenueFromOrder, cancellationToken);
         }
         return totalEarning;
@@ -662,13 +662,13 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         if (startDate.HasValue && endDate.HasValue)
         {
             return await _context.Orders
-                .Where(o => o.RiderId == RiderId && o.Status == Order_Status.Delivered && o.CreatedAt >= startDate.Value && o.CreatedAt <= endDate.Value)
+                .Where(o => o.RiderId == RiderId && o.Status == Order_Status.Completed && o.CreatedAt >= startDate.Value && o.CreatedAt <= endDate.Value)
                 .SumAsync(o => o.GrandTotal, cancellationToken);
         }
         else
         {
             return await _context.Orders
-                .Where(o => o.RiderId == RiderId && o.Status == Order_Status.Delivered)
+                .Where(o => o.RiderId == RiderId && o.Status == Order_Status.Completed)
                 .SumAsync(o => o.GrandTotal, cancellationToken);
         }
     }
