@@ -16,6 +16,7 @@ namespace Solvono.DataObject.DTOs.Kitchen
         public DateTime CreatedAt { get; set; }
         public string Email { get; set; }
         public string FormattedCreatedAt { get; set; }
+        public string FormattedUpdatedAt { get; set; }
         public Guid Id { get; set; }
         public GeofenceVM KitchenGeofence { get; set; }
         public string KitchenName { get; set; }

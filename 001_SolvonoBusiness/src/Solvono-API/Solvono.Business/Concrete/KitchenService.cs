@@ -116,7 +116,7 @@ namespace Solvono.Business.Concrete
                         k.CreatedAt = _timeZoneHelper.ConvertUtcToUserLocalTime(user.TimeZone, k.CreatedAt);
                         k.UpdatedAt = _timeZoneHelper.ConvertUtcToUserLocalTime(user.TimeZone, k.UpdatedAt);
                         k.FormattedCreatedAt = k.CreatedAt.ToString("dd/MM/yyyy, hh:mm:ss tt");
-                        k.FormattedCreatedAt = k.UpdatedAt.ToString("dd/MM/yyyy, hh:mm:ss tt");
+                        k.FormattedUpdatedAt = k.UpdatedAt.ToString("dd/MM/yyyy, hh:mm:ss tt");
                         k.NewRequestCount = PendingKitchens != 0 ? PendingKitchens : 0;
                         return k;
                     }).ToList();
