@@ -41,6 +41,12 @@ public class KitchenController : ControllerBase
         return _kitchenService.GetZoneDataAsync(cancellationToken);
     }
 
+    [HttpGet("images")]
+    public Task<ResponseDto<List<KitchenImagesViewModel>>> GetKitchenImages(CancellationToken cancellationToken)
+    {
+        return _kitchenService.GetKitchenImagesAsync(cancellationToken);
+    }
+
     [HttpGet("wallet-history")]
     public Task<ResponseDto<Response<List<WalletTransactionViewModel>>>> WalletHistory(
         [FromQuery] PaginationFilter filter,

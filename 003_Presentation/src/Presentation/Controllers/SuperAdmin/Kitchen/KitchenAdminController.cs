@@ -38,12 +38,6 @@ namespace Solvono.Presentation.Controllers.SuperAdmin.Kitchen
             return await _kitchenService.GetKitchenData(kitchenId, startdate, enddate, cancellationToken);
         }
 
-        [HttpGet("images")]
-        public async Task<ResponseDto<List<KitchenImagesViewModel>>> GetKitchenImagesAsync(CancellationToken cancellationToken)
-        {
-            return await _kitchenService.GetKitchenImagesAsync(cancellationToken);
-        }
-
         [HttpPut("approve-kitchen")]
         public async Task<ResponseDto<string>> ApproveOrRejectKitchenRequestAsync([FromQuery] Guid kitchenId, [FromBody] KitchenRequestDto dto, CancellationToken cancellationToken)
         {
