@@ -21,6 +21,7 @@ namespace Solvono.Business.Concrete
         {
             _unitOfWork = this.unitOfWork = unitOfWork;
             _mapper = this.mapper = mapper;
+            _logger = Serilog.Log.Logger;
         }
 
         public BaseService(IUnitOfWork unitOfWork, IJwtToken jwtToken, IMapper mapper)
