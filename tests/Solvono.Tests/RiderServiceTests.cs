@@ -19,7 +19,7 @@ namespace Solvono.Tests
         private static readonly HttpClient StandIn = new() { BaseAddress = new Uri("http://127.0.0.1:12111"), DefaultRequestHeaders = { { "Authorization", "Bearer sk_test_standin" } } };
         private static T Get<T>(IServiceScope scope) => scope.ServiceProvider.GetRequiredService<T>();
 
-        private static Rider AddRider(ApplicationDbContext context, UserStatus status = UserStatus.Active, decimal balance = 0)
+        internal static Rider AddRider(ApplicationDbContext context, UserStatus status = UserStatus.Active, decimal balance = 0)
         {
             var user = new User
             {
@@ -36,7 +36,7 @@ namespace Solvono.Tests
             return rider;
         }
 
-        private static Order AddOrder(ApplicationDbContext context, Kitchen kitchen, Guid? riderId, OrderStatus status)
+        internal static Order AddOrder(ApplicationDbContext context, Kitchen kitchen, Guid? riderId, OrderStatus status)
         {
             var customerUser = new User
             {

@@ -28,7 +28,7 @@ namespace Solvono.Tests
 
         private Task<HttpClient> AdminClient() => ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
 
-        private static async Task<JsonElement> Call(HttpClient client, HttpMethod method, string url, object body = null)
+        internal static async Task<JsonElement> Call(HttpClient client, HttpMethod method, string url, object body = null)
         {
             var request = new HttpRequestMessage(method, url);
             if (body is HttpContent content) request.Content = content;
