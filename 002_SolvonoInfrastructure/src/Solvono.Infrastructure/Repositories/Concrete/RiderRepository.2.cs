@@ -70,12 +70,21 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 UserId = rider.UserId,
                 IsAvailable = rider.IsAvailable,
                 Status = rider.User.Status,
-                FirstName = rider.User.FirstName,
-                LastName = rider.User.LastName,
+                FirstName = rider.FirstName,
+                MiddleName = rider.MiddleName,
+                LastName = rider.LastName,
                 Email = rider.User.Email!,
                 PhoneNumber = rider.User.PhoneNumber,
                 ProfileImageKey = rider.User.ProfileImageKey,
                 Address = rider.Address,
+                Biography = rider.Biography,
+                LongitudeLatitude = rider.LongitudeLatitude,
+                TimeZone = rider.User.TimeZone,
+                vehicalType = rider.RiderVehicles!.Select(vehicle => vehicle.VehicalType.ToString()).FirstOrDefault(),
+                VehicleModel = rider.RiderVehicles!.Select(vehicle => vehicle.VehicleModel).FirstOrDefault(),
+                VehicleNumber = rider.RiderVehicles!.Select(vehicle => vehicle.VehicleNumber).FirstOrDefault(),
+                LicenseNumber = rider.RiderVehicles!.Select(vehicle => vehicle.LicenseNumber).FirstOrDefault(),
+                RiderDocuments = rider.Documents!.Select(document => new RiderDocumentViewModel { Id = document.Id, Image = document.Image }).ToList(),
                 Vehicles = rider.RiderVehicles!.Select(vehicle => new RiderVehicleDetailsViewModel
                 {
                     Id = vehicle.Id,
@@ -292,7 +301,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 .Select(r => new RiderViewModel
                 {
                     RiderId = r.Id,
+                    Id = r.Id,
                     CreatedDate = r.CreatedAt,
+                    CreatedAt = r.CreatedAt,
                     Rider = r.User.FirstName,
                     Status = r.User.Status.ToString(),
                     IsActive= r.User.Status==UserStatus.Active,
