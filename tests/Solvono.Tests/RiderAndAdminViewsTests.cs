@@ -86,6 +86,7 @@ namespace Solvono.Tests
             var details = Data(await Call(admin, HttpMethod.Get, $"superadmin/rider/get-rider?riderId={rider.Id}"));
 
             Assert.Equal((rider.Id, DateTime.UtcNow.Date), (row.GetProperty("id").GetGuid(), row.GetProperty("createdAt").GetDateTime().Date));
+            Assert.Equal((rider.Id, DateTime.UtcNow.ToString("MMMM dd, yyyy")), (details.GetProperty("viewModel").GetProperty("id").GetGuid(), details.GetProperty("viewModel").GetProperty("formattedCreatedAt").GetString()));
             Assert.Equal((1, 3m, 20m), (details.GetProperty("deliveredOrder").GetInt32(), details.GetProperty("totalEarning").GetDecimal(), details.GetProperty("revenue").GetDecimal()));
         }
 

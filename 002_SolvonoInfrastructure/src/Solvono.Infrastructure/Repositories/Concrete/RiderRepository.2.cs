@@ -339,7 +339,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 .Select(r => new RiderViewModel
                 {
                     RiderId = r.Id,
+                    Id = r.Id,
                     CreatedDate = r.CreatedAt,
+                    CreatedAt = r.CreatedAt,
                     Rider = r.User.FirstName+ " "+r.User.LastName,
                     Status = r.User.Status.ToString(),
                     IsActive = r.User.Status == UserStatus.Active,
