@@ -109,7 +109,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 ProfileImageKey = rider.User.ProfileImageKey,
                 Status = rider.User.Status
 
-            }).FirstOrDefault(x => x.UserId == RiderId && x.Status == UserStatus.Active)!;
+            }).FirstOrDefault(x => x.Id == RiderId && x.Status == UserStatus.Active)!;
         }
 
         public async Task<List<RiderVehicle>> GetRiderVehiclesAsync(Expression<Func<RiderVehicle, bool>>? filter = null, Func<IQueryable<RiderVehicle>, IOrderedQueryable<RiderVehicle>>? orderBy = null, bool asNoTracking = true, CancellationToken cancellationToken = default)
