@@ -415,7 +415,18 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             .Where(k => k.UserId == userId)
             .Select(k => new KitchenDataViewModel
             {
+                Id = k.Id,
                 Name = k.Name,
+                FirstName = k.FirstName,
+                MiddleName = k.MiddleName,
+                LastName = k.LastName,
+                Biography = k.Biography,
+                PhoneNumber = k.PhoneNumber,
+                FoodHandlersPermit = k.FoodHandlersPermit,
+                SocialSecurityNumber = k.SocialSecurityNumber,
+                Image = k.Image,
+                IsAvailable = k.IsAvailable,
+                DeliveryType = k.DeliveryType.ToString(),
                 Status = (int)k.User.Status,
                 ImgUrl = k.Image ?? string.Empty,
                 License = k.License,
