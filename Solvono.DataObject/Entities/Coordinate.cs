@@ -2,7 +2,7 @@ namespace Solvono.DataObject.Entities
 {
     public class Coordinate
     {
-        public Guid Id { get; set; } = Guid.NewGuid();
+        public int Id { get; set; }
         public Geofence Geofence { get; set; }
         public Guid GeofenceId { get; set; }
         public double Lattitude { get; set; }
