@@ -309,8 +309,8 @@ namespace Solvono.Tests
         {
             var (scope, context) = await Scope(factory);
             using var _ = scope;
-            var approved = AddRider(context, UserStatus.PendingApproval);
-            var rejected = AddRider(context, UserStatus.PendingApproval);
+            var approved = AddRider(context, UserStatus.Pending);
+            var rejected = AddRider(context, UserStatus.Pending);
             var active = AddRider(context);
             var admin = await context.Users.AsNoTracking().FirstAsync(u => u.RoleId == SolvonoInitialData.SolvonoRoles.SuperAdmin_Role_Key);
             var a = await ClientFor(scope, admin.Id);

@@ -38,7 +38,7 @@ public partial class RiderService : BaseService, IRiderService
 
             if (!dto.Accepted)
             {
-                if (rider.User.Status !=GlobalEnums.UserStatus.PendingApproval)
+                if (rider.User.Status !=GlobalEnums.UserStatus.Pending)
                 {
                     await _unitOfWork.RollbackAsync(cancellationToken);
                     response.Status = 409;

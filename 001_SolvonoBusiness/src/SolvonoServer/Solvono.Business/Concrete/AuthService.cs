@@ -155,7 +155,7 @@ namespace Solvono.Business.Concrete
                 
                 newUser.RoleId = SolvonoInitialData.SolvonoRoles.Rider_Role_Key;
                 newUser.RegistrationPlatform = GlobalEnums.RegistrationPlatform.Mobile;
-                newUser.Status = GlobalEnums.UserStatus.Inactive;
+                newUser.Status = GlobalEnums.UserStatus.Pending;
 
                 if (!string.IsNullOrEmpty(registrationDto.AlternativeSignUpJson))
                 {

@@ -162,7 +162,7 @@ namespace Solvono.Business.Concrete
                 newUser.RoleId = SolvonoInitialData.SolvonoRoles.Kitchen_Role_Key;
                 newUser.RegistrationPlatform = RegistrationPlatform.App;
                 newUser.Name = registrationDto.OwnerName;
-                newUser.Status = UserStatus.NotVerified;
+                newUser.Status = UserStatus.Pending;
 
                 if (!string.IsNullOrEmpty(registrationDto.AlternativeSignUpJson))
                 {
