@@ -41,7 +41,7 @@ namespace Solvono.Tests
             var kitchen = TestData.AddKitchen(context);
             kitchen.LongitudeLatitude = Point(0, 0);
             kitchen.DeliveryType = DeliveryType.Both;
-            context.Users.Single(u => u.Id == kitchen.UserId).Status = UserStatus.Approved;
+            context.Users.Single(u => u.Id == kitchen.UserId).Status = UserStatus.Active;
             context.KitchenTimings.AddRange(Enum.GetValues<DayOfWeek>().Select(day => new KitchenTiming { KitchenId = kitchen.Id, DayOfWeek = day, OpeningTime = TimeSpan.Zero, ClosingTime = new TimeSpan(23, 59, 59), Status = true }));
             var food = TestData.AddFood(context, kitchen, TestData.Unique("biryani"), 10);
             food.Discount = 20;

@@ -87,14 +87,14 @@ namespace Solvono.Tests
             Assert.Equal(name, answer.GetProperty("data").GetProperty("responseData")[0].GetProperty("name").GetString());
         }
 
-        // The public list takes no distance: it is the verified users' kitchens that are open now (by their timings)
+        // The public list takes no distance: it is the approved (Active) users' kitchens that are open now (by their timings)
         [Fact]
-        public async Task Kitchens_AreThoseOfVerifiedUsersOpenNow_AndBadCoordinatesAreRefused()
+        public async Task Kitchens_AreThoseOfApprovedUsersOpenNow_AndBadCoordinatesAreRefused()
         {
             var (open, closed, unverified) = await Db(c =>
             {
                 var open = TestData.AddKitchen(c); var closed = TestData.AddKitchen(c); var unverified = TestData.AddKitchen(c);
-                c.Kitchens.Include(k => k.User).Where(k => k.Id == open.Id || k.Id == closed.Id).ToList().ForEach(k => k.User.Status = UserStatus.Verified);
+                c.Kitchens.Include(k => k.User).Where(k => k.Id == unverified.Id).ToList().ForEach(k => k.User.Status = UserStatus.Pending);
                 foreach (var kitchen in new[] { open, unverified })
                     c.KitchenTimings.AddRange(Enum.GetValues<DayOfWeek>().Select(d => new KitchenTiming { KitchenId = kitchen.Id, DayOfWeek = d, OpeningTime = TimeSpan.Zero, ClosingTime = new TimeSpan(23, 59, 59), Status = true }));
                 c.SaveChanges();

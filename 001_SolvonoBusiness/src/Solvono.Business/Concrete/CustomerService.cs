@@ -166,7 +166,7 @@ public partial class CustomerService : BaseService, ICustomerService
                 Latitude = lat,
                 Longitude = lon
             };
-            var page = await _customerRepository.GetTopKitchensAsync(customer, kitchen => kitchen.User.Status == GlobalEnums.UserStatus.Approved && kitchen.IsAvailable,
+            var page = await _customerRepository.GetTopKitchensAsync(customer, kitchen => kitchen.User.Status == GlobalEnums.UserStatus.Active && kitchen.IsAvailable,
                 query => query.OrderByDescending(k => k.Orders.Count), validFilter, true, cancellationToken);
             return Paged(page, validFilter, "Kitchens found", "Kitchens not found!");
         }

@@ -396,7 +396,7 @@ namespace Solvono.Business.Concrete
 
                 PaginationFilter validFilter = new(filter.PageNumber, filter.PageSize);
 
-                System.Linq.Expressions.Expression<Func<Kitchen, bool>>? expression = Kitchen => Kitchen.User.Status == UserStatus.Verified;
+                System.Linq.Expressions.Expression<Func<Kitchen, bool>>? expression = Kitchen => Kitchen.User.Status == UserStatus.Active;
                 string[] parts = LongitudeLatitude.Split(',');
                 decimal lat = decimal.Parse(parts[0]);
                 decimal lon = decimal.Parse(parts[1]);

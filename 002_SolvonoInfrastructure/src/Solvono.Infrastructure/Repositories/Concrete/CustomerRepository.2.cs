@@ -328,7 +328,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         public async Task<Guid[]> GetKitchensContainsFoodsAsync(CancellationToken cancellationToken)
         {
             return await _context.Kitchens
-                        .Where(k => (k.User.Status == GlobalEnums.UserStatus.Approved)
+                        .Where(k => (k.User.Status == GlobalEnums.UserStatus.Active)
                                  && k.IsAvailable
                                  && k.Categories.Any(c => c.FoodItems.Any()))
                         .Select(k => k.Id)
