@@ -1,6 +1,7 @@
 using System.Text;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.IdentityModel.Tokens;
 using Hangfire;
 using Hangfire.PostgreSql;
@@ -161,6 +162,15 @@ builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
             ValidIssuer = builder.Configuration["JwtToken:Issuer"],
             ValidAudience = builder.Configuration["JwtToken:Audience"],
             IssuerSigningKey = new SymmetricSecurityKey(Encoding.UTF8.GetBytes(builder.Configuration["JwtToken:Token"]))
+        };
+        // a token that auth/logout marked "invalid" in the distributed cache (AuthService.UserLogoutAsync) is refused
+        options.Events = new JwtBearerEvents
+        {
+            OnTokenValidated = async context =>
+            {
+                if (await context.HttpContext.RequestServices.GetRequiredService<IDistributedCache>().GetStringAsync(context.SecurityToken.UnsafeToString()) == "invalid")
+                    context.Fail("The token was logged out.");
+            }
         };
     });
 
