@@ -86,7 +86,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
         // 9. Final projection
         var result = deals.Select(d => new CustomerSideDealsViewModel
         {
-            DealFoods = d.Deal.DealFoods.Select(d => deal_foods[d.FoodSizeVariantId]).ToList()
+            DealFoods = d.DealFoodIds.Select(id => deal_foods[id]).ToList()
         }).ToList();
 
         return (result, totalRecords);
