@@ -47,11 +47,16 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             {
                 return (new(), total);
             }
+            if (orderBy != null)
+                query = orderBy(query);
 
             var custOrders = await query.Include(o => o.Kitchen)
                                                       .Include(o => o.OrderFoodItems)
                                                       .Select(o => new CustomerOrderKitchenViewModel
                                                       {
+                                                          OrderId = o.Id,
+                                                          OrderNumber = o.InvoiceNo,
+                                                          Status = o.Status.ToString(),
                                                           KitchenName = o.Kitchen.Name,
                                                           GrandTotal = o.GrandTotal,
                                                           OrderItemsCount = o.OrderFoodItems.Count(),
