@@ -84,6 +84,10 @@ public class AutoMapperProfile : Profile
         CreateMap<Module, ModuleDDL>().ReverseMap();
         CreateMap<IEnumerable<ModulePermissionDto>, RolePermissionDto>()
             .ForMember(dest => dest.Permissions, opt => opt.MapFrom(src => src));
-        CreateMap<RoleModulePermission, ModulePermissionDto>().ReverseMap();
+        CreateMap<RoleModulePermission, ModulePermissionDto>()
+            .ForMember(dest => dest.IsView, opt => opt.MapFrom(src => src.Is_View)).ForMember(dest => dest.IsDelete, opt => opt.MapFrom(src => src.Is_Delete))
+            .ForMember(dest => dest.IsBlock_UnBlock, opt => opt.MapFrom(src => src.Is_Block_UnBlock)).ForMember(dest => dest.IsAccept_Reject, opt => opt.MapFrom(src => src.Is_Accept_Reject))
+            .ForMember(dest => dest.IsActive_InActive, opt => opt.MapFrom(src => src.Is_Active_InActive)).ForMember(dest => dest.IsCreate_Update, opt => opt.MapFrom(src => src.Is_Create_Update))
+            .ReverseMap();
     }
 }

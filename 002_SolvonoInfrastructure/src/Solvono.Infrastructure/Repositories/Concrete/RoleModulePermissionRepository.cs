@@ -112,6 +112,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
     CancellationToken cancellationToken = default)
         {
             var query = _dbContext.RoleModulePermissions.ApplyTracking(asNoTracking).Where(filter ?? (p => true));
+            query = query.Include(p => p.Module);
 
             query = orderBy?.Invoke(query) ?? query.OrderByDescending(p => p.CreatedAt);
 
