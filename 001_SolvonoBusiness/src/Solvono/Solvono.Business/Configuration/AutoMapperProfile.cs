@@ -39,8 +39,8 @@ public class AutoMapperProfile : Profile
         CreateMap<KitchenTiming, KitchenTimingDto>().ReverseMap();
         CreateMap<KitchenTiming, UpdateKitchenTimingsDto>().ReverseMap();
         CreateMap<KitchenImage, KitchenImageDto>().ReverseMap();
-        CreateMap<KitchenColumn, KitchenColumnDto>().ForMember(dest => dest.SolvonoNum, opt => opt.MapFrom(src => src.solvonoNumber)).ReverseMap();
-        CreateMap<KitchenColumn, GetKitchenColumnDto>().ForMember(dest => dest.SolvonoNum, opt => opt.MapFrom(src => src.solvonoNumber)).ReverseMap();
+        CreateMap<KitchenColumn, KitchenColumnDto>().ForMember(dest => dest.SolvonoNum, opt => opt.MapFrom(src => src.solvonoNumber)).ForMember(dest => dest.KitchenName, opt => opt.MapFrom(src => src.Name)).ReverseMap();
+        CreateMap<KitchenColumn, GetKitchenColumnDto>().ForMember(dest => dest.SolvonoNum, opt => opt.MapFrom(src => src.solvonoNumber)).ForMember(dest => dest.KitchenName, opt => opt.MapFrom(src => src.Name)).ReverseMap();
         CreateMap<FoodItem, FoodDto>().ReverseMap();
         CreateMap<FoodItemSectionDto, FoodItemSection>().ForMember(dest => dest.FoodItemSectionOptions, opt => opt.MapFrom(src => src.FoodItemSectionOptionDtos));
         CreateMap<UpdateFoodItemSectionDto, FoodItemSection>().ForMember(dest => dest.FoodItemSectionOptions, opt => opt.MapFrom(src => src.FoodItemSectionOptionDtos));
