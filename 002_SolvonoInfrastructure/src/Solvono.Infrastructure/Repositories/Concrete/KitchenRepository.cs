@@ -537,7 +537,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     
     public async Task<bool> CustomerMessagesIdsExistsAsync(Guid[] MessagesIds, CancellationToken cancellationToken)
     {
-        return await _context.KitchenCustomerChatHistories.AllAsync(k => MessagesIds.Contains(k.Id), cancellationToken);
+        return await _context.KitchenCustomerChatHistories.CountAsync(k => MessagesIds.Contains(k.Id), cancellationToken) == MessagesIds.Distinct().Count();
     }
     
     public async Task<bool> RiderExistsAsync(Guid RiderId, CancellationToken cancellationToken)
@@ -564,7 +564,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     public async Task<bool> RiderMessagesIdsExistsAsync(Guid[] MessagesIds, CancellationToken cancellationToken)
     {
       
-        return await _context.KitchenRiderChatHistories.AllAsync(k => MessagesIds.Contains(k.Id), cancellationToken);
+        return await _context.KitchenRiderChatHistories.CountAsync(k => MessagesIds.Contains(k.Id), cancellationToken) == MessagesIds.Distinct().Count();
     }
 
     public async Task<AppKitchenNotification?> GetNotificationAsync(Guid notificationId,
