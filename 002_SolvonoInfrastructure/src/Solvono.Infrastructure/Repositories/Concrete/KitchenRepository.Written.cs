@@ -51,7 +51,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     {
         var start = kitchenDashboardFilterDto.StartDate;
         var end = kitchenDashboardFilterDto.EndDate;
-        var delivered = _context.OrderFoodItems.Where(i => i.Order.Status == OrderStatus.Delivered && i.Order.CreatedAt >= start && i.Order.CreatedAt <= end);
+        var delivered = _context.OrderFoodItems.Where(i => i.Order.Status == OrderStatus.Delivered && i.Order.CreatedAt.Date >= start.Value.Date && i.Order.CreatedAt.Date <= end.Value.Date);
         var query = _context.FoodItems.ApplyTracking(asNoTracking).Where(queryFilter ?? (f => true))
             .Where(f => delivered.Any(i => i.FoodItemId == f.Id));
         int count = await query.CountAsync(cancellationToken);

@@ -610,7 +610,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         var query = _context.SizeVariants
             .Where(n => n.Id == SizeVariantId);
 
-        var count = await query.CountAsync(cancellationToken);
+        var count = await _context.SizeVariants.CountAsync(n => query.Any(s => s.FoodItemId == n.FoodItemId), cancellationToken);
 
         var sizeVariant = await query.FirstOrDefaultAsync(cancellationToken);
 
