@@ -39,8 +39,8 @@ public class AutoMapperProfile : Profile
         CreateMap<KitchenTiming, KitchenTimingDto>().ReverseMap();
         CreateMap<KitchenTiming, UpdateKitchenTimingsDto>().ReverseMap();
         CreateMap<KitchenImage, KitchenImageDto>().ReverseMap();
-        CreateMap<KitchenColumn, KitchenColumnDto>().ForMember(dest => dest.SolvonoNum, opt => opt.MapFrom(src => src.solvonoNumber)).ReverseMap();
-        CreateMap<KitchenColumn, GetKitchenColumnDto>().ForMember(dest => dest.SolvonoNum, opt => opt.MapFrom(src => src.solvonoNumber)).ReverseMap();
+        CreateMap<KitchenColumn, KitchenColumnDto>().ForMember(dest => dest.SolvonoNum, opt => opt.MapFrom(src => src.solvonoNumber)).ForMember(dest => dest.KitchenName, opt => opt.MapFrom(src => src.Name)).ReverseMap();
+        CreateMap<KitchenColumn, GetKitchenColumnDto>().ForMember(dest => dest.SolvonoNum, opt => opt.MapFrom(src => src.solvonoNumber)).ForMember(dest => dest.KitchenName, opt => opt.MapFrom(src => src.Name)).ReverseMap();
         CreateMap<FoodItem, FoodDto>().ReverseMap();
         CreateMap<FoodItemSectionDto, FoodItemSection>().ForMember(dest => dest.FoodItemSectionOptions, opt => opt.MapFrom(src => src.FoodItemSectionOptionDtos));
         CreateMap<UpdateFoodItemSectionDto, FoodItemSection>().ForMember(dest => dest.FoodItemSectionOptions, opt => opt.MapFrom(src => src.FoodItemSectionOptionDtos));
@@ -84,6 +84,10 @@ public class AutoMapperProfile : Profile
         CreateMap<Module, ModuleDDL>().ReverseMap();
         CreateMap<IEnumerable<ModulePermissionDto>, RolePermissionDto>()
             .ForMember(dest => dest.Permissions, opt => opt.MapFrom(src => src));
-        CreateMap<RoleModulePermission, ModulePermissionDto>().ReverseMap();
+        CreateMap<RoleModulePermission, ModulePermissionDto>()
+            .ForMember(dest => dest.IsView, opt => opt.MapFrom(src => src.Is_View)).ForMember(dest => dest.IsDelete, opt => opt.MapFrom(src => src.Is_Delete))
+            .ForMember(dest => dest.IsBlock_UnBlock, opt => opt.MapFrom(src => src.Is_Block_UnBlock)).ForMember(dest => dest.IsAccept_Reject, opt => opt.MapFrom(src => src.Is_Accept_Reject))
+            .ForMember(dest => dest.IsActive_InActive, opt => opt.MapFrom(src => src.Is_Active_InActive)).ForMember(dest => dest.IsCreate_Update, opt => opt.MapFrom(src => src.Is_Create_Update))
+            .ReverseMap();
     }
 }
