@@ -155,12 +155,13 @@ public partial class CustomerService : BaseService, ICustomerService
 
             await _unitOfWork.BeginTransactionAsync(cancellationToken);
             await _orderRepository.AddAsync(order, cancellationToken);
+            var savedImages = new HashSet<(Guid, string)>(); // a food ordered in two sizes keeps its images once
             foreach (var (item, sections, images, _) in orderFoodItems)
             {
                 item.OrderId = order.Id;
                 item.OrderFoodItemSections = sections;
                 await _customerRepository.AddOrderFoodItemAsync(item, cancellationToken);
-                foreach (var image in images.Where(i => !string.IsNullOrEmpty(i)))
+                foreach (var image in images.Where(i => !string.IsNullOrEmpty(i) && savedImages.Add((item.FoodItemId, i))))
                     await _customerRepository.AddOrderFoodItemImageAsync(new OrderFoodItemImage { FoodItemId = item.FoodItemId, Path = image }, cancellationToken);
             }
             return await StartPaymentAsync(userId.Value, customerId.Value, order, cancellationToken);
