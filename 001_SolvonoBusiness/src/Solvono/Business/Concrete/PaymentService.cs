@@ -960,7 +960,7 @@ public class PaymentService : BaseService, IPaymentService
 
     private async Task SendOrderNotificationsAsync(Order newOrder, CancellationToken cancellationToken)
 	{
-		var customerData = await _customerRepository.GetCustomerNotifyDetailsAsync(newOrder.CustomerId, cancellationToken);
+		var customerData = await _customerRepository.GetCustomerNotifyDetailsAsync((await _customerRepository.GetByIdAsync(newOrder.CustomerId, tracking: false, cancellationToken: cancellationToken)).UserId, cancellationToken);
 		var kitchenData = await _customerRepository.GetKitchenNotifyDetailsAsync(newOrder.KitchenId, cancellationToken);
 
 		// Extract DeviceTokens, ensuring null safety
