@@ -426,6 +426,8 @@ namespace Solvono.Business.Concrete
 
 
                 order.CookingTime += createOrderTimeRequestDto.RquestTime;
+                // the customer answers this request (order-time-request-accept) within the expiry time the message gives
+                await _kitchenRepository.CreateOrderTimeRequestAsync(new OrderTimeRequest { OrderId = order.Id, Status = GlobalEnums.Status.Pending, ExpiryTime = TimeSpan.FromMinutes(2), CreatedAt = DateTime.UtcNow }, cancellationToken);
 
                 await _unitOfWork.SaveChangesAsync();
 
