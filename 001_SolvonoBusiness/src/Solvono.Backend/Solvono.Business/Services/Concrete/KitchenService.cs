@@ -445,6 +445,7 @@ public partial class KitchenService : BaseService, IKitchenService
                 }
             }
 
+            await _dealRepository.UpdateAsync(Deal, cancellationToken); // the deal was read untracked
             await _unitOfWork.SaveChangesAsync(cancellationToken);
             if (!String.IsNullOrEmpty(prevPath))
             {
