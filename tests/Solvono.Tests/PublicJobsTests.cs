@@ -326,8 +326,8 @@ namespace Solvono.Tests
 
             Assert.Equal(HttpStatusCode.OK, (await PostWebhook(await Pay(intent))).StatusCode);
 
-            // The code adds Stripe's AmountReceived, which is in cents
-            Assert.Equal(1234, await Db(c => c.Wallets.AsNoTracking().First(w => w.Id == wallet.Id).Balance));
+            // Stripe's AmountReceived is in cents; the wallet holds dollars
+            Assert.Equal(12.34m, await Db(c => c.Wallets.AsNoTracking().First(w => w.Id == wallet.Id).Balance));
             Assert.True(await Db(c => c.PaymentTransactions.AsNoTracking().First(t => t.PaymentIntentId == intent).IsPaid));
         }
 

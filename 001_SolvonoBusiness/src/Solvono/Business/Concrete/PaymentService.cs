@@ -621,7 +621,7 @@ public class PaymentService : BaseService, IPaymentService
 				var wallet = await _userRepository.GetUserWalletAsync(UserId, cancellationToken);
 				if (wallet != null)
 				{
-					wallet.Balance += paymentIntent.AmountReceived;
+					wallet.Balance += CurrencyConversionHelper.ConvertFromSmallestUnit(paymentIntent.AmountReceived, paymentIntent.Currency);
 					_userRepository.UpdateWalletAsync(wallet);
 					_logger.Information($"User wallet updated with top-up for UserId: {UserId}. New Balance: {wallet.Balance}");
 				}
