@@ -114,6 +114,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 .Include(p => p.Order)
                     .ThenInclude(o => o.Kitchen)
                 .Include(p => p.Order.Customer)
+                .Where(p => p.OrderId != null) // kitchen transactions are the orders'; a rider's top-up has none
                 .Select(p => new KitchenTransactionDto
                 {
                     Id = p.Id,
