@@ -621,7 +621,7 @@ public class PaymentService : BaseService, IPaymentService
 				var wallet = await _userRepository.GetUserWalletAsync(UserId, cancellationToken);
 				if (wallet != null)
 				{
-					wallet.Balance += paymentIntent.AmountReceived;
+					wallet.Balance += CurrencyConversionHelper.ConvertFromSmallestUnit(paymentIntent.AmountReceived, paymentIntent.Currency);
 					_userRepository.UpdateWalletAsync(wallet);
 					_logger.Information($"User wallet updated with top-up for UserId: {UserId}. New Balance: {wallet.Balance}");
 				}
@@ -960,7 +960,7 @@ public class PaymentService : BaseService, IPaymentService
 
     private async Task SendOrderNotificationsAsync(Order newOrder, CancellationToken cancellationToken)
 	{
-		var customerData = await _customerRepository.GetCustomerNotifyDetailsAsync(newOrder.CustomerId, cancellationToken);
+		var customerData = await _customerRepository.GetCustomerNotifyDetailsAsync((await _customerRepository.GetByIdAsync(newOrder.CustomerId, tracking: false, cancellationToken: cancellationToken)).UserId, cancellationToken);
 		var kitchenData = await _customerRepository.GetKitchenNotifyDetailsAsync(newOrder.KitchenId, cancellationToken);
 
 		// Extract DeviceTokens, ensuring null safety
