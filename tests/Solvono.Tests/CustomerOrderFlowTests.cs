@@ -1,12 +1,8 @@
-using System.Net.Http.Headers;
-using System.Net.Http.Json;
 using System.Text.Json;
-using Microsoft.Extensions.DependencyInjection;
-using Solvono.Business.Abstract.JwtToken;
 using Solvono.DataObject.Entities;
-using Solvono.Infrastructure.Data;
 using Solvono.Shared.Constants;
 using static Solvono.Shared.Enums.GlobalEnums;
+using static Solvono.Tests.SolvonoFactory;
 
 namespace Solvono.Tests
 {
@@ -21,7 +17,7 @@ namespace Solvono.Tests
         // A kitchen north-east of every zone, with a food in two sizes and a photo, a delivery band, and a customer near it
         private async Task<World> MakeWorldAsync()
         {
-            var (kitchen, food, customer) = Db(c =>
+            var (kitchen, food, customer) = factory.Db(c =>
             {
                 var k = TestData.AddKitchen(c);
                 k.LongitudeLatitude = "89.5,179.5";
@@ -36,28 +32,7 @@ namespace Solvono.Tests
                 c.SaveChanges();
                 return (k, f, cu);
             });
-            return new World(kitchen, food, customer, await ClientFor(customer.UserId), await ClientFor(kitchen.UserId));
-        }
-
-        private async Task<HttpClient> ClientFor(Guid userId)
-        {
-            using var scope = factory.Services.CreateScope();
-            var token = await scope.ServiceProvider.GetRequiredService<IJwtToken>().GenerateToken(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>().Users.Single(u => u.Id == userId));
-            var client = factory.CreateClient();
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-            return client;
-        }
-
-        private T Db<T>(Func<ApplicationDbContext, T> read)
-        {
-            using var scope = factory.Services.CreateScope();
-            return read(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
-        }
-
-        private static async Task<JsonElement> Send(HttpClient client, HttpMethod method, string url, object body = null)
-        {
-            var response = await client.SendAsync(new HttpRequestMessage(method, url) { Content = body as HttpContent ?? (body is null ? null : JsonContent.Create(body)) });
-            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement;
+            return new World(kitchen, food, customer, await factory.ClientFor(customer.UserId), await factory.ClientFor(kitchen.UserId));
         }
 
         private static string Message(JsonElement answer) => answer.GetProperty("message").GetString();
@@ -84,7 +59,7 @@ namespace Solvono.Tests
             var w = await MakeWorldAsync();
 
             Assert.Equal("Order created, payment initiated successfully.", Message(await OrderAsync(w, OrderDeliverBy.Kitchen, [.. w.Food.SizeVariants])));
-            Assert.Equal(1, Db(c => c.OrderFoodItemImages.Count(i => i.FoodItemId == w.Food.Id)));
+            Assert.Equal(1, factory.Db(c => c.OrderFoodItemImages.Count(i => i.FoodItemId == w.Food.Id)));
         }
 
         [Fact]
@@ -114,7 +89,7 @@ namespace Solvono.Tests
             var orderId = (await OrderAsync(w, OrderDeliverBy.Kitchen, w.Food.SizeVariants.First())).GetProperty("data").GetProperty("orderId").GetGuid();
 
             Assert.Equal(200, (await Send(w.KitchenClient, HttpMethod.Post, "kitchen/create-order-time-request", new { OrderId = orderId, RquestTime = 15, Reason = "busy" })).GetProperty("status").GetInt32());
-            var requestId = Db(c => c.OrderTimeRequests.Single(r => r.OrderId == orderId).Id);
+            var requestId = factory.Db(c => c.OrderTimeRequests.Single(r => r.OrderId == orderId).Id);
 
             Assert.Equal("Time request accepted", Message(await Send(w.CustomerClient, HttpMethod.Put, $"customer/order-time-request-accept?OrderTimeRequestId={requestId}")));
         }
@@ -123,7 +98,7 @@ namespace Solvono.Tests
         public async Task UpdateDeal_SavesWhatItAnswers()
         {
             var w = await MakeWorldAsync();
-            var deal = Db(c =>
+            var deal = factory.Db(c =>
             {
                 var d = new Deal { KitchenId = w.Kitchen.Id, Name = TestData.Unique("deal"), Discount = 10, From = DateTime.UtcNow.AddDays(1), To = DateTime.UtcNow.AddDays(3), Image = "" };
                 c.Deals.Add(d);
@@ -140,7 +115,7 @@ namespace Solvono.Tests
         [Fact]
         public async Task KitchenTransactions_ListTheOrders_WhileARidersTopUpExists()
         {
-            var topUp = Db(c =>
+            var topUp = factory.Db(c =>
             {
                 var t = new PaymentTransaction { User = new User { Name = TestData.Unique("rider"), Email = TestData.Unique("rider") + "@test.local", RoleId = SolvonoInitialData.SolvonoRoles.Rider_Role_Key }, PaymentType = TransactionType.TopUp, Amount = 12.34m, IsPaid = true };
                 c.PaymentTransactions.Add(t);
@@ -148,7 +123,7 @@ namespace Solvono.Tests
                 return t;
             });
 
-            var answer = await Send(await ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key), HttpMethod.Get, "superadmin/Billing/all-kitchen-trancations");
+            var answer = await Send(await factory.ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key), HttpMethod.Get, "superadmin/Billing/all-kitchen-trancations");
 
             Assert.DoesNotContain(topUp.Id, answer.GetProperty("data").GetProperty("kitchenTransactions").EnumerateArray().Select(t => t.GetProperty("id").GetGuid()));
         }

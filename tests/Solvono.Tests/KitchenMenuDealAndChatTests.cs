@@ -1,13 +1,10 @@
-using System.Net.Http.Headers;
-using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
-using Solvono.Business.Abstract.JwtToken;
 using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Data;
 using Solvono.Shared.Constants;
 using static Solvono.Shared.Enums.GlobalEnums;
+using static Solvono.Tests.SolvonoFactory;
 
 namespace Solvono.Tests
 {
@@ -15,34 +12,10 @@ namespace Solvono.Tests
     [Collection(SolvonoCollection.Name)]
     public class KitchenMenuDealAndChatTests(SolvonoFactory factory)
     {
-        private T Db<T>(Func<ApplicationDbContext, T> query)
-        {
-            using var scope = factory.Services.CreateScope();
-            return query(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
-        }
-
-        private async Task<HttpClient> SignedIn(Guid userId)
-        {
-            using var scope = factory.Services.CreateScope();
-            var context = scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
-            var user = await context.Users.SingleAsync(u => u.Id == userId);
-            user.Is_EmailOtpVerified = true;
-            await context.SaveChangesAsync();
-            var client = factory.CreateClient();
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await scope.ServiceProvider.GetRequiredService<IJwtToken>().GenerateToken(user, default));
-            return client;
-        }
-
-        private static async Task<JsonElement> Send(HttpClient client, HttpMethod method, string url, object body = null)
-        {
-            var response = await client.SendAsync(new HttpRequestMessage(method, url) { Content = body as HttpContent ?? (body is null ? null : JsonContent.Create(body)) });
-            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.Clone();
-        }
-
         private async Task<(HttpClient client, Kitchen kitchen)> KitchenAsync()
         {
-            var kitchen = Db(c => TestData.AddKitchen(c));
-            return (await SignedIn(kitchen.UserId), kitchen);
+            var kitchen = factory.Db(c => TestData.AddKitchen(c));
+            return (await factory.ClientFor(kitchen.UserId), kitchen);
         }
 
         private static User NewUser(Guid roleId) => new() { Name = TestData.Unique("user"), Email = TestData.Unique("user") + "@test.local", RoleId = roleId, Status = UserStatus.Active, TimeZone = "UTC" };
@@ -67,7 +40,7 @@ namespace Solvono.Tests
             var answer = await Send(client, HttpMethod.Put, "kitchen/update-kitchen-timings", new[] { new { DayOfWeek = DayOfWeek.Monday, OpeningTime = "09:00:00", ClosingTime = "17:30:00", Status = true } });
 
             Assert.Equal(200, answer.GetProperty("status").GetInt32());
-            var timing = Db(c => c.KitchenTimings.Single(t => t.KitchenId == kitchen.Id));
+            var timing = factory.Db(c => c.KitchenTimings.Single(t => t.KitchenId == kitchen.Id));
             Assert.Equal((DayOfWeek.Monday, new TimeSpan(9, 0, 0), new TimeSpan(17, 30, 0), true), (timing.DayOfWeek, timing.OpeningTime, timing.ClosingTime, timing.Status));
         }
 
@@ -75,7 +48,7 @@ namespace Solvono.Tests
         public async Task AddDealAndPromotion_KeepTheDiscountScheduleTitleAndDates_AndTheCustomerSeesTheDeal()
         {
             var (client, kitchen) = await KitchenAsync();
-            var variantId = Db(c => TestData.AddFood(c, kitchen, TestData.Unique("rice"), 4)).SizeVariants.First().Id;
+            var variantId = factory.Db(c => TestData.AddFood(c, kitchen, TestData.Unique("rice"), 4)).SizeVariants.First().Id;
             var today = DateTime.UtcNow.Date;
             var deal = new MultipartFormDataContent();
             foreach (var (name, value) in new[] { ("Name", TestData.Unique("deal")), ("From", today.ToString("o")), ("To", today.AddDays(2).ToString("o")), ("DiscountType", "0"), ("ItemAvailability", "0"),
@@ -85,24 +58,24 @@ namespace Solvono.Tests
             Assert.Equal(200, (await Send(client, HttpMethod.Post, "kitchen/add-deal", deal)).GetProperty("status").GetInt32());
             var ongoing = Assert.Single(Rows(await Send(client, HttpMethod.Get, "kitchen/all-deals?dealStatusType=Ongoing&PageNumber=1&PageSize=10")).EnumerateArray());
             Assert.Equal((15m, true, "23:59:59"), (ongoing.GetProperty("discount").GetDecimal(), ongoing.GetProperty("isFreeDelivery").GetBoolean(), ongoing.GetProperty("sheduleTo").GetString()));
-            var customer = await SignedIn(Db(c => AddOrder(c, kitchen, OrderStatus.Delivered)).Customer.UserId);
+            var customer = await factory.ClientFor(factory.Db(c => AddOrder(c, kitchen, OrderStatus.Delivered)).Customer.UserId);
             var seen = Assert.Single(Rows(await Send(customer, HttpMethod.Get, $"customer/kitchen-deals?KitchenId={kitchen.Id}&PageNumber=1&PageSize=10")).EnumerateArray());
             Assert.Equal(4m, Assert.Single(seen.GetProperty("dealFoods").EnumerateArray()).GetProperty("fooditemSizevariants").GetProperty("amount").GetDecimal());
 
             var title = TestData.Unique("promo");
             await Send(client, HttpMethod.Post, "kitchen/add-promotion", new { Title = title, CodeName = "ten", Discount = 10, Is_Percentage = true, StartDate = today, EndDate = today.AddDays(5) });
-            var promotion = Db(c => c.Promotions.Single(p => p.KitchenId == kitchen.Id));
+            var promotion = factory.Db(c => c.Promotions.Single(p => p.KitchenId == kitchen.Id));
             Assert.Equal((title, today, today.AddDays(5)), (promotion.Title, promotion.StartDate, promotion.EndDate));
         }
 
         [Fact]
         public async Task CustomerNotifications_CarryTheMessageSeenFlagDateAndOrder()
         {
-            var order = Db(c => AddOrder(c, TestData.AddKitchen(c), OrderStatus.Delivered));
+            var order = factory.Db(c => AddOrder(c, TestData.AddKitchen(c), OrderStatus.Delivered));
             var sentAt = DateTime.UtcNow.AddHours(-1);
-            Db(c => c.AppCustomerNotifications.Add(new AppCustomerNotification { CustomerId = order.CustomerId, OrderId = order.Id, Title = "Order", Details = "On its way", IsRead = true, CreatedAt = sentAt }).Context.SaveChanges());
+            factory.Db(c => c.AppCustomerNotifications.Add(new AppCustomerNotification { CustomerId = order.CustomerId, OrderId = order.Id, Title = "Order", Details = "On its way", IsRead = true, CreatedAt = sentAt }).Context.SaveChanges());
 
-            var row = Assert.Single(Rows(await Send(await SignedIn(order.Customer.UserId), HttpMethod.Get, "customer/notificatons")).EnumerateArray());
+            var row = Assert.Single(Rows(await Send(await factory.ClientFor(order.Customer.UserId), HttpMethod.Get, "customer/notificatons")).EnumerateArray());
 
             Assert.Equal(("On its way", true, order.Id), (row.GetProperty("details").GetString(), row.GetProperty("isRead").GetBoolean(), row.GetProperty("orderId").GetGuid()));
             Assert.Equal(sentAt, row.GetProperty("createdAt").GetDateTime(), TimeSpan.FromMilliseconds(1));
@@ -111,7 +84,7 @@ namespace Solvono.Tests
         [Fact]
         public async Task CustomerOrdersKitchens_ListTheOrdersIdNumberAndStatus_LastChangedFirst()
         {
-            var (older, newer) = Db(c =>
+            var (older, newer) = factory.Db(c =>
             {
                 var kitchen = TestData.AddKitchen(c);
                 var first = AddOrder(c, kitchen, OrderStatus.Cancelled);
@@ -121,7 +94,7 @@ namespace Solvono.Tests
                 return (first, second);
             });
 
-            var rows = Rows(await Send(await SignedIn(older.Customer.UserId), HttpMethod.Get, "customer/orders-kitchens?status=Cancelled&PageNumber=1&PageSize=10")).EnumerateArray()
+            var rows = Rows(await Send(await factory.ClientFor(older.Customer.UserId), HttpMethod.Get, "customer/orders-kitchens?status=Cancelled&PageNumber=1&PageSize=10")).EnumerateArray()
                 .Select(r => (r.GetProperty("orderId").GetGuid(), r.GetProperty("orderNumber").GetString(), r.GetProperty("status").GetString()));
 
             Assert.Equal([(newer.Id, newer.InvoiceNo, OrderStatus.Cancelled.ToString()), (older.Id, older.InvoiceNo, OrderStatus.Cancelled.ToString())], rows);
@@ -130,7 +103,7 @@ namespace Solvono.Tests
         [Fact]
         public async Task AllModulePermissions_CarryTheFlagsAndModuleName()
         {
-            var (roleId, module) = Db(c =>
+            var (roleId, module) = factory.Db(c =>
             {
                 var module = c.Modules.First();
                 var role = new Role { Name = TestData.Unique("role"), IsActive = true };
@@ -139,7 +112,7 @@ namespace Solvono.Tests
                 return (role.Id, module.Name);
             });
 
-            var answer = await Send(await SignedIn(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key), HttpMethod.Get, "superadmin/role/getall-permissions?PageNumber=1&PageSize=10");
+            var answer = await Send(await factory.ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key), HttpMethod.Get, "superadmin/role/getall-permissions?PageNumber=1&PageSize=10");
 
             var row = Rows(answer).EnumerateArray().Single(p => p.GetProperty("roleId").GetGuid() == roleId);
             Assert.Equal(module, row.GetProperty("moduleName").GetString());
@@ -149,7 +122,7 @@ namespace Solvono.Tests
         [Fact]
         public async Task AdminColumns_OfKitchensAndRiders_AnswerEveryColumnAsStored()
         {
-            var adminId = Db(c =>
+            var adminId = factory.Db(c =>
             {
                 var admin = NewUser(SolvonoInitialData.SolvonoRoles.SuperAdmin_Role_Key);
                 c.KitchenColumns.Add(new KitchenColumn { UserId = admin.Id, Name = true, OwnerName = true, solvonoNumber = true });
@@ -158,7 +131,7 @@ namespace Solvono.Tests
                 c.SaveChanges();
                 return admin.Id;
             });
-            var admin = await SignedIn(adminId);
+            var admin = await factory.ClientFor(adminId);
 
             var kitchen = Assert.Single((await Send(admin, HttpMethod.Get, "superadmin/kitchen/columns")).GetProperty("data").EnumerateArray());
             Assert.Equal((true, true, true, false), (kitchen.GetProperty("kitchenName").GetBoolean(), kitchen.GetProperty("ownerName").GetBoolean(), kitchen.GetProperty("solvonoNum").GetBoolean(), kitchen.GetProperty("revenue").GetBoolean()));
@@ -172,7 +145,7 @@ namespace Solvono.Tests
         public async Task KitchenChatUsers_ListANewChat_NotADeletedOne()
         {
             var (client, kitchen) = await KitchenAsync();
-            var (customer, gone) = Db(c =>
+            var (customer, gone) = factory.Db(c =>
             {
                 var customers = new[] { AddOrder(c, kitchen, OrderStatus.Delivered).Customer, AddOrder(c, kitchen, OrderStatus.Delivered).Customer };
                 c.KitchenCustomerChats.Add(new KitchenCustomerChat { KitchenId = kitchen.Id, CustomerId = customers[1].UserId, ChatDeleteFor = ChatDeleteFor.Deleted, CreatedAt = DateTime.UtcNow });
@@ -190,7 +163,7 @@ namespace Solvono.Tests
         public async Task DeleteChatMessages_OfCustomerAndRiderChats_DeletesTheGivenOnesOnly()
         {
             var (client, kitchen) = await KitchenAsync();
-            var (customerMessages, riderMessages) = Db(c =>
+            var (customerMessages, riderMessages) = factory.Db(c =>
             {
                 KitchenCustomerChatHistory ToCustomer(string text) => new() { Message = text, Mode = UserChatMode.User, CreatedAt = DateTime.UtcNow };
                 KitchenRiderChatHistory ToRider(string text) => new() { Message = text, Mode = UserChatMode.User, CreatedAt = DateTime.UtcNow };
@@ -207,15 +180,15 @@ namespace Solvono.Tests
             foreach (var (mode, ids) in new[] { (UserChatMode.Customer, customerMessages), (UserChatMode.Rider, riderMessages) })
                 Assert.Equal("Messages deleted successfully.", (await Send(client, HttpMethod.Delete, "kitchen/delete-chat-messages", new { MessagesIds = ids[..1], UserType = mode })).GetProperty("message").GetString());
 
-            Assert.Equal([customerMessages[1]], Db(c => c.KitchenCustomerChatHistories.Where(m => customerMessages.Contains(m.Id)).Select(m => m.Id).ToList()));
-            Assert.Equal([riderMessages[1]], Db(c => c.KitchenRiderChatHistories.Where(m => riderMessages.Contains(m.Id)).Select(m => m.Id).ToList()));
+            Assert.Equal([customerMessages[1]], factory.Db(c => c.KitchenCustomerChatHistories.Where(m => customerMessages.Contains(m.Id)).Select(m => m.Id).ToList()));
+            Assert.Equal([riderMessages[1]], factory.Db(c => c.KitchenRiderChatHistories.Where(m => riderMessages.Contains(m.Id)).Select(m => m.Id).ToList()));
         }
 
         [Fact]
         public async Task PopularFoodItems_Today_HoldTheFoodsDeliveredToday()
         {
             var (client, kitchen) = await KitchenAsync();
-            var food = Db(c =>
+            var food = factory.Db(c =>
             {
                 var food = TestData.AddFood(c, kitchen, TestData.Unique("soup"), 6);
                 var order = AddOrder(c, kitchen, OrderStatus.Delivered);
@@ -233,7 +206,7 @@ namespace Solvono.Tests
         public async Task DeleteSizeVariant_OneOfTwo_IsDeleted_TheLastIsKept()
         {
             var (client, kitchen) = await KitchenAsync();
-            var (regular, large) = Db(c =>
+            var (regular, large) = factory.Db(c =>
             {
                 var food = TestData.AddFood(c, kitchen, TestData.Unique("curry"), 5);
                 var large = new SizeVariant { FoodItemId = food.Id, Name = "Large", Amount = 8 };
@@ -244,7 +217,7 @@ namespace Solvono.Tests
 
             Assert.Equal(200, (await Send(client, HttpMethod.Delete, $"food/size-variant?Id={large}")).GetProperty("status").GetInt32());
             Assert.Equal(400, (await Send(client, HttpMethod.Delete, $"food/size-variant?Id={regular}")).GetProperty("status").GetInt32());
-            Assert.Equal([regular], Db(c => c.SizeVariants.Where(v => v.Id == regular || v.Id == large).Select(v => v.Id).ToList()));
+            Assert.Equal([regular], factory.Db(c => c.SizeVariants.Where(v => v.Id == regular || v.Id == large).Select(v => v.Id).ToList()));
         }
     }
 }

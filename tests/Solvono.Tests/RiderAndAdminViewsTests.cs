@@ -1,11 +1,6 @@
-using System.Net.Http.Headers;
-using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
-using Solvono.Business.Abstract.JwtToken;
 using Solvono.DataObject.Entities;
-using Solvono.Infrastructure.Data;
 using Solvono.Shared.Constants;
 using static Solvono.Shared.Enums.GlobalEnums;
 
@@ -18,27 +13,12 @@ namespace Solvono.Tests
         private static Task<JsonElement> Call(HttpClient client, HttpMethod method, string url, object body = null) => SuperAdminJobsTests.Call(client, method, url, body);
         private static JsonElement Data(JsonElement answer) => answer.GetProperty("data");
 
-        private T Db<T>(Func<ApplicationDbContext, T> write)
-        {
-            using var scope = factory.Services.CreateScope();
-            return write(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
-        }
-
-        private async Task<HttpClient> ClientFor(Guid userId)
-        {
-            using var scope = factory.Services.CreateScope();
-            var user = await scope.ServiceProvider.GetRequiredService<ApplicationDbContext>().Users.AsNoTracking().SingleAsync(u => u.Id == userId);
-            var client = factory.CreateClient();
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await scope.ServiceProvider.GetRequiredService<IJwtToken>().GenerateToken(user));
-            return client;
-        }
-
-        private Task<HttpClient> AdminClient() => ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
+        private Task<HttpClient> AdminClient() => factory.ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
 
         [Fact]
         public async Task RiderMe_ShowsThePersonalInfo_Location_TimeZone_Documents_AndVehicleTheRiderHas()
         {
-            var rider = Db(c =>
+            var rider = factory.Db(c =>
             {
                 var r = RiderServiceTests.AddRider(c);
                 c.RiderVehicles.Add(new RiderVehicle { RiderId = r.Id, VehicleModel = "CB 125" });
@@ -46,7 +26,7 @@ namespace Solvono.Tests
                 c.SaveChanges();
                 return r;
             });
-            var client = await ClientFor(rider.UserId);
+            var client = await factory.ClientFor(rider.UserId);
 
             await Call(client, HttpMethod.Put, "rider/personal-info", new MultipartFormDataContent { { new StringContent("Ravi"), "FirstName" }, { new StringContent("Night rides"), "Biography" } });
             var me = Data(await Call(client, HttpMethod.Get, "rider/me"));
@@ -59,8 +39,8 @@ namespace Solvono.Tests
         [Fact]
         public async Task RiderReviewToCustomer_GivenTwice_IsAnsweredReviewAlreadyAdded()
         {
-            var (rider, order) = Db(c => { var r = RiderServiceTests.AddRider(c); return (r, RiderServiceTests.AddOrder(c, TestData.AddKitchen(c), r.Id, OrderStatus.Completed)); });
-            var client = await ClientFor(rider.UserId);
+            var (rider, order) = factory.Db(c => { var r = RiderServiceTests.AddRider(c); return (r, RiderServiceTests.AddOrder(c, TestData.AddKitchen(c), r.Id, OrderStatus.Completed)); });
+            var client = await factory.ClientFor(rider.UserId);
             var review = new { order.CustomerId, OrderId = order.Id };
 
             Assert.Equal(200, (await Call(client, HttpMethod.Post, "rider/add-review-to-customer", review)).GetProperty("status").GetInt32());
@@ -72,14 +52,14 @@ namespace Solvono.Tests
         [Fact]
         public async Task AdminRiderViews_ListRowsCarryTheRidersIdAndCreation_AndDetailsCountTheDeliveryTheRiderCompleted()
         {
-            var (rider, order) = Db(c =>
+            var (rider, order) = factory.Db(c =>
             {
                 var kitchen = TestData.AddKitchen(c);
                 c.Wallets.Add(new Wallet { UserId = kitchen.UserId, IsActive = true, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow });
                 var r = RiderServiceTests.AddRider(c);
                 return (c.Riders.Include(x => x.User).Single(x => x.Id == r.Id), RiderServiceTests.AddOrder(c, kitchen, r.Id, OrderStatus.OutForDelivery));
             });
-            await Call(await ClientFor(rider.UserId), HttpMethod.Post, "rider/order-complete", new MultipartFormDataContent { { new StringContent(order.Id.ToString()), "OrderId" } });
+            await Call(await factory.ClientFor(rider.UserId), HttpMethod.Post, "rider/order-complete", new MultipartFormDataContent { { new StringContent(order.Id.ToString()), "OrderId" } });
             var admin = await AdminClient();
 
             var row = Data(await Call(admin, HttpMethod.Get, $"superadmin/rider/all?status=Active&key=Email&search={rider.User.Email}")).GetProperty("responseData")[0];
@@ -93,7 +73,7 @@ namespace Solvono.Tests
         [Fact]
         public async Task AdminKitchenList_FormatsTheCreationTime_NotTheUpdateTime()
         {
-            var kitchen = Db(c => { var k = TestData.AddKitchen(c); k.CreatedAt = new DateTime(2024, 1, 2, 10, 0, 0, DateTimeKind.Utc); c.SaveChanges(); return k; });
+            var kitchen = factory.Db(c => { var k = TestData.AddKitchen(c); k.CreatedAt = new DateTime(2024, 1, 2, 10, 0, 0, DateTimeKind.Utc); c.SaveChanges(); return k; });
 
             var row = Data(await Call(await AdminClient(), HttpMethod.Get, $"superadmin/kitchen/all?status=Active&key=title&search={kitchen.Name}")).GetProperty("responseData")[0];
 
@@ -103,7 +83,7 @@ namespace Solvono.Tests
         [Fact]
         public async Task KitchenImages_AreTheCallingKitchensOwn()
         {
-            var kitchen = Db(c =>
+            var kitchen = factory.Db(c =>
             {
                 var k = TestData.AddKitchen(c);
                 c.Users.Single(u => u.Id == k.UserId).Is_EmailOtpVerified = true;
@@ -112,7 +92,7 @@ namespace Solvono.Tests
                 return k;
             });
 
-            var images = Data(await Call(await ClientFor(kitchen.UserId), HttpMethod.Get, "kitchen/images"));
+            var images = Data(await Call(await factory.ClientFor(kitchen.UserId), HttpMethod.Get, "kitchen/images"));
 
             Assert.Equal(1, images.GetArrayLength());
         }

@@ -1,14 +1,10 @@
 using System.Net;
-using System.Net.Http.Headers;
-using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
-using Solvono.Business.Abstract.JwtToken;
 using Solvono.DataObject.Entities;
-using Solvono.Infrastructure.Data;
 using Solvono.Shared.Constants;
 using static Solvono.Shared.Enums.GlobalEnums;
+using static Solvono.Tests.SolvonoFactory;
 
 namespace Solvono.Tests
 {
@@ -17,31 +13,6 @@ namespace Solvono.Tests
     public class SignInAndAccountStateTests(SolvonoFactory factory)
     {
         private const string Password = "Passw0rd!";
-
-        private T Db<T>(Func<ApplicationDbContext, T> query)
-        {
-            using var scope = factory.Services.CreateScope();
-            return query(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
-        }
-
-        // A signed-in user (their email verified, as the app routes require)
-        private async Task<HttpClient> ClientFor(Guid userId)
-        {
-            using var scope = factory.Services.CreateScope();
-            var context = scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
-            var user = await context.Users.SingleAsync(u => u.Id == userId);
-            user.Is_EmailOtpVerified = true;
-            await context.SaveChangesAsync();
-            var client = factory.CreateClient();
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await scope.ServiceProvider.GetRequiredService<IJwtToken>().GenerateToken(user));
-            return client;
-        }
-
-        private static async Task<JsonElement> Send(HttpClient client, HttpMethod method, string url, object body = null)
-        {
-            var response = await client.SendAsync(new HttpRequestMessage(method, url) { Content = body as HttpContent ?? (body == null ? null : JsonContent.Create(body)) });
-            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.Clone();
-        }
 
         private static int Status(JsonElement answer) => answer.GetProperty("status").GetInt32();
 
@@ -57,16 +28,16 @@ namespace Solvono.Tests
                 ("Biography", "Home meals"), ("VehicalType", "0"), ("Kitchen_Timings", "{\"Timings\":[{\"DayOfWeek\":1,\"OpeningTime\":\"09:00:00\",\"ClosingTime\":\"21:00:00\",\"Status\":true}]}") })
                 form.Add(new StringContent(value), name);
             Assert.Equal(200, Status(await Send(factory.CreateClient(), HttpMethod.Post, $"/auth/register-{kind}", form)));
-            Db(c => c.Users.Where(u => u.Email == email).ExecuteUpdate(s => s.SetProperty(u => u.Is_EmailOtpVerified, true)));
+            factory.Db(c => c.Users.Where(u => u.Email == email).ExecuteUpdate(s => s.SetProperty(u => u.Is_EmailOtpVerified, true)));
             return email;
         }
 
         [Fact]
         public async Task ApprovedKitchenAndRider_LogIn_WithTheirOwnIds_AndTheRidersDeviceTokenIsKept()
         {
-            var admin = await ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
+            var admin = await factory.ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
             var (kitchenEmail, riderEmail) = (await RegisterAsync("kitchen"), await RegisterAsync("rider"));
-            var (kitchenId, riderId) = Db(c => (c.Kitchens.Single(k => k.User.Email == kitchenEmail).Id, c.Riders.Single(r => r.User.Email == riderEmail).Id));
+            var (kitchenId, riderId) = factory.Db(c => (c.Kitchens.Single(k => k.User.Email == kitchenEmail).Id, c.Riders.Single(r => r.User.Email == riderEmail).Id));
             await Send(admin, HttpMethod.Put, $"/superadmin/kitchen/approve-kitchen?kitchenId={kitchenId}", new { accepted = true, reason = "ok" });
             await Send(admin, HttpMethod.Put, $"/superadmin/rider/approve-rider?riderId={riderId}", new { accepted = true, reason = "ok" });
             await Send(admin, HttpMethod.Put, $"/superadmin/rider/update-status?riderId={riderId}&status=Active");
@@ -78,13 +49,13 @@ namespace Solvono.Tests
             Assert.Equal((kitchenId, "Ada", "Stone", "Home meals"), (kitchen.GetProperty("KitchenId").GetGuid(), kitchen.GetProperty("FirstName").GetString(), kitchen.GetProperty("LastName").GetString(), kitchen.GetProperty("Biography").GetString()));
             Assert.Equal(200, Status(rider));
             Assert.Equal(riderId, rider.GetProperty("data").GetProperty("userData").GetProperty("Id").GetGuid());
-            Assert.Equal(device, Db(c => c.Riders.Single(r => r.Id == riderId).DeviceToken));
+            Assert.Equal(device, factory.Db(c => c.Riders.Single(r => r.Id == riderId).DeviceToken));
         }
 
         [Fact]
         public async Task NewKitchenAndRider_ArePending_Counted_ToldSoAtLogin_AndCanBeRejected()
         {
-            var admin = await ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
+            var admin = await factory.ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
             async Task<(int, int)> Pending() => ((await Send(admin, HttpMethod.Get, "/superadmin/kitchen/pending")).GetProperty("data").GetInt32(), (await Send(admin, HttpMethod.Get, "/superadmin/rider/pending")).GetProperty("data").GetInt32());
             var (kitchens, riders) = await Pending();
 
@@ -93,16 +64,16 @@ namespace Solvono.Tests
             Assert.Equal((kitchens + 1, riders + 1), await Pending());
             Assert.Equal("Your account approval is pending!", (await Login(kitchenEmail)).GetProperty("message").GetString());
             Assert.Equal("Your account approval is pending!", (await Login(riderEmail)).GetProperty("message").GetString());
-            var (kitchenId, riderId) = Db(c => (c.Kitchens.Single(k => k.User.Email == kitchenEmail).Id, c.Riders.Single(r => r.User.Email == riderEmail).Id));
+            var (kitchenId, riderId) = factory.Db(c => (c.Kitchens.Single(k => k.User.Email == kitchenEmail).Id, c.Riders.Single(r => r.User.Email == riderEmail).Id));
             Assert.Equal(200, Status(await Send(admin, HttpMethod.Put, $"/superadmin/kitchen/approve-kitchen?kitchenId={kitchenId}", new { accepted = false, reason = "no" })));
             Assert.Equal(200, Status(await Send(admin, HttpMethod.Put, $"/superadmin/rider/approve-rider?riderId={riderId}", new { accepted = false, reason = "no" })));
-            Assert.False(Db(c => c.Users.Any(u => u.Email == kitchenEmail || u.Email == riderEmail)));
+            Assert.False(factory.Db(c => c.Users.Any(u => u.Email == kitchenEmail || u.Email == riderEmail)));
         }
 
         [Fact]
         public async Task RegisteredCustomers_GetTheirOwnNumberAndJoiningDate_AndAKitchensNotificationIsListed()
         {
-            var admin = await ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
+            var admin = await factory.ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
             var rows = new List<JsonElement>();
             foreach (var email in new[] { TestData.Unique("ann") + "@test.local", TestData.Unique("bob") + "@test.local" })
             {
@@ -112,15 +83,15 @@ namespace Solvono.Tests
             Assert.NotEqual(rows[0].GetProperty("solvonoNum").GetString(), rows[1].GetProperty("solvonoNum").GetString());
             Assert.All(rows, row => Assert.True(row.GetProperty("joiningDate").GetDateTime() > DateTime.UtcNow.AddDays(-1)));
 
-            var kitchen = Db(c => TestData.AddKitchen(c));
-            var orderId = Db(c =>
+            var kitchen = factory.Db(c => TestData.AddKitchen(c));
+            var orderId = factory.Db(c =>
             {
                 var order = new Order { KitchenId = kitchen.Id, CustomerId = rows[0].GetProperty("id").GetGuid(), Status = OrderStatus.Pending, InvoiceNo = TestData.Unique("inv"), CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow };
                 c.Orders.Add(order);
                 c.SaveChanges();
                 return order.Id;
             });
-            var client = await ClientFor(kitchen.UserId);
+            var client = await factory.ClientFor(kitchen.UserId);
             Assert.Equal(200, Status(await Send(client, HttpMethod.Post, "/kitchen/create-order-time-request", new { OrderId = orderId, RquestTime = 10, Reason = "busy" })));
             var today = DateTime.UtcNow.ToString("yyyy-MM-dd");
             var listed = await Send(client, HttpMethod.Get, $"/kitchen/notificatons?StartDate={today}&EndDate={today}&PageNumber=1&PageSize=10");
@@ -130,26 +101,26 @@ namespace Solvono.Tests
         [Fact]
         public async Task GeofencePoints_ComeBackInTheOrderPosted_AndAKitchenInsideGetsTheZonesCommissions()
         {
-            var admin = await ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
+            var admin = await factory.ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
             double lat = 20 + Random.Shared.NextDouble(), lng = 60 + Random.Shared.NextDouble();
             var points = Enumerable.Range(0, 8).Select(i => new { lat = lat + Math.Sin(i * Math.PI / 4) / 100, lng = lng + Math.Cos(i * Math.PI / 4) / 100 }).ToArray();
             var name = TestData.Unique("zone");
             Assert.Equal(200, Status(await Send(admin, HttpMethod.Post, "/superadmin/geofencing/add", new { name, coordinates = points, distance = Array.Empty<object>(), kitchenCommission = 12.5m, riderCommission = 7.5m, serviceFeeCommission = 2.5m })));
-            var zoneId = Db(c => c.Geofences.Single(g => g.Name == name).Id);
+            var zoneId = factory.Db(c => c.Geofences.Single(g => g.Name == name).Id);
 
             var zone = await Send(admin, HttpMethod.Get, $"/superadmin/geofencing/get?id={zoneId}");
 
             Assert.Equal(points.Select(p => (p.lat, p.lng)), zone.GetProperty("data").GetProperty("coordinates").EnumerateArray().Select(p => (p.GetProperty("lat").GetDouble(), p.GetProperty("lng").GetDouble())));
-            var kitchen = Db(c => TestData.AddKitchen(c));
-            Db(c => c.Kitchens.Where(k => k.Id == kitchen.Id).ExecuteUpdate(s => s.SetProperty(k => k.LongitudeLatitude, FormattableString.Invariant($"{lat},{lng}"))));
-            var commissions = (await Send(await ClientFor(kitchen.UserId), HttpMethod.Get, "/kitchen/zone-data")).GetProperty("data");
+            var kitchen = factory.Db(c => TestData.AddKitchen(c));
+            factory.Db(c => c.Kitchens.Where(k => k.Id == kitchen.Id).ExecuteUpdate(s => s.SetProperty(k => k.LongitudeLatitude, FormattableString.Invariant($"{lat},{lng}"))));
+            var commissions = (await Send(await factory.ClientFor(kitchen.UserId), HttpMethod.Get, "/kitchen/zone-data")).GetProperty("data");
             Assert.Equal((12.5m, 7.5m, 2.5m), (commissions.GetProperty("kitchenCommission").GetDecimal(), commissions.GetProperty("riderCommission").GetDecimal(), commissions.GetProperty("serviceFeeCommission").GetDecimal()));
         }
 
         [Fact]
         public async Task Logout_LeavesTheTokenRefused()
         {
-            var client = await ClientFor(Db(c => TestData.AddKitchen(c)).UserId);
+            var client = await factory.ClientFor(factory.Db(c => TestData.AddKitchen(c)).UserId);
             Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/auth/User")).StatusCode);
 
             Assert.Equal(200, Status(await Send(client, HttpMethod.Post, "/auth/logout")));

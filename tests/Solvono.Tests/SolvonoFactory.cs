@@ -1,5 +1,10 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Solvono.Business.Abstract.JwtToken;
 using Solvono.Infrastructure.Data;
 
 namespace Solvono.Tests
@@ -17,6 +22,33 @@ namespace Solvono.Tests
             AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
             using var context = new ApplicationDbContext(new DbContextOptionsBuilder<ApplicationDbContext>().UseNpgsql(ConnectionString).Options);
             context.Database.EnsureDeleted();
+        }
+
+        // Rows read or written in a scope of the program's own
+        public T Db<T>(Func<ApplicationDbContext, T> work)
+        {
+            using var scope = Services.CreateScope();
+            return work(scope.ServiceProvider.GetRequiredService<ApplicationDbContext>());
+        }
+
+        // A client signed in as the user (their email verified, as the app routes require), with the token JwtToken writes
+        public async Task<HttpClient> ClientFor(Guid userId)
+        {
+            using var scope = Services.CreateScope();
+            var context = scope.ServiceProvider.GetRequiredService<ApplicationDbContext>();
+            var user = await context.Users.SingleAsync(u => u.Id == userId);
+            user.Is_EmailOtpVerified = true;
+            await context.SaveChangesAsync();
+            var client = CreateClient();
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", await scope.ServiceProvider.GetRequiredService<IJwtToken>().GenerateToken(user, default));
+            return client;
+        }
+
+        // The answer's JSON, whatever the HTTP status; a body that is no HttpContent goes as JSON
+        public static async Task<JsonElement> Send(HttpClient client, HttpMethod method, string url, object body = null)
+        {
+            var response = await client.SendAsync(new HttpRequestMessage(method, url) { Content = body as HttpContent ?? (body is null ? null : JsonContent.Create(body)) });
+            return JsonDocument.Parse(await response.Content.ReadAsStringAsync()).RootElement.Clone();
         }
     }
 
