@@ -5,7 +5,7 @@ namespace Solvono.DataObject.Entities
     public class Banner
     {
         public Guid Id { get; set; } = Guid.NewGuid();
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public DateTime UpdatedAt { get; set; }
         public string Filename { get; set; }
         public string Image { get; set; }

@@ -3,7 +3,7 @@ namespace Solvono.DataObject.Entities
     public class DeliveryDistanceCharge
     {
         public Guid Id { get; set; } = Guid.NewGuid();
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public Guid CreatedBy { get; set; }
         public decimal From { get; set; }
         public Geofence Geofence { get; set; }

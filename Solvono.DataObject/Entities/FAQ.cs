@@ -5,7 +5,7 @@ namespace Solvono.DataObject.Entities
         public Guid Id { get; set; } = Guid.NewGuid();
         public string Question { get; set; }
         public string Answer { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public Guid UserId { get; set; }
     }
 }

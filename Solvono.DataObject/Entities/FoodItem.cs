@@ -17,7 +17,7 @@ namespace Solvono.DataObject.Entities
         public string Name { get; set; }
         public ICollection<SizeVariant> SizeVariants { get; set; }
         public Status Status { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public DateTime UpdatedAt { get; set; }
         public ICollection<FavouriteFood> FavouriteFoods { get; set; }
         public DiscountType DiscountType { get; set; }

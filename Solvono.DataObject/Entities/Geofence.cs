@@ -6,7 +6,7 @@ namespace Solvono.DataObject.Entities
     {
         public Guid Id { get; set; } = Guid.NewGuid();
         public ICollection<Coordinate> Coordinates { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public decimal KitchenCommission { get; set; }
         public string Name { get; set; }
         public decimal RiderCommission { get; set; }

@@ -10,6 +10,6 @@ namespace Solvono.DataObject.Entities
         public Guid KitchenCustomerChatId { get; set; }
         public string Message { get; set; }
         public UserChatMode Mode { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     }
 }

@@ -6,6 +6,6 @@ namespace Solvono.DataObject.Entities
         public Kitchen Kitchen { get; set; }
         public Guid KitchenId { get; set; }
         public string Path { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     }
 }

@@ -7,7 +7,7 @@ namespace Solvono.DataObject.Entities
     {
         public Guid Id { get; set; } = Guid.NewGuid();
         public string CodeName { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public decimal Discount { get; set; }
         public decimal DiscountPercentage { get; set; }
         public DateTime EndDate { get; set; }

@@ -11,7 +11,7 @@ namespace Solvono.DataObject.Entities
         public Guid? OrderId { get; set; }
         public Rider Rider { get; set; }
         public Guid RiderId { get; set; }
-        public DateTime CreatedAt { get; set; }
+        public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
         public Rating Rating { get; set; }
     }
 }

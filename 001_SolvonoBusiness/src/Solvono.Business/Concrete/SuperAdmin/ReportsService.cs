@@ -161,7 +161,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
 
             Expression<Func<Kitchen, bool>> kitchenFilter = kitchen => kitchen.CreatedAt.Date >= startDate.Date && kitchen.UpdatedAt.Date <= endDate.Date && (int)kitchen.User.Status == status;
             Expression<Func<Customer, bool>> customerFilter = customer => customer.User.CreatedAt.Date >= startDate.Date && customer.User.UpdatedAt.Date <= endDate.Date && (int)customer.User.Status == status;
-            Expression<Func<Rider, bool>> riderFilter = rider => rider.User.CreatedAt.Date >= startDate.Date && rider.User.UpdatedAt <= endDate.Date && (int)rider.User.Status == status;
+            Expression<Func<Rider, bool>> riderFilter = rider => rider.User.CreatedAt.Date >= startDate.Date && rider.User.UpdatedAt.Date <= endDate.Date && (int)rider.User.Status == status;
 
             var Kitchens = await _kitchenRepository.GetCountAsync(kitchenFilter, cancellationToken);
             var Customers = await _customerRepository.GetCountAsync(customerFilter, cancellationToken);

@@ -68,7 +68,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             {
                 Id = g.Id,
                 Name = g.Name,
-                Coordinates = g.Coordinates.Select(c => new GeofenceCoordinatesViewModel
+                Coordinates = g.Coordinates.OrderBy(c => c.Id).Select(c => new GeofenceCoordinatesViewModel
                 {
                     Latitude = c.Lattitude,
                     Longitude = c.Longitude
@@ -99,7 +99,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             {
                 Id = g.Id,
                 Name = g.Name,
-                Coordinates = g.Coordinates.Select(c => new GeofenceCoordinatesViewModel
+                Coordinates = g.Coordinates.OrderBy(c => c.Id).Select(c => new GeofenceCoordinatesViewModel
                 {
                     Latitude = c.Lattitude,
                     Longitude = c.Longitude
@@ -128,7 +128,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             viewModel.Geofences = await _context.Geofences.Where(g => g.Coordinates != null).Select(g => new GeofenceViewModel
             {
                 Id = g.Id,
-                Coordinates = g.Coordinates.Select(c => new GeofenceCoordinatesViewModel
+                Coordinates = g.Coordinates.OrderBy(c => c.Id).Select(c => new GeofenceCoordinatesViewModel
                 {
                     Latitude = c.Lattitude,
                     Longitude = c.Longitude
@@ -152,7 +152,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 .Select(g => new GeofenceWithKitchensViewModel
                 {
                     Id = geofenceId,
-                    Coordinates = g.Coordinates.Select(c => new GeofenceCoordinatesViewModel
+                    Coordinates = g.Coordinates.OrderBy(c => c.Id).Select(c => new GeofenceCoordinatesViewModel
                     {
                         Latitude = c.Lattitude,
                         Longitude = c.Longitude
@@ -197,7 +197,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 ServiceFeeCommission = b.ServiceFeeCommission,
                 CreatedAt = Timezone != null ?_timeZoneHelper.ConvertUtcToUserLocalTime(Timezone, b.CreatedAt).ToString("dd/MM/yyyy, hh:mm:ss tt") : b.CreatedAt.ToString("dd/MM/yyyy, hh:mm:ss tt"),
                 Status = b.Status,
-                Coordinates = b.Coordinates.Select(x => new CoordinateVM
+                Coordinates = b.Coordinates.OrderBy(x => x.Id).Select(x => new CoordinateVM
                 {
                     Lat = x.Lattitude,
                     Lng = x.Longitude
@@ -223,7 +223,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 ServiceFeeCommission = b.ServiceFeeCommission,
                 CreatedAt = Timezone != null ? _timeZoneHelper.ConvertUtcToUserLocalTime(Timezone, b.CreatedAt).ToString("dd/MM/yyyy, hh:mm:ss tt") : b.CreatedAt.ToString("dd/MM/yyyy, hh:mm:ss tt"),
                 Status = b.Status,
-                Coordinates = b.Coordinates.Select(x => new CoordinateVM
+                Coordinates = b.Coordinates.OrderBy(x => x.Id).Select(x => new CoordinateVM
                 {
                     Lat = x.Lattitude,
                     Lng = x.Longitude

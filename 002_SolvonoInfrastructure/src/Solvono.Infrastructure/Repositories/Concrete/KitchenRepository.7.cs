@@ -44,7 +44,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             {
                 Id = g.Id,
                 Name = g.Name,
-                Coordinates = g.Coordinates
+                Coordinates = g.Coordinates.OrderBy(c => c.Id)
                     .Select(c => new GeofenceCoordinatesViewModel
                     {
                         Latitude = c.Lattitude,
