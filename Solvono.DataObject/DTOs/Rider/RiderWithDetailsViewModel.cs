@@ -13,14 +13,14 @@ namespace Solvono.DataObject.DTOs.Rider
         public string Address1 { get; set; }
         public string Address2 { get; set; }
         public string Apartment { get; set; }
-        public string AverageRating { get; set; }
+        public decimal AverageRating { get; set; }
         public string Back { get; set; }
         public decimal Balance { get; set; }
         public string BankName { get; set; }
         public string Biography { get; set; }
         public string BuildingNumber { get; set; }
         public string City { get; set; }
-        public string CountReviews { get; set; }
+        public int CountReviews { get; set; }
         public string Country { get; set; }
         public DateTime CreatedAt { get; set; }
         public DateTime CreatedDate { get; set; }
@@ -44,7 +44,7 @@ namespace Solvono.DataObject.DTOs.Rider
         public bool IsActivated { get; set; }
         public bool IsApproved { get; set; }
         public bool IsAvailable { get; set; }
-        public bool IsInsuredBy { get; set; }
+        public string IsInsuredBy { get; set; }
         public bool IsRider { get; set; }
         public string LastName { get; set; }
         public DateTime Lat { get; set; }

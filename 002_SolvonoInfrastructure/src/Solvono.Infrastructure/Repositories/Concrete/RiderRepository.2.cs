@@ -1,3 +1,4 @@
+using Solvono.DataObject.DTOs.Response;
 using Solvono.DataObject.DTOs.Rider;
 using Solvono.DataObject.DTOs.SuperAdmin.Rider;
 using Solvono.DataObject.Entities;
@@ -85,6 +86,38 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 VehicleNumber = rider.RiderVehicles!.Select(vehicle => vehicle.VehicleNumber).FirstOrDefault(),
                 LicenseNumber = rider.RiderVehicles!.Select(vehicle => vehicle.LicenseNumber).FirstOrDefault(),
                 RiderDocuments = rider.Documents!.Select(document => new RiderDocumentViewModel { Id = document.Id, Image = document.Image }).ToList(),
+                Address1 = rider.Address1,
+                Address2 = rider.Address2,
+                Street = rider.Street,
+                Apartment = rider.Apartment,
+                PostCode = rider.PostCode,
+                City = rider.City,
+                State = rider.State,
+                Country = rider.Country,
+                Image = !string.IsNullOrEmpty(rider.Image) ? _objectStorageService.GetObject(rider.Image, 30) : null,
+                Front = !string.IsNullOrEmpty(rider.Front) ? _objectStorageService.GetObject(rider.Front, 30) : null,
+                Back = !string.IsNullOrEmpty(rider.Back) ? _objectStorageService.GetObject(rider.Back, 30) : null,
+                FoodHandlersPermit = rider.FoodHandlersPermit,
+                SocialSecurityNumber = rider.SocialSecurityNumber,
+                InsuranceCard = rider.InsuranceCard,
+                IsInsuredBy = rider.IsInsuredBy,
+                Is_Online = rider.Is_Online,
+                Send_Email = rider.User.Send_Email,
+                Send_SMS = rider.User.Send_SMS,
+                Send_Push = rider.User.Send_Push,
+                DeviceToken = rider.DeviceToken,
+                CreatedAt = rider.CreatedAt,
+                Balance = rider.User.Wallet!.Balance,
+                CountReviews = rider.CustomerRiderReviews.Count(),
+                AverageRating = rider.CustomerRiderReviews.Any() ? rider.CustomerRiderReviews.Average(review => (decimal)(int)review.Rating) : 0,
+                Ratings = new RatingsDto
+                {
+                    TotalOnes = rider.CustomerRiderReviews.Count(review => review.Rating == Rating.One),
+                    TotalTwo = rider.CustomerRiderReviews.Count(review => review.Rating == Rating.Two),
+                    TotalThree = rider.CustomerRiderReviews.Count(review => review.Rating == Rating.Three),
+                    TotalFour = rider.CustomerRiderReviews.Count(review => review.Rating == Rating.Four),
+                    TotalFive = rider.CustomerRiderReviews.Count(review => review.Rating == Rating.Five)
+                },
                 Vehicles = rider.RiderVehicles!.Select(vehicle => new RiderVehicleDetailsViewModel
                 {
                     Id = vehicle.Id,
