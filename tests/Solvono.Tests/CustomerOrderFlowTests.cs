@@ -12,10 +12,10 @@ namespace Solvono.Tests
     {
         private static readonly HttpClient StandIn = new() { BaseAddress = new Uri("http://127.0.0.1:12111"), DefaultRequestHeaders = { { "Authorization", "Bearer sk_test_standin" } } };
 
-        private record World(Kitchen Kitchen, FoodItem Food, Customer Customer, HttpClient CustomerClient, HttpClient KitchenClient);
+        internal record World(Kitchen Kitchen, FoodItem Food, Customer Customer, HttpClient CustomerClient, HttpClient KitchenClient);
 
         // A kitchen north-east of every zone, with a food in two sizes and a photo, a delivery band, and a customer near it
-        private async Task<World> MakeWorldAsync()
+        internal async Task<World> MakeWorldAsync()
         {
             var (kitchen, food, customer) = factory.Db(c =>
             {
@@ -35,9 +35,9 @@ namespace Solvono.Tests
             return new World(kitchen, food, customer, await factory.ClientFor(customer.UserId), await factory.ClientFor(kitchen.UserId));
         }
 
-        private static string Message(JsonElement answer) => answer.GetProperty("message").GetString();
+        internal static string Message(JsonElement answer) => answer.GetProperty("message").GetString();
 
-        private static Task<JsonElement> OrderAsync(World w, OrderDeliverBy deliverBy, params SizeVariant[] sizes) => Send(w.CustomerClient, HttpMethod.Post, "customer/create-order", new
+        internal static Task<JsonElement> OrderAsync(World w, OrderDeliverBy deliverBy, params SizeVariant[] sizes) => Send(w.CustomerClient, HttpMethod.Post, "customer/create-order", new
         {
             KitchenId = w.Kitchen.Id, CustomerAddressId = w.Customer.CustomerAddresses.First().Id, DeliverBy = deliverBy, PaymentOption = "card",
             FoodItems = sizes.Select(s => new { FoodItemId = w.Food.Id, SizeVariantId = s.Id, Quantity = 1 })

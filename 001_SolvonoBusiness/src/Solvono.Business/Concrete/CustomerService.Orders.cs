@@ -286,7 +286,7 @@ public partial class CustomerService : BaseService, ICustomerService
             Id = Guid.NewGuid(),
             CustomerId = customerId,
             KitchenId = kitchenId,
-            CustomerAddressId = deliverBy == GlobalEnums.OrderDeliverBy.CustomerPickup ? null : customerAddressId,
+            CustomerAddressId = customerAddressId,
             DeliverBy = deliverBy,
             PromotionId = promoId,
             Status = GlobalEnums.OrderStatus.Pending,

@@ -427,7 +427,8 @@ namespace Solvono.Business.Concrete
 
                 order.CookingTime += createOrderTimeRequestDto.RquestTime;
                 // the customer answers this request (order-time-request-accept) within the expiry time the message gives
-                await _kitchenRepository.CreateOrderTimeRequestAsync(new OrderTimeRequest { OrderId = order.Id, Status = GlobalEnums.Status.Pending, ExpiryTime = TimeSpan.FromMinutes(2), CreatedAt = DateTime.UtcNow }, cancellationToken);
+                var timeRequest = new OrderTimeRequest { OrderId = order.Id, Status = GlobalEnums.Status.Pending, ExpiryTime = TimeSpan.FromMinutes(2), CreatedAt = DateTime.UtcNow };
+                await _kitchenRepository.CreateOrderTimeRequestAsync(timeRequest, cancellationToken);
 
                 await _unitOfWork.SaveChangesAsync();
 
@@ -449,6 +450,7 @@ namespace Solvono.Business.Concrete
                                 new
                                 {
                                   orderId = createOrderTimeRequestDto.OrderId.ToString(),
+                                  orderTimeRequestId = timeRequest.Id.ToString(),
                                   invoiceNo = order.InvoiceNo,
                                   expectedTime = createOrderTimeRequestDto.RquestTime.ToString(),
                                   reason = createOrderTimeRequestDto.Reason,

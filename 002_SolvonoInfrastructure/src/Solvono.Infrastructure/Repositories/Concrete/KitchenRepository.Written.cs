@@ -1,5 +1,6 @@
 using System.Dynamic;
 using System.Linq.Expressions;
+using Mapster;
 using Microsoft.EntityFrameworkCore;
 using Solvono.DataObject.DTOs.Customer;
 using Solvono.DataObject.DTOs.Food;
@@ -23,6 +24,13 @@ namespace Solvono.Infrastructure.Repositories.Concrete;
 // Members of IKitchenRepository that no piece holds for this program's entities, written from their callers
 public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
 {
+    // The deal answers (GetDealAsync, GetDealsAsync) show the deal's own dates and image
+    static KitchenRepository()
+    {
+        TypeAdapterConfig<Deal, DealsViewModel>.NewConfig().Map(d => d.StartDateTime, s => s.From).Map(d => d.EndDateTime, s => s.To).Map(d => d.ImagePath, s => s.Image);
+        TypeAdapterConfig<Deal, AllDealsViewModel>.NewConfig().Map(d => d.StartDateTime, s => s.From).Map(d => d.EndDateTime, s => s.To);
+    }
+
     #region Kitchen dashboard
 
     public async Task<(List<DashboardNewOrActiveOrdersViewModel>, int)> GetAllNewOrActiveOrdersAsync(Expression<Func<Order, bool>> queryFilter, Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
