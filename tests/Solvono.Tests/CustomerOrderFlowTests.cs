@@ -1,4 +1,5 @@
 using System.Text.Json;
+using FirebaseAdmin.Messaging;
 using Solvono.DataObject.Entities;
 using Solvono.Shared.Constants;
 using static Solvono.Shared.Enums.GlobalEnums;
@@ -12,10 +13,10 @@ namespace Solvono.Tests
     {
         private static readonly HttpClient StandIn = new() { BaseAddress = new Uri("http://127.0.0.1:12111"), DefaultRequestHeaders = { { "Authorization", "Bearer sk_test_standin" } } };
 
-        internal record World(Kitchen Kitchen, FoodItem Food, Customer Customer, HttpClient CustomerClient, HttpClient KitchenClient);
+        private record World(Kitchen Kitchen, FoodItem Food, Customer Customer, HttpClient CustomerClient, HttpClient KitchenClient);
 
         // A kitchen north-east of every zone, with a food in two sizes and a photo, a delivery band, and a customer near it
-        internal async Task<World> MakeWorldAsync()
+        private async Task<World> MakeWorldAsync()
         {
             var (kitchen, food, customer) = factory.Db(c =>
             {
@@ -35,9 +36,9 @@ namespace Solvono.Tests
             return new World(kitchen, food, customer, await factory.ClientFor(customer.UserId), await factory.ClientFor(kitchen.UserId));
         }
 
-        internal static string Message(JsonElement answer) => answer.GetProperty("message").GetString();
+        private static string Message(JsonElement answer) => answer.GetProperty("message").GetString();
 
-        internal static Task<JsonElement> OrderAsync(World w, OrderDeliverBy deliverBy, params SizeVariant[] sizes) => Send(w.CustomerClient, HttpMethod.Post, "customer/create-order", new
+        private static Task<JsonElement> OrderAsync(World w, OrderDeliverBy deliverBy, params SizeVariant[] sizes) => Send(w.CustomerClient, HttpMethod.Post, "customer/create-order", new
         {
             KitchenId = w.Kitchen.Id, CustomerAddressId = w.Customer.CustomerAddresses.First().Id, DeliverBy = deliverBy, PaymentOption = "card",
             FoodItems = sizes.Select(s => new { FoodItemId = w.Food.Id, SizeVariantId = s.Id, Quantity = 1 })
@@ -63,12 +64,18 @@ namespace Solvono.Tests
         }
 
         [Fact]
-        public async Task CreateOrder_PickupFromAKitchenThatDeliversAndServesPickup_IsTakenOutsideAnyZone()
+        public async Task PickupOrder_FromAKitchenThatDeliversAndServesPickup_IsTakenOutsideAnyZone_AndOnceCancelledIsListed()
         {
             var w = await MakeWorldAsync();
             Assert.Equal(200, (await Send(w.KitchenClient, HttpMethod.Put, "kitchen/update-delivery-type?deliveryType=Both")).GetProperty("status").GetInt32());
 
-            Assert.Equal("Order created, payment initiated successfully.", Message(await OrderAsync(w, OrderDeliverBy.CustomerPickup, w.Food.SizeVariants.First())));
+            var order = await OrderAsync(w, OrderDeliverBy.CustomerPickup, w.Food.SizeVariants.First());
+
+            Assert.Equal("Order created, payment initiated successfully.", Message(order));
+            var orderId = order.GetProperty("data").GetProperty("orderId").GetGuid();
+            Assert.Equal("Order cancelled successfully", Message(await Send(w.CustomerClient, HttpMethod.Put, "customer/cancel-order", new { OrderId = orderId, CancelReason = "changed my mind" })));
+            var listed = (await Send(w.CustomerClient, HttpMethod.Get, "customer/orders-kitchens?status=Cancelled&PageNumber=1&PageSize=10")).GetProperty("data").GetProperty("responseData");
+            Assert.Equal(orderId, Assert.Single(listed.EnumerateArray()).GetProperty("orderId").GetGuid());
         }
 
         [Fact]
@@ -83,15 +90,18 @@ namespace Solvono.Tests
         }
 
         [Fact]
-        public async Task TimeRequest_TheKitchenAsksForMoreTime_AndTheCustomerAccepts()
+        public async Task TimeRequest_TheKitchenAsksForMoreTime_AndTheCustomerAcceptsItWithTheIdFromThePush()
         {
             var w = await MakeWorldAsync();
+            var deviceToken = TestData.Unique("customer-device");
+            factory.Db(c => { var customer = c.Customers.Single(cu => cu.Id == w.Customer.Id); customer.DeviceToken = deviceToken; c.Users.Single(u => u.Id == customer.UserId).Send_Push = true; return c.SaveChanges(); });
             var orderId = (await OrderAsync(w, OrderDeliverBy.Kitchen, w.Food.SizeVariants.First())).GetProperty("data").GetProperty("orderId").GetGuid();
 
             Assert.Equal(200, (await Send(w.KitchenClient, HttpMethod.Post, "kitchen/create-order-time-request", new { OrderId = orderId, RquestTime = 15, Reason = "busy" })).GetProperty("status").GetInt32());
-            var requestId = factory.Db(c => c.OrderTimeRequests.Single(r => r.OrderId == orderId).Id);
+            var push = JsonDocument.Parse(FirebaseMessaging.SentMessages.Single(m => m.Message.Token == deviceToken).Message.Data["Order"]).RootElement;
 
-            Assert.Equal("Time request accepted", Message(await Send(w.CustomerClient, HttpMethod.Put, $"customer/order-time-request-accept?OrderTimeRequestId={requestId}")));
+            Assert.Equal(orderId.ToString(), push.GetProperty("orderId").GetString());
+            Assert.Equal("Time request accepted", Message(await Send(w.CustomerClient, HttpMethod.Put, $"customer/order-time-request-accept?OrderTimeRequestId={push.GetProperty("orderTimeRequestId").GetString()}")));
         }
 
         [Fact]

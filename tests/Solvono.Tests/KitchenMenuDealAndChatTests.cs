@@ -69,6 +69,25 @@ namespace Solvono.Tests
         }
 
         [Fact]
+        public async Task AddDeal_AnswersItsDatesInTheKitchensTimeZoneAndItsImage_AndAllDealsTheDates()
+        {
+            var kitchen = factory.Db(c => { var k = TestData.AddKitchen(c); k.User.TimeZone = "Asia/Karachi"; c.SaveChanges(); return k; });
+            var client = await factory.ClientFor(kitchen.UserId);
+            var variantId = factory.Db(c => TestData.AddFood(c, kitchen, TestData.Unique("rice"), 4)).SizeVariants.First().Id;
+            var (from, to) = (DateTime.UtcNow.Date.AddDays(1).AddHours(10), DateTime.UtcNow.Date.AddDays(3).AddHours(22));
+            var form = new MultipartFormDataContent { { new ByteArrayContent("deal photo"u8.ToArray()), "Image", "deal.png" } };
+            foreach (var (name, value) in new[] { ("Name", TestData.Unique("deal")), ("From", from.ToString("s")), ("To", to.ToString("s")), ("DiscountType", "0"), ("ItemAvailability", "0"), ("IsActive", "true"), ("FoodSizeVariantIds", variantId.ToString()) })
+                form.Add(new StringContent(value), name);
+
+            var deal = (await Send(client, HttpMethod.Post, "kitchen/add-deal", form)).GetProperty("data");
+            var listed = Assert.Single(Rows(await Send(client, HttpMethod.Get, "kitchen/all-deals?dealStatusType=Upcoming&PageNumber=1&PageSize=10")).EnumerateArray());
+
+            Assert.Equal((from, to), (deal.GetProperty("startDateTime").GetDateTime(), deal.GetProperty("endDateTime").GetDateTime()));
+            Assert.Equal("deal photo"u8.ToArray(), await new HttpClient().GetByteArrayAsync(deal.GetProperty("imagePath").GetString()));
+            Assert.Equal((from, to), (listed.GetProperty("startDateTime").GetDateTime(), listed.GetProperty("endDateTime").GetDateTime()));
+        }
+
+        [Fact]
         public async Task CustomerNotifications_CarryTheMessageSeenFlagDateAndOrder()
         {
             var order = factory.Db(c => AddOrder(c, TestData.AddKitchen(c), OrderStatus.Delivered));

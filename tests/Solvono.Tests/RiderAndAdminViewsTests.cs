@@ -16,24 +16,36 @@ namespace Solvono.Tests
         private Task<HttpClient> AdminClient() => factory.ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
 
         [Fact]
-        public async Task RiderMe_ShowsThePersonalInfo_Location_TimeZone_Documents_AndVehicleTheRiderHas()
+        public async Task RiderMe_ShowsThePersonalInfo_Address_Location_TimeZone_Images_Papers_Flags_Documents_Vehicle_WalletAndRatingTheRiderHas()
         {
             var rider = factory.Db(c =>
             {
-                var r = RiderServiceTests.AddRider(c);
+                var r = RiderServiceTests.AddRider(c, balance: 12.5m);
+                (r.Image, r.Front, r.Back, r.FoodHandlersPermit, r.SocialSecurityNumber, r.InsuranceCard, r.IsInsuredBy, r.Is_Online, r.DeviceToken)
+                    = ("riders/me.png", "riders/front.png", "riders/back.png", "FHP-7", "SSN-7", "INS-7", "Acme Cover", true, "device-token-7");
+                (r.User.Send_Email, r.User.Send_SMS, r.User.Send_Push) = (true, true, true);
                 c.RiderVehicles.Add(new RiderVehicle { RiderId = r.Id, VehicleModel = "CB 125" });
                 c.RiderDocuments.Add(new RiderDocuments { RiderId = r.Id, Title = "Licence", Image = "riders/documents/licence.png", CreatedAt = DateTime.UtcNow });
+                var order = RiderServiceTests.AddOrder(c, TestData.AddKitchen(c), r.Id, OrderStatus.Completed);
+                c.CustomerRiderReviews.Add(new CustomerRiderReview { CustomerId = order.CustomerId, OrderId = order.Id, RiderId = r.Id, Rating = Rating.Four, CreatedAt = DateTime.UtcNow });
                 c.SaveChanges();
                 return r;
             });
             var client = await factory.ClientFor(rider.UserId);
 
             await Call(client, HttpMethod.Put, "rider/personal-info", new MultipartFormDataContent { { new StringContent("Ravi"), "FirstName" }, { new StringContent("Night rides"), "Biography" } });
+            await Call(client, HttpMethod.Put, "rider/addresses", new { Address1 = "Flat 3", PostCode = "HB2 7QT" });
             var me = Data(await Call(client, HttpMethod.Get, "rider/me"));
 
             Assert.Equal(("Ravi", "Night rides", "51.5,-0.12", "UTC", "CB 125"), (me.GetProperty("FirstName").GetString(), me.GetProperty("Biography").GetString(),
                 me.GetProperty("LongitudeLatitude").GetString(), me.GetProperty("TimeZone").GetString(), me.GetProperty("ModelNumber").GetString()));
             Assert.Equal("riders/documents/licence.png", me.GetProperty("Documents")[0].GetProperty("image").GetString());
+            Assert.Equal(("Flat 3", "HB2 7QT", DateTime.UtcNow.Date), (me.GetProperty("Address1").GetString(), me.GetProperty("PostCode").GetString(), me.GetProperty("CreatedAt").GetDateTime().Date));
+            Assert.All(new[] { ("Image", "me.png"), ("Front", "front.png"), ("Back", "back.png") }, p => Assert.Contains(p.Item2, me.GetProperty(p.Item1).GetString()));
+            Assert.Equal(("FHP-7", "SSN-7", "INS-7", "Acme Cover", "device-token-7"), (me.GetProperty("FoodHandlersPermit").GetString(), me.GetProperty("SocialSecurityNumber").GetString(),
+                me.GetProperty("InsuranceCard").GetString(), me.GetProperty("IsInsuredBy").GetString(), me.GetProperty("DeviceToken").GetString()));
+            Assert.Equal((true, true, true, true), (me.GetProperty("Is_Online").GetBoolean(), me.GetProperty("Send_Email").GetBoolean(), me.GetProperty("Send_SMS").GetBoolean(), me.GetProperty("Send_Push").GetBoolean()));
+            Assert.Equal((12.5m, 4m, 1, 1), (me.GetProperty("WalletBalance").GetDecimal(), me.GetProperty("Rating").GetDecimal(), me.GetProperty("totalRatingCount").GetInt32(), me.GetProperty("RatingStars").GetProperty("totalFour").GetInt32()));
         }
 
         [Fact]

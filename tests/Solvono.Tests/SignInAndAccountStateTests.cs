@@ -1,7 +1,9 @@
 using System.Net;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Solvono.DataObject.Entities;
+using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Shared.Constants;
 using static Solvono.Shared.Enums.GlobalEnums;
 using static Solvono.Tests.SolvonoFactory;
@@ -99,22 +101,56 @@ namespace Solvono.Tests
         }
 
         [Fact]
-        public async Task GeofencePoints_ComeBackInTheOrderPosted_AndAKitchenInsideGetsTheZonesCommissions()
+        public async Task GeofencePoints_AmongManyZones_ComeBackInTheOrderPosted_AndAKitchenInsideGetsTheZonesCommissions()
         {
             var admin = await factory.ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
             double lat = 20 + Random.Shared.NextDouble(), lng = 60 + Random.Shared.NextDouble();
-            var points = Enumerable.Range(0, 8).Select(i => new { lat = lat + Math.Sin(i * Math.PI / 4) / 100, lng = lng + Math.Cos(i * Math.PI / 4) / 100 }).ToArray();
+            (double lat, double lng)[] Ring(int count, double latitude, double longitude, double radius) => Enumerable.Range(0, count).Select(i => (latitude + radius * Math.Sin(i * 2 * Math.PI / count), longitude + radius * Math.Cos(i * 2 * Math.PI / count))).ToArray();
+            var zones = Enumerable.Range(0, 20).ToDictionary(i => TestData.Unique("zone"), i => Ring(6, -40.0 - 2 * i, 60, 0.6));
             var name = TestData.Unique("zone");
-            Assert.Equal(200, Status(await Send(admin, HttpMethod.Post, "/superadmin/geofencing/add", new { name, coordinates = points, distance = Array.Empty<object>(), kitchenCommission = 12.5m, riderCommission = 7.5m, serviceFeeCommission = 2.5m })));
+            zones[name] = Ring(8, lat, lng, 0.01);
+            foreach (var (zoneName, points) in zones)
+                Assert.Equal(200, Status(await Send(admin, HttpMethod.Post, "/superadmin/geofencing/add", new { name = zoneName, coordinates = points.Select(p => new { p.lat, p.lng }), distance = Array.Empty<object>(), kitchenCommission = 12.5m, riderCommission = 7.5m, serviceFeeCommission = 2.5m })));
             var zoneId = factory.Db(c => c.Geofences.Single(g => g.Name == name).Id);
 
             var zone = await Send(admin, HttpMethod.Get, $"/superadmin/geofencing/get?id={zoneId}");
 
-            Assert.Equal(points.Select(p => (p.lat, p.lng)), zone.GetProperty("data").GetProperty("coordinates").EnumerateArray().Select(p => (p.GetProperty("lat").GetDouble(), p.GetProperty("lng").GetDouble())));
+            Assert.Equal(zones[name], zone.GetProperty("data").GetProperty("coordinates").EnumerateArray().Select(p => (p.GetProperty("lat").GetDouble(), p.GetProperty("lng").GetDouble())));
             var kitchen = factory.Db(c => TestData.AddKitchen(c));
             factory.Db(c => c.Kitchens.Where(k => k.Id == kitchen.Id).ExecuteUpdate(s => s.SetProperty(k => k.LongitudeLatitude, FormattableString.Invariant($"{lat},{lng}"))));
             var commissions = (await Send(await factory.ClientFor(kitchen.UserId), HttpMethod.Get, "/kitchen/zone-data")).GetProperty("data");
             Assert.Equal((12.5m, 7.5m, 2.5m), (commissions.GetProperty("kitchenCommission").GetDecimal(), commissions.GetProperty("riderCommission").GetDecimal(), commissions.GetProperty("serviceFeeCommission").GetDecimal()));
+            // the read behind zone-data hands on every zone's points in the order stored, or the polygon crosses itself
+            using var scope = factory.Services.CreateScope();
+            var read = await scope.ServiceProvider.GetRequiredService<IGeofencingRepository>().GetAllGeofences_WithOneKitchenAsync(kitchen.Id);
+            Assert.All(read.Geofences.Where(g => zones.ContainsKey(g.Name)), g => Assert.Equal(zones[g.Name], g.Coordinates.Select(c => (c.Latitude, c.Longitude))));
+        }
+
+        [Fact]
+        public async Task RowsTheJobsMake_CarryTheTimeTheyWereMade()
+        {
+            var admin = await factory.ClientFor(SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key);
+            var kitchen = factory.Db(c => TestData.AddKitchen(c));
+            var (question, code, zone) = (TestData.Unique("faq"), TestData.Unique("PROMO"), TestData.Unique("zone"));
+            Assert.Equal(200, Status(await Send(admin, HttpMethod.Post, "/superadmin/faq/add", new { question, answer = "a" })));
+            Assert.Equal(200, Status(await Send(admin, HttpMethod.Post, "/superadmin/Promotion/add", new { kitchenId = kitchen.Id, codeName = code, title = "Ten off", promoCode = code, discount = 10m, minBasketValue = 20m, promoQuantity = 5, startDate = DateTime.UtcNow, endDate = DateTime.UtcNow.AddDays(7) })));
+            Assert.Equal(200, Status(await Send(admin, HttpMethod.Post, "/superadmin/geofencing/add", new { name = zone, coordinates = Enumerable.Range(0, 6).Select(i => new { lat = -30 + Math.Sin(i * Math.PI / 3), lng = 120 + Math.Cos(i * Math.PI / 3) }), distance = new[] { new { from = 0m, to = 5m, price = 2m } } })));
+            var chatId = factory.Db(c =>
+            {
+                var chat = new KitchenCustomerChat { KitchenId = kitchen.Id, CustomerId = RiderServiceTests.AddOrder(c, c.Kitchens.Find(kitchen.Id), null, OrderStatus.Delivered).Customer.UserId, CreatedAt = DateTime.UtcNow };
+                c.KitchenCustomerChats.Add(chat);
+                c.SaveChanges();
+                return chat.Id;
+            });
+            Assert.Equal(200, Status(await Send(await factory.ClientFor(kitchen.UserId), HttpMethod.Post, "/kitchen/add-chat-history", new { ChatMode = UserChatMode.Customer, KitcheChatId = chatId, Chatting = new[] { new { Mode = UserChatMode.User, Message = "ready" } } })));
+
+            var dates = factory.Db(c => new[]
+            {
+                c.Faqs.Single(f => f.Question == question).CreatedAt, c.Promotions.Single(p => p.CodeName == code).CreatedAt, c.Geofences.Single(g => g.Name == zone).CreatedAt,
+                c.DeliveryDistanceCharges.Single(d => d.Geofence.Name == zone).CreatedAt, c.KitchenCustomerChatHistories.Single(m => m.KitchenCustomerChatId == chatId).CreatedAt
+            });
+
+            Assert.All(dates, date => Assert.InRange(date, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow));
         }
 
         [Fact]

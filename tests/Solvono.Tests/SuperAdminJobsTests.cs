@@ -252,17 +252,18 @@ namespace Solvono.Tests
         }
 
         [Fact]
-        public async Task Reports_CountNewAndBlockedKitchensOfThePeriod()
+        public async Task Reports_CountNewAndBlockedKitchensOfThePeriod_AndNewRiders()
         {
             var admin = await AdminClient();
-            async Task<(int New, int Blocked, int PreNew)> Counts()
+            async Task<(int New, int Blocked, int PreNew, int NewRiders)> Counts()
             {
                 var data = (await Call(admin, HttpMethod.Get, "/superadmin/reports/all?FilterBy=ThisMonth")).GetProperty("data");
                 return (data.GetProperty("newKitchens").GetProperty("count").GetInt32(), data.GetProperty("blockKitchens").GetProperty("count").GetInt32(),
-                    data.GetProperty("newKitchens").GetProperty("preCount").GetInt32());
+                    data.GetProperty("newKitchens").GetProperty("preCount").GetInt32(), data.GetProperty("newRiders").GetProperty("count").GetInt32());
             }
             var before = await Counts();
             NewKitchen();
+            Db(c => RiderServiceTests.AddRider(c));
             var blocked = NewKitchen();
             Db(c => c.Users.Where(u => u.Id == blocked.UserId).ExecuteUpdate(u => u.SetProperty(x => x.Status, UserStatus.Blocked)));
 
@@ -271,6 +272,7 @@ namespace Solvono.Tests
             Assert.Equal(before.New + 1, after.New);
             Assert.Equal(before.Blocked + 1, after.Blocked);
             Assert.Equal(before.PreNew, after.PreNew);
+            Assert.Equal(before.NewRiders + 1, after.NewRiders);
         }
 
         [Fact]
