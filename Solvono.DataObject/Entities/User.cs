@@ -10,7 +10,7 @@ namespace Solvono.DataObject.Entities
         public ICollection<Kitchen> BlockKitchens { get; set; }
         public ICollection<Rider> BlockRiders { get; set; }
         public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
-        public string Currency { get; set; }
+        public string Currency { get; set; } = "$";
         public string Email { get; set; }
         public string EmailOtp { get; set; }
         public bool Is_EmailOtpVerified { get; set; }

@@ -193,6 +193,10 @@ namespace Solvono.Tests
             Assert.NotNull(done.OutForDeiveryTime);
             Assert.NotNull(done.OrderCompletionTime);
             Assert.False(string.IsNullOrEmpty(done.DeliveredImage));
+            // the completion's notices for the kitchen, the customer and the rider, and the cancellation's, are kept
+            Assert.Equal((1, 1, 1), (await context.AppKitchenNotifications.CountAsync(n => n.OrderId == ready.Id && n.Details.StartsWith("Order completed by rider")),
+                await context.AppCustomerNotifications.CountAsync(n => n.OrderId == ready.Id && n.Details == "Order delivered with our rider!"), await context.AppRiderNotifications.CountAsync(n => n.OrderId == ready.Id && n.Details.StartsWith("You have completed order"))));
+            Assert.True(await context.AppKitchenNotifications.AnyAsync(n => n.OrderId == toCancel.Id) && await context.AppCustomerNotifications.AnyAsync(n => n.OrderId == toCancel.Id));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace Solvono.Tests
             var email = TestData.Unique(kind) + "@test.local";
             var form = new MultipartFormDataContent { { new ByteArrayContent("image"u8.ToArray()) { Headers = { ContentType = new("image/png") } }, "Image", "me.png" } };
             foreach (var (name, value) in new[] { ("Email", email), ("Password", Password), ("ConfirmPassword", Password), ("TimeZone", "UTC"), ("FirstName", "Ada"), ("LastName", "Stone"), ("Name", "Ada Stone"), ("OwnerName", "Ada Stone"),
-                ("Biography", "Home meals"), ("VehicalType", "0"), ("Kitchen_Timings", "{\"Timings\":[{\"DayOfWeek\":1,\"OpeningTime\":\"09:00:00\",\"ClosingTime\":\"21:00:00\",\"Status\":true}]}") })
+                ("Biography", "Home meals"), ("VehicalType", "1"), ("Kitchen_Timings", "{\"Timings\":[{\"DayOfWeek\":1,\"OpeningTime\":\"09:00:00\",\"ClosingTime\":\"21:00:00\",\"Status\":true}]}") })
                 form.Add(new StringContent(value), name);
             Assert.Equal(200, Status(await Send(factory.CreateClient(), HttpMethod.Post, $"/auth/register-{kind}", form)));
             factory.Db(c => c.Users.Where(u => u.Email == email).ExecuteUpdate(s => s.SetProperty(u => u.Is_EmailOtpVerified, true)));
@@ -43,6 +43,7 @@ namespace Solvono.Tests
             await Send(admin, HttpMethod.Put, $"/superadmin/kitchen/approve-kitchen?kitchenId={kitchenId}", new { accepted = true, reason = "ok" });
             await Send(admin, HttpMethod.Put, $"/superadmin/rider/approve-rider?riderId={riderId}", new { accepted = true, reason = "ok" });
             await Send(admin, HttpMethod.Put, $"/superadmin/rider/update-status?riderId={riderId}&status=Active");
+            factory.Db(c => c.RiderVehicles.Where(v => v.RiderId == riderId).ExecuteUpdate(s => s.SetProperty(v => v.VehicleModel, "CG125")));
             var device = TestData.Unique("rider-device");
 
             var kitchen = (await Login(kitchenEmail)).GetProperty("data").GetProperty("userData");
@@ -50,7 +51,10 @@ namespace Solvono.Tests
 
             Assert.Equal((kitchenId, "Ada", "Stone", "Home meals"), (kitchen.GetProperty("KitchenId").GetGuid(), kitchen.GetProperty("FirstName").GetString(), kitchen.GetProperty("LastName").GetString(), kitchen.GetProperty("Biography").GetString()));
             Assert.Equal(200, Status(rider));
-            Assert.Equal(riderId, rider.GetProperty("data").GetProperty("userData").GetProperty("Id").GetGuid());
+            var riderData = rider.GetProperty("data").GetProperty("userData");
+            Assert.Equal(riderId, riderData.GetProperty("Id").GetGuid());
+            // the rider's own vehicle, rating stars and documents
+            Assert.Equal((1, "CG125", JsonValueKind.Object, JsonValueKind.Array), (riderData.GetProperty("VehicalType").GetInt32(), riderData.GetProperty("ModelNumber").GetString(), riderData.GetProperty("RatingStars").ValueKind, riderData.GetProperty("Documents").ValueKind));
             Assert.Equal(device, factory.Db(c => c.Riders.Single(r => r.Id == riderId).DeviceToken));
         }
 

@@ -239,6 +239,10 @@ namespace Solvono.Tests
             // the invited user verifies the email through auth (another issue); done here in the database
             Db(c => c.Users.Where(u => u.Id == userId).ExecuteUpdate(u => u.SetProperty(x => x.Is_EmailOtpVerified, true)));
             var subAdmin = await ClientFor(userId);
+            // a paid order of this month is listed for the sub-admin with the currency's symbol
+            Db(c => { var order = RiderServiceTests.AddOrder(c, TestData.AddKitchen(c), null, OrderStatus.Completed); c.PaymentTransactions.Add(new PaymentTransaction { Order = order, UserId = order.Customer.UserId, Amount = 14, IsPaid = true }); return c.SaveChanges(); });
+            var transactions = await Call(subAdmin, HttpMethod.Get, "/superadmin/dashboard/transactions?FilterBy=CurrentMonth");
+            Assert.All(transactions.GetProperty("data").EnumerateArray(), t => Assert.StartsWith("$", t.GetProperty("amount").GetString()));
             var me = await Call(subAdmin, HttpMethod.Get, "/superadmin/admin/me");
             Assert.False(me.GetProperty("data").GetProperty("isSuperAdmin").GetBoolean());
             var permission = Assert.Single(me.GetProperty("data").GetProperty("permissions").EnumerateArray());

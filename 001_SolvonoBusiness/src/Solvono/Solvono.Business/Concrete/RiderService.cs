@@ -590,7 +590,7 @@ namespace Solvono.Business.Concrete
 
                 if (notificationsAdded)
                 {
-                    _ = _unitOfWork.SaveChangesAsync(cancellationToken);
+                    await _unitOfWork.SaveChangesAsync(cancellationToken);
                 }
             }
         }
@@ -780,7 +780,7 @@ namespace Solvono.Business.Concrete
 
                 if (notificationsAdded)
                 {
-                    _ = _unitOfWork.SaveChangesAsync(cancellationToken);
+                    await _unitOfWork.SaveChangesAsync(cancellationToken);
                 }
             }
         }

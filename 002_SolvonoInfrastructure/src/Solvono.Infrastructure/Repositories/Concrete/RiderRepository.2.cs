@@ -149,8 +149,23 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 Email = rider.User.Email!,
                 PhoneNumber = rider.User.PhoneNumber,
                 ProfileImageKey = rider.User.ProfileImageKey,
-                Status = rider.User.Status
-
+                Status = rider.User.Status,
+                vehicalType = rider.RiderVehicles!.Select(vehicle => vehicle.VehicalType).FirstOrDefault(),
+                VehicleModel = rider.RiderVehicles!.Select(vehicle => vehicle.VehicleModel).FirstOrDefault(),
+                VehicleNumber = rider.RiderVehicles!.Select(vehicle => vehicle.VehicleNumber).FirstOrDefault(),
+                LicenseNumber = rider.RiderVehicles!.Select(vehicle => vehicle.LicenseNumber).FirstOrDefault(),
+                RiderDocuments = rider.Documents!.Select(document => new RiderDocumentViewModel { Id = document.Id, Image = document.Image }).ToList(),
+                Balance = rider.User.Wallet!.Balance,
+                CountReviews = rider.CustomerRiderReviews.Count(),
+                AverageRating = rider.CustomerRiderReviews.Any() ? rider.CustomerRiderReviews.Average(review => (decimal)(int)review.Rating) : 0,
+                Ratings = new RatingsDto
+                {
+                    TotalOnes = rider.CustomerRiderReviews.Count(review => review.Rating == Rating.One),
+                    TotalTwo = rider.CustomerRiderReviews.Count(review => review.Rating == Rating.Two),
+                    TotalThree = rider.CustomerRiderReviews.Count(review => review.Rating == Rating.Three),
+                    TotalFour = rider.CustomerRiderReviews.Count(review => review.Rating == Rating.Four),
+                    TotalFive = rider.CustomerRiderReviews.Count(review => review.Rating == Rating.Five)
+                }
             }).FirstOrDefault(x => x.Id == RiderId && x.Status == UserStatus.Active)!;
         }
 
