@@ -49,14 +49,12 @@ public partial class KitchenService : BaseService, IKitchenService
                 kitchenDetails.Biography = kitchenProfileUpdateDto.Biography;
                 dynamicResponse.Biography = kitchenDetails.Biography;
             }
+            string? previousProfileImage = null;
             if(kitchenProfileUpdateDto.Image != null)
             {
 
-                // Delete previous image if it exists
-            if (!string.IsNullOrWhiteSpace(kitchenDetails.Image))
-            {
-                _objectStorageService.RemoveObject(kitchenDetails.Image);
-            }
+                // Remember previous image so it can be deleted once the update is saved
+                previousProfileImage = kitchenDetails.Image;
                 var image = kitchenProfileUpdateDto.Image;
                 var folder = _config["FilePaths:ProfilePath"]!;
                 var profilePicPath = folder + "/" + DateTime.UtcNow.Ticks.ToString() + image.FileName;
@@ -174,6 +172,18 @@ public partial class KitchenService : BaseService, IKitchenService
             }
             await _kitchenRepository.UpdateAsync(kitchenDetails, cancellationToken);
             await _kitchenRepository.SaveChangesAsync(cancellationToken);
+
+            if (!string.IsNullOrWhiteSpace(previousProfileImage))
+            {
+                try
+                {
+                    _objectStorageService.RemoveObject(previousProfileImage);
+                }
+                catch (Exception ex)
+                {
+                    _logger.Warning($"Failed to delete object at path: {previousProfileImage}, Exception: {ex.Message}");
+                }
+            }
             
             response.Status = 200;
             response.Message = "Kitchen profile updated successfully";
