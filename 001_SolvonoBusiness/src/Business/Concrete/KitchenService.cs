@@ -118,7 +118,7 @@ namespace Solvono.Business.Concrete
             {
                 _logger.Error(ex, "An unexpected error occurred during kitchen GetKitchenDashboardAsync.");
                 response.Status = (int)HttpStatusCode.InternalServerError;
-                response.Message = $"An unexpected error occurred." + ex.Message;
+                response.Message = $"An unexpected error occurred.";
             }
 
             return response;
