@@ -275,7 +275,7 @@ namespace Solvono.Business.Concrete
 
                 if (updateKitchenDto.PreviousImages != null && updateKitchenDto.PreviousImages.Any())
                 {
-                    Guid[] prevImageIds = updateKitchenDto.PreviousImages;
+                    Guid[] prevImageIds = (await _kitchenRepository.GetKitchenImagesAsync(v => v.KitchenId == kitchenUser.Id && updateKitchenDto.PreviousImages.Contains(v.Id), null, true, cancellationToken)).Select(v => v.Id).ToArray();
                     List<string> paths = await _kitchenRepository.GetKitchenImagesPathsAsync(prevImageIds, cancellationToken);
 
                     if (prevImageIds.Any() && paths.Any())
