@@ -138,7 +138,7 @@ namespace Solvono.Business.Concrete
                 }
                 else
                 {
-                    if (user.Is_EmailOtpVerified && user.Is_SmsOtpVerified && user.Status == Shared.Enums.GlobalEnums.UserStatus.Pending && user.RoleId != SolvonoInitialData.SolvonoRoles.Kitchen_Role_Key)
+                    if (user.Is_SmsOtpVerified && user.Status == Shared.Enums.GlobalEnums.UserStatus.Pending && user.RoleId != SolvonoInitialData.SolvonoRoles.Kitchen_Role_Key)
                     {
                         user.Status = Shared.Enums.GlobalEnums.UserStatus.Active;
                     }
