@@ -120,7 +120,19 @@ namespace Solvono.Business.Concrete
                     response.Message = "Order not found!";
                     return response;
                 }
+                var callerKitchen = Guid.TryParse(await _jwtToken.ExtractUserId(cancellationToken), out var userIdGuid)
+                    ? await _kitchenRepository.GetKitchenAsync(userIdGuid, false, cancellationToken)
+                    : null;
+                if (callerKitchen == null || callerKitchen.Id != order.KitchenId)
+                {
+                    await _unitOfWork.RollbackAsync(cancellationToken);
+                    response.Data = null;
+                    response.Status = 400;
+                    response.Message = "Order not found!";
+                    return response;
+                }
                 var timenow = DateTime.UtcNow;
+                var previousStatus = order.Status;
                 order.Status = (OrderStatus)updateOrderStatus.status;
 
                 decimal kitchenFee = 0;
@@ -284,6 +296,15 @@ namespace Solvono.Business.Concrete
 
                 else if (order.Status == OrderStatus.DELIVERED)
                 {
+                    if (previousStatus == OrderStatus.DELIVERED || previousStatus == OrderStatus.REJECTED || previousStatus == OrderStatus.CANCELLED)
+                    {
+                        await _unitOfWork.RollbackAsync(cancellationToken);
+                        response.Data = null;
+                        response.Status = 400;
+                        response.Message = "Order can no longer be completed!";
+                        return response;
+                    }
+
                     if (order.DeliverBy == OrderDeliverBy.Solvono)
                     {
                         await _unitOfWork.RollbackAsync(cancellationToken);
@@ -385,7 +406,7 @@ namespace Solvono.Business.Concrete
                             WalletTransaction KitchenDeliveryTransaction = new WalletTransaction()
                             {
                                 OrderId = OrderId,
-                                WalletId = KitchenWallet.Id,
+                                WalletId = SolvonoWallet.Id,
                                 Amount = DeliverySolvonoCommissionAmount,
                                 TransactionType = TransactionType.OrderDeliverySolvonoCommission,
                                 Description = $"Order complete by kitchen. Solvono kitchen delivery commission fee {DeliverySolvonoCommissionAmount} wallet add-up against order id: {order.InvoiceNo}",
@@ -393,6 +414,17 @@ namespace Solvono.Business.Concrete
                                 Status = TransactionStatus.Completed
                             };
                             await _userRepository.AddWalletTransactionAsync(KitchenDeliveryTransaction, cancellationToken);
+                            WalletTransaction KitchenDeliveryCreditTransaction = new WalletTransaction()
+                            {
+                                OrderId = OrderId,
+                                WalletId = KitchenWallet.Id,
+                                Amount = kitchenRiderFee,
+                                TransactionType = TransactionType.OrderCompleted,
+                                Description = $"You delivered order: {order.InvoiceNo}. Delivery fee amount {kitchenRiderFee} added to your wallet",
+                                TransactionDate = timenow,
+                                Status = TransactionStatus.Completed
+                            };
+                            await _userRepository.AddWalletTransactionAsync(KitchenDeliveryCreditTransaction, cancellationToken);
                         }
                       
                         _userRepository.UpdateWalletAsync(SolvonoWallet);
