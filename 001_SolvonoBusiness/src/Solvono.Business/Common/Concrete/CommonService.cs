@@ -365,9 +365,12 @@ public class CommonService : BaseService, ICommonService
     public List<GeofenceKitchenViewModel> GetKitchensInsideGeofence(GeofenceViewModel geofence,
         List<GeofenceKitchenViewModel> kitchens)
     {
-        var polygon = _geometryFactory.CreatePolygon(geofence.Coordinates
+        var polygonCoords = geofence.Coordinates
             .Select(c => new Coordinate(c.Longitude, c.Latitude))
-            .ToArray());
+            .ToList();
+        if (polygonCoords.Count > 0 && !polygonCoords.First().Equals2D(polygonCoords.Last()))
+            polygonCoords.Add(polygonCoords.First());
+        var polygon = _geometryFactory.CreatePolygon(polygonCoords.ToArray());
 
         return kitchens
             .Where(kitchen =>
@@ -391,9 +394,11 @@ public class CommonService : BaseService, ICommonService
         var kitchenPoint = _geometryFactory.CreatePoint(kitchenCoord);
 
         return geofences.FirstOrDefault(geofence =>
-            _geometryFactory.CreatePolygon(geofence.Coordinates
-                .Select(c => new Coordinate(c.Longitude, c.Latitude))
-                .ToArray()).Contains(kitchenPoint));
+        {
+            var polygonCoords = geofence.Coordinates.Select(c => new Coordinate(c.Longitude, c.Latitude)).ToList();
+            if (polygonCoords.Count > 0 && !polygonCoords.First().Equals2D(polygonCoords.Last())) polygonCoords.Add(polygonCoords.First());
+            return _geometryFactory.CreatePolygon(polygonCoords.ToArray()).Contains(kitchenPoint);
+        });
     }
 
     public List<GeofenceViewModel>? GetGeofenceListForKitchen(GeofenceKitchenViewModel kitchen,
