@@ -152,6 +152,14 @@ namespace Solvono.Business.Concrete
                 }
 
 
+                if (!string.IsNullOrEmpty(registrationDto.AlternativeSignUpJson) && await _userRepository.GetByEmailAsync(registrationDto.Email!, cancellationToken) != null)
+                {
+                    await _unitOfWork.RollbackAsync(cancellationToken);
+                    response.Status = 409;
+                    response.Message = "User already exists.";
+                    return response;
+                }
+
                 // Creating the user
                 var newUser = _mapper.Map<User>(registrationDto);
                 newUser.RoleId = SolvonoInitialData.SolvonoRoles.Customer_Role_Key;
@@ -244,9 +252,6 @@ namespace Solvono.Business.Concrete
                     if (!emailSent)
                     {
                         _logger.Error("Failed to send welcome email to {Email}", registrationDto.Email);
-                        response.Status = 500;
-                        response.Message = "Registration failed. Unable to send welcome email.";
-                        return response;
                     }
                 }
                 catch (Exception ex)
@@ -294,8 +299,8 @@ namespace Solvono.Business.Concrete
                         AdminNotification adminNotification = new AdminNotification();
                         var notificationData = NotificationConstants.AdminFirebaseNotification.CustomerRegistrationRequest(registrationDto.Name);
                         adminNotification.UserId = SuperAdmin.Id;
-                        adminNotification.Type = notificationData.Title;
-                        adminNotification.Title = notificationData.Type;
+                        adminNotification.Type = notificationData.Type;
+                        adminNotification.Title = notificationData.Title;
                         adminNotification.Details = notificationData.Details;
                         adminNotification.Push = superadminhasPush;
                         adminNotification.CreatedAt = DateTime.UtcNow;
