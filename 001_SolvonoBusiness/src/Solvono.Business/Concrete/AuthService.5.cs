@@ -77,7 +77,7 @@ namespace Solvono.Business.Concrete
                         response.Data = new PhoneDetailDto
                         {
                             PhoneNumber = existingVerification.PhoneNumber,
-                            otp = existingVerification.OTP.ToString(),
+                            otp = null,
                             UserSignupAs = existingVerification.UserSignupAs,
                             IsVerified = existingVerification.IsVerified
                         };
