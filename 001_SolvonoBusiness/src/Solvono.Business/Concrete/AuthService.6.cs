@@ -328,6 +328,8 @@ namespace Solvono.Business.Concrete
                 if (id == 0)
                 {
                     var user = await _unitOfWork.UserRepository.GetFirstOrDefaultAsync(x => x.Email == email && x.DeletedDate == null);
+                    if (user == null)
+                        return false;
 
                     return await this.CompareThePassword(password, user.Password, user);
                 }
@@ -335,6 +337,8 @@ namespace Solvono.Business.Concrete
                 {
 
                     var user = await _unitOfWork.UserRepository.GetFirstOrDefaultAsync(x => x.Email == email && x.DeletedDate == null && x.Id != id);
+                    if (user == null)
+                        return false;
                     return await this.CompareThePassword(password, user.Password, user);
 
                 }
@@ -474,8 +478,9 @@ namespace Solvono.Business.Concrete
         {
             try
             {
+                email = email.ToLower();
                 var user = await _unitOfWork.UserRepository.GetFirstOrDefaultAsync(u => u.Email == email);
-                var kitchenwards = await _unitOfWork.KitchenRepository.GetFirstOrDefaultAsync(u => u.UserId == user.Id);
+                var kitchenwards = user == null ? null : await _unitOfWork.KitchenRepository.GetFirstOrDefaultAsync(u => u.UserId == user.Id);
                 if(kitchenwards != null && kitchenwards.RegisterationStatus == (int)GlobalEnums.KitchenRegistered.Approved)
                 {
                     switch (user.Role)
@@ -1227,7 +1232,7 @@ namespace Solvono.Business.Concrete
 
 
 
-            if (model.Images[0] != null)
+            if (model.Images?.FirstOrDefault() != null)
             {
 
                 foreach (var item in model.Images)
@@ -1301,9 +1306,12 @@ namespace Solvono.Business.Concrete
                     {
 
                         var kitchenStatus = await _unitOfWork.KitchenRepository.GetFirstOrDefaultAsync(x => x.UserId == id);
-                        kitchenStatus.KitchenStatus = (int)GlobalEnums.KitchenStatus.InActive;
-                        kitchenStatus.DeletedDate = DateTime.UtcNow;
-                        _unitOfWork.KitchenRepository.Update(kitchenStatus);
+                        if (kitchenStatus != null)
+                        {
+                            kitchenStatus.KitchenStatus = (int)GlobalEnums.KitchenStatus.InActive;
+                            kitchenStatus.DeletedDate = DateTime.UtcNow;
+                            _unitOfWork.KitchenRepository.Update(kitchenStatus);
+                        }
                     }
                     else
                     {
