@@ -317,8 +317,9 @@ public partial class CustomerService : BaseService, ICustomerService
                 await _customerRepository.RemoveIsDefaultFromPreviousAddressesAsync(customerId.Value, cancellationToken);
 
             var createdAt = address.CreatedAt;
+            var wasDefault = address.IsDefault;
             _mapper.Map(addressDto, address);
-            address.IsDefault = addressDto.IsDefault || address.IsDefault;
+            address.IsDefault = addressDto.IsDefault || wasDefault;
             address.CustomerId = customerId.Value;
             address.CreatedAt = createdAt;
             _customerRepository.UpdateCustomerAddressAsync(address);
