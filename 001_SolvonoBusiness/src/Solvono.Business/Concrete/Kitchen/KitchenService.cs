@@ -147,7 +147,7 @@ namespace Solvono.Business.Concrete
 
                 // Check if the promotion is used in any order
                 bool isPromoUsed = await _promotionRepository.GetPromoUsedInOrderAsync(PromotionId, cancellationToken);
-                if (!isPromoUsed)
+                if (isPromoUsed)
                 {
                     // Update the promotion's status instead of deleting
                     promotion.Status = GlobalEnums.OfferStatus.Deleted;
@@ -189,7 +189,7 @@ namespace Solvono.Business.Concrete
             }
         }
 
-        public async Task<CancelRefundDetailsViewModel> CancelOrRefundPaymentIntentAsync(string paymentIntentId = null, PaymentIntent paymentIntent = null, string cancelReason = "failed_to_process", CancellationToken cancellationToken = default)
+        public async Task<CancelRefundDetailsViewModel> CancelOrRefundPaymentIntentAsync(string paymentIntentId = null, PaymentIntent paymentIntent = null, string cancelReason = "requested_by_customer", CancellationToken cancellationToken = default)
         {
             CancelRefundDetailsViewModel cancelRefundDetails = new CancelRefundDetailsViewModel();
             // Input Validation: Ensure at least one is not null
