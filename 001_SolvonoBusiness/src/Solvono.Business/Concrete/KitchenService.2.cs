@@ -145,7 +145,8 @@ public partial class KitchenService : BaseService, IKitchenService
             else
             {
                 DateTime providedStartDate = startDate.Value;
-                DateTime providedEndDate = endDate.Value;
+                DateTime providedEndDate = endDate.Value == endDate.Value.Date ? endDate.Value.AddDays(1).AddTicks(-1) : endDate.Value;
+                dashboardOrdersDto.EndDate = providedEndDate;
                 string kitchenTimeZone = await _kitchenRepository.GetKitchenTimeZone(UserId,cancellationToken); 
 
                 if (!string.IsNullOrEmpty(kitchenTimeZone))
@@ -177,19 +178,19 @@ public partial class KitchenService : BaseService, IKitchenService
             System.Linq.Expressions.Expression<Func<DataObject.Entities.Order, bool>>? predicate = null;
             if (dashboardOrdersDto.OrderStatus == OrderStatus.Delieverd)
             {
-                predicate = order => order.Kitchen.UserId == UserId && order.Status == OrderStatus.Delieverd && order.CreatedAt.Date >= dashboardOrdersDto.StartDate  && order.CreatedAt.Date <= dashboardOrdersDto.EndDate;
+                predicate = order => order.Kitchen.UserId == UserId && order.Status == OrderStatus.Delieverd && order.CreatedAt >= dashboardOrdersDto.StartDate  && order.CreatedAt <= dashboardOrdersDto.EndDate;
             }
             else if (dashboardOrdersDto.OrderStatus == OrderStatus.Cancelled)
             {
-                predicate = order => order.Kitchen.UserId == UserId && order.Status == OrderStatus.Cancelled && order.CreatedAt.Date >= dashboardOrdersDto.StartDate  && order.CreatedAt.Date <= dashboardOrdersDto.EndDate;
+                predicate = order => order.Kitchen.UserId == UserId && order.Status == OrderStatus.Cancelled && order.CreatedAt >= dashboardOrdersDto.StartDate  && order.CreatedAt <= dashboardOrdersDto.EndDate;
             }
             else if (dashboardOrdersDto.OrderStatus == OrderStatus.Rejected)
             {
-                predicate = order => order.Kitchen.UserId == UserId && order.Status == OrderStatus.Rejected && order.CreatedAt.Date >= dashboardOrdersDto.StartDate  && order.CreatedAt.Date <= dashboardOrdersDto.EndDate;
+                predicate = order => order.Kitchen.UserId == UserId && order.Status == OrderStatus.Rejected && order.CreatedAt >= dashboardOrdersDto.StartDate  && order.CreatedAt <= dashboardOrdersDto.EndDate;
             }          
             else if (dashboardOrdersDto.OrderStatus == OrderStatus.Refund)
             {
-                predicate = order => order.Kitchen.UserId == UserId && order.Status == OrderStatus.Refund && order.CreatedAt.Date >= dashboardOrdersDto.StartDate  && order.CreatedAt.Date <= dashboardOrdersDto.EndDate;
+                predicate = order => order.Kitchen.UserId == UserId && order.Status == OrderStatus.Refund && order.CreatedAt >= dashboardOrdersDto.StartDate  && order.CreatedAt <= dashboardOrdersDto.EndDate;
             }
             else
             {
