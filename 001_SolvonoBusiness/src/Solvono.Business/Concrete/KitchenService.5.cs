@@ -405,6 +405,13 @@ namespace Solvono.Business.Concrete
                     response.Message = "Order not found!";
                     return response;
                 }
+                var userKitchenId = await _kitchenRepository.GetUsersKitchenIdAsync(UserId, cancellationToken).ConfigureAwait(false);
+                if (order.KitchenId != userKitchenId)
+                {
+                    response.Status = 400;
+                    response.Message = "Order not found!";
+                    return response;
+                }
                 if (order.Status == GlobalEnums.OrderStatus.Rejected)
                 {
                     response.Status = 400;
