@@ -245,7 +245,8 @@ namespace Solvono.Business.Concrete
                     return response;
                 }
                 var order = await _orderRepository.GetByIdAsync(orderDeliverByDto.OrderId, null, null, tracking: false, cancellationToken);
-                if (order == null)
+                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, asNoTracking: true, cancellationToken);
+                if (order == null || kitchen == null || order.KitchenId != kitchen.Id)
                 {
                     _logger.Error($"UpdateOrderDeliverTypeAsync: Order not found. UserId:  {UserId} , OrderId: {orderDeliverByDto.OrderId}");
                     response.Status = 404;
