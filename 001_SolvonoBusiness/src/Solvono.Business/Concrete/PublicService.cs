@@ -652,7 +652,7 @@ namespace Solvono.Business.Concrete
                     return response;
                 }
 
-                int amountToConnectedAccount = 100 * 10;
+                decimal amountToConnectedAccount = paymentRequestDto.Amount;
                 //Transfer to connected user account
                 await TransferToConnectedAccountAsync(StripeAccountId, amountToConnectedAccount);
 
