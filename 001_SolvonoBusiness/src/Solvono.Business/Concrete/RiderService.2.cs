@@ -269,6 +269,12 @@ namespace Solvono.Business.Concrete
                 {
                     riderDocuments.Image = RiderPicPath;
                 }
+                else
+                {
+                    response.Status = 500;
+                    response.Message = "Failed to upload document image.";
+                    return response;
+                }
 
                 // Add entry
                 await _riderRepository.AddRiderDocumentAsync(riderDocuments, cancellationToken);
