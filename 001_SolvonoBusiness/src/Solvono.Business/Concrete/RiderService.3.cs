@@ -112,7 +112,7 @@ namespace Solvono.Business.Concrete
                 _logger.Information($"Rider Withdraw Payout info:: StripeAccountId:{StripeAccountId}: UserId:{UserId}; withdrawPayout Data: Id: {payOut.Id}, Status: {payOut.StripeResponse.StatusCode}, Object:{payOut.Object}");
 
                 // ✅ Process Stripe Payout Status
-                if (payOut.Status == "succeeded" && payOut.Paid == true)
+                if ((payOut.Status == "succeeded" && payOut.Paid == true) || payOut.Status == "pending")
                 {
                     try
                     {
