@@ -46,6 +46,8 @@ public partial class RiderService : BaseService, IRiderService
                 cancellationToken
             );
             var now = DateTime.UtcNow;
+            string? oldFront = null;
+            string? oldBack = null;
 
             //============ UPDATE DATA ============
             var vehicle = rider.RiderVehicles.FirstOrDefault();
@@ -92,7 +94,7 @@ public partial class RiderService : BaseService, IRiderService
             {
                 if (!string.IsNullOrWhiteSpace(rider.Front))
                 {
-                    _objectStorageService.RemoveObject(rider.Front);
+                    oldFront = rider.Front;
                 }
                 string frontPath =
                     _config["FilePaths:ProfilePath"]
@@ -124,7 +126,7 @@ public partial class RiderService : BaseService, IRiderService
             {
                 if (!string.IsNullOrWhiteSpace(rider.Back))
                 {
-                    _objectStorageService.RemoveObject(rider.Back);
+                    oldBack = rider.Back;
                 }
 
                 string frontPath =
@@ -251,6 +253,21 @@ public partial class RiderService : BaseService, IRiderService
             await _riderRepository.SaveChangesAsync(cancellationToken);
 
             await _unitOfWork.CommitAsync(cancellationToken);
+            foreach (var oldPath in new[] { oldFront, oldBack })
+            {
+                if (string.IsNullOrWhiteSpace(oldPath))
+                    continue;
+                try
+                {
+                    _objectStorageService.RemoveObject(oldPath);
+                }
+                catch (Exception ex)
+                {
+                    _logger.Warning(
+                        $"Failed to delete object at {oldPath}. Exception: {ex.Message}"
+                    );
+                }
+            }
             response.Status = StatusCodes.Status200OK;
             response.Message = "Rider Documents updated successfully";
             response.Data = (ExpandoObject?)result;
