@@ -51,12 +51,15 @@ public partial class RiderService : BaseService, IRiderService
                 DateTime date = serverDateTime.Date;
 
                 riderOrdersDto.StartDate = date;
-                riderOrdersDto.EndDate = date;
+                riderOrdersDto.EndDate = date.AddDays(1).AddTicks(-1);
             }
             else
             {
                 // Get the rider's time zone
                 var riderTimeZone = await _riderRepository.GetRiderTimeZoneAsync(UserId, cancellationToken);
+
+                riderOrdersDto.StartDate = riderOrdersDto.StartDate.Value.Date;
+                riderOrdersDto.EndDate = riderOrdersDto.EndDate.Value.Date.AddDays(1).AddTicks(-1);
 
                 if (!string.IsNullOrEmpty(riderTimeZone))
                 {
@@ -65,8 +68,8 @@ public partial class RiderService : BaseService, IRiderService
                 }
             }
 
-            DateTime startDate = riderOrdersDto.StartDate.Value.Date;
-            DateTime endDate = riderOrdersDto.EndDate.Value.Date.AddDays(1).AddTicks(-1);
+            DateTime startDate = riderOrdersDto.StartDate.Value;
+            DateTime endDate = riderOrdersDto.EndDate.Value;
             var validFilter = new PaginationFilter(filter.PageNumber, filter.PageSize);
 
             // 3. Data Retrieval
