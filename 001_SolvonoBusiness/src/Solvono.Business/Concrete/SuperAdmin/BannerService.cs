@@ -272,10 +272,10 @@ namespace Solvono.Business.Concrete.SuperAdmin
                     switch (searchType)
                     {
                         case GlobalEnums.SearchAll.Title:
-                            predicate = k => k.Title.Contains(search);
+                            predicate = k => k.UserId == UserId && k.Status != GlobalEnums.Status.Deleted && k.Title.Contains(search);
                             break;
                         case GlobalEnums.SearchAll.ClientName:
-                            predicate = k => k.User.Name.Contains(search);
+                            predicate = k => k.UserId == UserId && k.Status != GlobalEnums.Status.Deleted && k.User.Name.Contains(search);
                             break;
                     }
                 }
