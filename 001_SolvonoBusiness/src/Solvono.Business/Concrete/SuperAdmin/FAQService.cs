@@ -42,7 +42,7 @@ public class FAQService : BaseService, IFAQService
             _logger.Error("Operation was canceled during Adding Faq.");
             return new ResponseDto<FAQ>
             {
-                Status = StatusCodes.Status200OK,
+                Status = StatusCodes.Status408RequestTimeout,
                 Message = "Operation timed out."
             };
         }
