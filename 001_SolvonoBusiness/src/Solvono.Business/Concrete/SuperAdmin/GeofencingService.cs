@@ -352,7 +352,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
 
                     if (searchAll == GlobalEnums.SearchAll.Name)
                     {
-                        condition = k => k.Name.Contains(search);
+                        condition = k => k.UserId == UserId && k.Status != GlobalEnums.Status.Deleted && k.Name.Contains(search);
                     }
                 }
                 var (geofencingVMs, Count) = await _geofencingRepository.GetAllGeofencing(user.TimeZone, condition, orderBy, paginationFilter, true, cancellationToken);
