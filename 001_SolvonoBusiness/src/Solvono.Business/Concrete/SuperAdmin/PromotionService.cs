@@ -142,12 +142,12 @@ namespace Solvono.Business.Concrete.SuperAdmin
                     switch (searchKey)
                     {
                         case SearchAll.Title:
-                            searchCriteria = k => k.CodeName.Contains(search);
+                            searchCriteria = k => k.UserId == UserId && k.Status != OfferStatus.Deleted && k.CodeName.Contains(search);
                             break;
                         case SearchAll.Date:
                             if (DateTime.TryParse(search, out var parsedDate))
                             {
-                                searchCriteria = k => k.EndDate.Date == parsedDate.Date;
+                                searchCriteria = k => k.UserId == UserId && k.Status != OfferStatus.Deleted && k.EndDate.Date == parsedDate.Date;
                             }
                             break;
                     }
@@ -269,7 +269,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                 }
                 var isPromoUsedInOrder = await _promotionRepository.GetPromoUsedInOrderAsync(id, cancellationToken);
 
-                if(isPromoUsedInOrder == false)
+                if(isPromoUsedInOrder == true)
                 {
                 Dbpromotion.Status = OfferStatus.Deleted;
                 await _promotionRepository.UpdateAsync(Dbpromotion, cancellationToken);
