@@ -69,7 +69,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
 
                 return new ResponseDto<Refund>
                 {
-                    Status = 200,
+                    Status = 408,
                     Message = "Operation timed out."
                 };
             }
@@ -266,7 +266,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
 
                 return new ResponseDto<Refund>
                 {
-                    Status = 200,
+                    Status = 408,
                     Message = "Operation timed out."
                 };
             }
@@ -314,7 +314,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
 
                 return new ResponseDto<string>
                 {
-                    Status = 200,
+                    Status = 408,
                     Message = "Operation timed out."
                 };
             }
