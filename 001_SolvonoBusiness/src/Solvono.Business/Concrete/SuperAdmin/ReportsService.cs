@@ -159,9 +159,9 @@ namespace Solvono.Business.Concrete.SuperAdmin
             startDate = _timeZoneHelper.ConvertUserLocalTimeToUtc(user.TimeZone, startDate);
             endDate = _timeZoneHelper.ConvertUserLocalTimeToUtc(user.TimeZone, endDate);
 
-            Expression<Func<Kitchen, bool>> kitchenFilter = kitchen => kitchen.CreatedAt.Date >= startDate.Date && kitchen.UpdatedAt.Date <= endDate.Date && (int)kitchen.User.Status == status;
-            Expression<Func<Customer, bool>> customerFilter = customer => customer.User.CreatedAt.Date >= startDate.Date && customer.User.UpdatedAt.Date <= endDate.Date && (int)customer.User.Status == status;
-            Expression<Func<Rider, bool>> riderFilter = rider => rider.User.CreatedAt.Date >= startDate.Date && rider.User.UpdatedAt.Date <= endDate.Date && (int)rider.User.Status == status;
+            Expression<Func<Kitchen, bool>> kitchenFilter = kitchen => kitchen.CreatedAt.Date >= startDate.Date && kitchen.CreatedAt.Date <= endDate.Date && (int)kitchen.User.Status == status;
+            Expression<Func<Customer, bool>> customerFilter = customer => customer.User.CreatedAt.Date >= startDate.Date && customer.User.CreatedAt.Date <= endDate.Date && (int)customer.User.Status == status;
+            Expression<Func<Rider, bool>> riderFilter = rider => rider.User.CreatedAt.Date >= startDate.Date && rider.User.CreatedAt.Date <= endDate.Date && (int)rider.User.Status == status;
 
             var Kitchens = await _kitchenRepository.GetCountAsync(kitchenFilter, cancellationToken);
             var Customers = await _customerRepository.GetCountAsync(customerFilter, cancellationToken);
@@ -213,7 +213,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
 
                         break;
                     case DashboardFilterBy.LastWeek:
-                        currentStartDate = CurrentDate.AddDays(-(int)CurrentDate.DayOfWeek - 6);
+                        currentStartDate = CurrentDate.AddDays(-(((int)CurrentDate.DayOfWeek + 6) % 7) - 7);
                         currentEndDate = currentStartDate.AddDays(6);
                         previousStartDate = currentStartDate.AddDays(-7);
                         previousEndDate = previousStartDate.AddDays(6);
