@@ -216,9 +216,18 @@ namespace Solvono.Business.Concrete.SuperAdmin.SubAdmin
                 {
                     filterByRole = searchKey switch
                     {
-                        GlobalEnums.SearchAll.Name => k => k.Name.Contains(search),
-                        GlobalEnums.SearchAll.Email => k => k.Email.Contains(search),
-                        GlobalEnums.SearchAll.Role => k => k.Role.Name.Contains(search),
+                        GlobalEnums.SearchAll.Name => k => k.Name.Contains(search) &&
+                            !(k.RoleId == SolvonoInitialData.SolvonoRoles.Customer_Role_Key ||
+                              k.RoleId == SolvonoInitialData.SolvonoRoles.Rider_Role_Key ||
+                              k.RoleId == SolvonoInitialData.SolvonoRoles.Kitchen_Role_Key),
+                        GlobalEnums.SearchAll.Email => k => k.Email.Contains(search) &&
+                            !(k.RoleId == SolvonoInitialData.SolvonoRoles.Customer_Role_Key ||
+                              k.RoleId == SolvonoInitialData.SolvonoRoles.Rider_Role_Key ||
+                              k.RoleId == SolvonoInitialData.SolvonoRoles.Kitchen_Role_Key),
+                        GlobalEnums.SearchAll.Role => k => k.Role.Name.Contains(search) &&
+                            !(k.RoleId == SolvonoInitialData.SolvonoRoles.Customer_Role_Key ||
+                              k.RoleId == SolvonoInitialData.SolvonoRoles.Rider_Role_Key ||
+                              k.RoleId == SolvonoInitialData.SolvonoRoles.Kitchen_Role_Key),
                         _ => filterByRole
                     };
                 }
