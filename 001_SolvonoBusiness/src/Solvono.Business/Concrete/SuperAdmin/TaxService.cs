@@ -267,7 +267,7 @@ public class TaxService : BaseService, ITaxService
             };
             var userTimeZone = await _userRepository.GetUserTimeZoneAsync(UserId, cancellationToken);
             if (userTimeZone != null)
-                updatedData.UpdatedAt = _timeZoneHelper.ConvertUtcToUserLocalTime(userTimeZone, taxRecord.UpdatedAt).ToString("dd/MM/yyyy hh:mm:ss");
+                updatedData.UpdatedAt = _timeZoneHelper.ConvertUtcToUserLocalTime(userTimeZone, taxRecord.UpdatedAt).ToString("dd/MM/yyyy HH:mm:ss");
             response.Status = (int)HttpStatusCode.OK;
             response.Message = "Tax updated sucessfully";
             response.Data = updatedData;
