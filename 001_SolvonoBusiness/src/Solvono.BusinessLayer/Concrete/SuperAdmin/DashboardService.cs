@@ -463,7 +463,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                         previousEndDate = previousStartDate.AddDays(7).AddTicks(-1); // End of the previous week
                         break;
                     case DashboardFilterBy.PreviousWeek:
-                        currentStartDate = time.AddDays(-(int)time.DayOfWeek - 6); // Start of the previous week
+                        currentStartDate = time.AddDays(-(((int)time.DayOfWeek + 6) % 7) - 7); // Start of the previous week
                         currentEndDate = currentStartDate.AddDays(6); // End of the previous week
                         previousStartDate = currentStartDate.AddDays(-7);
                         previousEndDate = previousStartDate.AddDays(7).AddTicks(-1); // End of the week before that
