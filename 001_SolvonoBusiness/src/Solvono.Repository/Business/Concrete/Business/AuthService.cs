@@ -496,6 +496,22 @@ namespace Solvono.Business.Concrete
                     return response;
                 }
 
+                if (user.Status == UserStatus.Deleted)
+                {
+                    await _unitOfWork.RollbackAsync(cancellationToken);
+                    response.Status = 404;
+                    response.Message = "Account has been deleted!";
+                    return response;
+                }
+
+                if (user.Status == UserStatus.Blocked)
+                {
+                    await _unitOfWork.RollbackAsync(cancellationToken);
+                    response.Status = 403;
+                    response.Message = "Account has been blocked!";
+                    return response;
+                }
+
                 if (!changePasswordDto.Password.Equals(changePasswordDto.ConfirmPassword))
                 {
                     await _unitOfWork.RollbackAsync(cancellationToken);
