@@ -317,6 +317,7 @@ public class PaymentService : BaseService, IPaymentService
                 {
                     await _unitOfWork.RollbackAsync(cancellationToken);
                     _logger.Information(ex, $" payout db transaction exception. HandlePayoutPaid: StripeAccountId/Destination:{payoutPaid.Destination}: Payout Data: Id: {payoutPaid.Id}, Status: {payoutPaid.Status}, Object:{payoutPaid.Object}");
+                    throw;
                 }
             }
             else
@@ -617,6 +618,13 @@ public class PaymentService : BaseService, IPaymentService
 			{
 				paymentTransaction = await _paymentTransactionRepository.GetPaymentIntentTransactionAsync(paymentIntentId, cancellationToken);
 
+				if (paymentTransaction?.IsPaid == true)
+				{
+					await _unitOfWork.RollbackAsync(cancellationToken);
+					_logger.Warning($"Top-up PaymentIntent ID: {paymentIntentId} was already marked as paid. No action taken.");
+					return;
+				}
+
 				// Update user wallet balance for top-up
 				var wallet = await _userRepository.GetUserWalletAsync(UserId, cancellationToken);
 				if (wallet != null)
@@ -703,6 +711,7 @@ public class PaymentService : BaseService, IPaymentService
             // Rollback transaction on exception
             await _unitOfWork.RollbackAsync(cancellationToken);
             _logger.Error("Error handling PaymentIntent succeeded for PaymentIntent ID: " + paymentIntent.Id + ". Error: " + ex.Message);
+            throw;
         }
     }
     /// <summary>
@@ -877,7 +886,8 @@ public class PaymentService : BaseService, IPaymentService
             }
 
             // Check if the user has sufficient balance
-            if (wallet.Balance < amountInCents)
+            var amount = CurrencyConversionHelper.ConvertFromSmallestUnit(amountInCents, "usd");
+            if (wallet.Balance < amount)
             {
                 return new ResponseDto<object>
                 {
@@ -888,7 +898,7 @@ public class PaymentService : BaseService, IPaymentService
             }
 
             // Deduct the amount from the Solvono wallet balance
-            wallet.Balance -= amountInCents;
+            wallet.Balance -= amount;
             _userRepository.UpdateWalletAsync(wallet);
 
             var payoutService = new PayoutService();
