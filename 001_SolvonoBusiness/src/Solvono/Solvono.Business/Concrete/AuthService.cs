@@ -94,11 +94,11 @@ namespace Solvono.Business.Concrete
                             {
                                 using (WebClient client = new WebClient())
                                 {
-                                    var tempfolder = @"C:\Users\Public\Pictures\profileimage.png";
+                                    var tempfolder = @"C:\Users\Public\Pictures\" + Guid.NewGuid().ToString("N") + "profileimage.png";
                                     client.DownloadFile(new Uri(profilePic), tempfolder);
                                     if (profilePic != null)
                                     {
-                                        using var fileInfo = new FileStream(tempfolder, FileMode.Open);
+                                        using var fileInfo = new FileStream(tempfolder, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.DeleteOnClose);
                                         var file = new FormFile(fileInfo, 0, fileInfo.Length, null, Path.GetFileName(fileInfo.Name))
                                         {
                                             Headers = new HeaderDictionary(),
@@ -354,6 +354,12 @@ namespace Solvono.Business.Concrete
                         };
                     }
 
+                }
+                else
+                {
+                    await _unitOfWork.RollbackAsync(cancellationToken);
+                    response.Status = (int)HttpStatusCode.Unauthorized;
+                    response.Message = "Google account email is not verified!";
                 }
 
                 return response;
