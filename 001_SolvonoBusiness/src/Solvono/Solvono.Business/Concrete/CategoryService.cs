@@ -214,6 +214,14 @@ public class CategoryService : BaseService, ICategoryService
                 return response;
             }
             //Get Category
+            var isMyCategory = await _categoryRepository.IsMyCreatedCategory(UserId, udpateCategoryDto.Id, cancellationToken);
+            if (!isMyCategory)
+            {
+                response.Data = null;
+                response.Status = 400;
+                response.Message = "Cannot update! You do not created this category!";
+                return response;
+            }
             var category = await _categoryRepository.GetByIdAsync(udpateCategoryDto.Id, tracking: true, cancellationToken: cancellationToken);
             if (category is null)
             {
