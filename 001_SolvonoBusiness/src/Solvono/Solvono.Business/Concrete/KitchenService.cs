@@ -190,7 +190,9 @@ namespace Solvono.Business.Concrete
 						Data = null
 					};
 				}
-				var utcNow = DateTime.UtcNow;
+				var pk_timezone = await _kitchenRepository.GetKitchenTimeZone(UserId, cancellationToken);
+				// Current time in the kitchen's local time zone
+				var utcNow = _timeZoneHelper.ConvertUtcToUserLocalTime(pk_timezone, DateTime.UtcNow);
 				DateTime StartDate = utcNow;
 				DateTime EndDate = utcNow;
 				switch (dateRangeFilter)
@@ -217,7 +219,6 @@ namespace Solvono.Business.Concrete
 						break;
 				}
 				// Treat the dates as the kitchen's local time and convert them to UTC
-				var pk_timezone = await _kitchenRepository.GetKitchenTimeZone(UserId, cancellationToken);
 				StartDate = _timeZoneHelper.ConvertUserLocalTimeToUtc(pk_timezone, StartDate);
 				EndDate = _timeZoneHelper.ConvertUserLocalTimeToUtc(pk_timezone, EndDate);
 				var OrderFilter = new KitchenDashboardFilterDto() { StartDate = StartDate, EndDate = EndDate };
