@@ -358,8 +358,9 @@ namespace Solvono.Business.Concrete
                         return response;
                     }
 
+                    var rider = await _riderRepository.GetRiderAsync(_userId, false, cancellationToken);
                     var riderDocuments = await _riderRepository.GetDocumentAsync(DocumentId, cancellationToken);
-                    if (riderDocuments == null)
+                    if (riderDocuments == null || rider == null || riderDocuments.RiderId != rider.Id)
                     {
                         response.Status = 404;
                         response.Message = "Document not found!";
