@@ -150,6 +150,15 @@ namespace Solvono.Business.Concrete
                 }
 
 
+                existingUser = await _userRepository.GetByEmailAsync(registrationDto.Email, cancellationToken);
+                if (existingUser != null)
+                {
+                    await _unitOfWork.RollbackAsync(cancellationToken);
+                    response.Status = 409;
+                    response.Message = "User already exists.";
+                    return response;
+                }
+
                 // Map the DTO to a User entity
                 var newUser = _mapper.Map<Solvono.DataObject.Entities.User>(registrationDto);
                 
@@ -324,9 +333,6 @@ namespace Solvono.Business.Concrete
                     if (isSend == false)
                     {
                         _logger.Error("Failed to send welcome email to {Email}", registrationDto.Email);
-                        response.Status = 500;
-                        response.Message = "Registration failed. Unable to send welcome email.";
-                        return response;
                     }
                 }
                 catch (Exception ex)
