@@ -158,6 +158,18 @@ namespace Solvono.Business.Concrete
                     }
                 }
 
+                if (!string.IsNullOrEmpty(registrationDto.AlternativeSignUpJson))
+                {
+                    var tokenUserExists = await _userRepository.GetByEmailAsync(registrationDto.Email, cancellationToken);
+                    if (tokenUserExists != null)
+                    {
+                        await _unitOfWork.RollbackAsync(cancellationToken);
+                        response.Status = 409;
+                        response.Message = "User already exists.";
+                        return response;
+                    }
+                }
+
                 var newUser = _mapper.Map<Solvono.DataObject.Entities.User>(registrationDto);
                 newUser.RoleId = SolvonoInitialData.SolvonoRoles.Kitchen_Role_Key;
                 newUser.RegistrationPlatform = RegistrationPlatform.App;
@@ -450,8 +462,8 @@ namespace Solvono.Business.Concrete
                         var notificationEntity = new AdminNotification
                         {
                             UserId = User.Id,
-                            Type = notifObj.Title,
-                            Title = notifObj.Type,
+                            Type = notifObj.Type,
+                            Title = notifObj.Title,
                             Details = notifObj.Details,
                             Push = notificationPushStatus,
                             CreatedAt = DateTime.UtcNow,
