@@ -214,7 +214,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     return dict;
                 }
 
-                if (startDate.Value.Year != endDate.Value.Year)
+                if (startDate.Value.Year != endDate.Value.Year || startDate.Value.Month != endDate.Value.Month)
                 {
                     DateTime monthlyStartDate = startDate.Value;
                     DateTime monthlyEndDate = endDate.Value;
@@ -232,9 +232,10 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
                         var yearlyMonthStart = new DateTime(monthlyStartDate.Year, monthlyStartDate.Month, 1);
                         var yearlyMonthEnd = new DateTime(monthlyStartDate.Year, monthlyStartDate.Month, 1).AddMonths(1).AddDays(-1);
+                        var yearlyNextMonthStart = yearlyMonthStart.AddMonths(1);
                         var yearlyMonthSale = await _context.Orders
                             .Where(o => o.CustomerId == CustomerId &&
-                                       o.CreatedAt >= yearlyMonthStart && o.CreatedAt <= yearlyMonthEnd)
+                                       o.CreatedAt >= yearlyMonthStart && o.CreatedAt < yearlyNextMonthStart)
                             .SumAsync(o => o.GrandTotal, cancellationToken);
 
 
@@ -252,7 +253,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             for (int i = 11; i >= 0; i--)
             {
                 var monthStart = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, 1).AddMonths(-i);
-                var monthEnd = monthStart.AddMonths(1).AddDays(-1);
+                var monthEnd = monthStart.AddMonths(1);
                 var monthEndDate = DateTime.UtcNow;
 
                 if (i == 0)
@@ -263,7 +264,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
                 var sale = await _context.Orders
                     .Where(o => o.CustomerId == CustomerId &&
-                               o.CreatedAt >= monthStart && o.CreatedAt <= monthEnd)
+                               o.CreatedAt >= monthStart && o.CreatedAt < monthEnd)
                     .SumAsync(o => o.GrandTotal, cancellationToken);
 
                 // Update the dictionary with the calculated sale
