@@ -115,7 +115,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 }
 
                 ordersQuery = start == null
-                    ? ordersQuery.Where(x => x.CreatedAt.Month == DateTime.UtcNow.Month)
+                    ? ordersQuery.Where(x => x.CreatedAt.Month == DateTime.UtcNow.Month && x.CreatedAt.Year == DateTime.UtcNow.Year)
                     : ordersQuery.Where(x => x.CreatedAt >= start &&
                                              x.CreatedAt <= end);
 
@@ -196,7 +196,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 }
 
                 ordersQuery = start == null
-                    ? ordersQuery.Where(x => x.CreatedAt.Month == DateTime.UtcNow.Month)
+                    ? ordersQuery.Where(x => x.CreatedAt.Month == DateTime.UtcNow.Month && x.CreatedAt.Year == DateTime.UtcNow.Year)
                     : ordersQuery.Where(x => x.CreatedAt >= start &&
                                              x.CreatedAt <= end);
                 var total = await ordersQuery.CountAsync(cancellationToken);
