@@ -42,8 +42,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     IsActive = c.IsActive,
 
                     CreatedAt = c.User.TimeZone != null
-                           ? _timeZoneHelper.ConvertUtcToUserLocalTime(c.User.TimeZone, c.CreatedAt).ToString("dd/MM/yyyy hh:mm:ss")
-                           : c.CreatedAt.ToString("dd/MM/yyyy hh:mm:ss"),
+                           ? _timeZoneHelper.ConvertUtcToUserLocalTime(c.User.TimeZone, c.CreatedAt).ToString("dd/MM/yyyy HH:mm:ss")
+                           : c.CreatedAt.ToString("dd/MM/yyyy HH:mm:ss"),
                 })
                 .ToListAsync(cancellationToken);
 
