@@ -28,6 +28,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             var result = await multi.Item1.ReadFirstOrDefaultAsync();
 
+            if (result == null)
+                return null;
+
             var ridersView = new RiderWithDetailsViewModel
             {
                 Id = result.Id,
