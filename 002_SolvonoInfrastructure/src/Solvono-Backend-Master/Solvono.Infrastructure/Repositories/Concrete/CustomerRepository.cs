@@ -157,7 +157,12 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                             CategoryName = g.Key.CategoryName,
                             Price = g.Key.Price,
                             HasStaticPrice = g.Key.HasStaticPrice,
-                            SalesCount = g.Sum(x => (int?)x.oi.Quantity) ?? 0,
+                            SalesCount = _context.OrderItems
+                                .Where(o => o.FoodId == g.Key.FoodId
+                                          && o.Order.CreatedAtUtc >= DateTime.UtcNow.AddDays(-3)
+                                          && o.Order.OrderStatus == OrderStatus.Done
+                                          && !o.Order.IsDeleted)
+                                .Sum(o => (int?)o.Quantity) ?? 0,
                             SubFoodPrices = g
                                 .Where(x => x.sfp != null)
                                 .Select(x => new SubFoodPriceDto
