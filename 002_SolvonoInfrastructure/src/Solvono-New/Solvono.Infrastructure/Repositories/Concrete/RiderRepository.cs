@@ -90,7 +90,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         {
             var ratings = await _context.CustomerRiderReviews
                 .AsNoTracking()
-                .Where(r => r.CustomerId == Id)
+                .Where(r => r.RiderId == Id)
                 .Select(r => r.Rating)
                 .ToListAsync(cancellationToken);
 
