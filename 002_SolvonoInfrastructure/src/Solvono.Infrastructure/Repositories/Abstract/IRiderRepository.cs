@@ -12,7 +12,7 @@ using Microsoft.AspNetCore.Http;
 
 namespace Solvono.Infrastructure.Repositories.Abstract;
 
-public interface IRiderRepository : IGenericRepository<Rider>
+public partial interface IRiderRepository : IGenericRepository<Rider>
 {
     void RemoveOrderSearchRiderAsync(OrderRiderSearch orderRiderSearch);
 
