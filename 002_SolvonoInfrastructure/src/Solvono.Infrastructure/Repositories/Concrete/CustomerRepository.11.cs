@@ -23,6 +23,8 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
     public async Task<DealsViewModel> GetTodayDealsAsync(Expression<Func<FoodItem, bool>>? predicate = null, CancellationToken cancellationToken = default)
     {
         var query = _context.FoodItems
+            .Include(fi => fi.Category).ThenInclude(c => c.Kitchen).ThenInclude(k => k.Resources)
+            .Include(fi => fi.FoodItem_Images)
             .Where(fi => fi.FoodItemPromotions.Any(fip =>
                 fip.Promotion.Type == PromotionType.DISCOUNT
                 && fip.Promotion.StartDate <= DateTime.UtcNow
@@ -54,6 +56,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
             var food = g.FoodItem;
             var promo = g.Promo;
 
+            if (!viewModel.Kitchens.Any(k => k.Id == kitchen.Id))
             viewModel.Kitchens.Add(new KitchenBasicInfoViewModel
             {
                 Id = kitchen.Id,
