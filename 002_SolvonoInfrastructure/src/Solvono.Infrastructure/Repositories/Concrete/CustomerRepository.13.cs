@@ -44,7 +44,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             }
 
             // Total orders = count of distinct orders containing the food item
-            var minDynamicPrice = await query
+            var foodOrders = query
                 .Select(f => new
                 {
                     FoodItem = f,
@@ -58,8 +58,14 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                         .Select(x => x.of.OrderId)             // select OrderId
                         .Distinct()                            // DISTINCT OrderIds
                         .Count()                               // count DISTINCT OrderIds
-                })
-                .OrderByDescending(f => f.TotalOrders)
+                });
+
+            if (orderBy == null)
+            {
+                foodOrders = foodOrders.OrderByDescending(f => f.TotalOrders);
+            }
+
+            var minDynamicPrice = await foodOrders
                 .Skip((validFilter.PageNumber - 1) * validFilter.PageSize)
                 .Take(validFilter.PageSize)
                 .Select(f => new DataObject.DTOs.Food.FreeDeliveryFoodsViewModel
@@ -98,7 +104,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                             )
                         )
                     )
-                    .GroupBy(r => r.OrderId)
+                    .GroupBy(r => 1)
                     .Select(grp => new
                     {
                         ReviewCount = grp.Count(),
@@ -137,7 +143,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             var result = minDynamicPrice.ToList();
 
-            return (result, minDynamicPrice.Count);
+            return (result, totalRecords);
         }
     }
 }
