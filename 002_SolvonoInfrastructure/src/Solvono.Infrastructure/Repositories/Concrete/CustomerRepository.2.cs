@@ -63,7 +63,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             var addressOrders = await _context.Orders.Where(o => o.CustomerAddressId == AddressId).ToListAsync(cancellationToken);
             if (!addressOrders.Any()) return false;
 
-            if (addressOrders.Any(o => o.Status is Shared.Enums.GlobalEnums.OrderStatus.Completed or GlobalEnums.OrderStatus.Cancelled))
+            if (addressOrders.All(o => o.Status is Shared.Enums.GlobalEnums.OrderStatus.Completed or GlobalEnums.OrderStatus.Cancelled))
                 return false;
 
             return true;
