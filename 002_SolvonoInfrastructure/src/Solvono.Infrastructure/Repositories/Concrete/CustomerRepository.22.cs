@@ -86,7 +86,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             var filteredResults = results.Where(f =>
             {
                 var kitchenLat = f.Food.Coordinates;
-                var kitchenLon = _context.Kitchens.Where(k => k.Id == f.Food.Id).Select(k => k.LongitudeLatitude).FirstOrDefault();
+                var kitchenLon = _context.FoodItems.Where(fi => fi.Id == f.Food.Id).Select(fi => fi.Category.Kitchen.LongitudeLatitude).FirstOrDefault();
 
                 return GeolocationHelper.CalculateDistance(lat, lon, kitchenLat, kitchenLon) <= GlobalConstants.RestaurentMaxDistanceCoverage;
             }).ToList();
