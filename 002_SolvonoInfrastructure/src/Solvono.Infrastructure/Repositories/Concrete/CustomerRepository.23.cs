@@ -38,7 +38,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 SizeVariantName = s.Name,
                 Amount = s.Amount,
                 Images = s.FoodItem.FoodItem_Images.Any() ?
-                s.FoodItem.FoodItem_Images.Where(img => !_context.OrderFoodItemImages.Any(fi => fi.FoodItemId == img.FoodItemId || fi.Path == img.Path)).Select(img => new VariantDetailsImagesViewModel
+                s.FoodItem.FoodItem_Images.Where(img => !_context.OrderFoodItemImages.Any(fi => fi.FoodItemId == img.FoodItemId && fi.Path == img.Path)).Select(img => new VariantDetailsImagesViewModel
                 {
                     Image = img.Path
 
