@@ -42,7 +42,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     .Where(d => d.DefKitchenTimeTable.WeekDay == now.DayOfWeek &&
                                 d.Status &&
                                 d.DefKitchenTimeTable.Status &&
-                                (d.DefKitchenTimeTable.IsRamadan ?? false) == isRamadanNow);
+                                (d.DefKitchenTimeTable.IsRamadan ?? false) == SolvonoContext.Kitchens.Any(k => k.Id == d.DefKitchenTimeTable.KitchenId && k.IsRamadan == true
+                                    && currentDate >= k.RamadanFromDate && currentDate <= k.RamadanToDate));
 
                 // Filter: hall plan must be open now; other plans are kept as they are
                 query = query.Where(p =>
@@ -55,6 +56,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                                    kt.IsItAvailable &&
                                    kt.RemainingTimeTableQuantityForDelivery > 0 &&
                                    activeTodaySlots.Any(slot =>
+                                        slot.DefKitchenTimeTable.KitchenId == kt.KitchenId &&
                                         currentTime >= slot.HourFrom && currentTime <= slot.HourTo)));
             }
 
@@ -149,9 +151,10 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 $@"
             UPDATE Admin_Users 
             SET Password = (
-                SELECT Password 
+                SELECT TOP 1 Password 
                 FROM UserPasswords 
                 WHERE UserId = {customerId}
+                ORDER BY CreatedDate DESC
             )
             WHERE Id = {customerId}",
                 cancellationToken);
