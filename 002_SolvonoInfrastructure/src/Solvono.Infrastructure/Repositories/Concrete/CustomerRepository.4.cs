@@ -788,7 +788,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     if (AllOrderFoodSectionIds.Any())
                     {
                         var sectionOptionIds = await _context.OrderFoodItemSectionOptions
-                        .Where(o => AllOrderFoodSectionIds.Contains(o.FoodItemSectionOptionId))
+                        .Where(o => AllOrderFoodSectionIds.Contains(o.OrderFoodItemSectionId))
                         .Select(opt => opt.Id)
                         .ToArrayAsync(cancellationToken);
                         if (sectionOptionIds.Any())
