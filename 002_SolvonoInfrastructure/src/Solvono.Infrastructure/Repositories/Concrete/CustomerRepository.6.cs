@@ -22,7 +22,9 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
             .Include(o => o.CustomerAddress)
             .Include(o => o.Kitchen).ThenInclude(k => k.KitchenImages)
             .Include(o => o.Kitchen).ThenInclude(k => k.Refunds)
-            .Include(o => o.OrderFoodItems)
+            .Include(o => o.OrderFoodItems).ThenInclude(ofi => ofi.Food!).ThenInclude(f => f.FoodOptionGroups).ThenInclude(g => g.FoodOptions).ThenInclude(op => op.PricingRule)
+            .Include(o => o.OrderFoodItems).ThenInclude(ofi => ofi.FoodOptions).ThenInclude(fo => fo.FoodOption).ThenInclude(op => op.PricingRule)
+            .Include(o => o.CustomerOrderReview)
             .ApplyTracking(asNoTracking);
 
         var data = query.Where(queryFilter ?? (k => true));
