@@ -198,7 +198,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 var Fourweek = today.AddDays(-28);
                 var Fourdata = await _context.Orders
                   .Where(o => o.CustomerId == customerId && o.CreatedAt >= Fourweek)
-              .GroupBy(o => EF.Functions.DateDiffWeek(Fourweek, o.CreatedAt) + 1)
+              .GroupBy(o => (EF.Functions.DateDiffDay(Fourweek, o.CreatedAt) + 6) / 7)
               .Select(g => new
               {
                   WeekNumber = g.Key,
@@ -213,7 +213,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                           t.wt.TransactionDate <= DateTime.UtcNow)
                 .ToListAsync(cancellationToken))
                 .AsEnumerable()
-                .GroupBy(x => Math.Ceiling((x.wt.TransactionDate.Date - Fourweek.Date).TotalDays / 7) + 1)
+                .GroupBy(x => Math.Ceiling((x.wt.TransactionDate.Date - Fourweek.Date).TotalDays / 7))
                 .Select(g => new
                 {
                     WeekNumber = g.Key,
