@@ -1186,7 +1186,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
         var entity = (await _context.Customers
             .AsNoTracking()
             .Where(c => c.UserId == UserId)
-            .Select(c => c.Id).FirstOrDefaultAsync(cancellationToken));
+            .Select(c => (Guid?)c.Id).FirstOrDefaultAsync(cancellationToken));
 
         return entity;
     }
@@ -1231,7 +1231,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
         var entity = (await _context.Riders
             .AsNoTracking()
             .Where(c => c.UserId == UserId)
-            .Select(c => c.Id).FirstOrDefaultAsync(cancellationToken));
+            .Select(c => (Guid?)c.Id).FirstOrDefaultAsync(cancellationToken));
 
         return entity;
     }
