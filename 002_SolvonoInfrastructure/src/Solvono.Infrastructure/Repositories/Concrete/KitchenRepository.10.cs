@@ -57,7 +57,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 {
                     Id = deal.Id,
                     Name = deal.Name,
-                    RemainingDays = deal.To.HasValue ? DateTime.Now.ConvertTimeZoneTo(deal.To.Value.ToDateTime(new TimeOnly(0, 0), DateTimeKind.Utc), TimeZone).DayOfYear - DateTime.UtcNow.ConvertTimeZoneTo(TimeZone).DayOfYear : 0,
+                    RemainingDays = deal.To.HasValue ? (DateTime.Now.ConvertTimeZoneTo(deal.To.Value.ToDateTime(new TimeOnly(0, 0), DateTimeKind.Utc), TimeZone).Date - DateTime.UtcNow.ConvertTimeZoneTo(TimeZone).Date).Days : 0,
                     DealImage = deal.ImageUrl,
                     KitchenLogo = _dbContext.DealProviders.FirstOrDefault(p => p.Id == deal.DealProviderId).LogoImageUrl,
                     Price = deal.Price,
