@@ -31,6 +31,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 .AsNoTracking()
                 .FirstOrDefaultAsync(k => k.User.Id == user.Id, cancellationToken);
 
+            if (kitchen is null) return null!;
+
             var viewModel = new KitchenMeViewModel
             {
                 Id = kitchen.Id,
