@@ -67,7 +67,10 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
                                     .Where(k => k.UserId == UserId)
                                     .Select(k => k.LongitudeLatitude)
                                     .FirstOrDefaultAsync(cancellationToken))
-                                    .Trim().Split(',');
+                                    ?.Trim().Split(',');
+
+        if (kitchenCoordinate == null)
+            return new KitchenZoneDataViewModel();
 
         double kitchenLatitude = double.Parse(kitchenCoordinate[0]);
         double kitchenLongitude = double.Parse(kitchenCoordinate[1]);
@@ -114,7 +117,9 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     {
         // Step 1: Fetch Delivered Orders
         var filteredOrders = await _context.Orders
-            .Where(o => o.Status == OrderStatus.Delivered)
+            .Where(o => o.Status == OrderStatus.Delivered &&
+                        (!startDate.HasValue || o.CreatedAt >= startDate.Value) &&
+                        (!endDate.HasValue || o.CreatedAt <= endDate.Value))
             .ToListAsync(cancellationToken);
 
         // If no orders found, return an empty list
@@ -273,6 +278,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             var data = await _context.CustomerOrderReviews
                 .Include(c => c.Kitchen)
                 .Include(c => c.Order)
+                    .ThenInclude(o => o.Kitchen)
                 .Where(c => (!startDate.HasValue || c.CreatedAt >= startDate.Value) &&
                             (!endDate.HasValue || c.CreatedAt <= endDate.Value))
                 .ToListAsync(cancellationToken);
@@ -315,7 +321,9 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     {
         // Calculate the average rating of the kitchen's reviews
         var averageRating = await _context.CustomerOrderReviews
-            .Where(c => c.KitchenId != null ? c.KitchenId == id : c.Order.KitchenId == id)
+            .Where(c => (c.KitchenId != null ? c.KitchenId == id : c.Order.KitchenId == id) &&
+                        (!startDate.HasValue || c.CreatedAt >= startDate.Value) &&
+                        (!endDate.HasValue || c.CreatedAt <= endDate.Value))
             .AverageAsync(c => (double?)c.Rating, cancellationToken);
 
         return new AverageRatingDto
@@ -392,7 +400,9 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             return await _context.CustomerOrderReviews
                 .AsNoTracking()
                 .Where(r => (r.KitchenId != null ? r.KitchenId == kitchenId : r.Order.KitchenId == kitchenId) &&
-                    r.Rating <= 3)
+                    r.Rating <= 3 &&
+                    (!startDate.HasValue || r.CreatedAt >= startDate.Value) &&
+                    (!endDate.HasValue || r.CreatedAt <= endDate.Value))
                 .Select(r => new NegetiveCommitsByKitchenId
                 {
                     Name = r.Customer.User.Name,
