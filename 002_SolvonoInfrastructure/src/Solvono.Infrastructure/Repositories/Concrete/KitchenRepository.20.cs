@@ -68,7 +68,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 else
                 {
                     var revenueData = query.AsEnumerable()
-                        .GroupBy(x => (x.TransactionDate.Day - 1) / 7 + 1)
+                        .GroupBy(x => (x.TransactionDate.Date - currentStartDate).Days / 7 + 1)
                         .Select(g => new
                         {
                             WeekNumber = g.Key,
