@@ -91,7 +91,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             if (orderDetails == null) { return null; }
 
             var reviews = DbContext.CustomerOrderReviews
-                .Where(x => x.Id == orderDetails.CustomerId && x.ReviewerRole == ReviewerRole.Customer)
+                .Where(x => x.CustomerId == orderDetails.CustomerId && x.ReviewerRole == ReviewerRole.Customer)
                 .Take(3);
 
             if (reviews.Any())
