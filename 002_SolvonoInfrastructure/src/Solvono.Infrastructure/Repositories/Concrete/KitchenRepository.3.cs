@@ -153,6 +153,10 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         {
             item.ImagePath = _objectStorageService.GetObject(item.ImagePath);
         }
+        if (item == null)
+        {
+            return item!;
+        }
         item.StartDateTime = TimeZoneHelper.ConvertUtcToLocal(TimeZone, item.StartDateTime);
         item.EndDateTime = TimeZoneHelper.ConvertUtcToLocal(TimeZone, item.EndDateTime);
 
@@ -300,10 +304,10 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     }
     public async Task<Guid?> GetKitchenByUserIdAsync(Guid userId, CancellationToken cancellationToken = default)
     {
-        Guid kitchenId = await _context.Kitchens
+        Guid? kitchenId = await _context.Kitchens
             .AsNoTracking()
             .Where(k => k.UserId == userId)
-            .Select(k => k.Id)
+            .Select(k => (Guid?)k.Id)
             .FirstOrDefaultAsync(cancellationToken);
 
         return kitchenId;
