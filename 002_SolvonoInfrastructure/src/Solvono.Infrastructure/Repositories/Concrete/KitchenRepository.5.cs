@@ -89,7 +89,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 							}
 							await _context.OrderFoodItemSections.Where(p => orderFoodSectionIds.Contains(p.Id)).ExecuteDeleteAsync(cancellationToken);
 						}
-						await _context.OrderFoodItemSections.Where(p => orderfoodItemIds.Contains(p.Id)).ExecuteDeleteAsync(cancellationToken);
+						await _context.OrderFoodItems.Where(p => p.Order.KitchenId == KitchenId).ExecuteDeleteAsync(cancellationToken);
 					}
 				List<Guid> orderReviewsIds = await _context.CustomerOrderReviews.Where(o=>orderIds.Contains(o.OrderId.Value)).Select(s=>s.Id).ToListAsync(cancellationToken);
 					if (orderReviewsIds.Any())
@@ -102,14 +102,14 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 						Guid[] reviewsRepliesIds = await _context.ReplyTo_CustomerReviewToOrders.Where(o => orderReviewsIds.Contains(o.CustomerOrderReviewId)).Select(s => s.Id).ToArrayAsync(cancellationToken);
                         if (reviewsRepliesIds.Any())
 						{
-                            Guid[] replyReviewsLikesIds = await _context.ReplyTo_CustomerReviewToOrder_Likes.Where(o => reviewsRepliesIds.Contains(o.Id)).Select(s => s.Id).ToArrayAsync(cancellationToken);
+                            Guid[] replyReviewsLikesIds = await _context.ReplyTo_CustomerReviewToOrder_Likes.Where(o => reviewsRepliesIds.Contains(o.ReplyTo_CustomerReviewToOrderId)).Select(s => s.Id).ToArrayAsync(cancellationToken);
                             if (replyReviewsLikesIds.Any())
                             {
-                                await _context.CustomerReviewToOrder_Likes.Where(p => replyReviewsLikesIds.Contains(p.Id)).ExecuteDeleteAsync(cancellationToken);
+                                await _context.ReplyTo_CustomerReviewToOrder_Likes.Where(p => replyReviewsLikesIds.Contains(p.Id)).ExecuteDeleteAsync(cancellationToken);
                             }
                             await _context.ReplyTo_CustomerReviewToOrders.Where(p => reviewsRepliesIds.Contains(p.Id)).ExecuteDeleteAsync(cancellationToken);
                         }
-						await _context.ReplyTo_CustomerReviewToOrders.Where(p => reviewsRepliesIds.Contains(p.Id)).ExecuteDeleteAsync(cancellationToken);
+						await _context.CustomerOrderReviews.Where(p => orderReviewsIds.Contains(p.Id)).ExecuteDeleteAsync(cancellationToken);
 					}
 				}
                await _context.Orders.Where(p=> orderIds.Contains(p.Id)).ExecuteDeleteAsync(cancellationToken);
