@@ -122,6 +122,8 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             query = query
                 .Skip((validFilter.PageNumber - 1) * validFilter.PageSize)
                 .Take(validFilter.PageSize);
+        }
+        {
             items = await query.Select(k => new GetRefundDto
             {
                 Id = k.Id,
@@ -143,7 +145,6 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             }
             return (items, totalCount);
         }
-        return ([], totalCount);
     }
 #if OTHER_PROGRAM // another program's restaurant map (shop hours, colour codes); this program's version is in KitchenRepository.Written.cs
     public async Task<AllGeofencesViewModel?> GetAllGeofences(CancellationToken cancellationToken)
