@@ -78,8 +78,8 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         var reviewsWithOrders = await _context.CustomerOrderReviews
             .AsNoTracking()
             .Where(r =>
-                r.CreatedAt >= startDate &&
-                r.CreatedAt <= endDate)
+                (startDate == null || r.CreatedAt >= startDate) &&
+                (endDate == null || r.CreatedAt <= endDate))
             .Join(
                 _context.Orders,
                 r => r.OrderId,
