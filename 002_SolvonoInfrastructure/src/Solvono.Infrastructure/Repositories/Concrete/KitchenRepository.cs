@@ -84,8 +84,8 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             Channel = k.Channel,
             DestinationType = k.DestinationType,
             DestinationId = k.DestinationId,
-            CreatedAt = k.CreatedAt.Add(offset),
-            ModifiedAt = k.ModifiedAt.Add(offset),
+            CreatedAt = k.CreatedAt,
+            ModifiedAt = k.ModifiedAt,
         }).ApplyTracking(asNoTracking).ToListAsync(cancellationToken);
 
         foreach (var notification in data)
@@ -147,7 +147,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             Description = k.Description,
             Amount = k.Amount,
             BalanceUsed = k.BalanceUsed,
-            CreatedAt = k.TransactionDate.Add(offset),
+            CreatedAt = k.TransactionDate,
         }).ApplyTracking(asNoTracking).ToListAsync(cancellationToken);
 
         foreach (var transaction in data)
