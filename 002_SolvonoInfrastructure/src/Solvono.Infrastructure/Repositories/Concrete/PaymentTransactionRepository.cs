@@ -71,7 +71,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         public async Task<Guid?> GetPaymentMethodAsync(string PaymentMethodId, Guid UserId, CancellationToken cancellationToken = default)
         {
             var paymentMethodGuidId = await _context.PaymentMethods.Where(p => p.PaymentMethodId == PaymentMethodId
-            && p.UserId == UserId).Select(p => p.Id).FirstOrDefaultAsync(cancellationToken);
+            && p.UserId == UserId).Select(p => (Guid?)p.Id).FirstOrDefaultAsync(cancellationToken);
 
             return paymentMethodGuidId;
         }
