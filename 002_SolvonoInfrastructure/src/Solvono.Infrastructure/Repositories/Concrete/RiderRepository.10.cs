@@ -46,6 +46,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 })
                 .FirstOrDefaultAsync(cancellationToken);
 
+            await riderSummaryTask;
+
             var assignedOrdersTask = _context.OrderAssignments.AsNoTracking()
                 .Where(x => x.RiderId == RiderId)
                 .Select(x => new
@@ -67,6 +69,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 }).ToListAsync(cancellationToken);
 
 
+            await assignedOrdersTask;
+
             var balancesTask = _context.RiderPayments.AsNoTracking()
                 .Where(x => x.RiderId == RiderId)
                 .GroupBy(x => x.Status)
@@ -76,6 +80,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     Amount = g.Sum(x => x.Amount)
                 })
                 .ToDictionaryAsync(x => x.Status, x => x.Amount, cancellationToken);
+
+            await balancesTask;
 
             var ratingsTask = _context.EmployerRatings.AsNoTracking()
                 .Where(x => x.UserId == RiderId)
@@ -92,6 +98,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     x.ModifiedAt
                 })
                 .ToListAsync(cancellationToken);
+
+            await ratingsTask;
 
             var documentsTask = _context.RiderDocuments.AsNoTracking()
                 .Where(x => x.RiderId == RiderId)
@@ -145,7 +153,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 Email = riderSummary.Email,
                 ProfileImage = string.IsNullOrWhiteSpace(riderSummary.ProfileImagePath) ? null :
                                 _objectStorageService.GetObject(riderSummary.ProfileImagePath, 30),
-                IsVerified = documents.All(x => x.status == DocumentStatus.verified), // depends on document status,
+                IsVerified = documents.Count > 0 && documents.All(x => x.status == DocumentStatus.verified), // depends on document status,
                 HasLicense = riderSummary.hasLicense,
                 VehicleType = riderSummary.VehicleType,
                 ServiceType = riderSummary.ServiceType,
