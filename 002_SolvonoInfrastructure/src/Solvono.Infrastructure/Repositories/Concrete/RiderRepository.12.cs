@@ -70,9 +70,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 query = orderBy(query);
             if (queryFilter != null)
                 query = query.Where(queryFilter);
+            query = query.Where(m => m.DeletedAt == null);
             var totalRecords = await query.CountAsync(cancellationToken);
             var orders = await query
-                .Where(m => m.DeletedAt == null)
                 .Skip((validFilter.PageNumber - 1) * validFilter.PageSize)
                 .Take(validFilter.PageSize)
                 .Select(m => new RiderOrdersViewModel
