@@ -135,7 +135,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             var baseQuery = _context.Trips
                 .AsNoTracking()
-                .Where(t => t.RiderId == riderId ).Include(x=>x.Driver).ThenInclude(x=>x.Account)
+                .Where(t => t.RiderId == riderId && (!status.HasValue || (int)t.Status == status.Value)).Include(x=>x.Driver).ThenInclude(x=>x.Account)
                 .Include(x=>x.Driver).ThenInclude(x=>x.Vehicle)
                 .OrderByDescending(t => t.CreatedAt);
 
