@@ -143,6 +143,12 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                         break;
                 }
             }
+            else
+            {
+                query = query.OrderByDescending(r => r.Orders
+                    .Where(o => o.Status == OrderStatus.Delivered)
+                    .Count());
+            }
 
             // ====================== TAKE TOP N ======================
             query = query.Take(model.TopN); 
