@@ -30,9 +30,10 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             {
                 query = query.Where(queryFilter);
             }
-            else
+            query = query.OrderByDescending(x => x.CreatedAt);
+            if (orderBy != null)
             {
-                query = query.OrderByDescending(x => x.CreatedAt);
+                query = orderBy(query);
             }
 
             int totalCount = query.Count();
@@ -269,7 +270,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 ).Select(s => new { s.AssignTimeoutMinutes, s.AssignedAt }).ToListAsync(cancellationToken);
 
             var latestTimeout = liveOrders
-                .Max(o => (double?)(o.AssignTimeoutMinutes - (DateTimeOffset.UtcNow - o.AssignedAt!.Value).TotalSeconds)) ?? 0;
+                .Max(o => (double?)(o.AssignTimeoutMinutes - (DateTimeOffset.UtcNow - o.AssignedAt!.Value).TotalMinutes)) ?? 0;
 
 
             return Math.Max(latestTimeout, 0);
@@ -294,11 +295,11 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             List<CustomerRiderReview> order;
             if (asNoTracking)
             {
-                order = await _context.CustomerRiderReviews.AsNoTracking().Where(r => r.Id == Id).ToListAsync(cancellationToken);
+                order = await _context.CustomerRiderReviews.AsNoTracking().Where(r => r.RiderId == Id).ToListAsync(cancellationToken);
             }
             else
             {
-                order = await _context.CustomerRiderReviews.Where(r => r.Id == Id).ToListAsync(cancellationToken);
+                order = await _context.CustomerRiderReviews.Where(r => r.RiderId == Id).ToListAsync(cancellationToken);
             }
             return order;
         }
