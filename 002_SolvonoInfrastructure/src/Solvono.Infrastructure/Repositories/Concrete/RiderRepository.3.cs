@@ -192,6 +192,9 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             startOfWeek = startOfWeek.AddDays(-7);
         }
 
+        var rangeStart = startDate ?? startOfWeek;
+        var rangeEnd = endDate ?? startOfWeek.AddDays(7).AddTicks(-1);
+
         var technicians = await Queryable
             .Select(c => new
             {
@@ -200,8 +203,8 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
                 c.User.CreatedAt,
                 AverageRating = (decimal?)_context.RiderCustomerReviews
                     .Where(r => r.Order.RiderId == c.Id &&
-                               r.CreatedAt >= startOfWeek &&
-                               r.CreatedAt < startOfWeek.AddDays(7))
+                               r.CreatedAt >= rangeStart &&
+                               r.CreatedAt <= rangeEnd)
                     .Average(r => (int)r.Rating),
                 TotalReviews = _context.RiderCustomerReviews.Count(r => r.Order.RiderId == c.Id)
             })
@@ -270,7 +273,7 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         }
         else
         {
-            technicianNames = await _context.Riders
+            technicianNames = (await _context.Riders
                 .Where(c => technicianIds.Contains(c.Id))
                 .Select(c => new
                 {
@@ -282,7 +285,7 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
                     TotalReviews = _context.RiderCustomerReviews
                         .Count(r => r.Order.RiderId == c.Id)
                 })
-                .ToListAsync(cancellationToken);
+                .ToListAsync(cancellationToken)).ToDictionary(c => c.Id, c => c.Name);
         }
 
         // Create ExpandoObject dynamically
@@ -355,12 +358,15 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             startOfWeek = startOfWeek.AddDays(-7);
         }
 
+        var rangeStart = startDate ?? startOfWeek;
+        var rangeEnd = endDate ?? startOfWeek.AddDays(7).AddTicks(-1);
+
         var Kitchens = await Queryable.Select(c => new
         {
             c.Id,
             c.User.Name,
             c.User.CreatedAt,
-            Renvue = _context.Orders.Where(o => o.CreatedAt >= startOfWeek && o.CreatedAt < startOfWeek.AddDays(7) && o.RiderId == c.Id).AsEnumerable()
+            Renvue = _context.Orders.Where(o => o.CreatedAt >= rangeStart && o.CreatedAt <= rangeEnd && o.RiderId == c.Id).AsEnumerable()
             .Aggregate(0.0, (prev, next) => prev + (double)next.RiderRevenueFromOrder),
         }).ToListAsync(cancellationToken);
 
@@ -439,7 +445,8 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             .Select(o => new
             {
                 o.Rider.User.Name,
-                o.Rider.User.CreatedAt,
+                o.CreatedAt,
+                o.GrandTotal,
                 AverageRating = (decimal?)_context.CustomerRiderReviews.Where(r => r.Order.RiderId == o.RiderId).Average(r => (int)r.Rating)
             })
             .ToListAsync(cancellationToken);
@@ -450,13 +457,12 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
 
         foreach (var date in dateCollection)
         {
-            var revenue = revenueList.Where(a => a.CreatedAt >= a.CreatedAt && a.CreatedAt <= a.CreatedAt)
-                .Select(a => a.AverageRating)
-                .FirstOrDefault() ?? 0;
+            var revenue = revenueList.Where(a => a.CreatedAt >= date && a.CreatedAt < date.AddDays(1))
+                .Sum(a => a.GrandTotal);
 
             revenueData.Add(revenue);
 
-            technicianNames.Add(revenueList.Where(a => a.CreatedAt >= a.CreatedAt && a.CreatedAt <= a.CreatedAt)
+            technicianNames.Add(revenueList.Where(a => a.CreatedAt >= date && a.CreatedAt < date.AddDays(1))
                 .Select(a => a.Name)
                 .FirstOrDefault() ?? "");
 
@@ -616,8 +622,8 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         }
         else
         {
-            actualStartDate = startDate!.Value;
-            actualEndDate = endDate!.Value;
+            actualStartDate = startDate ?? DateTime.Now.AddDays(-7);
+            actualEndDate = endDate ?? DateTime.Now;
         }
         var review = await _context.RiderCustomerReviews
         .Where(a => a.Order.RiderId == id && a.CreatedAt >= actualStartDate && a.CreatedAt <= actualEndDate)
@@ -693,7 +699,9 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         try
         {
             return await _context.CustomerRiderReviews.AsNoTracking()
-                .Where(r => r.Order.RiderId == RiderId && r.Rating <= Rating_Type.Three)
+                .Where(r => r.Order.RiderId == RiderId && r.Rating <= Rating_Type.Three
+                    && (!startDate.HasValue || r.CreatedAt >= startDate.Value)
+                    && (!endDate.HasValue || r.CreatedAt <= endDate.Value))
                 .Select(r => new RiderNegativeComments
                 {
                     Name = r.Customer.User.Name,
@@ -731,7 +739,8 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             .Select(o => new
             {
                 o.Rider.User.Name,
-                o.Rider.User.CreatedAt,
+                o.CreatedAt,
+                o.GrandTotal,
                 AverageRating = (decimal?)_context.CustomerRiderReviews.Where(r => r.Order.RiderId == o.RiderId).Average(r => (int)r.Rating)
             })
             .ToListAsync(cancellationToken);
@@ -740,11 +749,10 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         var dates = new List<string>();
         foreach (var date in dateCollection)
         {
-            var revenue = revenueList.Where(a => a.CreatedAt >= a.CreatedAt && a.CreatedAt <= a.CreatedAt)
-                .Select(a => a.AverageRating)
-                .FirstOrDefault() ?? 0;
+            var revenue = revenueList.Where(a => a.CreatedAt >= date && a.CreatedAt < date.AddDays(1))
+                .Sum(a => a.GrandTotal);
             revenueData.Add(revenue);
-            technicianNames.Add(revenueList.Where(a => a.CreatedAt >= a.CreatedAt && a.CreatedAt <= a.CreatedAt)
+            technicianNames.Add(revenueList.Where(a => a.CreatedAt >= date && a.CreatedAt < date.AddDays(1))
                 .Select(a => a.Name)
                 .FirstOrDefault() ?? "");
             dates.Add(date.ToString("MMM dd"));
