@@ -193,7 +193,11 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
 			{
 				Month = new DateTime(g.Key.Year, g.Key.Month, 1),
 				AverageRating = g.Average(x => x.AverageRating),
-				TopRiders = g.OrderByDescending(x => x.AverageRating).Take(5).ToList()
+				TopRiders = g.GroupBy(x => x.RiderId)
+					.Select(k => new { RiderId = k.Key, AverageRating = k.Average(x => x.AverageRating) })
+					.OrderByDescending(k => k.AverageRating)
+					.Take(5)
+					.ToList()
 			})
 			.ToList();
 
