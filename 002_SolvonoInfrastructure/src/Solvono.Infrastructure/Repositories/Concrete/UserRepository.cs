@@ -43,6 +43,9 @@ public class UserRepository(ApplicationDbContext context, IObjectStorageService 
 
         query = query.Where(queryFilter ?? (k => true));
 
+        if (orderBy != null)
+            query = orderBy(query);
+
         var totalRecord = await query.CountAsync(cancellationToken);
         if (totalRecord == 0) return (new List<ReviewRepliesViewModel>(), totalRecord);
 
@@ -63,7 +66,7 @@ public class UserRepository(ApplicationDbContext context, IObjectStorageService 
                        r.KitchenId != null ? (r.Kitchen.KitchenImages.Any() ? r.Kitchen.KitchenImages.Where(s => !String.IsNullOrEmpty(s.Path)).Select(s => _objectStorageService.GetObject(s.Path, 30)).FirstOrDefault() : "") : "",
                 Likes = r.ReplyTo_CustomerReviewToOrder_Likes.Count(),
                 IsLiked = (r.CustomerId != null) && r.ReplyTo_CustomerReviewToOrder_Likes.Any(rc => (rc.CustomerId != LoginUserId)) ? true : r.KitchenId != null && r.ReplyTo_CustomerReviewToOrder_Likes.Any(rc => (rc.KitchenId != LoginUserId)) ? true : false,
-                IsLikedByMe = (r.CustomerId != null) && r.ReplyTo_CustomerReviewToOrder_Likes.Any(rc => (rc.CustomerId == LoginUserId)) ? true : r.KitchenId != null && r.ReplyTo_CustomerReviewToOrder_Likes.Any(rc => (rc.KitchenId == LoginUserId)) ? true : false,
+                IsLikedByMe = r.ReplyTo_CustomerReviewToOrder_Likes.Any(rc => (rc.CustomerId == LoginUserId) || (rc.KitchenId == LoginUserId)),
                 CreatedAt = r.CreatedAt
             })
             .ApplyPagination(validFilter)
