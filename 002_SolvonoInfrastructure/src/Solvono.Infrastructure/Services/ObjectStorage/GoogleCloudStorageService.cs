@@ -21,8 +21,8 @@ namespace Solvono.Infrastructure.Services.ObjectStorage
         {
             _options = options.Value;
             _logger = logger;
-            _options.GoogleCloudStorageBucketName = "example-storage-bucket";
-            _options.GCPStorageAuthFile = "gcp-service-account-key.json";
+            _options.GoogleCloudStorageBucketName ??= "example-storage-bucket";
+            _options.GCPStorageAuthFile ??= "gcp-service-account-key.json";
 
             try
             {
@@ -106,6 +106,7 @@ namespace Solvono.Infrastructure.Services.ObjectStorage
                 using (var _memoryStream = new MemoryStream())
                 {
                     await fileToUpload.CopyToAsync(_memoryStream);
+                    _memoryStream.Position = 0;
                     using (var storageClient = CreateStorageClient())
                     {
                         var uploadedFile = await storageClient.UploadObjectAsync(_options.GoogleCloudStorageBucketName,
