@@ -650,7 +650,7 @@ namespace Solvono.Infrastructure.Services.Stripe
         {
             StripeConfiguration.ApiKey = _stripeSettings.SecretKey;
 
-            var amountInSmallestUnit = CurrencyConversionHelper.ConvertToSmallestUnit(amountInCents, "USD");
+            var amountInSmallestUnit = amountInCents;
 
 
             // Retrieve account balance
