@@ -95,6 +95,7 @@ public partial class CustomerRepository : GenericRepository<DataObject.Entities.
             .Include(k => k.OrderItems)
             .ThenInclude(value => value.KitchenDish)         // 2. Eager Loading Related Data
             .Where(queryFilter ?? (k => true));        // 3. Filtering (Searching/Status)
+        query = query.OrderByDescending(k => k.Id);       // 4. Sorting
 
         // 5. Get Total Count BEFORE Pagination (Crucial for Frontend Pagination UI)
         var totalRecords = await query.CountAsync(cancellationToken);
