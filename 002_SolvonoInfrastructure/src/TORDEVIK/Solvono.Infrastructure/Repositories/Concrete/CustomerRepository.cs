@@ -79,7 +79,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                         Price = food.UnitPrice,
                         Quantity = food.Quantity,
                         Sections = !o.DealId.HasValue ? _context.OrderFoodItemSectionOptions
-                            .Where(of => of.OrderFoodItemSection.OrderFoodItemId == food.FoodItemId)
+                            .Where(of => of.OrderFoodItemSection.OrderFoodItemId == food.Id)
                             .Select(sec => new CustomerSectionsViewModel
                             {
                                 Section = sec.OrderFoodItemSection.Title,
@@ -226,6 +226,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     d.Name,
                     d.UnitPrice,
                     Image = d.FoodItem.Image,
+                    FoodName = d.FoodItem.Name,
                     GstTaxPresntage = d.FoodItem.UpgradePrice
                 })
                 .ToList();
@@ -259,8 +260,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 Image = !string.IsNullOrEmpty(d.Image) ? _objectStorageService.GetObject(d.Image, 30) : "",
                 Foods = vsd.Select(ss => new CustomerSideDealFoodsViewModel
                 {
-                    Name = foods.Name,
-                    GstTaxPercentage = foods.UpgradePrice,
+                    Name = ss.FoodName,
+                    GstTaxPercentage = ss.GstTaxPresntage,
                     VariantName = ss.Name,
                     VariantAmount = ss.UnitPrice,
                     Image = ss.Image
