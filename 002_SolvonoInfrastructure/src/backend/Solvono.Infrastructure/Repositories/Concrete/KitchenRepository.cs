@@ -192,7 +192,15 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 {
                     Date = new DateTime(g.Key.Year, g.Key.Month, 1),
                     AverageRating = g.Average(x => x.AverageRating),
-                    Top = g.OrderByDescending(x => x.AverageRating).Take(5).ToList()
+                    Top = g.GroupBy(x => x.KitchenId)
+                           .Select(k => new
+                           {
+                               KitchenId = k.Key,
+                               AverageRating = k.Average(x => x.AverageRating)
+                           })
+                           .OrderByDescending(x => x.AverageRating)
+                           .Take(5)
+                           .ToList()
                 })
                 .ToList();
 
@@ -238,8 +246,21 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     DateTime weekEndCandidate = weekStart.AddDays(6);
                     if (weekEndCandidate > currentEndDate)
                         weekEndCandidate = currentEndDate;
-                    // بيانات الأسبوع المتداخل مع هذه الفترة من weeklyData
-                    var week = weeklyData.FirstOrDefault(w => w.StartDate <= weekEndCandidate && w.StartDate.AddDays(6) >= weekStart);
+                    // بيانات الأيام الواقعة ضمن هذه الفترة
+                    var weekRows = tempGrouped.Where(t => t.Date >= weekStart && t.Date <= weekEndCandidate).ToList();
+                    var week = weekRows.Count == 0 ? null : new
+                    {
+                        AverageRating = weekRows.Average(x => x.AverageRating),
+                        Top = weekRows.GroupBy(x => x.KitchenId)
+                               .Select(k => new
+                               {
+                                   KitchenId = k.Key,
+                                   AverageRating = k.Average(x => x.AverageRating)
+                               })
+                               .OrderByDescending(x => x.AverageRating)
+                               .Take(5)
+                               .ToList()
+                    };
                     return new
                     {
                         month = $"{weekStart:MMM dd} - {weekEndCandidate:MMM dd}",
