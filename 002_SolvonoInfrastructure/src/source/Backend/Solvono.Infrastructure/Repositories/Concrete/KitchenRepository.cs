@@ -38,7 +38,10 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
             baseQuery = baseQuery.Where(e => kitchenIds.Contains(e.KitchenId));
 
         if(queryFilter != null)
-            baseQuery = baseQuery.Where(queryFilter);
+        {
+            var filteredKitchens = _context.Set<Kitchen>().Where(queryFilter);
+            baseQuery = baseQuery.Where(f => filteredKitchens.Any(k => k.Id == f.KitchenId));
+        }
 
         if (!string.IsNullOrWhiteSpace(searchQuery))
             baseQuery = baseQuery.Where(e => e.IngredientsText != null && e.IngredientsText.Contains(searchQuery!));
@@ -135,7 +138,10 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
             baseQuery = baseQuery.Where(e => kitchenIds.Contains(e.KitchenId));
 
         if (queryFilter != null)
-            baseQuery = baseQuery.Where(queryFilter);
+        {
+            var filteredKitchens = _context.Set<Kitchen>().Where(queryFilter);
+            baseQuery = baseQuery.Where(f => filteredKitchens.Any(k => k.Id == f.KitchenId));
+        }
 
         if (!string.IsNullOrWhiteSpace(searchQuery))
             baseQuery = baseQuery.Where(e => e.IngredientsText != null && e.IngredientsText.Contains(searchQuery!));
