@@ -25,7 +25,7 @@ public class NotificationsController : ControllerBase
         }
         catch (Exception ex)
         {
-            return Ok(new { Error = ex });
+            return Ok(new { Error = "Failed to send notification." });
         }
     }
 }
