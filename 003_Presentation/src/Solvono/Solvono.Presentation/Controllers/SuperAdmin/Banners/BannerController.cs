@@ -56,7 +56,7 @@ namespace Solvono.Presentation.Controllers.SuperAdmin.Banners
 
         // PUT - Update Banner Status
         [HttpPut("update-status/{id}")]
-        public async Task<ResponseDto<string>> UpdateBannerStatusAsync([FromQuery] Guid Id, [FromQuery] GlobalEnums.Status status, CancellationToken cancellationToken)
+        public async Task<ResponseDto<string>> UpdateBannerStatusAsync([FromRoute] Guid Id, [FromQuery] GlobalEnums.Status status, CancellationToken cancellationToken)
         {
             return await _bannerService.UpdateBannerStatusAsync(Id, status, cancellationToken);
         }
