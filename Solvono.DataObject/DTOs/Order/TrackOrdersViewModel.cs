@@ -19,7 +19,7 @@ namespace Solvono.DataObject.DTOs.Order
         public bool IsOrderConcluded { get; set; }
         public bool IsSelfPickedUp { get; set; }
         public bool IsStoreRated { get; set; }
-        public DateTime Lat { get; set; }
+        public string Lat { get; set; }
         public string Lng { get; set; }
         public string MaxRiders { get; set; }
         public DateTime OrderConcludedAt { get; set; }
