@@ -47,7 +47,7 @@ namespace Solvono.DataObject.DTOs.Rider
         public string IsInsuredBy { get; set; }
         public bool IsRider { get; set; }
         public string LastName { get; set; }
-        public DateTime Lat { get; set; }
+        public string Lat { get; set; }
         public string Level { get; set; }
         public string LicenseNumber { get; set; }
         public string Lng { get; set; }
