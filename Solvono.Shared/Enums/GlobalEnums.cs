@@ -8,7 +8,7 @@ namespace Solvono.Shared.Enums
 
         public enum CardType { Master }
 
-        public enum ChatDeleteFor { None = 2, Deleted = 2 }
+        public enum ChatDeleteFor { None, Deleted = 2 }
 
         public enum Complaints_Status { Pending, Resolved }
 

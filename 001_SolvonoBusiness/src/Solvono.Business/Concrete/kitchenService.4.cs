@@ -342,7 +342,7 @@ namespace Solvono.Business.Concrete
                 if(chatUsersDto.ChatMode == UserChatMode.User)
                 {
                     // Create the filter expression
-                    Expression<Func<KitchenCustomerChat, bool>> chatExpressionForCustomer = chat => chat.Kitchen.UserId == UserId && chat.ChatDeleteFor != ChatDeleteFor.None;
+                    Expression<Func<KitchenCustomerChat, bool>> chatExpressionForCustomer = chat => chat.Kitchen.UserId == UserId && chat.ChatDeleteFor != ChatDeleteFor.Deleted;
 
                     // Call the repository method with the expression
                     (users, TotalItems) = await _kitchenRepository.GetKitchenChatCustomers(chatExpressionForCustomer, new PaginationFilter
@@ -354,7 +354,7 @@ namespace Solvono.Business.Concrete
                 else if(chatUsersDto.ChatMode == UserChatMode.Rider)
                 {
                     // Create the filter expression
-                    Expression<Func<KitchenRiderChat, bool>> chatExpressionForRider = chat => chat.Kitchen.UserId == UserId && chat.ChatDeleteFor != ChatDeleteFor.None;
+                    Expression<Func<KitchenRiderChat, bool>> chatExpressionForRider = chat => chat.Kitchen.UserId == UserId && chat.ChatDeleteFor != ChatDeleteFor.Deleted;
 
                     // Call the repository method with the expression
                     (users, TotalItems) = await _kitchenRepository.GetKitchenChatRiders(chatExpressionForRider, new PaginationFilter
