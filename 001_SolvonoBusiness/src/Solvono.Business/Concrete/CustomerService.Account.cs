@@ -38,16 +38,18 @@ public partial class CustomerService : BaseService, ICustomerService
                 customer.PhoneNumber = customer.User.PhoneNumber = updateUserProfileDto.PhoneNumber;
             if (updateUserProfileDto.Biography is not null)
                 customer.Biography = updateUserProfileDto.Biography;
+            string previousImage = null;
             if (updateUserProfileDto.Image is not null)
             {
-                if (!string.IsNullOrEmpty(customer.Image))
-                    await _objectStorageService.RemoveObject(customer.Image);
+                previousImage = customer.Image;
                 string path = $"customers/{customer.Id}/{Guid.NewGuid()}{Path.GetExtension(updateUserProfileDto.Image.FileName)}";
                 await _objectStorageService.CreateObject(path, updateUserProfileDto.Image);
                 customer.Image = path;
             }
             customer.UpdatedAt = customer.User.UpdatedAt = DateTime.UtcNow;
             await _unitOfWork.SaveChangesAsync(cancellationToken);
+            if (!string.IsNullOrEmpty(previousImage))
+                await _objectStorageService.RemoveObject(previousImage);
 
             return Answer(StatusCodes.Status200OK, "Profile updated successfully", new UpdateCustomerProfileViewModel
             {

@@ -189,11 +189,12 @@ namespace Solvono.Business.Concrete.SuperAdmin
                 userDetail.Country = dto.Country.ToString();
                 userDetail.Phone = dto.Phone;
 
+                string previousImage = null;
                 if (dto.IsImageUpdate)
                 {
                     if (userDetail.Image != null)
                     {
-                        _objectStorageService.RemoveObject(userDetail.Image);
+                        previousImage = userDetail.Image;
                         var profilePicPath = _config["FilePaths:ProfilePath"] + "/" + DateTime.UtcNow.Ticks.ToString() + dto.ProfileImage.FileName;
                         dynamic uploadPic = await _objectStorageService.CreateObject(profilePicPath, dto.ProfileImage);
                         if (uploadPic.statusCode == 200)
@@ -236,6 +237,10 @@ namespace Solvono.Business.Concrete.SuperAdmin
                 }
                 await _unitOfWork.SaveChangesAsync(cancellationToken);
                 await _unitOfWork.CommitAsync();
+                if (previousImage != null)
+                {
+                    _objectStorageService.RemoveObject(previousImage);
+                }
                 response.Status = 200;
                 response.Message = "Profile updated sucessfully";
                 return response;
