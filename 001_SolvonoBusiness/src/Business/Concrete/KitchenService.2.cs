@@ -109,7 +109,7 @@ public partial class KitchenService : BaseService, IKitchenService
 
             if(kitchenProfileUpdateDto.PreviousImages?.Any() == true)
             {
-                var prevImageIds = kitchenProfileUpdateDto.PreviousImages;
+                var prevImageIds = kitchenProfileUpdateDto.PreviousImages.Where(id => kitchenDetails.KitchenImages.Any(i => i.Id == id)).ToArray();
                 var imageResponses = await _kitchenRepository.GetKitchenImagesPathsAsync(prevImageIds, cancellationToken);
                 
                 if(imageResponses.Any()){

@@ -100,7 +100,7 @@ namespace Solvono.Business.Concrete
                 }
                 if (kitchenDocumentUpdateDto.PreviousImages?.Any() == true)
                 {
-                    var prevImageIds = kitchenDocumentUpdateDto.PreviousImages;
+                    var prevImageIds = kitchenDocumentUpdateDto.PreviousImages.Where(id => Kitchendetails.KitchenDocuments.Any(d => d.Id == id)).ToArray();
 
                     var paths = await _kitchenRepository.GetKitchenDocumentsPathsAsync(prevImageIds, cancellationToken);
 
