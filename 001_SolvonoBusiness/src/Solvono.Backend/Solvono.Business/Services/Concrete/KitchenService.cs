@@ -287,6 +287,15 @@ public partial class KitchenService : BaseService, IKitchenService
     {
         try
         {
+            if (!Guid.TryParse(await _jwtToken.ExtractUserId(cancellationToken), out var UserId) || await _orderRepository.GetByIdAsync(OrderId, o => o.Kitchen.UserId == UserId, null, false, cancellationToken) == null)
+            {
+                return new ResponseDto<string>
+                {
+                    Status = StatusCodes.Status404NotFound,
+                    Message = "No rider searches found."
+                };
+            }
+
             // Get rider search records associated with the order
             var riderSearches = await _kitchenRepository.GetOrderRiderSearchesAsync(OrderId, cancellationToken);
 
