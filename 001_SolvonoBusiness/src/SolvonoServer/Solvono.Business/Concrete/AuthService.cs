@@ -382,8 +382,8 @@ namespace Solvono.Business.Concrete
                         AdminNotification newAdminNotification = new AdminNotification();
                         NotifierDto notification = NotificationConstants.AdminFirebaseNotification.RiderRegistrationRequest(registrationDto.Name);
                         newAdminNotification.UserId = User.Id;
-                        newAdminNotification.Type = notification.Title;
-                        newAdminNotification.Title = notification.Type;
+                        newAdminNotification.Type = notification.Type;
+                        newAdminNotification.Title = notification.Title;
                         newAdminNotification.Details = notification.Details;
                         newAdminNotification.Push = notificationPushStatus;
                         newAdminNotification.CreatedAt = DateTime.UtcNow;

@@ -399,9 +399,6 @@ namespace Solvono.Business.Concrete
                     if (!await SendWelcomeEmailAsync(registrationDto.Email, subject, body, cancellationToken))
                     {
                         _logger.Error("Failed to send welcome email to {Email}", registrationDto.Email);
-                        response.Status = 500;
-                        response.Message = "Registration failed. Unable to send welcome email.";
-                        return response;
                     }
                 }
                 catch (Exception ex)
