@@ -717,7 +717,7 @@ public class PaymentService : BaseService, IPaymentService
     /// <summary>
     /// Cancels or refunds a payment intent based on its status.
     /// </summary>
-    public async Task<CancelRefundDetailsViewModel> CancelOrRefundPaymentIntentAsync(string? paymentIntentId = null, PaymentIntent? paymentIntent = null, string cancelReason = "failed_to_process", CancellationToken cancellationToken = default)
+    public async Task<CancelRefundDetailsViewModel> CancelOrRefundPaymentIntentAsync(string? paymentIntentId = null, PaymentIntent? paymentIntent = null, string cancelReason = "requested_by_customer", CancellationToken cancellationToken = default)
     {
         CancelRefundDetailsViewModel cancelRefundDetails = new();
 
