@@ -841,7 +841,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                     if (AllReviewReplyIds.Any())
                     {
                         var AllrReviewReplyLikeIds = await _context.ReplyTo_CustomerReviewToOrder_Likes
-                            .Where(o => AllReviewReplyIds.Contains(o.Id))
+                            .Where(o => AllReviewReplyIds.Contains(o.ReplyTo_CustomerReviewToOrderId))
                             .Select(s => s.Id)
                             .ToArrayAsync(cancellationToken);
                         if (AllrReviewReplyLikeIds.Any())

@@ -82,7 +82,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                         Guid[] orderFoodSectionIds = await _context.OrderFoodItems.Where(o=>o.Order.KitchenId == KitchenId).SelectMany(s=>s.OrderFoodItemSections.Select(sec=>sec.Id)).ToArrayAsync(cancellationToken);
 						if (orderFoodSectionIds.Any())
 						{
-							var orderFoodOptionIds = await _context.OrderFoodItemSectionOptions.Where(o => orderFoodSectionIds.Contains(o.FoodItemSectionOptionId)).Select(opt => opt.Id).ToArrayAsync(cancellationToken);
+							var orderFoodOptionIds = await _context.OrderFoodItemSectionOptions.Where(o => orderFoodSectionIds.Contains(o.OrderFoodItemSectionId)).Select(opt => opt.Id).ToArrayAsync(cancellationToken);
 							if (orderFoodOptionIds.Any())
 							{
 								await _context.OrderFoodItemSectionOptions.Where(p => orderFoodOptionIds.Contains(p.Id)).ExecuteDeleteAsync(cancellationToken);
