@@ -52,8 +52,9 @@ namespace Solvono.Presentation.Controllers.SuperAdmin.Promotion
         }
 
         [HttpPut("update-status/{id}")]
-        public async Task<ResponseDto<string>> UpdatePromotionStatusAsync([FromQuery] UpdatePromotionDto updatePromotionDto, CancellationToken cancellationToken)
+        public async Task<ResponseDto<string>> UpdatePromotionStatusAsync([FromRoute] Guid id, [FromQuery] UpdatePromotionDto updatePromotionDto, CancellationToken cancellationToken)
         {
+            updatePromotionDto.Id = id;
             return await _promotionService.UpdatePromotionStatusAsync(updatePromotionDto, cancellationToken);
         }
     }
