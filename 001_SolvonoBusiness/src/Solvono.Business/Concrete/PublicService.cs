@@ -691,7 +691,7 @@ namespace Solvono.Business.Concrete
                 };
                 _logger.Information($"User Withdraw Payout info:: StripeAccountId:{StripeAccountId}: UserId:{paymentRequestDto.UserId}; withdrawPayout Data: Id: {stripeResponse.Id}, Status: {stripeResponse.StripeResponse.StatusCode}, Object:{stripeResponse.Object}");
 
-                if (stripeResponse.Status == "succeeded" && stripeResponse.Paid)
+                if ((stripeResponse.Status == "succeeded" && stripeResponse.Paid) || stripeResponse.Status == "pending")
                 {
 
                     try
