@@ -46,6 +46,7 @@ namespace Solvono.Business.Concrete
 
                 Rider riderUser = await _riderRepository.GetUserWithRiderAsync(userId, false, cancellationToken);
                 DateTime currentDate = DateTime.UtcNow;
+                string prevImage = null;
 
                 if (updateRiderProfileDto.VehicalType != null)
                 {
@@ -83,17 +84,7 @@ namespace Solvono.Business.Concrete
 
                 if (updateRiderProfileDto.Image != null)
                 {
-                    if (!string.IsNullOrEmpty(riderUser.Image))
-                    {
-                        try
-                        {
-                            _objectStorageService.RemoveObject(riderUser.Image);
-                        }
-                        catch (Exception ex)
-                        {
-                            _logger.Warning($"Failed to delete previous image: {riderUser.Image}. Error: {ex.Message}");
-                        }
-                    }
+                    prevImage = riderUser.Image;
 
                     string profilePath = _config["FilePaths:ProfilePath"];
                     string profilePicPath = $"{profilePath}/{DateTime.UtcNow.Ticks}{updateRiderProfileDto.Image.FileName}";
@@ -118,6 +109,18 @@ namespace Solvono.Business.Concrete
                 await _riderRepository.SaveChangesAsync(cancellationToken);
 
                 await _unitOfWork.CommitAsync(cancellationToken);
+
+                if (!string.IsNullOrEmpty(prevImage))
+                {
+                    try
+                    {
+                        _objectStorageService.RemoveObject(prevImage);
+                    }
+                    catch (Exception ex)
+                    {
+                        _logger.Warning($"Failed to delete previous image: {prevImage}. Error: {ex.Message}");
+                    }
+                }
 
                 // Success message
                 response.Status = 200;
