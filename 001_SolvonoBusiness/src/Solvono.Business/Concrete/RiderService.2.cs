@@ -45,12 +45,14 @@ namespace Solvono.Business.Concrete
                 if (notificationDto.StartDate is null || notificationDto.EndDate is null)
                 {
                     var currentDate = DateTime.UtcNow;
-                    notificationDto.StartDate = currentDate;
-                    notificationDto.EndDate = currentDate;
+                    notificationDto.StartDate = currentDate.Date;
+                    notificationDto.EndDate = currentDate.Date.AddDays(1).AddTicks(-1);
                 }
                 else
                 {
                     var userTimeZone = await _userRepository.GetUserTimeZoneAsync(UserId, cancellationToken);
+                    notificationDto.StartDate = notificationDto.StartDate.Value.Date;
+                    notificationDto.EndDate = notificationDto.EndDate.Value.Date.AddDays(1).AddTicks(-1);
                     if (!string.IsNullOrEmpty(userTimeZone))
                     {
                         notificationDto.StartDate = _timeZoneHelper.ConvertUserLocalTimeToUtc(userTimeZone, notificationDto.StartDate.Value);
@@ -61,7 +63,7 @@ namespace Solvono.Business.Concrete
                 var RiderId = await _riderRepository.GetRiderIdByUserIdAsync(UserId, cancellationToken);
                 var paginationFilter = new PaginationFilter(filter.PageNumber, filter.PageSize);
                 Expression<Func<AppRiderNotification, bool>> filterExpression = notification =>
-                       notification.RiderId == RiderId && notification.CreatedAt.Date >= notificationDto.StartDate.Value.Date && notification.CreatedAt.Date <= notificationDto.EndDate.Value.Date;
+                       notification.RiderId == RiderId && notification.CreatedAt >= notificationDto.StartDate.Value && notification.CreatedAt <= notificationDto.EndDate.Value;
                 Func<IQueryable<AppRiderNotification>, IOrderedQueryable<AppRiderNotification>> sortFunc = query => query.OrderByDescending(k => k.CreatedAt);
                 var (NotificationsList, TotalData) = await _riderRepository.GetNotificationsAsync(filterExpression, sortFunc, paginationFilter, asNoTracking: false, cancellationToken);
                 var result = _paginationHelper.CreatePagedResponse(NotificationsList, paginationFilter, TotalData);
