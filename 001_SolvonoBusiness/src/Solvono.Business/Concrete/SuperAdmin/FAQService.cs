@@ -166,7 +166,7 @@ public class FAQService : BaseService, IFAQService
             _logger.Error("Operation was canceled during Updating Faq.");
             return new ResponseDto<FAQ>
             {
-                Status = StatusCodes.Status200OK,
+                Status = StatusCodes.Status408RequestTimeout,
                 Message = "Operation timed out."
             };
         }
@@ -212,7 +212,7 @@ public class FAQService : BaseService, IFAQService
             _logger.Error("Operation was canceled during Delete Faq.");
             return new ResponseDto<string>()
             {
-                Status = StatusCodes.Status200OK,
+                Status = StatusCodes.Status408RequestTimeout,
                 Message = "Operation timed out."
             };
         }
