@@ -158,9 +158,9 @@ namespace Solvono.Business.Concrete.SuperAdmin
             endDate = _timeZoneHelper.ConvertUserLocalTimeToUtc(user.TimeZone, endDate);
 
             // Fetch data using the applied filter
-            Expression<Func<Kitchen, bool>> kitchensFilter = kitchen => kitchen.CreatedAt.Date >= startDate.Date && kitchen.UpdatedAt.Date <= endDate.Date && kitchen.User.Status == GlobalEnums.UserStatus.Active;
-            Expression<Func<Customer, bool>> customersFilter = customer => customer.User.CreatedAt.Date >= startDate.Date && customer.User.UpdatedAt.Date <= endDate.Date && customer.User.Status == GlobalEnums.UserStatus.Active;
-            Expression<Func<Rider, bool>> riderFilter = rider => rider.User.CreatedAt.Date >= startDate.Date && rider.User.UpdatedAt.Date <= endDate.Date && rider.User.Status == GlobalEnums.UserStatus.Active;
+            Expression<Func<Kitchen, bool>> kitchensFilter = kitchen => kitchen.CreatedAt.Date >= startDate.Date && kitchen.CreatedAt.Date <= endDate.Date && kitchen.User.Status == GlobalEnums.UserStatus.Active;
+            Expression<Func<Customer, bool>> customersFilter = customer => customer.User.CreatedAt.Date >= startDate.Date && customer.User.CreatedAt.Date <= endDate.Date && customer.User.Status == GlobalEnums.UserStatus.Active;
+            Expression<Func<Rider, bool>> riderFilter = rider => rider.User.CreatedAt.Date >= startDate.Date && rider.User.CreatedAt.Date <= endDate.Date && rider.User.Status == GlobalEnums.UserStatus.Active;
             Expression<Func<WalletTransaction, bool>> transactionFilter = transaction => transaction.TransactionDate.Date >= startDate.Date && transaction.TransactionDate.Date <= endDate.Date && transaction.Wallet.UserId == SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key;
 
             // Customers, Kitchens and Riders Counts
