@@ -598,6 +598,21 @@ namespace Solvono.Business.Concrete
                     return response;
                 }
 
+                if (user.Status == UserStatus.Deleted)
+                {
+                    await _unitOfWork.RollbackAsync(cancellationToken);
+                    response.Status = 404;
+                    response.Message = "Account has been deleted!";
+                    return response;
+                }
+
+                if (user.Status == UserStatus.Blocked)
+                {
+                    await _unitOfWork.RollbackAsync(cancellationToken);
+                    response.Status = 403;
+                    response.Message = "Account has been blocked!";
+                    return response;
+                }
 
                 if (string.IsNullOrEmpty(changePasswordDto.PreviousPassword))
                 {
