@@ -379,6 +379,7 @@ public class PaymentService : BaseService, IPaymentService
                     await _unitOfWork.RollbackAsync(cancellationToken);
                     _logger.Information(ex, $" Payout DB transaction exception. HandlePayoutReconciliationCompleted: StripeAccountId/Destination:{payoutReconciliationCompleted.Destination}: Payout Data: Id:" +
                         $" {payoutReconciliationCompleted.Id}, Status: {payoutReconciliationCompleted.Status}, Object:{payoutReconciliationCompleted.Object}");
+                    throw;
                 }
             }
             else
@@ -557,6 +558,7 @@ public class PaymentService : BaseService, IPaymentService
                 catch (Exception ex)
                 {
                     _logger.Information(ex, $"Payout db transaction exception. HandlePayoutFailed: StripeAccountId/Destination:{payoutFailed.Destination}: Payout Data: Id: {payoutFailed.Id}, Status: {payoutFailed.Status}, Object:{payoutFailed.Object}");
+                    throw;
                 }
             }
             else
@@ -918,7 +920,7 @@ public class PaymentService : BaseService, IPaymentService
             {
                 OrderId = Guid.NewGuid(),
                 WalletId = wallet.Id,
-                Amount = amountInCents,
+                Amount = amount,
                 TransactionType = TransactionType.REFUND,
                 Description = "WidthDrawl from SolvonoWallet Account is Successfully",
                 TransactionDate = DateTime.UtcNow,
