@@ -339,6 +339,12 @@ namespace Solvono.Business.Concrete
                         response.Message = "Yours Google Account is not Registered with Solvono App.";
                     }
                 }
+                else
+                {
+                    await _unitOfWork.RollbackAsync();
+                    response.Status = 401;
+                    response.Message = "Google account email is not verified!";
+                }
 
                 return response;
             }
