@@ -208,6 +208,7 @@ public partial class RiderService : BaseService, IRiderService
 
             if (updateDto.PreviousImages?.Any() == true)
             {
+                updateDto.PreviousImages = updateDto.PreviousImages.Where(id => rider.Documents.Any(d => d.Id == id)).ToArray();
                 var paths = await _riderRepository.GetRiderDocumentImagesPathsAsync(
                     updateDto.PreviousImages!,
                     cancellationToken
