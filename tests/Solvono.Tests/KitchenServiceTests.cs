@@ -142,6 +142,9 @@ namespace Solvono.Tests
             foreach (var (method, url, content) in owned)
                 if ((await CallAsync(client, method, url, content)).status == 500) failed.Add(url);
             Assert.Empty(failed);
+            // a promotion never used in an order is removed, not kept as Deleted
+            using (var check = factory.Services.CreateScope())
+                Assert.False(check.ServiceProvider.GetRequiredService<ApplicationDbContext>().Promotions.Any(p => p.Id == promotionId));
         }
 
         [Fact]
@@ -204,6 +207,13 @@ namespace Solvono.Tests
             Assert.Equal(200, status);
             using var check = factory.Services.CreateScope();
             Assert.Equal(OrderStatus.Accepted, check.ServiceProvider.GetRequiredService<ApplicationDbContext>().Orders.Single(o => o.Id == orderId).Status);
+
+            // the kitchen delivers it itself once; a second Delivered is refused and credits no wallet again
+            Assert.Equal(200, (await CallAsync(client, HttpMethod.Put, "kitchen/update-order-status", Form(("Id", orderId.ToString()), ("status", ((int)OrderStatus.Delivered).ToString())))).status);
+            int KitchenTransactions() { using var s = factory.Services.CreateScope(); return s.ServiceProvider.GetRequiredService<ApplicationDbContext>().WalletTransactions.Count(t => t.Wallet.UserId == kitchen.UserId); }
+            var transactions = KitchenTransactions();
+            Assert.Equal(400, (await CallAsync(client, HttpMethod.Put, "kitchen/update-order-status", Form(("Id", orderId.ToString()), ("status", ((int)OrderStatus.Delivered).ToString())))).status);
+            Assert.Equal(transactions, KitchenTransactions());
         }
 
         [Fact]
