@@ -194,6 +194,8 @@ namespace Solvono.Tests
             Assert.Equal("office", updated.GetProperty("data").GetProperty("address").GetString());
             Assert.Equal(200, Status(await Send(w, HttpMethod.Put, $"customer/customer-address-mark-default?AddressId={workId}")));
             Assert.False(Db(c => c.CustomerAddresses.Single(a => a.Id == w.Address.Id).IsDefault));
+            Assert.Equal(200, Status(await Send(w, HttpMethod.Put, "customer/customer-address", new { Id = workId, Address = "new office", LongitudeLatitude = "-41.5,170.5", City = "Town", IsDefault = false })));
+            Assert.True(Db(c => c.CustomerAddresses.Single(a => a.Id == workId).IsDefault));
 
             Assert.Equal(400, Status(await Send(w, HttpMethod.Delete, $"customer/customer-address?AddressId={workId}")));
             Assert.Equal(200, Status(await Send(w, HttpMethod.Delete, $"customer/customer-address?AddressId={w.Address.Id}")));
