@@ -324,11 +324,16 @@ namespace Solvono.Tests
             var intent = await PaySheet(wallet.UserId, 12.34m, TransactionType.TopUp, null);
             await Db(c => { c.PaymentTransactions.Add(new PaymentTransaction { UserId = wallet.UserId, PaymentIntentId = intent, Amount = 12.34m, PaymentType = TransactionType.TopUp, TransactionDate = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow }); return c.SaveChanges(); });
 
-            Assert.Equal(HttpStatusCode.OK, (await PostWebhook(await Pay(intent))).StatusCode);
+            var paidEvent = await Pay(intent);
+            Assert.Equal(HttpStatusCode.OK, (await PostWebhook(paidEvent)).StatusCode);
 
             // Stripe's AmountReceived is in cents; the wallet holds dollars
             Assert.Equal(12.34m, await Db(c => c.Wallets.AsNoTracking().First(w => w.Id == wallet.Id).Balance));
             Assert.True(await Db(c => c.PaymentTransactions.AsNoTracking().First(t => t.PaymentIntentId == intent).IsPaid));
+
+            // Stripe redelivers the same event: the wallet is credited once
+            Assert.Equal(HttpStatusCode.OK, (await PostWebhook(paidEvent)).StatusCode);
+            Assert.Equal(12.34m, await Db(c => c.Wallets.AsNoTracking().First(w => w.Id == wallet.Id).Balance));
         }
 
         [Fact]
