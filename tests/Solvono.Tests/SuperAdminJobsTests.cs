@@ -277,6 +277,11 @@ namespace Solvono.Tests
             Assert.Equal(before.Blocked + 1, after.Blocked);
             Assert.Equal(before.PreNew, after.PreNew);
             Assert.Equal(before.NewRiders + 1, after.NewRiders);
+
+            // A rider reviewed today is charted for a chosen period (no GraphType)
+            var rider = Db(c => RiderServiceTests.AddRider(c));
+            Db(c => { var order = RiderServiceTests.AddOrder(c, TestData.AddKitchen(c), rider.Id, OrderStatus.Completed); c.RiderCustomerReviews.Add(new RiderCustomerReview { CustomerId = order.CustomerId, OrderId = order.Id, RiderId = rider.Id, Rating = Rating.Four, CreatedAt = DateTime.UtcNow }); return c.SaveChanges(); });
+            Assert.Equal(200, Status(await Call(admin, HttpMethod.Get, $"/superadmin/reports/all?RiderId={rider.Id}&StartDate={DateTime.UtcNow.AddDays(-1):yyyy-MM-dd}&EndDate={DateTime.UtcNow.AddDays(1):yyyy-MM-dd}")));
         }
 
         [Fact]
