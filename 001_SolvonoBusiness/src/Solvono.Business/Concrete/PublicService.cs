@@ -652,7 +652,7 @@ namespace Solvono.Business.Concrete
                     return response;
                 }
 
-                int amountToConnectedAccount = 100 * 10;
+                decimal amountToConnectedAccount = paymentRequestDto.Amount;
                 //Transfer to connected user account
                 await TransferToConnectedAccountAsync(StripeAccountId, amountToConnectedAccount);
 
@@ -691,7 +691,7 @@ namespace Solvono.Business.Concrete
                 };
                 _logger.Information($"User Withdraw Payout info:: StripeAccountId:{StripeAccountId}: UserId:{paymentRequestDto.UserId}; withdrawPayout Data: Id: {stripeResponse.Id}, Status: {stripeResponse.StripeResponse.StatusCode}, Object:{stripeResponse.Object}");
 
-                if (stripeResponse.Status == "succeeded" && stripeResponse.Paid)
+                if ((stripeResponse.Status == "succeeded" && stripeResponse.Paid) || stripeResponse.Status == "pending")
                 {
 
                     try

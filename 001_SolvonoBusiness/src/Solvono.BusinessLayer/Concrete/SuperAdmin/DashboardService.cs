@@ -158,9 +158,9 @@ namespace Solvono.Business.Concrete.SuperAdmin
             endDate = _timeZoneHelper.ConvertUserLocalTimeToUtc(user.TimeZone, endDate);
 
             // Fetch data using the applied filter
-            Expression<Func<Kitchen, bool>> kitchensFilter = kitchen => kitchen.CreatedAt.Date >= startDate.Date && kitchen.UpdatedAt.Date <= endDate.Date && kitchen.User.Status == GlobalEnums.UserStatus.Active;
-            Expression<Func<Customer, bool>> customersFilter = customer => customer.User.CreatedAt.Date >= startDate.Date && customer.User.UpdatedAt.Date <= endDate.Date && customer.User.Status == GlobalEnums.UserStatus.Active;
-            Expression<Func<Rider, bool>> riderFilter = rider => rider.User.CreatedAt.Date >= startDate.Date && rider.User.UpdatedAt.Date <= endDate.Date && rider.User.Status == GlobalEnums.UserStatus.Active;
+            Expression<Func<Kitchen, bool>> kitchensFilter = kitchen => kitchen.CreatedAt.Date >= startDate.Date && kitchen.CreatedAt.Date <= endDate.Date && kitchen.User.Status == GlobalEnums.UserStatus.Active;
+            Expression<Func<Customer, bool>> customersFilter = customer => customer.User.CreatedAt.Date >= startDate.Date && customer.User.CreatedAt.Date <= endDate.Date && customer.User.Status == GlobalEnums.UserStatus.Active;
+            Expression<Func<Rider, bool>> riderFilter = rider => rider.User.CreatedAt.Date >= startDate.Date && rider.User.CreatedAt.Date <= endDate.Date && rider.User.Status == GlobalEnums.UserStatus.Active;
             Expression<Func<WalletTransaction, bool>> transactionFilter = transaction => transaction.TransactionDate.Date >= startDate.Date && transaction.TransactionDate.Date <= endDate.Date && transaction.Wallet.UserId == SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key;
 
             // Customers, Kitchens and Riders Counts
@@ -463,7 +463,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                         previousEndDate = previousStartDate.AddDays(7).AddTicks(-1); // End of the previous week
                         break;
                     case DashboardFilterBy.PreviousWeek:
-                        currentStartDate = time.AddDays(-(int)time.DayOfWeek - 6); // Start of the previous week
+                        currentStartDate = time.AddDays(-(((int)time.DayOfWeek + 6) % 7) - 7); // Start of the previous week
                         currentEndDate = currentStartDate.AddDays(6); // End of the previous week
                         previousStartDate = currentStartDate.AddDays(-7);
                         previousEndDate = previousStartDate.AddDays(7).AddTicks(-1); // End of the week before that

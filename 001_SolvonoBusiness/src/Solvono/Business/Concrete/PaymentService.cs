@@ -317,6 +317,7 @@ public class PaymentService : BaseService, IPaymentService
                 {
                     await _unitOfWork.RollbackAsync(cancellationToken);
                     _logger.Information(ex, $" payout db transaction exception. HandlePayoutPaid: StripeAccountId/Destination:{payoutPaid.Destination}: Payout Data: Id: {payoutPaid.Id}, Status: {payoutPaid.Status}, Object:{payoutPaid.Object}");
+                    throw;
                 }
             }
             else
@@ -378,6 +379,7 @@ public class PaymentService : BaseService, IPaymentService
                     await _unitOfWork.RollbackAsync(cancellationToken);
                     _logger.Information(ex, $" Payout DB transaction exception. HandlePayoutReconciliationCompleted: StripeAccountId/Destination:{payoutReconciliationCompleted.Destination}: Payout Data: Id:" +
                         $" {payoutReconciliationCompleted.Id}, Status: {payoutReconciliationCompleted.Status}, Object:{payoutReconciliationCompleted.Object}");
+                    throw;
                 }
             }
             else
@@ -556,6 +558,7 @@ public class PaymentService : BaseService, IPaymentService
                 catch (Exception ex)
                 {
                     _logger.Information(ex, $"Payout db transaction exception. HandlePayoutFailed: StripeAccountId/Destination:{payoutFailed.Destination}: Payout Data: Id: {payoutFailed.Id}, Status: {payoutFailed.Status}, Object:{payoutFailed.Object}");
+                    throw;
                 }
             }
             else
@@ -616,6 +619,13 @@ public class PaymentService : BaseService, IPaymentService
             else if (typeValue == TransactionType.TOPUP.ToString())
 			{
 				paymentTransaction = await _paymentTransactionRepository.GetPaymentIntentTransactionAsync(paymentIntentId, cancellationToken);
+
+				if (paymentTransaction?.IsPaid == true)
+				{
+					await _unitOfWork.RollbackAsync(cancellationToken);
+					_logger.Warning($"Top-up PaymentIntent ID: {paymentIntentId} was already marked as paid. No action taken.");
+					return;
+				}
 
 				// Update user wallet balance for top-up
 				var wallet = await _userRepository.GetUserWalletAsync(UserId, cancellationToken);
@@ -703,12 +713,13 @@ public class PaymentService : BaseService, IPaymentService
             // Rollback transaction on exception
             await _unitOfWork.RollbackAsync(cancellationToken);
             _logger.Error("Error handling PaymentIntent succeeded for PaymentIntent ID: " + paymentIntent.Id + ". Error: " + ex.Message);
+            throw;
         }
     }
     /// <summary>
     /// Cancels or refunds a payment intent based on its status.
     /// </summary>
-    public async Task<CancelRefundDetailsViewModel> CancelOrRefundPaymentIntentAsync(string? paymentIntentId = null, PaymentIntent? paymentIntent = null, string cancelReason = "failed_to_process", CancellationToken cancellationToken = default)
+    public async Task<CancelRefundDetailsViewModel> CancelOrRefundPaymentIntentAsync(string? paymentIntentId = null, PaymentIntent? paymentIntent = null, string cancelReason = "requested_by_customer", CancellationToken cancellationToken = default)
     {
         CancelRefundDetailsViewModel cancelRefundDetails = new();
 
@@ -877,7 +888,8 @@ public class PaymentService : BaseService, IPaymentService
             }
 
             // Check if the user has sufficient balance
-            if (wallet.Balance < amountInCents)
+            var amount = CurrencyConversionHelper.ConvertFromSmallestUnit(amountInCents, "usd");
+            if (wallet.Balance < amount)
             {
                 return new ResponseDto<object>
                 {
@@ -888,7 +900,7 @@ public class PaymentService : BaseService, IPaymentService
             }
 
             // Deduct the amount from the Solvono wallet balance
-            wallet.Balance -= amountInCents;
+            wallet.Balance -= amount;
             _userRepository.UpdateWalletAsync(wallet);
 
             var payoutService = new PayoutService();
@@ -908,7 +920,7 @@ public class PaymentService : BaseService, IPaymentService
             {
                 OrderId = Guid.NewGuid(),
                 WalletId = wallet.Id,
-                Amount = amountInCents,
+                Amount = amount,
                 TransactionType = TransactionType.REFUND,
                 Description = "WidthDrawl from SolvonoWallet Account is Successfully",
                 TransactionDate = DateTime.UtcNow,
