@@ -84,7 +84,7 @@ public partial class KitchenService : BaseService, IKitchenService
         return response;
     }
 
-#if KITCHEN_DASHBOARD_RATINGS_REPEAT // repeat: the fuller GetKitchenDashboardRatingsAsync (NewSolvonoServer piece) is built
+#if KITCHEN_DASHBOARD_RATINGS_REPEAT // repeat: the fuller GetKitchenDashboardRatingsAsync (KitchenService.DashboardRatings.cs) is built
     public async Task<ResponseDto<KitchenDashboardReviews>> GetKitchenDashboardRatingsAsync(CancellationToken cancellationToken)
     {
         var response = new ResponseDto<KitchenDashboardReviews>();

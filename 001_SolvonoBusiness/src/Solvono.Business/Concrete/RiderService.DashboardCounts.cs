@@ -12,7 +12,7 @@ namespace Solvono.Business.Concrete
 {
     public partial class RiderService : BaseService, IRiderService
     {
-#if OTHER_PROGRAM // a repeat of the field the constructor's piece (backend/Koorr.Business/Concrete/RiderService.cs) holds
+#if OTHER_PROGRAM // a repeat of the field the constructor's piece (RiderService.cs) holds
         private readonly IRiderRepository _riderRepository;
 #endif
 

@@ -120,7 +120,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         }
 #endif
 
-#if OTHER_PROGRAM // stays out: another program's (Order.OrderAssignment, Type, Num, TotalPrice); built from CustomerRepository.18.cs
+#if OTHER_PROGRAM // stays out: another program's (Order.OrderAssignment, Type, Num, TotalPrice); built from CustomerRepository.PendingRiderReviews.cs
         public async Task<(List<CustomerRiderReviewViewModel>, int)> GetPendingReviewsToRdersAsync(Expression<Func<Order, bool>> queryFilter, Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
         {
             return await GetRecordsWithCountAsync(

@@ -11,10 +11,10 @@ using Solvono.Shared.Models.Pagination;
 
 namespace Solvono.Infrastructure.Repositories.Concrete
 {
-    // Members the other pieces call that no piece of the first commit holds
+    // Members the other pieces call
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-        // Filled by the review lists (CustomerRepository.17.cs) before their rows are mapped
+        // Filled by the review lists (CustomerRepository.PendingOrderReviews.cs) before their rows are mapped
         private Dictionary<Guid?, double> kitchenRatings = new();
         private Dictionary<Guid?, int> kitchenRatedBy = new();
         private Dictionary<Guid, double> riderRatings = new();

@@ -48,7 +48,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
         return response;
     }
 
-#if OTHER_PROGRAM // stays out: another program's (KitchenDayOffs, KitchenStatuses, KitchenSchedules, AutoMapper ProjectTo); built from CustomerRepository.14.cs
+#if OTHER_PROGRAM // stays out: another program's (KitchenDayOffs, KitchenStatuses, KitchenSchedules, AutoMapper ProjectTo); built from CustomerRepository.KitchenDetails.cs
     public async Task<CustomerKitchenViewModel> GetCustomerKitchen(Guid UserId, PublicCustomerKitchenVisitDto publicCustomerKitchenVisitDto, CancellationToken cancellationToken = default)
     {
         var CurrentDateTime = DateTime.UtcNow;

@@ -30,7 +30,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class CustomerRepository : GenericRepository<Customer>, ICustomerRepository
     {
-#if OTHER_PROGRAM // stays out: another program's (Kitchen.KitchenSchedule, FoodItem.KitchenId, SizeVariant.Price/DiscountPrice/AddonPrice, ServiceFeesObject); built from CustomerRepository.23.cs
+#if OTHER_PROGRAM // stays out: another program's (Kitchen.KitchenSchedule, FoodItem.KitchenId, SizeVariant.Price/DiscountPrice/AddonPrice, ServiceFeesObject); built from CustomerRepository.VariantPrice.cs
         public async Task<VariantDetailsViewModel?> GetVariantPriceAsync(Guid kitchenId, Guid foodId, Guid sizeVariantId, CancellationToken cancellationToken = default)
         {
             // 1. Fetch Kitchen

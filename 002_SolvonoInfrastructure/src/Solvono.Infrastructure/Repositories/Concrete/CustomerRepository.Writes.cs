@@ -398,7 +398,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         {
            return await _context.Deals.Where(d=>d.Id== DealId).FirstOrDefaultAsync(cp => cp.Id == DealId, cancellationToken);
         }
-#if OTHER_PROGRAM // stays out: another program's (OrderDeal.DealId/OrderDealDetails, Meal); built from CustomerRepository.16.cs
+#if OTHER_PROGRAM // stays out: another program's (OrderDeal.DealId/OrderDealDetails, Meal); built from CustomerRepository.OrderDealFoods.cs
         public async Task<OrderDealWithFoodsViewModel> GetOrderDealWithFoodsAsync(Guid DealId, CancellationToken cancellationToken = default)
         {
             var dealDetails = await _context.OrderDeals
@@ -489,7 +489,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             return dealWithFoods;
         }
 #endif
-#if OTHER_PROGRAM // stays out: another program's (OrderDeal.OrderDealDetails, Meal); built from CustomerRepository.15.cs
+#if OTHER_PROGRAM // stays out: another program's (OrderDeal.OrderDealDetails, Meal); built from CustomerRepository.OrderDealVariants.cs
         public async Task<List<DealVariantDetailsViewModel>> GetOrderDealFoodsVariantDeatailAsync(Guid DealId, CancellationToken cancellationToken=default)
         {
             return await _context.OrderDeals
@@ -512,7 +512,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 .ToListAsync(cancellationToken);
         }
 #endif
-#if OTHER_PROGRAM // stays out: another program's (Deal.DealDetails, DealTags, DealAccessibilities, DealPricings); built from CustomerRepository.10.cs
+#if OTHER_PROGRAM // stays out: another program's (Deal.DealDetails, DealTags, DealAccessibilities, DealPricings); built from CustomerRepository.DealDetails.cs
         public async Task<DealsViewModel?> GetDealDetailsAsync(Guid DealId, CancellationToken cancellationToken = default)
         {
             return await _context.Deals.Where(d => d.Id == DealId)

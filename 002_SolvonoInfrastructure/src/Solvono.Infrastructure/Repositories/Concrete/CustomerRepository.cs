@@ -30,7 +30,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
     }
 
 
-#if OTHER_PROGRAM // stays out: another program's (reads Order.Status.Name; here Status is an enum); built from CustomerRepository.9.cs
+#if OTHER_PROGRAM // stays out: another program's (reads Order.Status.Name; here Status is an enum); built from CustomerRepository.OrderGraph.cs
     public async Task<ExpandoObject> GetDateOrderGraphAsync(Guid customerId, GlobalEnums.TimePeriodFilter timePeriodFilter, CancellationToken cancellationToken = default)
     {
         var endDate = DateTime.UtcNow;
@@ -267,7 +267,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
 #endif
 
 
-#if OTHER_PROGRAM // stays out: another program's (Order.Source, OrderItems, OrderStatusHistories); built from CustomerRepository.7.cs
+#if OTHER_PROGRAM // stays out: another program's (Order.Source, OrderItems, OrderStatusHistories); built from CustomerRepository.Orders.cs
     public async Task<(List<CustomerOrderViewModel> Data, int RecordsFiltered)> GetCustomerOrdersAsync(
     Expression<Func<Order, bool>> queryFilter,
     Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy,
@@ -413,7 +413,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
     }
 #endif
 
-#if OTHER_PROGRAM // stays out: another program's (Order.Source, OrderItems, OrderStatusHistories); built from CustomerRepository.5.cs
+#if OTHER_PROGRAM // stays out: another program's (Order.Source, OrderItems, OrderStatusHistories); built from CustomerRepository.CompletedCancelledOrders.cs
     public async Task<(List<CustomerOrderKitchenViewModel> Data, int RecordsFiltered)> GetCustomerCompletedCancelledOrdersAsync(
         Expression<Func<Order, bool>> queryFilter,
         Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy,
@@ -558,7 +558,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
     }
 #endif
 
-#if OTHER_PROGRAM // stays out: another program's (Kitchen.KitchenName, LogoUrl, Timings, FoodItems); built from CustomerRepository.21.cs
+#if OTHER_PROGRAM // stays out: another program's (Kitchen.KitchenName, LogoUrl, Timings, FoodItems); built from CustomerRepository.TopKitchens.cs
     public async Task<(List<KitchenWithOrderCountDto> Data, int RecordsFiltered)> GetTopKitchensAsync(
          PublicCustomerDto publicCustomerDto,
          Expression<Func<Kitchen, bool>> queryFilter,
@@ -639,7 +639,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
     }
 #endif
 
-#if OTHER_PROGRAM // stays out: another program's (Kitchen.KitchenName, LogoUrl, Timings, FoodItems); built from CustomerRepository.14.cs
+#if OTHER_PROGRAM // stays out: another program's (Kitchen.KitchenName, LogoUrl, Timings, FoodItems); built from CustomerRepository.KitchenDetails.cs
     public async Task<CustomerKitchenViewModel> GetKitchenDetailsAsync(Guid UserId, PublicCustomerKitchenVisitDto publicCustomerKitchenVisitDto, CancellationToken cancellationToken)
     {
         var infoOnly = false;
@@ -702,7 +702,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
     }
 #endif
 
-#if OTHER_PROGRAM // stays out: another program's (FoodItem.OrderItems, Images, Discounts, Price); built from CustomerRepository.19.cs
+#if OTHER_PROGRAM // stays out: another program's (FoodItem.OrderItems, Images, Discounts, Price); built from CustomerRepository.TopFoods.cs
     public async Task<(List<PopularFoodsViewModel> Data, int RecordsFiltered)> GetTopFoodsAsync(
          Guid? CustomerId,
          Expression<Func<FoodItem, bool>> queryFilter,
@@ -814,7 +814,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
     }
 #endif
 
-#if OTHER_PROGRAM // stays out: another program's (FoodItem.OrderItems, Images, Discounts, Price); built from CustomerRepository.13.cs
+#if OTHER_PROGRAM // stays out: another program's (FoodItem.OrderItems, Images, Discounts, Price); built from CustomerRepository.FreeDeliveryFoods.cs
     public async Task<(List<FreeDeliveryFoodsViewModel> Data, int RecordsFiltered)> GetFreeDeliveryFoodsAsync(
         Guid? CustomerId,
         Expression<Func<FoodItem, bool>> queryFilter,
@@ -926,7 +926,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
     }
 #endif
 
-#if OTHER_PROGRAM // stays out: another program's (FoodItem.OrderItems, Images, Discounts, Price); built from CustomerRepository.22.cs
+#if OTHER_PROGRAM // stays out: another program's (FoodItem.OrderItems, Images, Discounts, Price); built from CustomerRepository.TopPicks.cs
     public async Task<(List<PopularFoodsViewModel> Data, int RecordsFiltered)> GetTopPicksFoodsBySearchAsync(
         Guid? CustomerId,
         PaginationFilter validFilter,

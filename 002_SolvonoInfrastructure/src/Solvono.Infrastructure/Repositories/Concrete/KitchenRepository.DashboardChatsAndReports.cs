@@ -21,7 +21,7 @@ using static Solvono.Shared.Enums.GlobalEnums;
 
 namespace Solvono.Infrastructure.Repositories.Concrete;
 
-// Members of IKitchenRepository that no piece holds for this program's entities, written from their callers
+// Members of IKitchenRepository for this program's entities
 public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
 {
     // The deal answers (GetDealAsync, GetDealsAsync) show the deal's own dates and image
@@ -174,7 +174,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
     #region Super admin
 
-    // The kitchen list as KitchenRepository.8 pages it
+    // The kitchen list as KitchenRepository.KitchenList.cs pages it
     public async Task<(List<KitchenDetailDto>, int)> GetAllKitchenWithCountAsync(Expression<Func<Kitchen, bool>> queryFilter, Func<IQueryable<Kitchen>, IOrderedQueryable<Kitchen>> orderBy, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
         return await GetAllKitchenPaginated(validFilter, asNoTracking, queryFilter, orderBy, cancellationToken);

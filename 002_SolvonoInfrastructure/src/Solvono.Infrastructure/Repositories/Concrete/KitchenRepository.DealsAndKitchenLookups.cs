@@ -80,7 +80,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         return revenueByDay.Values.ToList();
     }
 
-#if OTHER_PROGRAM // another program's wallet transaction sources; this program's version is in KitchenRepository.Written.cs
+#if OTHER_PROGRAM // another program's wallet transaction sources; this program's version is in KitchenRepository.DashboardChatsAndReports.cs
     public async Task<ExpandoObject> GetKitchenRevenueGraphAsync(DashboardFilterDto dto, CancellationToken cancellationToken = default)
     {
         var transactions = await _context.WalletTransactions
@@ -375,7 +375,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         return (data, count);
     }
 
-#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.Written.cs
+#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.DashboardChatsAndReports.cs
     public async Task<(List<ChatUsersViewModel>, int)> GetKitchenChatCustomers(Expression<Func<KitchenCustomerChat, bool>> queryFilter, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
         var queryBuild = _context.KitchenCustomerChats.ApplyTracking(asNoTracking)
@@ -407,7 +407,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     }
 #endif
 
-#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.Written.cs
+#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.DashboardChatsAndReports.cs
     public async Task<(List<ChatUsersViewModel>, int)> GetKitchenChatRiders(Expression<Func<KitchenRiderChat, bool>> queryFilter, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
         var queryBuild = _context.KitchenRiderChats
@@ -439,7 +439,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     }
 #endif
 
-#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.Written.cs
+#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.DashboardChatsAndReports.cs
     public async Task<(List<ChattingViewModel>, int)> GetKitchenChatCustomerHistory(Expression<Func<KitchenCustomerChatHistory, bool>> queryFilter, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
         var queryBuild = _context.KitchenCustomerChatHistory.ApplyTracking(asNoTracking)
@@ -463,7 +463,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
     }
 #endif
 
-#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.Written.cs
+#if OTHER_PROGRAM // another program's chat rooms (order tracking, message counters, media); this program's version is in KitchenRepository.DashboardChatsAndReports.cs
     public async Task<(List<ChattingViewModel>, int)> GetKitchenChatRiderHistory(Expression<Func<KitchenRiderChatHistory, bool>> queryFilter, PaginationFilter validFilter, bool asNoTracking = true, CancellationToken cancellationToken = default)
     {
         var queryBuild = _context.KitchenRiderChatHistory.ApplyTracking(asNoTracking)

@@ -18,7 +18,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete;
 
 public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
 {
-#if OTHER_PROGRAM // another program's sub-account and offer food items; this program's version is in KitchenRepository.Written.cs
+#if OTHER_PROGRAM // another program's sub-account and offer food items; this program's version is in KitchenRepository.GeofencesAndDealCleanup.cs
     public async Task<string[]> DeleteFoodDeletedDealsAsync(Guid KitchenId, CancellationToken cancellationToken)
     {
         var deletedFoods = await _context.SubAccountFoodItems
@@ -146,7 +146,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             return (items, totalCount);
         }
     }
-#if OTHER_PROGRAM // another program's restaurant map (shop hours, colour codes); this program's version is in KitchenRepository.Written.cs
+#if OTHER_PROGRAM // another program's restaurant map (shop hours, colour codes); this program's version is in KitchenRepository.GeofencesAndDealCleanup.cs
     public async Task<AllGeofencesViewModel?> GetAllGeofences(CancellationToken cancellationToken)
     {
         var geofences = await _context.Geofences.AsQueryable().ToListAsync(cancellationToken);

@@ -30,7 +30,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         return (foodImage, size);
     }
 
-#if OTHER_PROGRAM // a repeat of GetKitchenMeAsync; the fuller one, written for this program's kitchen, is in KitchenRepository.17.cs
+#if OTHER_PROGRAM // a repeat of GetKitchenMeAsync; the fuller one, written for this program's kitchen, is in KitchenRepository.Me.cs
     public async Task<KitchenMeViewModel?> GetKitchenMeAsync(Guid userId, CancellationToken cancellationToken)
     {
         var kitchen = await _context.Kitchens.AsNoTracking()
@@ -211,7 +211,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         }).ToList();
     }
 
-#if OTHER_PROGRAM // another program's order items with preparation durations; this program's version is in KitchenRepository.Written.cs
+#if OTHER_PROGRAM // another program's order items with preparation durations; this program's version is in KitchenRepository.DashboardChatsAndReports.cs
     public async Task<List<Top5KitchenWithLowestTimeToPrepareMealCountDto>?> GetTop5KitchensWithLowestCookingTimeAsync(DateTime? startDate, DateTime? endDate, CancellationToken cancellationToken = default)
     {
         // Step 1: Fetch delivered orders

@@ -157,7 +157,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         return (data, count);
     }
     
-#if OTHER_PROGRAM // another program's order and food media, payment details and coupons, which this program does not have; this program's versions are in KitchenRepository.Written.cs
+#if OTHER_PROGRAM // another program's order and food media, payment details and coupons, which this program does not have; this program's versions are in KitchenRepository.DashboardChatsAndReports.cs
     public async Task<(List<DashboardNewOrActiveOrdersViewModel>, int)> GetAllNewOrActiveOrdersAsync(
         Expression<Func<Order, bool>> queryFilter,
         Func<IQueryable<Order>, IOrderedQueryable<Order>> orderBy,

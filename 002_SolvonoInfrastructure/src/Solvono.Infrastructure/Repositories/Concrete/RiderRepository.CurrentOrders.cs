@@ -10,7 +10,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 {
     public partial class RiderRepository : GenericRepository<Rider>, IRiderRepository
     {
-        // The riders as a query, as the reports in RiderRepository.3 read them
+        // The riders as a query, as the reports in RiderRepository.ReportsAndDocuments.cs read them
         private IQueryable<Rider> Queryable => _context.Riders;
 
         #region Current orders
