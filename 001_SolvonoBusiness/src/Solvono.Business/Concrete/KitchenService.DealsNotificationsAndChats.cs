@@ -41,7 +41,7 @@ namespace Solvono.Business.Concrete
                 GetIdWithTimeZoneViewModel KitchenData = await _kitchenRepository.GetUsersKitchenIdWithTimeZoneAsync(userId, cancellationToken);
 
                 //HardDelete soft deleted food dealss
-                int ruleback = 0;
+                int rollback = 0;
                 try
                 {
                     await _unitOfWork.BeginTransactionAsync(cancellationToken);
@@ -64,10 +64,10 @@ namespace Solvono.Business.Concrete
                 }
                 catch (Exception)
                 {
-                    ruleback = 1;
+                    rollback = 1;
                 }
 
-                if(ruleback == 1)
+                if(rollback == 1)
                 {
                     await _unitOfWork.RollbackAsync(cancellationToken);
                 }

@@ -85,10 +85,10 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, Solvono.Inf
                 Reviews = _context.CustomerOrderReviews
                     .Where(r => r.KitchenId == kitchen.Id)
                     .GroupBy(o => o.Rating)
-                    .Select(celi => new RatingCountViewModel
+                    .Select(ratingGroup => new RatingCountViewModel
                     {
-                        Rating = (Solvono.Shared.Enums.GlobalEnums.Rating)celi.Key,
-                        Count = celi.Count(),
+                        Rating = (Solvono.Shared.Enums.GlobalEnums.Rating)ratingGroup.Key,
+                        Count = ratingGroup.Count(),
                     }).ToList(),
                 timings = kitchen.KitchenTimings != null ? kitchen.KitchenTimings
                     .Select(g => new KitchenTimingsViewModel

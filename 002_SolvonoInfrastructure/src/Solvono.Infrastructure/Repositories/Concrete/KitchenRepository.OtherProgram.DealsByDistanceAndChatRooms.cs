@@ -290,7 +290,7 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
 
         if (count == 0) return (new List<ChattingViewModel>(), 0);
 
-        var chryrfr = await baseQuery.Select(k => new ChattingViewModel
+        var chats = await baseQuery.Select(k => new ChattingViewModel
         {
             Id = k.Id,
             Mode = k.Mode,
@@ -302,7 +302,7 @@ public class KitchenRepository : GenericRepository<Kitchen>, IKitchenRepository
         .Take(validFilter.PageSize)
         .ToListAsync(cancellationToken);
 
-        return (chryrfr, count);
+        return (chats, count);
     }
     public async Task<(List<ChatUsersViewModel>, int count)> GetKitchenCustomerChatRoomListAsync(Expression<Func<KitchenCustomerChat, bool>>? queryFilter, PaginationFilter validFilter, bool asNoTracking, CancellationToken cancellationToken)
     {

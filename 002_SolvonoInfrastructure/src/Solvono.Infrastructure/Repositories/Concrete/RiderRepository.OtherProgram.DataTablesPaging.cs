@@ -64,7 +64,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
         public async Task<AverageRatingDto> GetAverageRatingSummary(Guid id, CancellationToken cancellationToken)
         {
-            var tes = await _context.CustomerRiderReviews.AsNoTracking()
+            var averageRating = await _context.CustomerRiderReviews.AsNoTracking()
                 .Where(r => r.RiderId != null ? r.RiderId == id : r.Order.RiderId == id).GroupBy(_ => 1)
                 .Select(group => new AverageRatingDto
                 {
@@ -81,9 +81,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 })
                 .FirstOrDefaultAsync(cancellationToken);
 
-            if(tes == null)
+            if(averageRating == null)
             {
-                tes = new AverageRatingDto()
+                averageRating = new AverageRatingDto()
                 {
                     AverageRating = 0,
                     TotalReviews = 0,
@@ -98,7 +98,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 };
             }
 
-            return tes;
+            return averageRating;
         }
         public async Task<RiderCurrentOrderViewModel?> GetCurrentRiderOrder(Guid RiderId, bool asNoTracking = false)
         {
