@@ -213,7 +213,7 @@ namespace Solvono.Business.Concrete
                 // Create response object
                 var response = new Response<List<KitchenDetailDto>>
                 {
-                    ResponseData = (List<KitchenDetailDto>)pagedResponse.ResponseData,
+                    ResponseData = pagedResponse.ResponseData,
                     currentPage = paginationFilter.PageNumber,
                     pageSize = paginationFilter.PageSize,
                     totalCount = pagedResponse.totalCount,

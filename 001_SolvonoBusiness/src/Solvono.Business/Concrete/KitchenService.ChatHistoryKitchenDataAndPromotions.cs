@@ -307,8 +307,8 @@ namespace Solvono.Business.Concrete
                 );
                 promotions = promotions.Select(b =>
                 {
-                    b.StartDate = _timeZoneHelper.ConvertUtcToUserLocalTime(user.TimeZone, (DateTime)b.StartDate);
-                    b.EndDate = _timeZoneHelper.ConvertUtcToUserLocalTime(user.TimeZone, (DateTime)b.EndDate);
+                    b.StartDate = _timeZoneHelper.ConvertUtcToUserLocalTime(user.TimeZone, b.StartDate);
+                    b.EndDate = _timeZoneHelper.ConvertUtcToUserLocalTime(user.TimeZone, b.EndDate);
                     return b;
                 }).ToList();
 

@@ -189,7 +189,7 @@ public partial class KitchenService : BaseService, IKitchenService
                 _paginationHelper.CreatePagedResponse<KitchenReviewViewModel>(reviews, validFilter, totalCount);
             var response = new Response<List<KitchenReviewViewModel>>
             {
-                ResponseData = ((Response<List<KitchenReviewViewModel>>)pagedResponse).ResponseData,
+                ResponseData = pagedResponse.ResponseData,
                 currentPage = validFilter.PageNumber,
                 pageSize = validFilter.PageSize,
                 totalCount = pagedResponse.totalCount,

@@ -838,7 +838,6 @@ namespace Solvono.Business.Concrete
 
                 var service = new Stripe.Checkout.SessionService();
                 var session = await service.CreateAsync(options);
-                string transferLink = session.Url;
 
                 return session.Url;
             }
@@ -1088,7 +1087,6 @@ namespace Solvono.Business.Concrete
             var service = new Stripe.Checkout.SessionService();
 
             var session = await service.CreateAsync(options);
-            string transferLink = session.Url;
             return session.Url;
 
         }

@@ -35,7 +35,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 
                 var geoFenceByDestinationPoint = await _context.Geofences
                                                                .Include(k => k.Coordinates)
-                                                               .Where(c => (int)c.Status == (int)Status.Active && 
+                                                               .Where(c => c.Status == Status.Active && 
                                                                c.Coordinates.Any(cc =>cc.Lattitude >= kitchenLatitude && cc.Longitude >= kitchenLongitude))
                                                                .ToListAsync(cancellationToken);
 

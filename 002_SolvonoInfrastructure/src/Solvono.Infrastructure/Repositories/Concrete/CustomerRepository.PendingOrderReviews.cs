@@ -100,7 +100,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
                 // Fetch both rating and count in single query
                 var riderRatings = await _context.CustomerRiderReviews
-                    .Where(r => riderIds.Contains((Guid)r.RiderId))
+                    .Where(r => riderIds.Contains(r.RiderId))
                     .ToListAsync(cancellationToken);
 
                 // Create dictionaries: 1. Rider Ratings

@@ -131,7 +131,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 GstTaxPercentage = f.GstTaxPercentage,
                 discountType = f.DiscountType,
                 Discount = f.Discount,
-                itemAvailability = (ItemAvailability)f.ItemAvailability,
+                itemAvailability = f.ItemAvailability,
                 status = f.Status,
                 Is_OutofStock = f.Is_OutofStock,
                 Is_FreeDelivery = f.Is_FreeDelivery,

@@ -155,7 +155,7 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
                     : 0;
                 var AverageRating = rating?.AverageRating ?? 0;
                 var RatingPercentage = totalOrdersInPeriod > 0
-                    ? Math.Round((decimal)AverageRating / totalOrdersInPeriod * 100, 2)
+                    ? Math.Round(AverageRating / totalOrdersInPeriod * 100, 2)
                     : 0;
                 var riderDto = new Top5RiderCountDto
                 {
@@ -788,7 +788,7 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
             .Select(t => new DataObject.DTOs.Kitchen.WalletTransactionViewModel
             {
                 CreatedDate = t.TransactionDate,
-                Amount = (decimal)t.Amount,
+                Amount = t.Amount,
                 PaymentMethod = t.PaymentMethod ?? string.Empty,
                 Status = t.Status,
                 Type = t.TransactionType,

@@ -258,7 +258,7 @@ namespace Solvono.Business.Concrete.SuperAdmin.SubAdmin
 
                 var pagedResponse = new Response<List<UserWithRoleDto>>
                 {
-                    ResponseData = ((Response<List<UserWithRoleDto>>)users).ResponseData,
+                    ResponseData = users.ResponseData,
                     currentPage = validFilter.PageNumber,
                     pageSize = validFilter.PageSize,
                     totalCount = users.totalCount,
