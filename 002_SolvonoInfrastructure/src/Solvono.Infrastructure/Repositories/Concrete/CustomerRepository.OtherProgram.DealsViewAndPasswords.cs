@@ -28,15 +28,6 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 var currentTime = TimeSpan.FromSeconds(now.TimeOfDay.TotalSeconds);
                 var currentDate = DateOnly.FromDateTime(now);
 
-                // Which timetable applies today
-                bool isRamadanNow = Convert.ToBoolean(SolvonoContext
-                    .DefKitchenTimeTables
-                    .Where(t => t.WeekDay == now.DayOfWeek && t.Status
-                        && SolvonoContext.Kitchens.Any(k => k.Id == t.KitchenId && k.IsRamadan == true
-                        && currentDate >= k.RamadanFromDate && currentDate <= k.RamadanToDate))
-                    .Select(t => t.IsRamadan)
-                    .FirstOrDefault() ?? false);
-
                 // Build a queryable for today's slots that apply now
                 var activeTodaySlots = SolvonoContext.DefKitchenTimeTableDetails
                     .Where(d => d.DefKitchenTimeTable.WeekDay == now.DayOfWeek &&

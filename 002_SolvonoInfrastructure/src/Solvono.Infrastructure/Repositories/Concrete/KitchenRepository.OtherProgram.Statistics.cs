@@ -162,29 +162,6 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 })
                 .ToListAsync(cancellationToken);
 
-            // حساب weeklyData (متوسط التقييم لكل مطبخ لكل أسبوع)
-            var weeklyData = tempGrouped
-                .GroupBy(t => new
-                {
-                    WeekStart = t.Date.AddDays(-(int)t.Date.DayOfWeek)
-                })
-                .Select(g => new
-                {
-                    // استخدام WeekStart من المفتاح
-                    StartDate = g.Key.WeekStart,
-                    AverageRating = g.Average(x => x.AverageRating),
-                    Top = g.GroupBy(x => x.KitchenId)
-                           .Select(k => new
-                           {
-                               KitchenId = k.Key,
-                               AverageRating = k.Average(x => x.AverageRating)
-                           })
-                           .OrderByDescending(x => x.AverageRating)
-                           .Take(5)
-                           .ToList()
-                })
-                .ToList();
-
             // حساب monthlyData (متوسط التقييم لكل مطبخ لكل شهر)
             var monthlyData = tempGrouped
                 .GroupBy(t => new { t.Date.Year, t.Date.Month })

@@ -68,7 +68,6 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
                 .Take(validFilter.PageSize);
         }
         
-        var offset = DateTimeHelperTimeZoneHelper.GetUtcOffset(validFilter.TimeZone);
 
         var data = await query.Select(k=> new KitchenNotificationsViewModel
         {
@@ -137,7 +136,6 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
                 .Take(validFilter.PageSize);
         }
         
-        var offset = DateTimeHelperTimeZoneHelper.GetUtcOffset(validFilter.TimeZone);
 
         var data = await query.Select(k=> new WalletTransactionViewModel
         {
