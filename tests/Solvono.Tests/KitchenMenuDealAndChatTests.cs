@@ -8,7 +8,7 @@ using static Solvono.Tests.SolvonoFactory;
 
 namespace Solvono.Tests
 {
-    // Kitchen menu, deals, chat and time ranges, customer lists and admin grids (issue 17), over HTTP as the apps call them
+    // Kitchen menu, deals, chat and time ranges, customer lists and admin grids over HTTP as the apps call them
     [Collection(SolvonoCollection.Name)]
     public class KitchenMenuDealAndChatTests(SolvonoFactory factory)
     {

@@ -32,7 +32,7 @@ namespace Solvono.Tests
             return await Task.FromResult(result);
         }
 
-        // Status and Message of the answer, written out for the note
+        // Status and Message of the answer, written out to the test output
         private async Task<JsonElement> Answer(HttpResponseMessage http, string input)
         {
             var body = await http.Content.ReadAsStringAsync();

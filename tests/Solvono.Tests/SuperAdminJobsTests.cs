@@ -236,7 +236,7 @@ namespace Solvono.Tests
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/users/update?Id={userId}&Name=Sub%20Two&RoleId={roleId}", null)));
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Put, $"/superadmin/users/status?Id={userId}&status={(int)UserStatus.Active}", null)));
 
-            // the invited user verifies the email through auth (another issue); done here in the database
+            // the invited user verifies the email through auth; done here in the database
             Db(c => c.Users.Where(u => u.Id == userId).ExecuteUpdate(u => u.SetProperty(x => x.Is_EmailOtpVerified, true)));
             var subAdmin = await ClientFor(userId);
             // a paid order of this month is listed for the sub-admin with the currency's symbol
