@@ -120,10 +120,7 @@ namespace Solvono.Business.Concrete
                     response.Message = "Order not found!";
                     return response;
                 }
-                var callerKitchen = Guid.TryParse(await _jwtToken.ExtractUserId(cancellationToken), out var userIdGuid)
-                    ? await _kitchenRepository.GetKitchenAsync(userIdGuid, false, cancellationToken)
-                    : null;
-                if (callerKitchen == null || callerKitchen.Id != order.KitchenId)
+                if (!Guid.TryParse(await _jwtToken.ExtractUserId(cancellationToken), out var userIdGuid) || await _kitchenRepository.GetUsersKitchenIdAsync(userIdGuid, cancellationToken) != order.KitchenId)
                 {
                     await _unitOfWork.RollbackAsync(cancellationToken);
                     response.Data = null;

@@ -245,8 +245,7 @@ namespace Solvono.Business.Concrete
                     return response;
                 }
                 var order = await _orderRepository.GetByIdAsync(orderDeliverByDto.OrderId, null, null, tracking: false, cancellationToken);
-                var kitchen = await _kitchenRepository.GetKitchenAsync(UserId, asNoTracking: true, cancellationToken);
-                if (order == null || kitchen == null || order.KitchenId != kitchen.Id)
+                if (order == null || order.KitchenId != await _kitchenRepository.GetUsersKitchenIdAsync(UserId, cancellationToken))
                 {
                     _logger.Error($"UpdateOrderDeliverTypeAsync: Order not found. UserId:  {UserId} , OrderId: {orderDeliverByDto.OrderId}");
                     response.Status = 404;
