@@ -122,7 +122,10 @@ namespace Solvono.Tests
             var phone = "+1555" + Random.Shared.Next(1000000, 9999999);
 
             var sent = await Post(client, "/auth/send-otp", new { phone, userSignupAs = "Customer" });
-            var otp = sent.GetProperty("data").GetProperty("otp").GetString();
+            Assert.Equal(JsonValueKind.Null, sent.GetProperty("data").GetProperty("otp").ValueKind);
+            using var standIn = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:12111") };
+            var sms = (await standIn.GetFromJsonAsync<JsonElement>($"/_standin/twilio/messages?to={Uri.EscapeDataString(phone)}")).GetProperty("messages")[0].GetProperty("body").GetString();
+            var otp = Regex.Match(sms!, @"\d{6}").Value;
 
             Assert.Equal(409, Status(await Post(client, "/auth/verify-sms-otp", new { phone, otp = otp == "000000" ? "111111" : "000000" })));
             Assert.Equal(200, Status(await Post(client, "/auth/verify-sms-otp", new { phone, otp })));

@@ -91,7 +91,13 @@ namespace Solvono.Business.Concrete
                     }
                 }
 
-                var otp = GeneralHelpers.OtpGenerator();
+                var (sent, otp) = await _twilioService.SendSmsAsync(to.phone, cancellationToken);
+                if (!sent)
+                {
+                    response.Status = 404;
+                    response.Message = "Failed to send OTP to the user.";
+                    return response;
+                }
 
                 var phoneVerification = new PhoneVerfication
                 {
@@ -109,7 +115,7 @@ namespace Solvono.Business.Concrete
                 response.Data = new PhoneDetailDto
                 {
                     PhoneNumber = to.phone,
-                    otp = otp.ToString(),
+                    otp = null,
                     UserSignupAs = to.UserSignupAs,
                     IsVerified = false
                 };
