@@ -202,7 +202,15 @@ namespace Solvono.Business.Concrete
                     }
                 }
 
-                user.Is_EmailOtpVerified = true;
+                var (sent, otp) = await _twilioService.SendSmsAsync(user.PhoneNumber, cancellationToken);
+                if (!sent)
+                {
+                    response.Status = 500;
+                    response.Message = "Unable to send the phone verification code.";
+                    return response;
+                }
+                user.SmsOtp = otp.ToString();
+                user.OtpTime = DateTime.UtcNow;
 
                 _userRepository.UpdateAsync(user);
                 await _unitOfWork.SaveChangesAsync(cancellationToken);
