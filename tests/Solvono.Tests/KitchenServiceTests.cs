@@ -181,6 +181,11 @@ namespace Solvono.Tests
             foreach (var (method, url, content) in calls)
                 if ((await CallAsync(client, method, url, content)).status == 500) failed.Add(url);
             Assert.Empty(failed);
+
+            // another kitchen can't change this kitchen's food
+            var (other, _) = await KitchenClientAsync();
+            Assert.Equal((400, "Food not found!"), await CallAsync(other, HttpMethod.Put, "food", Form(("Id", food.Id.ToString()), ("Name", "taken"))));
+            Assert.Equal((400, "Food not found!"), await CallAsync(other, HttpMethod.Post, "food/size-variants", JsonContent.Create(new { FoodItemId = food.Id, foodSizeVariantDtos = new[] { new { Name = "Huge", Amount = 9 } } })));
         }
 
         [Fact]

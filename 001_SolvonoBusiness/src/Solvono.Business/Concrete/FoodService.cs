@@ -267,7 +267,7 @@ namespace Solvono.Business.Concrete
                     return response;
                 }
 
-                var foodItem = await _foodRepository.GetByIdAsync(addFoodSizeVariantsDto.FoodItemId, null, null, false, cancellationToken);
+                var foodItem = await _foodRepository.GetByIdAsync(addFoodSizeVariantsDto.FoodItemId, food => food.Category.Kitchen.UserId == UserId, null, false, cancellationToken);
 
 
                 if (foodItem == null)
@@ -321,7 +321,7 @@ namespace Solvono.Business.Concrete
                     return response;
                 }
 
-                var foodItem = await _foodRepository.GetByIdAsync(addFoodItemSectionsDto.FoodItemId, null, null, false, cancellationToken);
+                var foodItem = await _foodRepository.GetByIdAsync(addFoodItemSectionsDto.FoodItemId, food => food.Category.Kitchen.UserId == UserId, null, false, cancellationToken);
 
                 if (foodItem == null)
                 {
@@ -539,7 +539,7 @@ namespace Solvono.Business.Concrete
                     return response;
                 }
 
-                var fooditem = await _foodRepository.GetByIdAsync(foodDto.Id, null, null, false, cancellationToken);
+                var fooditem = await _foodRepository.GetByIdAsync(foodDto.Id, food => food.Category.Kitchen.UserId == UserId, null, false, cancellationToken);
                 if (fooditem == null)
                 {
                     response.Status = 400;
