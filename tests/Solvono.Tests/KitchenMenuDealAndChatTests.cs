@@ -176,6 +176,13 @@ namespace Solvono.Tests
             var chats = Rows(await Send(client, HttpMethod.Get, "kitchen/kitchen-chat-users?ChatMode=User&PageNumber=1&PageSize=10")).EnumerateArray().SelectMany(day => day.EnumerateArray());
 
             Assert.Equal([customer.Name], chats.Select(chat => chat.GetProperty("chatName").GetString()));
+
+            // another kitchen can neither write into this kitchen's chat nor delete it
+            var chatId = factory.Db(c => c.KitchenCustomerChats.Single(chat => chat.KitchenId == kitchen.Id && chat.CustomerId == customer.Id).Id);
+            var (other, _) = await KitchenAsync();
+            Assert.Equal(400, (await Send(other, HttpMethod.Post, "kitchen/add-chat-history", new { ChatMode = UserChatMode.Customer, KitcheChatId = chatId, Chatting = new[] { new { Mode = UserChatMode.User, Message = "hi" } } })).GetProperty("status").GetInt32());
+            Assert.Equal(400, (await Send(other, HttpMethod.Delete, "kitchen/delete-chat-user", new { ChatIds = new[] { chatId }, UserType = UserChatMode.Customer })).GetProperty("status").GetInt32());
+            Assert.Equal((1, 0), factory.Db(c => (c.KitchenCustomerChats.Count(chat => chat.Id == chatId), c.KitchenCustomerChatHistories.Count(m => m.KitchenCustomerChatId == chatId))));
         }
 
         [Fact]

@@ -254,12 +254,13 @@ namespace Solvono.Business.Concrete
                     response.Message = "Sorry! Empty chat cannot be saved.";
                     return response;
                 }
+                var KitchenId = await _kitchenRepository.GetUsersKitchenIdAsync(Guid.Parse(await _jwtToken.ExtractUserId(cancellationToken)), cancellationToken).ConfigureAwait(false);
 
 
                 if (kitchenUserChattingDto.ChatMode == GlobalEnums.UserChatMode.Customer)
                 {
                     //check if signed in user has chat with customer
-                    if (!await _kitchenRepository.CustomerChatForHistoryExistsAsync(kitchenUserChattingDto.KitcheChatId, cancellationToken).ConfigureAwait(false))
+                    if (!await _kitchenRepository.CustomerChatForHistoryExistsAsync(KitchenId, kitchenUserChattingDto.KitcheChatId, cancellationToken).ConfigureAwait(false))
                     {
                         response.Status = 400;
                         response.Message = "Failed! Chat does not exist!";
@@ -278,7 +279,7 @@ namespace Solvono.Business.Concrete
                 else if (kitchenUserChattingDto.ChatMode == GlobalEnums.UserChatMode.Rider)
                 {
                     //check if signed in user chat with rider
-                    if (!await _kitchenRepository.RiderChatForHistoryExistsAsync(kitchenUserChattingDto.KitcheChatId, cancellationToken).ConfigureAwait(false))
+                    if (!await _kitchenRepository.RiderChatForHistoryExistsAsync(KitchenId, kitchenUserChattingDto.KitcheChatId, cancellationToken).ConfigureAwait(false))
                     {
                         response.Status = 400;
                         response.Message = "Failed! Chat does not exist!";

@@ -546,9 +546,10 @@ public partial class KitchenService : BaseService, IKitchenService
                 response.Message = "Please select any chat to delete!";
                 return response;
             }
+            var KitchenId = await _kitchenRepository.GetUsersKitchenIdAsync(Guid.Parse(await _jwtToken.ExtractUserId(cancellationToken)), cancellationToken);
             if (deleteChatUserDto.UserType == GlobalEnums.UserChatMode.Customer)
             {
-                var chatIdsNotFound = await _kitchenRepository.CustomerChatIdsExistsAsync(deleteChatUserDto.ChatIds, cancellationToken);
+                var chatIdsNotFound = await _kitchenRepository.CustomerChatIdsExistsAsync(KitchenId, deleteChatUserDto.ChatIds, cancellationToken);
                 if (!chatIdsNotFound)
                 {
                     await _unitOfWork.RollbackAsync(cancellationToken);
@@ -560,7 +561,7 @@ public partial class KitchenService : BaseService, IKitchenService
             }
             if (deleteChatUserDto.UserType == GlobalEnums.UserChatMode.Rider)
             {
-                var chatIds = await _kitchenRepository.RiderChatIdsExistsAsync(deleteChatUserDto.ChatIds, cancellationToken);
+                var chatIds = await _kitchenRepository.RiderChatIdsExistsAsync(KitchenId, deleteChatUserDto.ChatIds, cancellationToken);
                 if (!chatIds)
                 {
                     await _unitOfWork.RollbackAsync(cancellationToken);

@@ -36,13 +36,13 @@ public interface IKitchenRepository:IGenericRepository<Kitchen>
     Task<Kitchen> GetKitchenByUerIdAsync(Guid userid, CancellationToken cancellationToken);
     Task<bool> CustomerExistsAsync(Guid RiderId,CancellationToken cancellationToken = default);
     Task<bool> CustomerChatExistsAsync(Guid KitchenId,Guid RiderId,CancellationToken cancellationToken = default);
-    Task<bool> CustomerChatForHistoryExistsAsync(Guid ChatId,CancellationToken cancellationToken = default);
-    Task<bool> CustomerChatIdsExistsAsync(Guid[] ChatIds,CancellationToken cancellationToken = default);
+    Task<bool> CustomerChatForHistoryExistsAsync(Guid KitchenId,Guid ChatId,CancellationToken cancellationToken = default);
+    Task<bool> CustomerChatIdsExistsAsync(Guid KitchenId,Guid[] ChatIds,CancellationToken cancellationToken = default);
     Task<bool> CustomerMessagesIdsExistsAsync(Guid[] MessagesIds,CancellationToken cancellationToken = default);
     Task<bool> RiderExistsAsync(Guid RiderId,CancellationToken cancellationToken = default);
     Task<bool> RiderChatExistsAsync(Guid KitchenId,Guid RiderId,CancellationToken cancellationToken = default);
-    Task<bool> RiderChatForHistoryExistsAsync(Guid ChatId,CancellationToken cancellationToken = default);
-    Task<bool> RiderChatIdsExistsAsync(Guid[] ChatIds,CancellationToken cancellationToken = default);
+    Task<bool> RiderChatForHistoryExistsAsync(Guid KitchenId,Guid ChatId,CancellationToken cancellationToken = default);
+    Task<bool> RiderChatIdsExistsAsync(Guid KitchenId,Guid[] ChatIds,CancellationToken cancellationToken = default);
     Task<bool> RiderMessagesIdsExistsAsync(Guid[] MessagesIds,CancellationToken cancellationToken = default);
     Task<KitchenMeViewModel> GetKitchenMeAsync(Guid userId, CancellationToken cancellationToken = default);
     Task<KitchenZoneDataViewModel> GetZoneDataAsync(Guid UserId, CancellationToken cancellationToken = default);

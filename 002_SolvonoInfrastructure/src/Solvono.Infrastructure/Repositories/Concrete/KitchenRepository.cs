@@ -522,14 +522,14 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         return await _context.KitchenCustomerChats.AnyAsync(k => k.KitchenId == KitchenId && k.CustomerId == CustomerId, cancellationToken);
     }
     
-    public async Task<bool> CustomerChatForHistoryExistsAsync(Guid ChatId, CancellationToken cancellationToken)
+    public async Task<bool> CustomerChatForHistoryExistsAsync(Guid KitchenId, Guid ChatId, CancellationToken cancellationToken)
     {
-        return await _context.KitchenCustomerChats.AnyAsync(k => k.Id == ChatId, cancellationToken);
+        return await _context.KitchenCustomerChats.AnyAsync(k => k.Id == ChatId && k.KitchenId == KitchenId, cancellationToken);
     }
     
-    public async Task<bool> CustomerChatIdsExistsAsync(Guid[] chatIds, CancellationToken cancellationToken)
+    public async Task<bool> CustomerChatIdsExistsAsync(Guid KitchenId, Guid[] chatIds, CancellationToken cancellationToken)
     {
-        var count = await _context.KitchenCustomerChats.CountAsync(k => chatIds.Contains(k.Id), cancellationToken);
+        var count = await _context.KitchenCustomerChats.CountAsync(k => chatIds.Contains(k.Id) && k.KitchenId == KitchenId, cancellationToken);
         return count == chatIds.Length;
     }
     
@@ -548,14 +548,14 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         return await _context.KitchenRiderChats.AnyAsync(k => k.KitchenId == KitchenId && k.RiderId == RiderId, cancellationToken);
     }
     
-    public async Task<bool> RiderChatForHistoryExistsAsync(Guid ChatId, CancellationToken cancellationToken)
+    public async Task<bool> RiderChatForHistoryExistsAsync(Guid KitchenId, Guid ChatId, CancellationToken cancellationToken)
     {
-        return await _context.KitchenRiderChats.AnyAsync(k => k.Id == ChatId, cancellationToken);
+        return await _context.KitchenRiderChats.AnyAsync(k => k.Id == ChatId && k.KitchenId == KitchenId, cancellationToken);
     }
     
-    public async Task<bool> RiderChatIdsExistsAsync(Guid[] chatIds, CancellationToken cancellationToken)
+    public async Task<bool> RiderChatIdsExistsAsync(Guid KitchenId, Guid[] chatIds, CancellationToken cancellationToken)
     {
-        var count = await _context.KitchenRiderChats.CountAsync(k => chatIds.Contains(k.Id), cancellationToken);
+        var count = await _context.KitchenRiderChats.CountAsync(k => chatIds.Contains(k.Id) && k.KitchenId == KitchenId, cancellationToken);
         return count == chatIds.Length;
     }
     
