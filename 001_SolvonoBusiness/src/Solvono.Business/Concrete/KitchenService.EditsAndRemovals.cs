@@ -412,7 +412,6 @@ public partial class KitchenService : BaseService, IKitchenService
 
             if (dealdto.Image != null)
             {
-                prevPath = Deal.Image;
                 var formFile = dealdto.Image;
                 var DealPicturePath = _config["FilePaths:DealImagesPath"];
                 var DealPicPath = DealPicturePath + "/" + DateTime.UtcNow.Ticks.ToString() + formFile.FileName;
@@ -420,6 +419,7 @@ public partial class KitchenService : BaseService, IKitchenService
                 var res = await _objectStorageService.CreateObject(DealPicPath, formFile);
                 if (res.statusCode == 200)
                 {
+                    prevPath = Deal.Image;
                     Deal.Image = DealPicPath;
                 }
             }
