@@ -909,11 +909,13 @@ public class PaymentService : BaseService, IPaymentService
                 Amount = amountInCents,
                 Currency = "usd",
                 Description = "SolvonoWallet Withdrawal",
+                Destination = stripeExternalAccountId,
                 Metadata = new Dictionary<string, string> {
                     { "userId", userId.ToString() },
                     { "transactionType", "WalletWithdrawal" }
                 }
             };
+            await payoutService.CreateAsync(payoutOptions, cancellationToken: cancellationToken);
 
             // Record the transaction with "Paid" status
             var walletTransaction = new WalletTransaction
