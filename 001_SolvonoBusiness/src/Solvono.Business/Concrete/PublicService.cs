@@ -711,7 +711,9 @@ namespace Solvono.Business.Concrete
                     catch (Exception ex)
                     {
                         _logger.Error(ex, $"Error updating wallet or saving transaction while payout. StripeAccountId:{StripeAccountId}: UserId:{paymentRequestDto.UserId}");
-                        walletTransaction.Status = status;
+                        await _unitOfWork.RollbackAsync(cancellationToken);
+                        UserWallet.Balance += paymentRequestDto.Amount;
+                        walletTransaction.Status = TransactionStatus.Failed;
                         await _userRepository.AddWalletTransactionAsync(walletTransaction, cancellationToken);
                         await _unitOfWork.SaveChangesAsync(cancellationToken);
                         await _unitOfWork.CommitAsync(cancellationToken);
@@ -940,7 +942,9 @@ namespace Solvono.Business.Concrete
                     catch (Exception ex)
                     {
                         _logger.Error(ex, $"Error updating wallet or saving transaction while payout. StripeAccountId:{StripeAccountId}: UserId:{UserId}");
-                        walletTransaction.Status = status;
+                        await _unitOfWork.RollbackAsync(cancellationToken);
+                        UserWallet.Balance += paymentRequestDto.Amount;
+                        walletTransaction.Status = TransactionStatus.Failed;
                         await _userRepository.AddWalletTransactionAsync(walletTransaction, cancellationToken);
                         await _unitOfWork.SaveChangesAsync(cancellationToken);
                         await _unitOfWork.CommitAsync(cancellationToken);

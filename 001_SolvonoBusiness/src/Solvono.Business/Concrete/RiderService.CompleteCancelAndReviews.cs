@@ -134,7 +134,9 @@ namespace Solvono.Business.Concrete
                     {
                         _logger.Error(dbEx, $"Error updating wallet or saving transaction while payout. StripeAccountId:{StripeAccountId}: UserId:{UserId}");
 
-                        walletTransaction.Status = status;
+                        await _unitOfWork.RollbackAsync(cancellationToken);
+                        RiderWallet.Balance += paymentRequestDto.Amount;
+                        walletTransaction.Status = GlobalEnums.TransactionStatus.Failed;
 
                         // ✅ Save Wallet Transaction
                         await _userRepository.AddWalletTransactionAsync(walletTransaction, cancellationToken);

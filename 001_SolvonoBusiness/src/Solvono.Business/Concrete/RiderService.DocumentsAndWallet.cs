@@ -486,7 +486,9 @@ namespace Solvono.Business.Concrete
                         _logger.Error(ex, $"Error updating wallet or saving transaction while payout. StripeAccountId:{StripeAccountId}: UserId:{UserId}");
 
                         // Save transaction
-                        walletTransaction.Status = status;
+                        await _unitOfWork.RollbackAsync(cancellationToken);
+                        RiderWallet.Balance += amount;
+                        walletTransaction.Status = TransactionStatus.Failed;
                         await _userRepository.AddWalletTransactionAsync(walletTransaction, cancellationToken);
                         await _unitOfWork.SaveChangesAsync(cancellationToken);
 
