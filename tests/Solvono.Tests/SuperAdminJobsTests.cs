@@ -200,6 +200,9 @@ namespace Solvono.Tests
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Get, "/superadmin/dashboard/kpis?FilterBy=CurrentMonth")));
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Get, "/superadmin/dashboard/transactions?FilterBy=CurrentMonth")));
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Get, "/superadmin/dashboard/visitors?FilterBy=CurrentMonth")));
+            // with no period the counts are of all time
+            NewKitchen();
+            Assert.NotEqual("0", (await Call(admin, HttpMethod.Get, "/superadmin/dashboard/kpis")).GetProperty("data").GetProperty("totalKitchens").GetProperty("currentCount").GetString());
             await Call(admin, HttpMethod.Delete, $"/superadmin/dashboard/transactions?userId={Guid.NewGuid()}");
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Get, "/superadmin/reports/all?FilterBy=ThisMonth")));
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Get, "/superadmin/AdminNotifications/all?FilterBy=Today")));

@@ -59,7 +59,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                 }
 
                 // Default dates
-                DateTime currentStartDate = DateTime.MinValue, currentEndDate = DateTime.MinValue;
+                DateTime currentStartDate = DateTime.MinValue, currentEndDate = DateTime.MaxValue;
                 DateTime previousStartDate = DateTime.MinValue, previousEndDate = DateTime.MinValue;
 
                 // Filter by predefined period
@@ -205,7 +205,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                         Status = (int)StatusCodeEnum.Unauthorized
                     };
                 }
-                DateTime currentStartDate = DateTime.MinValue, currentEndDate = DateTime.MinValue;
+                DateTime currentStartDate = DateTime.MinValue, currentEndDate = DateTime.MaxValue;
                 DateTime previousStartDate = DateTime.MinValue, previousEndDate = DateTime.MinValue;
 
                 // Filter by predefined period
@@ -365,7 +365,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
                     };
                 }
                 var currentStartDate = DateTime.MinValue;
-                var currentEndDate = DateTime.MinValue;
+                var currentEndDate = DateTime.MaxValue;
 
                 // Filter by predefined period
                 if (dto.FilterBy != null)
@@ -433,7 +433,7 @@ namespace Solvono.Business.Concrete.SuperAdmin
         private static (DateTime currentStartDate, DateTime currentEndDate, DateTime previousStartDate, DateTime previousEndDate) GetFilteredDates(DashboardFilterBy? filterBy)
         {
             // Default to all-time dates
-            DateTime currentStartDate = DateTime.MinValue, currentEndDate = DateTime.MinValue;
+            DateTime currentStartDate = DateTime.MinValue, currentEndDate = DateTime.MaxValue;
             DateTime previousStartDate = DateTime.MinValue, previousEndDate = DateTime.MinValue;
             var time = DateTime.UtcNow;
             if (filterBy != null)
