@@ -53,7 +53,7 @@ namespace Solvono.Tests
             context.Geofences.Add(new Geofence
             {
                 Name = TestData.Unique("zone"), Status = GlobalEnums.Status.Active, ServiceFeeCommission = 5, KitchenCommission = 10, RiderCommission = 8, UserId = kitchen.UserId, CreatedAt = DateTime.UtcNow,
-                Coordinates = [new Coordinate { Lattitude = lat + 0.001, Longitude = lon + 0.001 }],
+                Coordinates = [new Coordinate { Lattitude = lat - 0.02, Longitude = lon - 0.02 }, new Coordinate { Lattitude = lat - 0.02, Longitude = lon + 0.02 }, new Coordinate { Lattitude = lat + 0.02, Longitude = lon + 0.02 }, new Coordinate { Lattitude = lat + 0.02, Longitude = lon - 0.02 }],
                 DeliveryDistanceCharges = [new DeliveryDistanceCharge { From = 0, To = 50, Price = 4, IsActive = true, CreatedAt = DateTime.UtcNow, UpdatedAt = DateTime.UtcNow }]
             });
             var promo = new Promotion

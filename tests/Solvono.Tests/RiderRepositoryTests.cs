@@ -181,7 +181,7 @@ namespace Solvono.Tests
         }
 
         [Fact]
-        public async Task KitchenServiceFees_ComeFromTheNearestActiveGeofenceNorthEastOfTheKitchen()
+        public async Task KitchenServiceFees_ComeFromTheNearestActiveGeofenceContainingTheKitchen()
         {
             using var scope = factory.Services.CreateScope();
             var context = Get<ApplicationDbContext>(scope);
@@ -190,18 +190,22 @@ namespace Solvono.Tests
             var lon = Random.Shared.Next(-170, 170) + Random.Shared.NextDouble();
             var kitchen = TestData.AddKitchen(context);
             kitchen.LongitudeLatitude = FormattableString.Invariant($"{lat},{lon}");
-            Geofence Zone(double dLat, double dLon, decimal riderCommission, Status status = Status.Active) => new Geofence
+            // a square zone around a centre offset from the kitchen
+            Geofence Zone(double dLat, double dLon, double half, decimal riderCommission, Status status = Status.Active) => new Geofence
             {
-                Name = TestData.Unique("zone"), Status = status, RiderCommission = riderCommission, KitchenCommission = 2, ServiceFeeCommission = 3,
+                Name = TestData.Unique("zone"), Status = status, RiderCommission = riderCommission, KitchenCommission = 2, ServiceFeeCommission = riderCommission + 1,
                 UserId = SolvonoInitialData.SolvonoSuperAdmin.SuperAdmin_Key, CreatedAt = DateTime.UtcNow,
-                Coordinates = [new Coordinate { Lattitude = lat + dLat, Longitude = lon + dLon }, new Coordinate { Lattitude = lat + dLat + 0.002, Longitude = lon + dLon + 0.002 }]
+                Coordinates = [new Coordinate { Lattitude = lat + dLat - half, Longitude = lon + dLon - half }, new Coordinate { Lattitude = lat + dLat - half, Longitude = lon + dLon + half },
+                    new Coordinate { Lattitude = lat + dLat + half, Longitude = lon + dLon + half }, new Coordinate { Lattitude = lat + dLat + half, Longitude = lon + dLon - half }]
             };
-            context.Geofences.AddRange(Zone(0.05, 0.05, 7), Zone(0.001, 0.001, 9, Status.Inactive), Zone(0.01, 0.01, 5), Zone(-0.01, -0.01, 11));
+            // holding the kitchen: 7 (far centre), 5 (near centre), 9 (inactive); not holding it: 13 (nearest centre, north-east), 11 (south-west)
+            context.Geofences.AddRange(Zone(0.05, 0.05, 0.1, 7), Zone(0, 0, 0.02, 9, Status.Inactive), Zone(0.01, 0.01, 0.02, 5), Zone(0.004, 0.004, 0.002, 13), Zone(-0.01, -0.01, 0.005, 11));
             await context.SaveChangesAsync();
             var repository = Get<IRiderRepository>(scope);
 
             var fees = await repository.GetKitchenServiceFeesAsync(kitchen.Id, default);
-            Assert.Equal((5m, 2m, 3m), (fees.RiderCommission, fees.KitchenCommission, fees.ServiceFeeCommission));
+            Assert.Equal((5m, 2m, 6m), (fees.RiderCommission, fees.KitchenCommission, fees.ServiceFeeCommission));
+            Assert.Equal(6m, (await Get<ICustomerRepository>(scope).GetKitchensDeliveryTypeWithServiceFeeAsync(kitchen.Id, default)).ServiceFeeCommission);
 
             kitchen.LongitudeLatitude = null;
             await context.SaveChangesAsync();

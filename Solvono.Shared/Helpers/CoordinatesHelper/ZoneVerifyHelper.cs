@@ -14,6 +14,19 @@ namespace Solvono.Shared.Helpers.CoordinatesHelper
             return EarthRadiusKm * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
         }
 
+        // Ray casting test of a point against the geofence's vertices
+        public static bool IsInsidePolygon(List<(double Lat, double Lng)> polygon, double lat, double lng)
+        {
+            bool inside = false;
+            for (int i = 0, j = polygon.Count - 1; i < polygon.Count; j = i++)
+            {
+                if ((polygon[i].Lat > lat) != (polygon[j].Lat > lat)
+                    && lng < (polygon[j].Lng - polygon[i].Lng) * (lat - polygon[i].Lat) / (polygon[j].Lat - polygon[i].Lat) + polygon[i].Lng)
+                    inside = !inside;
+            }
+            return inside;
+        }
+
         private static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
     }
 }

@@ -4,6 +4,7 @@ using Solvono.DataObject.Entities;
 using Solvono.Infrastructure.Repositories.Abstract;
 using Solvono.Infrastructure.Repositories.Concrete.Generic;
 using Solvono.Shared.Enums;
+using Solvono.Shared.Helpers.CoordinatesHelper;
 using Solvono.Shared.Models.Pagination;
 using System;
 using System.Collections.Generic;
@@ -35,15 +36,14 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 
                 var geoFenceByDestinationPoint = await _context.Geofences
                                                                .Include(k => k.Coordinates)
-                                                               .Where(c => c.Status == Status.Active && 
-                                                               c.Coordinates.Any(cc =>cc.Lattitude >= kitchenLatitude && cc.Longitude >= kitchenLongitude))
+                                                               .Where(c => c.Status == Status.Active)
                                                                .ToListAsync(cancellationToken);
 
 
-                var pathLatLongCollection = geoFenceByDestinationPoint.Select(geofence => new
+                var pathLatLongCollection = geoFenceByDestinationPoint.Where(geofence => ZoneVerifyHelper.IsInsidePolygon(geofence.Coordinates.Select(cc => (cc.Lattitude, cc.Longitude)).ToList(), kitchenLatitude, kitchenLongitude)).Select(geofence => new
                 {
                     GeofenceServiceFeeCommission = geofence.ServiceFeeCommission,
-                    Distance = 0.0
+                    Distance = ZoneVerifyHelper.HaversineDistance(kitchenLatitude, kitchenLongitude, geofence.Coordinates.Average(c => c.Lattitude), geofence.Coordinates.Average(c => c.Longitude))
                 }).OrderBy(x => x.Distance);
                 var customerGeofence = pathLatLongCollection.FirstOrDefault();
 

@@ -233,20 +233,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
             coordinates.Min(c => c.Longitude), coordinates.Max(c => c.Longitude), cancellationToken);
 
         var polygon = coordinates.Select(c => ((double)c.Lattitude, (double)c.Longitude)).ToList();
-        return kitchens.Where(k => TryParseLocation(k.LongitudeLatitude, out var lat, out var lng) && IsInsidePolygon(polygon, lat, lng)).ToList();
-    }
-
-    // Ray casting test of a point against the geofence's vertices
-    private static bool IsInsidePolygon(List<(double Lat, double Lng)> polygon, double lat, double lng)
-    {
-        bool inside = false;
-        for (int i = 0, j = polygon.Count - 1; i < polygon.Count; j = i++)
-        {
-            if ((polygon[i].Lat > lat) != (polygon[j].Lat > lat)
-                && lng < (polygon[j].Lng - polygon[i].Lng) * (lat - polygon[i].Lat) / (polygon[j].Lat - polygon[i].Lat) + polygon[i].Lng)
-                inside = !inside;
-        }
-        return inside;
+        return kitchens.Where(k => TryParseLocation(k.LongitudeLatitude, out var lat, out var lng) && ZoneVerifyHelper.IsInsidePolygon(polygon, lat, lng)).ToList();
     }
 
     #endregion

@@ -78,9 +78,9 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
         // Step 1: Fetch the matching geofence with coordinates
         var matchedGeofence = (await _context.Geofences
            .Include(k => k.Coordinates)
-           .Where(c => c.Status == Status.Active &&
-               c.Coordinates.Any(cc => cc.Lattitude >= kitchenLatitude && cc.Longitude >= kitchenLongitude))
+           .Where(c => c.Status == Status.Active)
            .ToListAsync(cancellationToken))
+           .Where(geofence => ZoneVerifyHelper.IsInsidePolygon(geofence.Coordinates.Select(cc => (cc.Lattitude, cc.Longitude)).ToList(), kitchenLatitude, kitchenLongitude))
            .Select(geofence => {
                var avgLat = geofence.Coordinates.Average(c => c.Lattitude);
                var avgLon = geofence.Coordinates.Average(c => c.Longitude);

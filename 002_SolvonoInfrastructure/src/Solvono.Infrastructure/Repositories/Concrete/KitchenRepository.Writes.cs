@@ -89,11 +89,9 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             var nearestZone = (from geofence in await _context.Geofences
                                 .Include(k => k.Coordinates)
-                                .Where(c => c.Status == Status.Active
-                                            && c.Coordinates.Any(cc => cc.Lattitude >= kitchenLatitude
-                                                                        && cc.Longitude >= kitchenLongitude))
-
+                                .Where(c => c.Status == Status.Active)
                                 .ToListAsync(cancellationToken)
+                               where ZoneVerifyHelper.IsInsidePolygon(geofence.Coordinates.Select(cc => (cc.Lattitude, cc.Longitude)).ToList(), kitchenLatitude, kitchenLongitude)
                                let centerLatitude = geofence.Coordinates.Average(c => c.Lattitude)
                                let centerLongitude = geofence.Coordinates.Average(c => c.Longitude)
 

@@ -61,8 +61,9 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
 
         var nearbyGeofencesWithDistance = (await _context.Geofences
             .Include(k => k.Coordinates)
-            .Where(c => c.Status == Geofence_Status.Active && c.Coordinates.Any(cc => cc.Lattitude >= kitchenLatitude && cc.Longitude >= kitchenLongitude))
+            .Where(c => c.Status == Geofence_Status.Active)
             .ToListAsync(cancellationToken))
+                .Where(geofence => ZoneVerifyHelper.IsInsidePolygon(geofence.Coordinates.Select(cc => (cc.Lattitude, cc.Longitude)).ToList(), kitchenLatitude, kitchenLongitude))
                 .Select(geofence => new
                 {
                     GeofenceServiceFeeCommission = geofence.ServiceFeeCommission,
