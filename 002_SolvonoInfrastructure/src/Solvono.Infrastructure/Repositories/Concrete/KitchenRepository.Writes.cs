@@ -211,12 +211,12 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             await _context.KitchenTimings.AddRangeAsync(updatedTimings);
         }
-        public async Task UpdateKitchenImages(List<KitchenTiming> updatedTimings, CancellationToken cancellationToken)
+        public async Task UpdateKitchenImages(List<KitchenImage> updatedImages, CancellationToken cancellationToken)
         {
-            var oldImages = await _context.KitchenImages.Where(t => t.KitchenId == updatedTimings.FirstOrDefault().KitchenId).ToListAsync(cancellationToken);
+            var oldImages = await _context.KitchenImages.Where(t => t.KitchenId == updatedImages.FirstOrDefault().KitchenId).ToListAsync(cancellationToken);
             _context.KitchenImages.RemoveRange(oldImages);
 
-            await _context.KitchenTimings.AddRangeAsync(updatedTimings);
+            await _context.KitchenImages.AddRangeAsync(updatedImages);
         }
         public async Task DeleteChatCustomersAsync(Guid[] chatIds, CancellationToken cancellationToken)
         {
