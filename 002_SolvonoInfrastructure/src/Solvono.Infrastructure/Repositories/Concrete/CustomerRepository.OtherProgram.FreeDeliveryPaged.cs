@@ -70,8 +70,8 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
                                                     s.Status == AccountStatus.Active &&
                                                     s.KitchenSetting.LocationOption &&
                                                     s.KitchenSetting.DeliveryOption &&
-                                                    s.Area.CityId == (int)CitiesType.Ankara ||
-                                                    s.Area.Courier.Area.CityId == (int)CitiesType.Istanbul)
+                                                    (s.Area.CityId == (int)CitiesType.Ankara ||
+                                                    s.Area.Courier.Area.CityId == (int)CitiesType.Istanbul))
                                                     .Select(k => new FreeDeliveryFoodsViewModel
                                                     {
                                                         KitchenId = k.Id,
