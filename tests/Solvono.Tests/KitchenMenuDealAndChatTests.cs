@@ -49,9 +49,9 @@ namespace Solvono.Tests
         {
             var (client, kitchen) = await KitchenAsync();
             var variantId = factory.Db(c => TestData.AddFood(c, kitchen, TestData.Unique("rice"), 4)).SizeVariants.First().Id;
-            var today = DateTime.UtcNow.Date;
+            var (today, dealName) = (DateTime.UtcNow.Date, TestData.Unique("deal"));
             var deal = new MultipartFormDataContent();
-            foreach (var (name, value) in new[] { ("Name", TestData.Unique("deal")), ("From", today.ToString("o")), ("To", today.AddDays(2).ToString("o")), ("DiscountType", "0"), ("ItemAvailability", "0"),
+            foreach (var (name, value) in new[] { ("Name", dealName), ("From", today.ToString("o")), ("To", today.AddDays(2).ToString("o")), ("DiscountType", "0"), ("ItemAvailability", "0"),
                 ("FoodSizeVariantIds", variantId.ToString()), ("Discount", "15"), ("IsActive", "true"), ("IsFreeDelivery", "true"), ("SheduleFrom", "00:00:00"), ("SheduleTo", "23:59:59") })
                 deal.Add(new StringContent(value), name);
 
@@ -60,6 +60,7 @@ namespace Solvono.Tests
             Assert.Equal((15m, true, "23:59:59"), (ongoing.GetProperty("discount").GetDecimal(), ongoing.GetProperty("isFreeDelivery").GetBoolean(), ongoing.GetProperty("sheduleTo").GetString()));
             var customer = await factory.ClientFor(factory.Db(c => AddOrder(c, kitchen, OrderStatus.Delivered)).Customer.UserId);
             var seen = Assert.Single(Rows(await Send(customer, HttpMethod.Get, $"customer/kitchen-deals?KitchenId={kitchen.Id}&PageNumber=1&PageSize=10")).EnumerateArray());
+            Assert.Equal((dealName, 15m), (seen.GetProperty("name").GetString(), seen.GetProperty("discount").GetDecimal()));
             Assert.Equal(4m, Assert.Single(seen.GetProperty("dealFoods").EnumerateArray()).GetProperty("fooditemSizevariants").GetProperty("amount").GetDecimal());
 
             var title = TestData.Unique("promo");

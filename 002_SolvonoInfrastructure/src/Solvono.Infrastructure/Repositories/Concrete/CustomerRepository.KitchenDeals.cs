@@ -86,6 +86,18 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
         // 9. Final projection
         var result = deals.Select(d => new CustomerSideDealsViewModel
         {
+            Id = d.Deal.Id,
+            Name = d.Deal.Name,
+            DiscountType = d.Deal.DiscountType,
+            Discount = d.Deal.Discount,
+            ItemAvailability = d.Deal.ItemAvailability,
+            From = d.Deal.From,
+            To = d.Deal.To,
+            SheduleFrom = d.Deal.SheduleFrom,
+            SheduleTo = d.Deal.SheduleTo,
+            IsFreeDelivery = d.Deal.IsFreeDelivery,
+            KitchenId = d.Deal.KitchenId,
+            Image = !string.IsNullOrEmpty(d.Deal.Image) ? _objectStorageService.GetObject(d.Deal.Image, 30) : "",
             DealFoods = d.DealFoodIds.Select(id => deal_foods[id]).ToList()
         }).ToList();
 
