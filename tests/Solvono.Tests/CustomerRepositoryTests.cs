@@ -284,7 +284,7 @@ namespace Solvono.Tests
             var today = DateTime.Today;
             Promotion Promo(string code, PromoForUsers forUsers, int startDays = -1, OfferStatus status = OfferStatus.Active) =>
                 new() { KitchenId = kitchen.Id, UserId = kitchen.UserId, PromoCode = code, Title = code, ForUsers = forUsers, Status = status, StartDate = today.AddDays(startDays), EndDate = today.AddDays(5), CreatedAt = DateTime.UtcNow };
-            var claimed = Promo("CLAIMED", PromoForUsers.Both);
+            var claimed = Promo("CLAIMED", PromoForUsers.New);
             context.Promotions.AddRange(Promo("NEW", PromoForUsers.New), Promo("BOTH", PromoForUsers.Both), Promo("LATER", PromoForUsers.Both, startDays: 2),
                 Promo("GONE", PromoForUsers.Both, status: OfferStatus.Deleted), Promo("RETURNING", PromoForUsers.Existing), claimed);
             context.ClaimedPromotions.Add(new ClaimedPromotions { CustomerId = customer.Id, Promotion = claimed });
@@ -292,8 +292,10 @@ namespace Solvono.Tests
             var repository = Repository(scope);
 
             var (promotions, _) = await repository.GetPromotionsAsync(customer.UserId, kitchen.Id, new PaginationFilter(1, 10));
+            var (newUsersPromotions, _) = await repository.GetPromotionsAsync(AddCustomer(context).UserId, kitchen.Id, new PaginationFilter(1, 10));
 
-            Assert.Equal(new[] { "BOTH", "NEW" }, promotions.Select(p => p.PromoCode).Order());
+            Assert.Equal(new[] { "BOTH", "RETURNING" }, promotions.Select(p => p.PromoCode).Order());
+            Assert.Equal(new[] { "BOTH", "CLAIMED", "NEW" }, newUsersPromotions.Select(p => p.PromoCode).Order());
             Assert.True(await repository.GetPromoAppliedAsync(customer.UserId, claimed.Id));
             Assert.Equal(1, (await repository.GetPromoAsync("CLAIMED")).ClaimsCount);
         }

@@ -307,8 +307,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
 
             List<CustomerPromotionViewModel> data = await _context.Promotions
             .Where(p => !decisionTable.Contains(p.Id) && p.StartDate <= DateTime.Today && p.EndDate >= DateTime.Today && p.Status == Solvono.Shared.Enums.GlobalEnums.OfferStatus.Active && p.KitchenId == KithcenId
-            && ((p.ForUsers == Solvono.Shared.Enums.PromoForUsers.New && p.ClaimedPromotions.Count() == 0) ||
-                            (p.ForUsers == Solvono.Shared.Enums.PromoForUsers.Existing && p.ClaimedPromotions.Count() > 0) ||
+            && ((p.ForUsers == Solvono.Shared.Enums.PromoForUsers.New && !decisionTable.Any()) ||
+                            (p.ForUsers == Solvono.Shared.Enums.PromoForUsers.Existing && decisionTable.Any()) ||
                             p.ForUsers == Solvono.Shared.Enums.PromoForUsers.Both))
             .Select(p => new CustomerPromotionViewModel
             {
