@@ -292,10 +292,12 @@ namespace Solvono.Tests
             var repository = Repository(scope);
 
             var (promotions, _) = await repository.GetPromotionsAsync(customer.UserId, kitchen.Id, new PaginationFilter(1, 10));
-            var (newUsersPromotions, _) = await repository.GetPromotionsAsync(AddCustomer(context).UserId, kitchen.Id, new PaginationFilter(1, 10));
+            var newUserId = AddCustomer(context).UserId;
+            var (newUsersPromotions, _) = await repository.GetPromotionsAsync(newUserId, kitchen.Id, new PaginationFilter(1, 10));
 
             Assert.Equal(new[] { "BOTH", "RETURNING" }, promotions.Select(p => p.PromoCode).Order());
             Assert.Equal(new[] { "BOTH", "CLAIMED", "NEW" }, newUsersPromotions.Select(p => p.PromoCode).Order());
+            Assert.Equal(3, (await repository.GetPromotionsAsync(newUserId, kitchen.Id, new PaginationFilter(1, 1))).Item2);
             Assert.True(await repository.GetPromoAppliedAsync(customer.UserId, claimed.Id));
             Assert.Equal(1, (await repository.GetPromoAsync("CLAIMED")).ClaimsCount);
         }

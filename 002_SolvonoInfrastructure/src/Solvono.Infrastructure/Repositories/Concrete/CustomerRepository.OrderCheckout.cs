@@ -305,11 +305,12 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             var decisionTable = _context.ClaimedPromotions
             .Where(cp => cp.Customer.UserId == UserId && cp.Promotion.KitchenId == KithcenId).Select(cp => cp.PromotionId);
 
-            List<CustomerPromotionViewModel> data = await _context.Promotions
+            var promotions = _context.Promotions
             .Where(p => !decisionTable.Contains(p.Id) && p.StartDate <= DateTime.Today && p.EndDate >= DateTime.Today && p.Status == Solvono.Shared.Enums.GlobalEnums.OfferStatus.Active && p.KitchenId == KithcenId
             && ((p.ForUsers == Solvono.Shared.Enums.PromoForUsers.New && !decisionTable.Any()) ||
                             (p.ForUsers == Solvono.Shared.Enums.PromoForUsers.Existing && decisionTable.Any()) ||
-                            p.ForUsers == Solvono.Shared.Enums.PromoForUsers.Both))
+                            p.ForUsers == Solvono.Shared.Enums.PromoForUsers.Both));
+            List<CustomerPromotionViewModel> data = await promotions
             .Select(p => new CustomerPromotionViewModel
             {
                 Id = p.Id,
@@ -346,7 +347,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 }).GetPagedAsync(validFilter.PageNumber, validFilter.PageSize, asNoTracking, cancellationToken);
             }
 
-            return (data, data.Count);
+            return (data, await promotions.CountAsync(cancellationToken));
         }
 
         public async Task<List<PreviousOrderSizeVariantsViewModel>> GetSizeVariantsExistsAsync(Guid OrderId, CancellationToken cancellationToken)
