@@ -372,7 +372,7 @@ namespace Solvono.Tests
         }
 
         [Fact]
-        public async Task CancelOrRefund_CancelsAnUnpaidIntent_RefundsAPaidOne_AndLeavesACanceledOne()
+        public async Task CancelOrRefund_CancelsAnUnpaidOrUncapturedIntent_RefundsAPaidOne_AndLeavesACanceledOne()
         {
             using var scope = factory.Services.CreateScope();
             var payments = (PaymentService)scope.ServiceProvider.GetRequiredService<IPaymentService>();
@@ -383,6 +383,9 @@ namespace Solvono.Tests
             var cancelled = await payments.CancelOrRefundPaymentIntentAsync(unpaid, null, "requested_by_customer");
             var refunded = await payments.CancelOrRefundPaymentIntentAsync(paid, null, "requested_by_customer");
             var again = await payments.CancelOrRefundPaymentIntentAsync(unpaid, null, "requested_by_customer");
+            var held = new Stripe.PaymentIntent { Id = await PaySheet(Guid.NewGuid(), 5, TransactionType.TopUp, null), Status = "requires_capture" };
+            var kitchens = (KitchenService)scope.ServiceProvider.GetRequiredService<IKitchenService>();
+            Assert.Equal(PaymentIntentOperationStatus.Cancelled, (await kitchens.CancelOrRefundPaymentIntentAsync(null, held, "requested_by_customer")).Status);
 
             Assert.Equal(PaymentIntentOperationStatus.Cancelled, cancelled.Status);
             Assert.Equal((PaymentIntentOperationStatus.Refunded, 750m), (refunded.Status, refunded.Amount));

@@ -212,6 +212,7 @@ namespace Solvono.Business.Concrete
                 {
                     case "requires_payment_method":
                     case "requires_confirmation":
+                    case "requires_capture":
                         // Cancel the payment intent
                         var cancelledIntent = await new PaymentIntentService().CancelAsync(
                             paymentIntentId,
@@ -223,7 +224,6 @@ namespace Solvono.Business.Concrete
                         return cancelRefundDetails;
 
                     case "succeeded":
-                    case "requires_capture":
                         // Issue a refund
                         var refund = await new RefundService().CreateAsync(
                             new RefundCreateOptions

@@ -743,7 +743,8 @@ public class PaymentService : BaseService, IPaymentService
             switch (paymentIntent.Status)
             {
                 case "requires_payment_method":
-                case "requires_confirmation": // Cancel the PaymentIntent if the status is requires_payment_method or requires_confirmation                    
+                case "requires_confirmation":
+                case "requires_capture": // Cancel the PaymentIntent if the status is requires_payment_method, requires_confirmation or requires_capture
                     var paymentIntentService = new PaymentIntentService();
                     var cancelOptions = new PaymentIntentCancelOptions
                     {
@@ -754,8 +755,7 @@ public class PaymentService : BaseService, IPaymentService
                     cancelRefundDetails.Status = PaymentIntentOperationStatus.Cancelled;
                     return cancelRefundDetails;
 
-                case "succeeded":
-                case "requires_capture": // Refund the PaymentIntent if the status is succeeded or requires_capture
+                case "succeeded": // Refund the PaymentIntent if the status is succeeded
                     var refundService = new RefundService();
                     var refundOptions = new RefundCreateOptions
                     {
@@ -817,6 +817,7 @@ public class PaymentService : BaseService, IPaymentService
             {
                 case "requires_payment_method":
                 case "requires_confirmation":
+                case "requires_capture":
                     var paymentIntentService = new PaymentIntentService();
                     var cancelOptions = new PaymentIntentCancelOptions
                     {
@@ -834,7 +835,6 @@ public class PaymentService : BaseService, IPaymentService
                     return PaymentIntentOperationStatus.Cancelled;
 
                 case "succeeded":
-                case "requires_capture":
                     var refundService = new RefundService();
                     var refundOptions = new RefundCreateOptions
                     {
