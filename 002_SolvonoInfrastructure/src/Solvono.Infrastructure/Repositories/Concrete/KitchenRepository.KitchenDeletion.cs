@@ -39,7 +39,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         => await _context.AppKitchenNotifications.Where(p => p.KitchenId == KitchenId).ExecuteDeleteAsync(cancellationToken);
 		
 		public async Task DeleteKitchenFavouritesAsync(Guid KitchenId, CancellationToken cancellationToken)
-        => await _context.AppKitchenNotifications.Where(p => p.KitchenId == KitchenId).ExecuteDeleteAsync(cancellationToken);
+        => await _context.FavouriteKitchens.Where(p => p.KitchenId == KitchenId).ExecuteDeleteAsync(cancellationToken);
         public async Task DeleteDealFoodsAsync(Guid DealId, CancellationToken cancellationToken)
         => await _context.DealFoods.Where(p => p.DealId == DealId).ExecuteDeleteAsync(cancellationToken);
 		public async Task DeleteKitchenComplaintsAsync(Guid KitchenId, CancellationToken cancellationToken)
