@@ -222,7 +222,7 @@ namespace Solvono.Tests
         }
 
         [Fact]
-        public void Geofences_ContainingTheKitchen_AreThoseWhosePolygonHoldsItsPoint()
+        public void Geofences_ContainingTheKitchen_AreThoseWhosePolygonHoldsItsPoint_AndNoFarOneIsTheNearest()
         {
             using var scope = factory.Services.CreateScope();
             var common = scope.ServiceProvider.GetRequiredService<ICommonService>();
@@ -234,9 +234,11 @@ namespace Solvono.Tests
             var inside = Square("inside", 51, -0.5);
             var outside = Square("outside", 40, 10);
 
-            var zones = common.GetGeofenceListForKitchen(new GeofenceKitchenViewModel { LongitudeLatitude = "51.5,-0.12" }, [outside, inside]);
+            var kitchen = new GeofenceKitchenViewModel { LongitudeLatitude = "51.5,-0.12" };
+            var zones = common.GetGeofenceListForKitchen(kitchen, [outside, inside]);
 
             Assert.Equal(["inside"], zones.Select(z => z.Name));
+            Assert.Null(common.GetNearestGeofenceForKitchen(kitchen, [outside]));
         }
 
         [Fact]

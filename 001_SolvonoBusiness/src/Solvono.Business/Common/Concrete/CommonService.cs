@@ -437,7 +437,8 @@ public class CommonService : BaseService, ICommonService
                     polygonCoords.Add(polygonCoords.First());
 
                 var polygon = _geometryFactory.CreatePolygon(polygonCoords.ToArray());
-                var distance = kitchenPoint.Distance(polygon);
+                var nearest = NetTopologySuite.Operation.Distance.DistanceOp.NearestPoints(kitchenPoint, polygon);
+                var distance = ZoneVerifyHelper.HaversineDistance(nearest[0].Y, nearest[0].X, nearest[1].Y, nearest[1].X) * 1000; // metres
 
                 return new GeofenceViewModel
                 {
