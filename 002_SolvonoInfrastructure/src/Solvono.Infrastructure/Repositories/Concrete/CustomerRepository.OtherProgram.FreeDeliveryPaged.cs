@@ -89,10 +89,10 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
         int[] idArray = query.Select(q => q.KitchenId).Distinct().ToArray();
 
         (int Index, double Distance)[] result = new (int Index, double Distance)[idArray.Length];
-        Parallel.For(0, idArray.Length, i =>
+        for (int i = 0; i < idArray.Length; i++)
         {
-            result[i] = (i, GetMinimumDistanceAsync(_context.Kitchens, _context.Customers, CustomerId.Value, idArray[i], asNoTracking).GetAwaiter().GetResult());
-        });
+            result[i] = (i, await GetMinimumDistanceAsync(_context.Kitchens, _context.Customers, CustomerId.Value, idArray[i], asNoTracking));
+        }
 
         double minDistance = double.Parse(_configuration["DefaultSettings:MinimumDeliveryDistance"]);
         int[] selectedIndexArray = result.Where(s => s.Distance <= minDistance).Select(k => k.Index).ToArray();
