@@ -99,7 +99,7 @@ public partial class CustomerRepository : GenericRepository<Customer>, ICustomer
         var items = query.AsNoTracking().ToList();
         for (int i = 0; i < selectedIndexArray.Length; i++)
         {
-            var item = items[selectedIndexArray[i]];
+            var item = items.First(k => k.KitchenId == idArray[selectedIndexArray[i]]);
             item.Image = await GetKitchenImagePathAsync(item.KitchenId);
             item.Menus = await GetKitchenFoodPreviewListAsync(item.KitchenId, cancellationToken);
         }
