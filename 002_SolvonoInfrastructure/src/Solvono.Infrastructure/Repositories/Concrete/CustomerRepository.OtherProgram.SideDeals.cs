@@ -375,8 +375,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
            })
            .ToList();
             List<Guid> kitchenIds = orders.Select(o => o.KitchenId).ToList();
-            string? userLtt = publicCustomerDto!.Latitude?.ToString() ?? "";
-            string userLongg = publicCustomerDto!.Longitude?.ToString() ?? "";
+            string? userLtt = publicCustomerDto?.Latitude?.ToString() ?? "";
+            string userLongg = publicCustomerDto?.Longitude?.ToString() ?? "";
             if ((string.IsNullOrWhiteSpace(userLtt) || string.IsNullOrWhiteSpace(userLongg)) && orders.Any())
             {
                 var kId = orders.FirstOrDefault()?.KitchenId;
@@ -642,8 +642,8 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                UserId = g.Key.Id,
            })
            .ToList();
-            string? userLtt = publicCustomerDto!.Latitude?.ToString() ?? "";
-            string userLongg = publicCustomerDto!.Longitude?.ToString() ?? "";
+            string? userLtt = publicCustomerDto?.Latitude?.ToString() ?? "";
+            string userLongg = publicCustomerDto?.Longitude?.ToString() ?? "";
             if ((string.IsNullOrWhiteSpace(userLtt) || string.IsNullOrWhiteSpace(userLongg)) && orders.Any())
             {
                 var kId = orders.FirstOrDefault()?.KitchenId;
