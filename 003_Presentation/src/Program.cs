@@ -184,7 +184,8 @@ builder.Services.AddAuthorization(options =>
     options.AddPolicy("CustomerPolicy", policy => policy.RequireRole("Customers"));
     options.AddPolicy("KitchenPolicy", policy => policy.RequireRole("Kitchen"));
     options.AddPolicy("RiderPolicy", policy => policy.RequireRole("Rider"));
-    options.AddPolicy("SolvonoAllUsersPolicy", policy => policy.RequireRole("SuperAdmin", "Sub-Admin", "Kitchen", "Rider", "Customers"));
+    // Every token carries its user's role (JwtToken.GenerateToken), the sub-admins' own names included, so all users are the signed-in ones
+    options.AddPolicy("SolvonoAllUsersPolicy", policy => policy.RequireAuthenticatedUser());
 });
 #endregion
 

@@ -253,6 +253,8 @@ namespace Solvono.Tests
             Assert.True(permission.GetProperty("isView").GetBoolean());
             Assert.True(permission.GetProperty("isDelete").GetBoolean());
             Assert.False(permission.GetProperty("isCreate_Update").GetBoolean());
+            // the sub-admin's role has its own name, and the all-users policy still lets it in
+            Assert.Equal(200, Status(await Call(subAdmin, HttpMethod.Get, "/category?PageNumber=1&PageSize=10")));
 
             Assert.Equal(200, Status(await Call(admin, HttpMethod.Delete, $"/superadmin/users/delete?id={userId}")));
             await Call(admin, HttpMethod.Delete, $"/superadmin/role/delete?Id={roleId}");
