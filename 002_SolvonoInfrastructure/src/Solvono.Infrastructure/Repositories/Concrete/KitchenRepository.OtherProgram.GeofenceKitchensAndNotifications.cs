@@ -57,7 +57,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 .Include(x => x.User)
                 .Include(x => x.KitchenImages)
                 .AsNoTracking()
-                .Where(kitchen => kitchen.User.Status == Domain.Enums.DeveloperRelated.Status.Active)
+                .Where(kitchen => kitchen.User.Status == Shared.Enums.GlobalEnums.UserStatus.Active)
                 .OrderByDescending(x => x.CreatedAt);
 
             var kitchensWithProductCounts = await query.Select(kitchen => new
