@@ -26,7 +26,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
         {
             var query = await _context
                 .Set<Rider>()
-                .Where(x => x.Id == riderId)
+                .Where(x => x.Id == Guid.Parse(riderId))
                 .Select(x => new RiderDetailsViewModel
                 {
                     Id = x.Id,
