@@ -35,7 +35,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
                 double kitchenLongitude = double.Parse(splitted[1]);
                 
                 var geoFenceByDestinationPoint = await _context.Geofences
-                                                               .Include(k => k.Coordinates)
+                                                               .Include(k => k.Coordinates.OrderBy(c => c.Id))
                                                                .Where(c => c.Status == Status.Active)
                                                                .ToListAsync(cancellationToken);
 

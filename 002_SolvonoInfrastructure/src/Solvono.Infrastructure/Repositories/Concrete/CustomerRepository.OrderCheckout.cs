@@ -111,7 +111,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             double kitchenLatitude = double.Parse(kitchenCoordinates[0]);
             double kitchenLongitude = double.Parse(kitchenCoordinates[1]);
 
-            var GeofenceValues = (await _context.Geofences.Include(k => k.Coordinates).Where(c => c.Status == Solvono.Shared.Enums.GlobalEnums.Status.Active).ToListAsync(cancellationToken)).Where(geofence => ZoneVerifyHelper.IsInsidePolygon(geofence.Coordinates.Select(cc => (cc.Lattitude, cc.Longitude)).ToList(), kitchenLatitude, kitchenLongitude)).Select(geofence =>
+            var GeofenceValues = (await _context.Geofences.Include(k => k.Coordinates.OrderBy(c => c.Id)).Where(c => c.Status == Solvono.Shared.Enums.GlobalEnums.Status.Active).ToListAsync(cancellationToken)).Where(geofence => ZoneVerifyHelper.IsInsidePolygon(geofence.Coordinates.Select(cc => (cc.Lattitude, cc.Longitude)).ToList(), kitchenLatitude, kitchenLongitude)).Select(geofence =>
             {
                 double geofenceLatitude = geofence.Coordinates.Average(c => c.Lattitude);
                 double geofenceLongitude = geofence.Coordinates.Average(c => c.Longitude);

@@ -225,7 +225,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
     public async Task<List<KitchensWithInGeofenceVM>> GetKitchensWithinGeofenceAsync(Guid geofenceId, CancellationToken cancellationToken)
     {
-        var coordinates = await _context.Coordinates.AsNoTracking().Where(c => c.GeofenceId == geofenceId).ToListAsync(cancellationToken);
+        var coordinates = await _context.Coordinates.AsNoTracking().Where(c => c.GeofenceId == geofenceId).OrderBy(c => c.Id).ToListAsync(cancellationToken);
         if (coordinates.Count == 0)
             return new List<KitchensWithInGeofenceVM>();
 

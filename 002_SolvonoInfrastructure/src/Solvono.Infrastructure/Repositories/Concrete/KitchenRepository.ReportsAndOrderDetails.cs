@@ -77,7 +77,7 @@ public partial class KitchenRepository : GenericRepository<Kitchen>, IKitchenRep
 
         // Step 1: Fetch the matching geofence with coordinates
         var matchedGeofence = (await _context.Geofences
-           .Include(k => k.Coordinates)
+           .Include(k => k.Coordinates.OrderBy(c => c.Id))
            .Where(c => c.Status == Status.Active)
            .ToListAsync(cancellationToken))
            .Where(geofence => ZoneVerifyHelper.IsInsidePolygon(geofence.Coordinates.Select(cc => (cc.Lattitude, cc.Longitude)).ToList(), kitchenLatitude, kitchenLongitude))

@@ -88,7 +88,7 @@ namespace Solvono.Infrastructure.Repositories.Concrete
             double kitchenLongitude = double.Parse(parts[1]);
 
             var nearestZone = (from geofence in await _context.Geofences
-                                .Include(k => k.Coordinates)
+                                .Include(k => k.Coordinates.OrderBy(c => c.Id))
                                 .Where(c => c.Status == Status.Active)
                                 .ToListAsync(cancellationToken)
                                where ZoneVerifyHelper.IsInsidePolygon(geofence.Coordinates.Select(cc => (cc.Lattitude, cc.Longitude)).ToList(), kitchenLatitude, kitchenLongitude)

@@ -60,7 +60,7 @@ public partial class RiderRepository : GenericRepository<Rider>, IRiderRepositor
         var kitchenLongitude = double.Parse(coordnates[1]);
 
         var nearbyGeofencesWithDistance = (await _context.Geofences
-            .Include(k => k.Coordinates)
+            .Include(k => k.Coordinates.OrderBy(c => c.Id))
             .Where(c => c.Status == Geofence_Status.Active)
             .ToListAsync(cancellationToken))
                 .Where(geofence => ZoneVerifyHelper.IsInsidePolygon(geofence.Coordinates.Select(cc => (cc.Lattitude, cc.Longitude)).ToList(), kitchenLatitude, kitchenLongitude))
